@@ -1,0 +1,6 @@
+public interface IAuthenticationKey
+{
+    string Content { get; }
+
+    void Set(string content);
+}

@@ -1,0 +1,4 @@
+public interface IToken : IAuthenticationKey
+{
+    double ExpirationTime { get; }
+}

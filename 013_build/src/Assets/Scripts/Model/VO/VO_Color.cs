@@ -1,0 +1,4 @@
+public class VO_Color : VO_Content 
+{
+	public string value;
+}

@@ -1,0 +1,5 @@
+using System.Xml.Serialization;
+
+public class VO_Error 
+{
+}

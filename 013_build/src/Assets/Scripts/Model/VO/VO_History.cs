@@ -1,0 +1,5 @@
+public class VO_History : VO_Element 
+{
+	public int date;
+	public string endpoint;
+}

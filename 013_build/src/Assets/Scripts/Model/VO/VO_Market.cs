@@ -1,0 +1,4 @@
+public class VO_Market : VO_Element 
+{
+	public string groupName = string.Empty;
+}

@@ -1,0 +1,5 @@
+public class VO_Period
+{
+	public int dateStart;
+	public int dateEnd;
+}

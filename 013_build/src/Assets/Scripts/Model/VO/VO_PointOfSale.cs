@@ -1,0 +1,4 @@
+public class PointOfSale_VO : VO_Content 
+{
+
+}

@@ -1,0 +1,5 @@
+using Zenject;
+
+public class ActionLogFactory : PlaceholderFactory<string, IActionLog>
+{
+}

@@ -1,0 +1,12 @@
+using Newtonsoft.Json;
+
+public class ActionLog : IActionLog
+{
+    [JsonProperty(PropertyName = "action")]
+    public string Action { get; }
+
+    private ActionLog(string action)
+    {
+        Action = action;
+    }
+}

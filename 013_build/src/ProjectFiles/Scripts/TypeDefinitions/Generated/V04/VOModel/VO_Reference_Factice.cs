@@ -1,0 +1,7 @@
+using LORREDOR.TypeDefinitions.Folder;
+using System.Xml.Serialization;
+
+public class VO_Reference_Factice : VO_Reference
+{
+    public string isStar;
+}

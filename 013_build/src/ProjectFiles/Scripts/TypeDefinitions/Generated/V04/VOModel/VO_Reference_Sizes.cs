@@ -1,0 +1,5 @@
+public class VO_Reference_Sizes
+{
+    public string country;
+    public string size;
+}

@@ -1,0 +1,7 @@
+using LORREDOR.TypeDefinitions.Folder;
+using System.Xml.Serialization;
+
+public class VO_Reference_Tobacco : VO_Reference
+{
+    public bool isStar;
+}

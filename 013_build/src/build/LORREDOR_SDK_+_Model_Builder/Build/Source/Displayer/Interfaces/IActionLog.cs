@@ -1,0 +1,5 @@
+public interface IActionLog
+{
+    /// send method
+	string Action { get; }
+}

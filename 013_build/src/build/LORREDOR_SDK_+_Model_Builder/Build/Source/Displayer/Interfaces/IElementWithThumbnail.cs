@@ -1,0 +1,7 @@
+public interface IElementWithThumbnail : IElement
+{
+    IImageAsset Thumbnail
+    {
+        get;
+    }
+}

@@ -1,0 +1,17 @@
+public interface IItemVariants
+{
+    string ItemId
+    {
+        get;
+    }
+
+    IVariantInfoLists VariantInfoLists
+    {
+        get;
+    }
+
+    DefaultVariantIds DefaultVariantIds
+    {
+        get;
+    }
+}

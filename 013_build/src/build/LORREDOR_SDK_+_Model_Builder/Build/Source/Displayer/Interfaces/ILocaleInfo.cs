@@ -1,0 +1,6 @@
+public interface ILocaleInfo
+{
+	string Locale { get; }
+	string ApplicationFile { get; }
+	string InstanceFile { get; }
+}

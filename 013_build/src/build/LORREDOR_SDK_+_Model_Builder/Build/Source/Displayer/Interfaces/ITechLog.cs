@@ -1,0 +1,6 @@
+public interface ITechLog
+{
+   	LogLevel Level { get; }
+	string Message { get; }
+	string StackTrace { get; }
+}

@@ -1,0 +1,6 @@
+public enum CatalogItemRequestType
+{
+    GUIDELINE_LOAD,
+    COMPOSITE_LOAD,
+    SEARCH
+}

@@ -1,0 +1,5 @@
+public enum FolderItemRequestType
+{
+    CATALOG,
+    PERSONAL_GUIDELINES
+}

@@ -1,0 +1,5 @@
+public enum Model3DType
+{
+    GENERIC,
+    SPECIFIC
+}

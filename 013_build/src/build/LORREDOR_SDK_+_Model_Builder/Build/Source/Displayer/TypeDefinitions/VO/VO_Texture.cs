@@ -1,0 +1,6 @@
+public class VO_Texture : VO_Content
+{
+	public VO_Texture():base()
+	{
+	}
+}

@@ -1,0 +1,6 @@
+public class VO_Turnover_Filter : VO_Document_Filter
+{
+	public VO_Turnover_Filter ()
+	{
+	}
+}

@@ -1,0 +1,6 @@
+using System;
+
+public interface IUserPrivilegesRequester
+{
+  void Request(Action<IUserPrivileges> onUserPrivilegesAvailable);
+}

@@ -1,0 +1,4 @@
+public interface IItemSheetUrlProvider
+{
+    string GetUrl(string clientBaseUrl, string itemId);
+}

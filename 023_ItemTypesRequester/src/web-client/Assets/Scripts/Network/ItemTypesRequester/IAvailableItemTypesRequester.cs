@@ -1,0 +1,7 @@
+using System;
+using System.Collections.Generic;
+
+public interface IAvailableItemTypesRequester
+{
+    void Request(Action<List<string>> onAvailableItemTypesReceived);
+}

@@ -1,0 +1,6 @@
+using System;
+
+public interface IItemTypesRequester
+{
+    void Request(Action<IItemTypes> onItemTypesAvailable);
+}

@@ -1,0 +1,7 @@
+using System;
+using System.Collections.Generic;
+
+public interface IUsedItemTypesRequester
+{
+    void Request(Action<List<string>> onUsedItemTypesReceived);
+}

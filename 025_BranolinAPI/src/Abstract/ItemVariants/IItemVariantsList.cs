@@ -1,0 +1,7 @@
+using System.Collections.Generic;
+
+public interface IItemVariantsList
+{
+    List<IItemVariants> List { get; }
+    void Populate(string serializedSource);
+}

@@ -1,0 +1,6 @@
+public enum ProxyMode
+{
+    AUTO,
+    SYSTEM,
+    MANUAL
+}

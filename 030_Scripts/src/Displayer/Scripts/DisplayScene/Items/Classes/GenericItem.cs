@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[AddComponentMenu("LORREDOR/Displayer/Scene/Items/GenericItem")]
+public class GenericItem : Item
+{
+
+}

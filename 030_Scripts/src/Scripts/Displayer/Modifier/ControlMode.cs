@@ -1,0 +1,8 @@
+namespace LORREDOR.Displayer.Modifier
+{
+    public enum ControlMode
+    {
+        MeasurementDrawing,
+        Anchor,
+    }
+}

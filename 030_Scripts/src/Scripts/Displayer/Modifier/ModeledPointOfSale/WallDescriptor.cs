@@ -1,0 +1,10 @@
+using LORREDOR.Displayer.Items.Reader.Document;
+using LORREDOR.Displayer.Items.Writer.Document;
+using LORREDOR.Displayer.Scene.Reader;
+using LORREDOR.Displayer.Scene.Writer;
+using Newtonsoft.Json;
+using UnityEngine;
+
+namespace LORREDOR.Displayer.Modifier.ModeledPointOfSale.Domain
+{
+}

@@ -1,0 +1,145 @@
+using UnityEngine;
+using System;
+using System.Collections.Generic;
+using LORREDOR.Export;
+using LORREDOR.Utils.COLLADA;
+
+namespace LORREDOR.Screenshoter.Job
+{
+    public class Export3DScreenshoterJob : ScreenshoterJob
+    {
+        private ColladaSettings m_colladaSettings;
+        private List<Node>      m_nodesToExport;
+        private ExportCOLLADA   _exporter;
+
+        public Export3DScreenshoterJob(IJobSettings settings, Action<bool, string> onDoneCallback)
+        {
+            Initialize(settings, onDoneCallback);
+
+            if (settings != null)
+            {
+                m_colladaSettings = (settings as ColladaSettings);
+                if(m_colladaSettings != null && m_colladaSettings.SelectedItems != null && m_colladaSettings.SelectedItems.Count > 0)
+                {
+                    m_nodesToExport = new List<Node>();
+                    for(int i = 0; i < m_colladaSettings.SelectedItems.Count; i++)
+                    {
+                        Node nodeToExport = SceneManager.GetInstance().GetNode(m_colladaSettings.SelectedItems[i]);
+                        if (nodeToExport != null)
+                        {
+                            m_nodesToExport.Add(nodeToExport);
+                        }
+                        else
+                        {
+                            string error = "Node : " + m_colladaSettings.SelectedItems[i].ToString() + " is undefined\n";
+                            OnScreenshotDone(false, error);
+                            return;
+                        }
+                    }
+                }
+                else
+                {
+                    Logger.LogError("Selected item list is undefined -> selecting all nodes\n");
+                    m_nodesToExport = SceneManager.GetInstance().GetRootNode().Children;
+                }
+            }
+            else
+            {
+                string error = "ColladaSettings is undefined\n";
+                OnScreenshotDone(false, error);
+                return;
+            }
+
+            SetupRender();
+        }
+
+        protected override bool SetupNormalRender()
+        {
+            // scene transformation
+            Transform sceneRoot = null;
+
+            if (m_nodesToExport != null && m_nodesToExport.Count > 0)
+            {
+                // Get reference position
+                Vector3 offset = Vector3.zero;
+                for (int i = 0; i < m_nodesToExport.Count; i++)
+                {
+                    Node node = m_nodesToExport[i];
+                    offset += node.Transform.position;
+                }
+                offset /= m_nodesToExport.Count;
+
+                // select nodes to export
+                sceneRoot = new GameObject("TempRoot").transform;
+                sceneRoot.position = Vector3.zero;
+                sceneRoot.rotation = Quaternion.identity;
+
+                for (int i = 0; i < m_nodesToExport.Count; i++)
+                {
+                    Node node = m_nodesToExport[i];
+                    Vector3 initial = node.Transform.position;
+                    node.Transform.parent = sceneRoot;
+                    node.Transform.position = initial - offset;
+                }
+            }
+            else
+            {
+                Logger.Log("Item list to export is undefined, export whole scene\n");
+                    
+                Node sceneRootNode = SceneManager.GetInstance().GetRootNode();
+                sceneRootNode.AssetTransform.parent = null;
+                sceneRoot = sceneRootNode.Transform;
+            }
+            
+            _exporter = new ExportCOLLADA();
+            string exportPath = m_imagesPath[m_currentRenderIndex];
+            string fileName   = null;
+            int lastBackSlashIndex = m_imagesPath[m_currentRenderIndex].LastIndexOf('\\');
+            if (lastBackSlashIndex >= 0)
+            {
+                exportPath = m_imagesPath[m_currentRenderIndex].Substring(0, lastBackSlashIndex);
+                fileName = m_imagesPath[m_currentRenderIndex].Substring(lastBackSlashIndex + 1);
+            }
+            Logger.Log("Export 3D  exportPath : " + exportPath + "  fileName : " + fileName + "\n");
+
+            bool exportSuccess = _exporter.ExportHierarchy(sceneRoot, exportPath, fileName, "textures", true);
+            if (!exportSuccess)
+            {
+                Logger.LogError("Export 3D error: could not export hierarchy");
+            }
+            return exportSuccess;
+        }
+
+        protected override bool SetupHDRender()
+        {
+            Debug.LogWarning("HD Render for Collada export makes not much sense -> Setting up the standard Collada export\n");
+            return SetupNormalRender();
+        }
+
+        protected override bool PrepareShoot()
+        {
+            return true;
+        }
+
+        protected override bool PrepareShootHD()
+        {
+            return true;
+        }
+
+        protected override void Shoot()
+        {
+            bool exportSuccess = false;
+            if(_exporter != null) {
+                exportSuccess = _exporter.DoExport();
+            }
+
+            string error = exportSuccess ? null : "Collada export failed in DoExport()";
+            OnScreenshotDone(exportSuccess, error);
+        }
+
+        protected override void ShootHD()
+        {
+            Shoot();
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace LORREDOR.Manipulation.Renderer
+{
+    public interface IManipulatorRenderer
+    {
+        void OnEnable();
+        void OnDisable();
+    }
+}

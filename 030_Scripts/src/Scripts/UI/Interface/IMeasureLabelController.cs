@@ -1,0 +1,15 @@
+using LORREDOR.Displayer.Items.Behaviours;
+using LORREDOR.ExtendedDisplayer.Items;
+using UnityEngine;
+
+
+namespace LORREDOR.UI.Interface
+{
+    public interface IMeasureLabelController
+    {
+        IMeasureLabel Create();
+        Material NoZTextMaterial { get; }
+
+        
+    }
+}

@@ -1,0 +1,9 @@
+namespace LORREDOR.UI.Interface
+{
+    public enum InterfaceMode
+    {
+        SceneEditionUIMode,
+        ObjectEditionUIMode,
+        ModeledPosUIMode
+    }
+}

@@ -1,0 +1,9 @@
+namespace LORREDOR.UI.Interface
+{
+    public enum NotificationSkin
+    {
+        Basic,
+        Loading,
+        Download
+    }
+}

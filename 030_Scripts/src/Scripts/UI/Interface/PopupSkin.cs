@@ -1,0 +1,21 @@
+namespace LORREDOR.UI.Interface
+{
+    public enum PopupSkin
+    {
+        Default,
+        PDFExport,
+        PNGExport,
+        Blueprint,
+        Settings,
+        ProgressBar,
+        ImportItems,
+        ExcelExport,
+        TurnoverImport,
+        Save,
+        Help,
+        NewFeatures,
+        MissingItems,
+        Warnings,
+        LoadSceneBackup
+    }
+}

@@ -1,0 +1,11 @@
+namespace LORREDOR.Utils
+{
+    /// <summary>
+    /// Measure Unit
+    /// </summary>
+    public enum UnitSystem
+    {
+        Metric,
+        Imperial
+    }
+}

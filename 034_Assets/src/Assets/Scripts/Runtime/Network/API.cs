@@ -1,0 +1,8 @@
+public class API
+{
+    public string Url { get; set; }
+
+    public API()
+    {
+    }
+}

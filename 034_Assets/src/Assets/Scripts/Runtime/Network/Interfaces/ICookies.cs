@@ -1,0 +1,7 @@
+using System.Net;
+
+public interface ICookies
+{
+    CookieCollection Get { get; }
+    void Update(CookieCollection cookies);
+}

@@ -1,0 +1,6 @@
+using System;
+
+public interface ICampaignRequester
+{
+	void Request(string campaignId, Action<ICampaign> onCampaignReceived);
+}

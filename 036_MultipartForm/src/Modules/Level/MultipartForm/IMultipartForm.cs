@@ -1,0 +1,5 @@
+public interface IMultipartForm
+{
+    byte[]              Payload           { get; }
+    IHttpHeaders        ContentTypeHeader { get; }
+}

@@ -1,0 +1,3 @@
+using System.Collections.Generic;
+
+public class MultipartFormFactory : Zenject.PlaceholderFactory<Dictionary<string, object>, IMultipartForm> { }

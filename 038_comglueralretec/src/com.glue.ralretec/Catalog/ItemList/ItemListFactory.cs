@@ -1,0 +1,3 @@
+using Zenject;
+
+public class ItemListFactory : PlaceholderFactory<IElementList<ICatalogItem>> { }

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public interface IAppUpdateChecker
+{
+    string GetUpdateUrl(RuntimePlatform plateform);
+    int DaysLeftBeforeUpdateRequired();
+}

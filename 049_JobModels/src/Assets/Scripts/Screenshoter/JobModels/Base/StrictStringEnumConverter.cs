@@ -1,0 +1,9 @@
+using Newtonsoft.Json.Converters;
+
+public class StrictStringEnumConverter : StringEnumConverter
+{
+	public StrictStringEnumConverter()
+	{
+		AllowIntegerValues = false;
+	}
+}

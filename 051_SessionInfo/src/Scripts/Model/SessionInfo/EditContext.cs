@@ -1,0 +1,5 @@
+public enum EditContext
+{
+    GUIDELINE,
+    COMPOSITE
+}

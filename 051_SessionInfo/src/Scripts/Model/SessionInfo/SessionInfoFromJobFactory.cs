@@ -1,0 +1,6 @@
+using JetBrains.Annotations;
+using Zenject;
+
+public class SessionInfoFromJobFactory: PlaceholderFactory<IJobModel, string, ISessionInfo>
+{
+}

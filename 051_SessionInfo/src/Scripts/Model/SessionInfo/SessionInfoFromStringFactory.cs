@@ -1,0 +1,6 @@
+using Zenject;
+using JetBrains.Annotations;
+
+public class SessionInfoFromStringFactory: PlaceholderFactory<string, ISessionInfo>
+{
+}

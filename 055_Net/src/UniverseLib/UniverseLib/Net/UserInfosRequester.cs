@@ -1,0 +1,52 @@
+using System;
+
+public class UserInfosRequester : IUserInfosRequester
+{
+    readonly INetwork _network;
+    readonly API _api;
+    
+    Action<IUserInfos> _onUserInfosAvailable;
+    IUserInfos _userInfos;
+
+    UserInfosRequester(INetwork network, API api, IUserInfos userInfos)
+    {
+        _network = network;
+        _api = api;
+        _userInfos = userInfos;
+    }
+
+    public void Request(Action<IUserInfos> onUserInfosAvailable)
+    {
+        _onUserInfosAvailable = onUserInfosAvailable ?? throw new System.ArgumentNullException("onUserInfosAvailable");
+
+        _network.SendRequestAsync(_api.Url + "/privates/me", OnUserInfosRequestAnswered, Priority.High);
+    }
+
+    void OnUserInfosRequestAnswered(IHttpResponse response)
+    {
+        if (response.StatusDone)
+        {
+            try
+            {
+                _userInfos.Populate(response.Text);
+            }
+            catch (Exception e)
+            {
+                Logger.LogError($"User infos deserialization failed: {e.Message}\nSerialized content: {response.Text}");
+                _userInfos = null;
+            }
+        }
+        else
+        {
+            Logger.LogError($"Error requesting : {response.RequestURI}\n");
+            _userInfos = null;
+        }
+
+        if (_userInfos != null)
+        {
+            Logger.Log("User Infos successfully retrieved!");
+        }
+
+        _onUserInfosAvailable(_userInfos);
+    }
+}

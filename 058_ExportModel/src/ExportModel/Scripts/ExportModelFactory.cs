@@ -1,0 +1,3 @@
+using Zenject;
+
+public class ExportModelFactory<T>: PlaceholderFactory<T> where T:IExportModel {}
