@@ -1,7 +1,6 @@
 using System;
 
 using System.Collections.Generic;
-using Logger=LORREDOR.Log.Logger;
 using UnityEngine;
 using UnityEngine.UI;
 using LORREDOR.Displayer.Note;
@@ -476,7 +475,7 @@ namespace LORREDOR.UI.Interface
 		public bool IsMouseOverScreen()
 		{
 			Rect screenRect = new Rect(0, 0, Screen.width, Screen.height);
-			if (!screenRect.Contains(Input.mousePosition))
+			if (!screenRect.Contains(UnityEngine.Input.mousePosition))
 				return false;
 			return true;
 		}

@@ -6,7 +6,6 @@ using UnityEngine;
 using LORREDOR.Network;
 
 using System.IO;
-using Logger=LORREDOR.Log.Logger;
 
 
 namespace LORREDOR.UI

@@ -32,7 +32,7 @@ public class VariantCreator
             onvariantsReady(null);
             return;
         }
-        if (variantInfo.Type != VariantType.Image)
+        if (variantInfo.Type != VariantType.IMAGE)
         {
             Logger.LogError("Can't create a variant for a non image type variant info");
             onvariantsReady(null);

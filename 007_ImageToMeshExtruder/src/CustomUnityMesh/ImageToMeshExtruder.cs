@@ -1,10 +1,13 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System;
+using CustomUnityMesh;
 
+namespace CustomUnityMesh {
 public enum Axis
 {
     Up, Down, Left, Right, Forward, Backward
+}
 }
 
 public interface IImageToMeshExtruder

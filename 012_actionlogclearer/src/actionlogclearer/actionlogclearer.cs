@@ -51,6 +51,6 @@ public class ActionLogClearerV5 : IActionLogClearer
 		_network.SendRequestAsync(_api.Url + "/privates/logs/display3d/actionlogs/guideline/" + _elementId, r =>
 		{
 		    onActionsLogCleared(r.StatusDone);
-		}, Priority.Low, MethodType.Delete);
+		}, Priority.LOW, MethodType.DELETE);
 	}
 }

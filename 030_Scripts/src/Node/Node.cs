@@ -1046,7 +1046,7 @@ public partial class Node : MonoBehaviour, LORREDOR.Displayer.Items.IBoundedObje
     /// <param name="keepAbsolutePosition">Keeps the origin of children</param>
     public void RecenterChildren(bool keepAbsolutePosition = true)
     {
-        if (m_isRecentered) { if (SessionInfo.Instance.Project == Project.LORREDOR || SessionInfo.Instance.GuidelineContext) { return; } }
+        if (m_isRecentered) { if (SessionInfo.Instance.Project == Project.DISPLAY || SessionInfo.Instance.GuidelineContext) { return; } }
         List<Node> children = new List<Node>();
         GetChildren(ref children, true);
         Vector3 centerWorldPos = RecenterItems(ref children);

@@ -1,3 +1,4 @@
+global using Guideline3d;
 using LORREDOR.Input;
 using LORREDOR.Utils;
 using LORREDOR.UI.Interface;

@@ -353,7 +353,7 @@ public partial class SceneManager : MonoBehaviour
             return;
         }
 
-        if (_sessionInfo.Value.Project == Project.Desk)
+        if (_sessionInfo.Value.Project == Project.DISPLAY)
         {
             if (UseGuidelineBackup)
             {
@@ -414,7 +414,7 @@ public partial class SceneManager : MonoBehaviour
     /// <returns></returns>
     private System.Collections.IEnumerator WaitForLocales(Action onLocalesReceived)
     {
-        if (_sessionInfo.Value.Project == Project.Desk)
+        if (_sessionInfo.Value.Project == Project.DISPLAY)
         {
             while (!_localesAvailable)
             {
@@ -830,7 +830,7 @@ public partial class SceneManager : MonoBehaviour
             {
                 LoadGuidelineFromSource(ref content);
 
-                if (_sessionInfo.Value.Project == Project.Desk)
+                if (_sessionInfo.Value.Project == Project.DISPLAY)
                 {
                     ShowLoadingPopup();
                 }
@@ -1020,9 +1020,9 @@ public partial class SceneManager : MonoBehaviour
         try
         {
             var filters = new Dictionary<ElementFilter.FilterCategory, List<string>>();
-            filters.Add(ElementFilter.FilterCategory.Id, new List<string>() { itemId });
-            filters.Add(ElementFilter.FilterCategory.ForceUpdate, new List<string>() { "true" });
-            filters.Add(ElementFilter.FilterCategory.CatalogItemRequestType, new List<string>() { CatalogItemRequestType.OneWithSourceUrl.ToString() });
+            filters.Add(ElementFilter.FilterCategory.ID, new List<string>() { itemId });
+            filters.Add(ElementFilter.FilterCategory.FORCE_UPDATE, new List<string>() { "true" });
+            filters.Add(ElementFilter.FilterCategory.REQUEST_TYPE, new List<string>() { CatalogItemRequestType.SEARCH.ToString() });
             var filterContainer = _catalogFilterFactory.Create(filters);
 
             _itemListRequester.Request(
@@ -1086,7 +1086,7 @@ public partial class SceneManager : MonoBehaviour
 
         _sceneDocumentAvailable = true;
 
-        if (_sessionInfo.Value.Project == Project.Desk)
+        if (_sessionInfo.Value.Project == Project.DISPLAY)
         {
             LORREDOR.UI.Interface.UIMainController.Instance.sceneInfo.Value = new LORREDOR.UI.Interface.SceneInfo() { name = _composite3DItem.Name };
 
@@ -2391,7 +2391,7 @@ public partial class SceneManager : MonoBehaviour
     {
         get
         {
-            if (_sessionInfo.Value.Project == Project.Desk && _sessionInfo.Value.Environment == LORREDORUrlParser.EnvironmentType.Production)
+            if (_sessionInfo.Value.Project == Project.DISPLAY && _sessionInfo.Value.Environment == LORREDORUrlParser.EnvironmentType.Production)
             {
                 if (_sessionInfo.Value.GuidelineContext && !_sessionInfo.Value.AutoSaveSourceV5)
                 {

@@ -198,7 +198,7 @@ namespace LORREDOR.Screenshoter.Job
             if (m_multiShapeItem == null)
                 return;
 
-            ShapeType state = shootProperty.Shape;
+            ShapeType state = (ShapeType)shootProperty.Shape;
             var itemTypes = ItemTypes.GetInstance();
 
             // We force piece items to have a particular state depending their type when we have an orthogonal screenshot
@@ -207,26 +207,26 @@ namespace LORREDOR.Screenshoter.Job
             {
                 // Special condition for cloth: 3D views must be on hanger (image.csv says OnOther < 2) and front only on “on model” (image.csv says OnOther < 3) since OnModel == 2
                 if (m_multiShapeItem.Model.LibEntry.CatalogItem.Type != itemTypes.Cloth.Name
-                    && m_multiShapeItem.HasAVariantForShape(ShapeType.OnHanger))
+                    && m_multiShapeItem.HasAVariantForShape(ShapeType.Hanging))
                 {
                     Logger.LogWarning($"{m_multiShapeItem.Model.LibEntry.CatalogItem.Id}: Forcing shoot OnHanger\n");
-                    state = ShapeType.OnHanger;
+                    state = ShapeType.Hanging;
                 }
                 else if (m_multiShapeItem.VisualRepresentation.ShapeCount < 3
-                    && m_multiShapeItem.HasAVariantForShape(ShapeType.OnModel)
+                    && m_multiShapeItem.HasAVariantForShape(ShapeType.Mannequin)
                     && (m_multiShapeItem.Model.LibEntry.CatalogItem.Type == itemTypes.Cloth.Name
                         || m_multiShapeItem.Model.LibEntry.CatalogItem.Type == itemTypes.TextileAccessory.Name
                         || m_multiShapeItem.Model.LibEntry.CatalogItem.Type == itemTypes.Shoes.Name))
                 {
                     Logger.LogWarning($"{m_multiShapeItem.Model.LibEntry.CatalogItem.Id}: Item with only 2 shapes ! Forcing state to OnModel.\n");
-                    state = ShapeType.OnModel;
+                    state = ShapeType.Mannequin;
                 }
             }
 
             m_multiShapeItem.SetVariant(state); // Default variant
             if (m_multiShapeItem.Model.LibEntry.CatalogItem.Type == itemTypes.Cloth.Name)
             {
-                if (m_multiShapeItem.CurrentShape == ShapeType.OnHanger)
+                if (m_multiShapeItem.CurrentShape == ShapeType.Hanging)
                 {
                     if (shootProperty.Orientation == CameraSettingBase.Orientation.Left
                         || shootProperty.Orientation == CameraSettingBase.Orientation.Right)

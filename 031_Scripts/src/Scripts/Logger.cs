@@ -35,7 +35,26 @@ public class Logger
         LOADING = (1 << 17),
         CACHE = (1 << 18),
         HEADERS = (1 << 19),
-        ACTIVITY = (1 << 20)
+        ACTIVITY = (1 << 20),
+        Localization = (1 << 21),
+        // names used by callers
+        GENERAL = DEFAULT,
+        All = ~0,
+        Network = NETWORK,
+        Scene = SCENE,
+        Item = SCENE,
+        MANIPS = MANIP,
+        SNAPPING = SNAP,
+        LORREDOR = COMMAND,
+        Rendering = GRAPHICS,
+        Initialization = COLLISION,
+        Performances = BENCHMARK,
+        Profiling = BENCHMARK,
+        GuidelineInit = GUIDELINE3D,
+        SceneLoading = GUIDELINE3D,
+        GuidelineLoading = LOADING,
+        Fetching = LOADING,
+        ItemDebug = DYNAMIC_LOAD
     };
 
     public static DebugMask ENABLED_DEBUG_MASK = DebugMask.DEFAULT

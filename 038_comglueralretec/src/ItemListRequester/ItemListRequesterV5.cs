@@ -31,7 +31,7 @@ public class ItemListRequesterV5 : ElementListRequester<ICatalogItem, ICatalogIt
             throw new ArgumentNullException("ItemsRequestType");
         }
 
-        if (filter.ItemsRequestType == CatalogItemRequestType.GUIDELINE) {
+        if (filter.ItemsRequestType == CatalogItemRequestType.GUIDELINE_LOAD) {
             if (string.IsNullOrEmpty(filter.GuidelineId)) {
                 Logger.LogError("No id of guideline specified");
                 throw new ArgumentNullException("GuidelineId");
@@ -40,7 +40,7 @@ public class ItemListRequesterV5 : ElementListRequester<ICatalogItem, ICatalogIt
             return _api.Url + "/privates/guidelines/" + filter.GuidelineId + "/items";
         }
 
-        if (filter.ItemsRequestType == CatalogItemRequestType.SPECIFIC_3D_OBJECT) {
+        if (filter.ItemsRequestType == CatalogItemRequestType.COMPOSITE_LOAD) {
             if (string.IsNullOrEmpty(filter.Composite3dId)) {
                 Logger.LogError("No id of composite specified");
                 throw new ArgumentNullException("Composite3dId");
@@ -102,7 +102,7 @@ public class ItemListRequesterV5 : ElementListRequester<ICatalogItem, ICatalogIt
                 elementList.Populate(response.Text);
                 items = elementList.Elements;
 
-                if (filter.ItemsRequestType == CatalogItemRequestType.SPECIFIC_COMPOSITE_CHILDREN_ITEMS &&
+                if (filter.ItemsRequestType == CatalogItemRequestType.SEARCH &&
                     filter.Page == 1) {
                     var totalCount = 0;
                     if (response.AllHeadersKeys.Contains("X-Total-Count")) {

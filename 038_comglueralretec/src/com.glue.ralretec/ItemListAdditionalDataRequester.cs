@@ -81,7 +81,7 @@ public class ItemListAdditionalDataRequester : IItemListAdditionalDataRequester
             {
                 if (requestAsset)
                 {
-                    if (item.Model3D?.ModelType == Model3DType.DataGlue)
+                    if (item.Model3D?.ModelType == Model3DType.GENERIC)
                     {
                         if (!itemsWith3dModelByModel3dId.ContainsKey(item.Model3D.Id))
                             itemsWith3dModelByModel3dId.Add(item.Model3D.Id, new List<ICatalogItem> { item });
@@ -93,7 +93,7 @@ public class ItemListAdditionalDataRequester : IItemListAdditionalDataRequester
                     {
                         itemsWithVariantsById.Add(item.Id, item);
                     }
-                    else if (item.Model3D?.ModelType == Model3DType.DefaultUnity)
+                    else if (item.Model3D?.ModelType == Model3DType.SPECIFIC)
                     {
                         if (!itemsWith3dModelByModel3dId.ContainsKey(item.Model3D.Id))
                             itemsWith3dModelByModel3dId.Add(item.Model3D.Id, new List<ICatalogItem> { item });
@@ -131,7 +131,7 @@ public class ItemListAdditionalDataRequester : IItemListAdditionalDataRequester
         {
             IAssetFilter filter = _assetFilterFactory.Create(new Dictionary<ElementFilter.FilterCategory, List<string>>
             {
-                {ElementFilter.FilterCategory.Model3dList, model3dIdsToRequest}
+                {ElementFilter.FilterCategory.MODEL3D_IDS, model3dIdsToRequest}
             });
 
             _assetListRequester.Request(filter, assetList =>
@@ -181,7 +181,7 @@ public class ItemListAdditionalDataRequester : IItemListAdditionalDataRequester
         {
             IAssetFilter filter = _assetFilterFactory.Create(new Dictionary<ElementFilter.FilterCategory, List<string>>
             {
-                {ElementFilter.FilterCategory.Model3dList, model3dIdsToRequest},
+                {ElementFilter.FilterCategory.MODEL3D_IDS, model3dIdsToRequest},
             });
 
             _assetListRequester.Request(filter, assetList =>

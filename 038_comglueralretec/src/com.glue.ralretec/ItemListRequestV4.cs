@@ -19,7 +19,7 @@ public partial class ItemListRequesterV4 : ElementListRequester<ICatalogItem, IC
 
     protected override MethodType GetMethodType()
     {
-        return MethodType.Post;
+        return MethodType.POST;
     }
 
     protected override byte[] FillRequestPost(ICatalogItemFilter filter)

@@ -126,7 +126,7 @@ public class AppUpdateChecker : IAppUpdateChecker
     private string GetConfigFileContent()
     {
         var url = "https://downloads.example/display3d/configFile.json";
-        var httpResponse = _network.SendRequest(url, MethodType.Get);
+        var httpResponse = _network.SendRequest(url, MethodType.GET);
         return httpResponse.Text;
     }
 }

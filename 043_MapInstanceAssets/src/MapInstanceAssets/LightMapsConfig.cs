@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Logger = Utils.Logger;
 
 /// <summary>
 /// Configure light map settings used by LightMapsSwitch and LightMapsSwitchWaterReflection

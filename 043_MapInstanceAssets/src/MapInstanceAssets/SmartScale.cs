@@ -1,4 +1,3 @@
-using Logger = Utils.Logger;
 
 /// <summary>
 /// Make the gameobject's mesh on which this component is added on "smart-scalable". (i.e.

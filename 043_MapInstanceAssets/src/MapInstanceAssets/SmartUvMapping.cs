@@ -1,5 +1,4 @@
 using UnityEngine;
-using Logger = Utils.Logger;
 using LORREDOR.UI.Interface;
 
 /// <summary>

@@ -30,7 +30,7 @@ public class AuthenticationV5 : IAuthentication
 
     public void LogOut(Action onDone)
     {
-        _network.SendRequestAsync($"{_api.Url}/auth/token", r => onDone?.Invoke(), Priority.High, MethodType.DELETE);
+        _network.SendRequestAsync($"{_api.Url}/auth/token", r => onDone?.Invoke(), Priority.HIGH, MethodType.DELETE);
     }
     
     private void OnTokenReceived(string token)

@@ -3,7 +3,6 @@ using System.Net;
 using System.Security;
 using System.Text;
 using System.Xml;
-using Logger = View.Logger;
 
 /// <summary>
 /// Retrieves cookie from auth endpoint. Cookie used for authentication with all requests going forward.

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using UnityEngine;
-using Logger = View.Logger;
 
 /// <summary>
 /// Used for Json Web Token authentication setup.

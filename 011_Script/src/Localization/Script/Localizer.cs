@@ -190,7 +190,7 @@ public class Localizer : ILocalizer
 		}
 
 		Logger.Log("Load client instance locales at : " + uri + "\n");
-		_network.SendRequestAsync(uri, OnInstanceLocalizedTextsReceived, Priority.Medium);
+		_network.SendRequestAsync(uri, OnInstanceLocalizedTextsReceived, Priority.MEDIUM);
 	}
 
 	private void RequestApplicationLocalize()
@@ -206,7 +206,7 @@ public class Localizer : ILocalizer
 		}
 
 		Logger.Log("Load application locales at : " + uri + "\n");
-		_network.SendRequestAsync(uri, OnApplicationLocalizedTextsReceived, Priority.Medium);
+		_network.SendRequestAsync(uri, OnApplicationLocalizedTextsReceived, Priority.MEDIUM);
 	}
 
 	private void AddLocaleEntry(string key, string value)

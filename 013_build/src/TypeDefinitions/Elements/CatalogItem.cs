@@ -202,7 +202,7 @@ public class CatalogItem : Element, ICatalogItem
             {
                 _model3D = new Model3D(
                     Model3DId,
-                    ModelType == V5Model3DType.AUTO ? Model3DType.CAGE : Model3DType.SLICE
+                    ModelType == V5Model3DType.AUTO ? Model3DType.GENERIC : Model3DType.SPECIFIC
                 );
             }
             catch (Exception ex)
@@ -231,11 +231,11 @@ public class CatalogItem : Element, ICatalogItem
                 return null;
             }
 
-            string hdFileName = Model3D.ModelType == Model3DType.CAGE ? "facing" : "texture";
+            string hdFileName = Model3D.ModelType == Model3DType.GENERIC ? "facing" : "texture";
             var hdFile = _files.FirstOrDefault((f) => f.Type == hdFileName);
             if (hdFile == null)
             {
-                if (Model3D.ModelType == Model3DType.CAGE)
+                if (Model3D.ModelType == Model3DType.GENERIC)
                 {
                     Logger.LogError(hdFileName + " could not be deserialized for item " + Id);
                 }
@@ -243,7 +243,7 @@ public class CatalogItem : Element, ICatalogItem
             }
 
             FileDetails ldFile = hdFile;
-            if (Model3D.ModelType == Model3DType.CAGE)
+            if (Model3D.ModelType == Model3DType.GENERIC)
             {
                 string ldFileName = "display-facing-medium";
                 ldFile = _files.FirstOrDefault((f) => f.Type == ldFileName);

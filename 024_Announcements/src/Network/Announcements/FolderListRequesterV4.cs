@@ -23,7 +23,7 @@ public class FolderListRequesterV4 : ElementListRequester<IFolderItem, IFolderIt
             throw new ArgumentNullException(nameof(filter.FoldersRequestType));
         }
 
-        return filter.FoldersRequestType == FolderItemRequestType.Personnal
+        return filter.FoldersRequestType == FolderItemRequestType.Personal
             ? _api.Url + "/data/category/getuserfolder"
             : _api.Url + "/data/search/getcategorysubtree";
     }

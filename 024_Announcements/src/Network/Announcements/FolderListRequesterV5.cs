@@ -50,7 +50,7 @@ public class FolderListRequesterV5 : ElementListRequester<IFolderItem, IFolderIt
                 }
 
                 return requestUri;
-            case FolderItemRequestType.Personnal:
+            case FolderItemRequestType.Personal:
                 return _api.Url + "/guidelines/personalfolders";
             default:
                 Logger.LogError("No folder request type specified in the filter");

@@ -1,4 +1,3 @@
-using Log;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -336,30 +335,30 @@ public partial class ServicesManager : MonoBehaviour
         {
             var dictionary = new Dictionary<ElementFilter.FilterCategory, List<string>>
             {
-                { ElementFilter.FilterCategory.ANALYTICS_STORAGE_FULL_TEXT, new List<string> { searchText } },
-                { ElementFilter.FilterCategory.ITEM_TYPE, _itemTypes.All.Except(new List<IItemType> { _itemTypes.StoreComponent }).Where(i => i.IsUsed).Select(i => i.Name).ToList() },
-                { ElementFilter.FilterCategory.IS_ENABLE, new List<string> { "true" } },
+                { ElementFilter.FilterCategory.TEXT, new List<string> { searchText } },
+                { ElementFilter.FilterCategory.TYPES, _itemTypes.All.Except(new List<IItemType> { _itemTypes.StoreComponent }).Where(i => i.IsUsed).Select(i => i.Name).ToList() },
+                { ElementFilter.FilterCategory.IS_ENABLED, new List<string> { "true" } },
                 { ElementFilter.FilterCategory.IS_ARCHIVED, new List<string> { "false" } },
-                { ElementFilter.FilterCategory.ORDER_FIELD_LABEL, new List<string> { "name" } },
-                { ElementFilter.FilterCategory.ORDER_VALUE, new List<string> { "asc" } },
+                { ElementFilter.FilterCategory.SORT, new List<string> { "name" } },
+                { ElementFilter.FilterCategory.ORDER, new List<string> { "asc" } },
                 { ElementFilter.FilterCategory.REQUEST_TYPE,
-                    new List<string>() { CatalogItemRequestType.SharedToAll.ToString() } },
+                    new List<string>() { CatalogItemRequestType.SEARCH.ToString() } },
             };
 
             if (!_sessionInfo.Value.IsV5)
             {
-                dictionary.Add(ElementFilter.FilterCategory.BRAND, SceneManager.GetInstance().DocumentLinkedBrandIdList);
-                dictionary.Add(ElementFilter.FilterCategory.MARKET, SceneManager.GetInstance().DocumentMarketIdList);
-                dictionary.Add(ElementFilter.FilterCategory.LINKED_FOLDER, SceneManager.GetInstance().DocumentLinkedFolderIdList);
+                dictionary.Add(ElementFilter.FilterCategory.BRAND_IDS, SceneManager.GetInstance().DocumentLinkedBrandIdList);
+                dictionary.Add(ElementFilter.FilterCategory.MARKET_IDS, SceneManager.GetInstance().DocumentMarketIdList);
+                dictionary.Add(ElementFilter.FilterCategory.ROOTFOLDER_IDS, SceneManager.GetInstance().DocumentLinkedFolderIdList);
             }
 
             if (_sessionInfo.Value.GuidelineContext)
             {
-                dictionary.Add(ElementFilter.FilterCategory.GUIDELINE, new List<string> { _sessionInfo.Value.ElementId });
+                dictionary.Add(ElementFilter.FilterCategory.GUIDELINE_ID, new List<string> { _sessionInfo.Value.ElementId });
             }
             else
             {
-                dictionary.Add(ElementFilter.FilterCategory.PLANNOGRAM, new List<string> { _sessionInfo.Value.ElementId });
+                dictionary.Add(ElementFilter.FilterCategory.COMPOSITE3D_ID, new List<string> { _sessionInfo.Value.ElementId });
             }
 
             ICatalogItemFilter filter = _catalogFilterFactory.Create(dictionary);
@@ -391,25 +390,25 @@ public partial class ServicesManager : MonoBehaviour
         {
             var dictionary = new Dictionary<ElementFilter.FilterCategory, List<string>>
             {
-                { ElementFilter.FilterCategory.FOLDER, new List<string> { folderId } },
-                { ElementFilter.FilterCategory.ITEM_TYPE, _itemTypes.All.Except(new List<IItemType> { _itemTypes.StoreComponent }).Where(i => i.IsUsed).Select(i => i.Name).ToList() },
-                { ElementFilter.FilterCategory.IS_ENABLE, new List<string> { "true" } },
+                { ElementFilter.FilterCategory.FOLDER_IDS, new List<string> { folderId } },
+                { ElementFilter.FilterCategory.TYPES, _itemTypes.All.Except(new List<IItemType> { _itemTypes.StoreComponent }).Where(i => i.IsUsed).Select(i => i.Name).ToList() },
+                { ElementFilter.FilterCategory.IS_ENABLED, new List<string> { "true" } },
                 { ElementFilter.FilterCategory.IS_ARCHIVED, new List<string> { "false" } },
-                { ElementFilter.FilterCategory.ORDER_FIELD_LABEL, new List<string> { "name" } },
-                { ElementFilter.FilterCategory.ORDER_VALUE, new List<string> { "asc" } },
-                { ElementFilter.FilterCategory.REQUEST_TYPE, new List<string> { CatalogItemRequestType.SharedToAll.ToString() } },
+                { ElementFilter.FilterCategory.SORT, new List<string> { "name" } },
+                { ElementFilter.FilterCategory.ORDER, new List<string> { "asc" } },
+                { ElementFilter.FilterCategory.REQUEST_TYPE, new List<string> { CatalogItemRequestType.SEARCH.ToString() } },
             };
             if (!_sessionInfo.Value.IsV5)
             {
-                dictionary.Add(ElementFilter.FilterCategory.MARKET, SceneManager.GetInstance().DocumentMarketIdList);
+                dictionary.Add(ElementFilter.FilterCategory.MARKET_IDS, SceneManager.GetInstance().DocumentMarketIdList);
             }
             if (_sessionInfo.Value.GuidelineContext)
             {
-                dictionary.Add(ElementFilter.FilterCategory.GUIDELINE, new List<string> { _sessionInfo.Value.ElementId });
+                dictionary.Add(ElementFilter.FilterCategory.GUIDELINE_ID, new List<string> { _sessionInfo.Value.ElementId });
             }
             else
             {
-                dictionary.Add(ElementFilter.FilterCategory.PLANNOGRAM, new List<string> { _sessionInfo.Value.ElementId });
+                dictionary.Add(ElementFilter.FilterCategory.COMPOSITE3D_ID, new List<string> { _sessionInfo.Value.ElementId });
             }
 
             ICatalogItemFilter filter = _catalogFilterFactory.Create(dictionary);
@@ -441,21 +440,21 @@ public partial class ServicesManager : MonoBehaviour
         {
             var dictionary = new Dictionary<ElementFilter.FilterCategory, List<string>>
             {
-                { ElementFilter.FilterCategory.FOLDER, new List<string> { folderId } },
-                { ElementFilter.FilterCategory.ITEM_TYPE, new List<string> { _itemTypes.StoreComponent.Name } },
-                { ElementFilter.FilterCategory.IS_ENABLE, new List<string> { "true" } },
-                { ElementFilter.FilterCategory.REQUEST_TYPE, new List<string> { CatalogItemRequestType.SharedToAll.ToString() } },
+                { ElementFilter.FilterCategory.FOLDER_IDS, new List<string> { folderId } },
+                { ElementFilter.FilterCategory.TYPES, new List<string> { _itemTypes.StoreComponent.Name } },
+                { ElementFilter.FilterCategory.IS_ENABLED, new List<string> { "true" } },
+                { ElementFilter.FilterCategory.REQUEST_TYPE, new List<string> { CatalogItemRequestType.SEARCH.ToString() } },
                 { ElementFilter.FilterCategory.IS_ARCHIVED, new List<string> { "false" } },
-                { ElementFilter.FilterCategory.ORDER_FIELD_LABEL, new List<string> { "name" } },
-                { ElementFilter.FilterCategory.ORDER_VALUE, new List<string> { "asc" } },
+                { ElementFilter.FilterCategory.SORT, new List<string> { "name" } },
+                { ElementFilter.FilterCategory.ORDER, new List<string> { "asc" } },
             };
             if (_sessionInfo.Value.GuidelineContext)
             {
-                dictionary.Add(ElementFilter.FilterCategory.GUIDELINE, new List<string> { _sessionInfo.Value.ElementId });
+                dictionary.Add(ElementFilter.FilterCategory.GUIDELINE_ID, new List<string> { _sessionInfo.Value.ElementId });
             }
             else
             {
-                dictionary.Add(ElementFilter.FilterCategory.PLANNOGRAM, new List<string> { _sessionInfo.Value.ElementId });
+                dictionary.Add(ElementFilter.FilterCategory.COMPOSITE3D_ID, new List<string> { _sessionInfo.Value.ElementId });
             }
 
             ICatalogItemFilter filter = _catalogFilterFactory.Create(dictionary);
@@ -492,10 +491,10 @@ public partial class ServicesManager : MonoBehaviour
             }
             var dictionary = new Dictionary<ElementFilter.FilterCategory, List<string>>
             {
-                { ElementFilter.FilterCategory.FOLDER, new List<string> { folderId } },
-                { ElementFilter.FilterCategory.GUIDELINE_TYPE, filterGuidelineType },
-                { ElementFilter.FilterCategory.ITEM_TYPE, new List<string> { _guidelineTypes.Guideline } },
-                { ElementFilter.FilterCategory.IS_ENABLE, new List<string> { "true" } },
+                { ElementFilter.FilterCategory.FOLDER_IDS, new List<string> { folderId } },
+                { ElementFilter.FilterCategory.GUIDELINE_TYPES, filterGuidelineType },
+                { ElementFilter.FilterCategory.TYPES, new List<string> { _guidelineTypes.Guideline } },
+                { ElementFilter.FilterCategory.IS_ENABLED, new List<string> { "true" } },
                 { ElementFilter.FilterCategory.IS_ARCHIVED, new List<string> { "false" } },
             };
 
@@ -699,21 +698,21 @@ public partial class ServicesManager : MonoBehaviour
         {
             var dictionary = new Dictionary<ElementFilter.FilterCategory, List<string>>
             {
-                { ElementFilter.FilterCategory.MARKET, SceneManager.GetInstance().DocumentMarketIdList },
-                { ElementFilter.FilterCategory.LINKED_FOLDER, SceneManager.GetInstance().DocumentLinkedFolderIdList },
-                { ElementFilter.FilterCategory.BRAND, SceneManager.GetInstance().DocumentLinkedBrandIdList },
-                { ElementFilter.FilterCategory.ITEM_TYPE, new List<string> { _itemTypes.StoreComponent.Name } },
-                { ElementFilter.FilterCategory.IS_ENABLE, new List<string> { "true" } },
+                { ElementFilter.FilterCategory.MARKET_IDS, SceneManager.GetInstance().DocumentMarketIdList },
+                { ElementFilter.FilterCategory.ROOTFOLDER_IDS, SceneManager.GetInstance().DocumentLinkedFolderIdList },
+                { ElementFilter.FilterCategory.BRAND_IDS, SceneManager.GetInstance().DocumentLinkedBrandIdList },
+                { ElementFilter.FilterCategory.TYPES, new List<string> { _itemTypes.StoreComponent.Name } },
+                { ElementFilter.FilterCategory.IS_ENABLED, new List<string> { "true" } },
                 { ElementFilter.FilterCategory.IS_ARCHIVED, new List<string> { "false" } },
-                { ElementFilter.FilterCategory.REQUEST_TYPE, new List<string> { FolderItemRequestType.SharedToAll.ToString() } },
+                { ElementFilter.FilterCategory.REQUEST_TYPE, new List<string> { FolderItemRequestType.Catalog.ToString() } },
             };
             if (_sessionInfo.Value.GuidelineContext)
             {
-                dictionary.Add(ElementFilter.FilterCategory.GUIDELINE, new List<string> { _sessionInfo.Value.ElementId });
+                dictionary.Add(ElementFilter.FilterCategory.GUIDELINE_ID, new List<string> { _sessionInfo.Value.ElementId });
             }
             else
             {
-                dictionary.Add(ElementFilter.FilterCategory.PLANNOGRAM, new List<string> { _sessionInfo.Value.ElementId });
+                dictionary.Add(ElementFilter.FilterCategory.COMPOSITE3D_ID, new List<string> { _sessionInfo.Value.ElementId });
             }
 
             IFolderItemFilter filter = _folderFilterFactory.Create(dictionary);
@@ -751,21 +750,21 @@ public partial class ServicesManager : MonoBehaviour
         {
             var dictionary = new Dictionary<ElementFilter.FilterCategory, List<string>>
             {
-                { ElementFilter.FilterCategory.MARKET, SceneManager.GetInstance().DocumentMarketIdList },
-                { ElementFilter.FilterCategory.LINKED_FOLDER, SceneManager.GetInstance().DocumentLinkedFolderIdList },
-                { ElementFilter.FilterCategory.BRAND, SceneManager.GetInstance().DocumentLinkedBrandIdList },
-                { ElementFilter.FilterCategory.ITEM_TYPE, _itemTypes.All.Except(new List<IItemType> { _itemTypes.StoreComponent }).Where(i => i.IsUsed).Select(i => i.Name).ToList() },
-                { ElementFilter.FilterCategory.IS_ENABLE, new List<string> { "true" } },
+                { ElementFilter.FilterCategory.MARKET_IDS, SceneManager.GetInstance().DocumentMarketIdList },
+                { ElementFilter.FilterCategory.ROOTFOLDER_IDS, SceneManager.GetInstance().DocumentLinkedFolderIdList },
+                { ElementFilter.FilterCategory.BRAND_IDS, SceneManager.GetInstance().DocumentLinkedBrandIdList },
+                { ElementFilter.FilterCategory.TYPES, _itemTypes.All.Except(new List<IItemType> { _itemTypes.StoreComponent }).Where(i => i.IsUsed).Select(i => i.Name).ToList() },
+                { ElementFilter.FilterCategory.IS_ENABLED, new List<string> { "true" } },
                 { ElementFilter.FilterCategory.IS_ARCHIVED, new List<string> { "false" } },
-                { ElementFilter.FilterCategory.REQUEST_TYPE, new List<string> { FolderItemRequestType.SharedToAll.ToString() } },
+                { ElementFilter.FilterCategory.REQUEST_TYPE, new List<string> { FolderItemRequestType.Catalog.ToString() } },
             };
             if (_sessionInfo.Value.GuidelineContext)
             {
-                dictionary.Add(ElementFilter.FilterCategory.GUIDELINE, new List<string> { _sessionInfo.Value.ElementId });
+                dictionary.Add(ElementFilter.FilterCategory.GUIDELINE_ID, new List<string> { _sessionInfo.Value.ElementId });
             }
             else
             {
-                dictionary.Add(ElementFilter.FilterCategory.PLANNOGRAM, new List<string> { _sessionInfo.Value.ElementId });
+                dictionary.Add(ElementFilter.FilterCategory.COMPOSITE3D_ID, new List<string> { _sessionInfo.Value.ElementId });
             }
 
             IFolderItemFilter filter = _folderFilterFactory.Create(dictionary);

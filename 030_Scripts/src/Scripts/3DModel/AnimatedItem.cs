@@ -76,7 +76,7 @@ public class AnimatedItem : Item {
         _smr.sharedMesh = Mesh.Instantiate(_smr.sharedMesh);
 
         // For this kind of item, the shape type is always 0
-        this.VisualRepresentation.Set(ShapeType.Normal, _animatedItemModel.AnimIndex.ToString());
+        this.VisualRepresentation.Set(ShapeType.Laid, _animatedItemModel.AnimIndex.ToString());
         RefreshVisibility();
 
         // Needed as default idle anim could be not the shortest, so default visibility calculation may be wrong
@@ -120,7 +120,7 @@ public class AnimatedItem : Item {
             }
         }
 
-        if (SessionInfo.Instance.Project != Project.Screenshoter)
+        if (SessionInfo.Instance.Project != Project.SCREENSHOTER)
         {
             if (_meshCollider)
             {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using LORREDOR.Displayer.Items;
 using LORREDOR.Displayer.Items.Model;
 using LORREDOR.Displayer.Note;
-using LORREDOR.Displayer.Scene.Document.DocumentStarItemIcons;
+using static LORREDOR.Displayer.Scene.Document.DocumentStarItemIcons;
 using LORREDOR.Displayer.Scene.FurnitureLocator;
 using LORREDORTypeDefinitions;
 using Newtonsoft.Json;

@@ -28,7 +28,7 @@ public class VisualRepresentationCreator
             foreach (var variantInfo in item.VariantInfoLists.All)
             {
                 // Only textured 3D object variants keep their own texture
-                if (variantInfo.Type != VariantType.Texture3DObject)
+                if (variantInfo.Type != VariantType.SPECIFIC_3DMODEL)
                     variantInfo.Texture = item.Texture;
                 
                 // variantInfo could have 3D Object or Image
@@ -65,7 +65,7 @@ public class VisualRepresentationCreator
                             OnAllVariantsReceived(item, finalVariantsByShape, onVisualRepresentationReady);
                     }
                 }
-                else if(variantInfo.Type == VariantType.Image2D){
+                else if(variantInfo.Type == VariantType.IMAGE){
                     try{
                         _variantCreator.CreateFromImageVariant(
                             variantInfo, 

@@ -4,7 +4,6 @@ using System.IO;
 using UnityEngine;
 using LORREDOR.UI.Interface;
 
-using Logger = Log.Logger;
 
 namespace LORREDOR.Screenshoter.Job
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using LORREDOR.UI;
 using LORREDOR.UI.Interface;
-using Logger = Log.Logger;
 
 namespace LORREDOR.Screenshoter.Job
 {

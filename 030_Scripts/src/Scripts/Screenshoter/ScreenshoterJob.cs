@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using LORREDOR.UI;
 using LORREDOR.UI.Interface;
-using Logger = Log.Logger;
 
 namespace LORREDOR.Screenshoter
 {

@@ -14,7 +14,6 @@ using LORREDOR.Displayer.Items;
 using LORREDOR.Displayer.Items.Fake;
 using LORREDOR.Displayer.Items.Model;
 using LORREDOR.Displayer.Resources;
-using LORREDOR.Logger;
 using LORREDOR.Network;
 using LORREDOR.Screenshoter;
 using LORREDOR.Screenshoter.Job;
@@ -26,7 +25,6 @@ using Newtonsoft.Json;
 using UnityEngine;
 using Zenject;
 using Debug = UnityEngine.Debug;
-using LogFormatter = LORREDOR.Logger.LogFormatter;
 using ThumbnailSettings = LORREDOR.Screenshoter.ThumbnailSettings;
 
 [AddComponentMenu("Screenshoter/Managers/Screenshoter manager")]
@@ -325,7 +323,7 @@ public class ScreenshoterManager : Display3DManager
 
 		if (scriptReference != null)
 		{
-			if (!m_jobModel.UseHDRaycaster && m_jobModel.Type != JobType.Blueprint && m_jobModel.Type != JobType.Export3D && m_jobModel.Type != JobType.Thumbnails)
+			if (!m_jobModel.UseHDRaycaster && m_jobModel.Type != JobType.Blueprint && m_jobModel.Type != JobType.Collada && m_jobModel.Type != JobType.Thumbnails)
 			{
 				scriptReference.imageFxActivated = true;
 			}
@@ -353,11 +351,11 @@ public class ScreenshoterManager : Display3DManager
 		{
 			new BlueprintScreenshoterJob(m_currentSettings, _jobUISettings, OnScreenshotDone);
 		}
-		else if (m_jobModel.Type == JobType.Export3D)
+		else if (m_jobModel.Type == JobType.Collada)
 		{
 			new Export3DScreenshoterJob(m_currentSettings, OnScreenshotDone);
 		}
-		else if (m_jobModel.Type == JobType.Guideline)
+		else if (m_jobModel.Type == JobType.GuidelineDocument)
 		{
 			new GuidelineDocumentJob(m_currentSettings as GuidelineDocumentSettings, OnScreenshotDone);
 		}

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
-using LogLevel = Log.LogLevel;
 
 public class TechLogDispatcher : MonoBehaviour
 {
@@ -62,14 +61,14 @@ public class TechLogDispatcher : MonoBehaviour
 
     void HandleLog(string message, string stackTrace, LogType logType)
     {
-        var logLevel = LogLevel.Verbose;
+        var logLevel = LogLevel.INFO;
         switch (logType)
         {
-            case LogType.Log: logLevel = LogLevel.Verbose; break;
-            case LogType.Warning: logLevel = LogLevel.Warning; break;
-            case LogType.Error: logLevel = LogLevel.Error; break;
+            case LogType.Log: logLevel = LogLevel.INFO; break;
+            case LogType.Warning: logLevel = LogLevel.WARN; break;
+            case LogType.Error: logLevel = LogLevel.ERROR; break;
             case LogType.Assert:
-            case LogType.Exception: logLevel = LogLevel.Critical; break;
+            case LogType.Exception: logLevel = LogLevel.CRITICAL; break;
         }
         _mainThreadDispatcher.Dispatch(() => Log(message, stackTrace, logLevel));
     }
@@ -78,7 +77,7 @@ public class TechLogDispatcher : MonoBehaviour
     {
         var log = _logFactory.Create(logLevel, message, stackTrace);
 
-        if (logLevel == LogLevel.Critical)
+        if (logLevel == LogLevel.CRITICAL)
         {
             var key = message + stackTrace;
             if (_criticalLogs.TryGetValue(key, out var existingLog))
@@ -131,7 +130,7 @@ public class TechLogDispatcher : MonoBehaviour
     {
         try
         {
-            _logs.Add(_logFactory.Create(LogLevel.Verbose, "Scene edit quit!", string.Empty));
+            _logs.Add(_logFactory.Create(LogLevel.INFO, "Scene edit quit!", string.Empty));
             SendLogs(_logs, true);
             _logs.Clear();
         }

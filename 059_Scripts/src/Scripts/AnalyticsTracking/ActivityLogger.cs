@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using Logger = Utils.Logger;
 
 public class ActivityLogger : IActivityLogger
 {
@@ -91,7 +90,7 @@ public class ActivityLogger : IActivityLogger
 					else
 						Logger.LogError("failed to send activity with action : " + action);
 				},
-				Priority.Low, MethodType.POST,
+				Priority.LOW, MethodType.POST,
 				_encoding.GetUTF8Bytes(json), headers: _additionalHeaders);
 		}
 		catch (Exception e)

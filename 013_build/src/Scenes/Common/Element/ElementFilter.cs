@@ -28,6 +28,10 @@ public class ElementFilter : IElementFilter
     MODEL3D_IDS,
     ORDER,
     SORT,
+    RETRIEVE_COMPOSITES_ONLY,
+    STATIC_VARIANT,
+    STATIC_VARIANT_CHILD,
+    FORCE_UPDATE,
   }
 
   [JsonProperty(PropertyName = "rootFolderId")]

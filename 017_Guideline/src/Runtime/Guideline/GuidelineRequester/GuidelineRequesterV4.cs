@@ -41,7 +41,7 @@ public class GuidelineRequesterV4 : IGuidelineRequester
         {
             _sourceDateReceived = true;
         }
-        _network.SendRequestAsync(_api.Url + "/data/guideline/get?parameters=<id>" + id + "</id>", OnGuidelineAvailable, Priority.LowPriority2, MethodType.Get);
+        _network.SendRequestAsync(_api.Url + "/data/guideline/get?parameters=<id>" + id + "</id>", OnGuidelineAvailable, Priority.LOW, MethodType.GET);
     }
 
     private void OnGuidelineAvailable(IHttpResponse response)

@@ -18,7 +18,7 @@ public class GuidelineRequesterV5 : IGuidelineRequester
         public void Request(string id, Action<IGuideline> onGuidelineReceived)
         {
             _onGuidelineReceivedCallback = onGuidelineReceived ?? throw new ArgumentNullException("onGuidelineReceived");
-            _network.SendRequestAsync(_api.Url + "/guidelines/" + id, OnGuidelineAvailable, Priority.LowPriority2, MethodType.Get);
+            _network.SendRequestAsync(_api.Url + "/guidelines/" + id, OnGuidelineAvailable, Priority.LOW, MethodType.GET);
         }
 
         private void OnGuidelineAvailable(IHttpResponse response)

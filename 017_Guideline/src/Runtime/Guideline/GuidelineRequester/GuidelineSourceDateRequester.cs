@@ -35,7 +35,7 @@ public class GuidelineSourceDateRequester : IGuidelineSourceDateRequester
             {
                 OnHistoryEventsReceived(r, onSourceDateRetrieved);
             },
-            Priority.LowPriority2, MethodType.Post, FillRequestPost(guidelineId));
+            Priority.LOW, MethodType.POST, FillRequestPost(guidelineId));
     }
 
     private byte[] FillRequestPost(string guidelineId)

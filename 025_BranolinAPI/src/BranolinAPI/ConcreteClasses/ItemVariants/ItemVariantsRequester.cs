@@ -43,9 +43,9 @@ public class ItemVariantsRequester : IItemVariantsRequester
             _api.Url + "/privates/items/variant/search",
             (response) => OnItemVariantsReceived(response, onItemVariantsAvailable),
             #pragma warning disable CS0618
-            Network.Priority.UpForNegotiation,
+            Priority.LOW,
             #pragma warning restore CS0618
-            Network.MethodType.POST,
+            MethodType.POST,
             FillRequestPost(itemIds),
             -1L,
             GetAdditionalHeaders());

@@ -80,7 +80,7 @@ public class MultiShapeItem : Item
     public override bool CanHaveBlisterBehaviour
     {
         // we only want to have a blister behaviour when no hanger variant exists.
-        get { return HasAVariantForShape(ShapeType.HANGER) == false; }
+        get { return HasAVariantForShape(ShapeType.Hanging) == false; }
     }
 
     //UNITY
@@ -136,15 +136,15 @@ public class MultiShapeItem : Item
 
         switch (CurrentShape)
         {
-            case ShapeType.REGALDISPLAY:
+            case ShapeType.Laid:
                 if (Model.DropSnapType != DropSnapType.Default) Model.DropSnapType = DropSnapType.Default;
                 break;
 
-            case ShapeType.HANGER:
+            case ShapeType.Hanging:
                 if (Model.DropSnapType != DropSnapType.Axis) Model.DropSnapType = DropSnapType.Axis;
                 break;
 
-            case ShapeType.POSDISPLAY:
+            case ShapeType.Mannequin:
                 if (Model.DropSnapType != DropSnapType.Pivot) Model.DropSnapType = DropSnapType.Pivot;
                 break;
         }
@@ -157,7 +157,7 @@ public class MultiShapeItem : Item
     {
         AnimatedItem mannequinItem = receiver as AnimatedItem;
 
-        if (CurrentShape == ShapeType.POSDISPLAY && mannequinItem != null && mannequinItem.VisualRepresentation.CurrentVariant.IsMannequin)
+        if (CurrentShape == ShapeType.Mannequin && mannequinItem != null && mannequinItem.VisualRepresentation.CurrentVariant.IsMannequin)
         {
             if (!_skinTransfer) _skinTransfer = gameObject.AddComponent<SkinTransfer>();
 
@@ -220,14 +220,14 @@ public class MultiShapeItem : Item
 
         if (isMannequin)
         {
-            if (CurrentShape != ShapeType.POSDISPLAY || (receiver is AnimatedItem && !_skinTransferExists) || (_skinTransferExists && _skinTransfer.CurrentMannequinId != receiver.m_id))
+            if (CurrentShape != ShapeType.Mannequin || (receiver is AnimatedItem && !_skinTransferExists) || (_skinTransferExists && _skinTransfer.CurrentMannequinId != receiver.m_id))
             {
-                SetVariant(ShapeType.POSDISPLAY, receiver, CurrentVariantIdForShape(ShapeType.POSDISPLAY));
+                SetVariant(ShapeType.Mannequin, receiver, CurrentVariantIdForShape(ShapeType.Mannequin));
             }
         }
-        else if (CurrentShape != ShapeType.REGALDISPLAY)
+        else if (CurrentShape != ShapeType.Laid)
         {
-            SetVariant(ShapeType.REGALDISPLAY, receiver, CurrentVariantIdForShape(ShapeType.REGALDISPLAY));
+            SetVariant(ShapeType.Laid, receiver, CurrentVariantIdForShape(ShapeType.Laid));
         }
 
     }
@@ -236,35 +236,35 @@ public class MultiShapeItem : Item
     {
         base.OnDropHangerPivotSnap(receiver);
 
-        if (CurrentShape != ShapeType.HANGER) SetVariant(ShapeType.HANGER, receiver, CurrentVariantIdForShape(ShapeType.HANGER));
+        if (CurrentShape != ShapeType.Hanging) SetVariant(ShapeType.Hanging, receiver, CurrentVariantIdForShape(ShapeType.Hanging));
     }
 
     public override void OnDropAxisSnap(Node receiver)
     {
         base.OnDropAxisSnap(receiver);
 
-        if (CurrentShape != ShapeType.HANGER) SetVariant(ShapeType.HANGER, receiver, CurrentVariantIdForShape(ShapeType.HANGER));
+        if (CurrentShape != ShapeType.Hanging) SetVariant(ShapeType.Hanging, receiver, CurrentVariantIdForShape(ShapeType.Hanging));
     }
 
     public override void OnDropTopEdgeSnap(Node receiver)
     {
         base.OnDropTopEdgeSnap(receiver);
 
-        if (CurrentShape != ShapeType.HANGER) SetVariant(ShapeType.HANGER, receiver, CurrentVariantIdForShape(ShapeType.HANGER));
+        if (CurrentShape != ShapeType.Hanging) SetVariant(ShapeType.Hanging, receiver, CurrentVariantIdForShape(ShapeType.Hanging));
     }
 
     public override void OnDropVertexSnap(Node receiver)
     {
         base.OnDropVertexSnap(receiver);
 
-        if (CurrentShape != ShapeType.REGALDISPLAY) SetVariant(ShapeType.REGALDISPLAY, receiver, CurrentVariantIdForShape(ShapeType.REGALDISPLAY));
+        if (CurrentShape != ShapeType.Laid) SetVariant(ShapeType.Laid, receiver, CurrentVariantIdForShape(ShapeType.Laid));
     }
 
     public override void OnDrop(Node receiver)
     {
         base.OnDrop(receiver);
 
-        if (CurrentShape != ShapeType.REGALDISPLAY) SetVariant(ShapeType.REGALDISPLAY, receiver, CurrentVariantIdForShape(ShapeType.REGALDISPLAY));
+        if (CurrentShape != ShapeType.Laid) SetVariant(ShapeType.Laid, receiver, CurrentVariantIdForShape(ShapeType.Laid));
     }
 
     // CLONE

@@ -89,7 +89,7 @@ public class ScreenshoterCameraController : AnimatedCameraController
         m_screenshotStartTime = DateTime.UtcNow.Ticks;
 
         if (ScreenshoterManager.GetInstance().JobType == JobType.Blueprint ||
-            ScreenshoterManager.GetInstance().JobType == JobType.StorePics)
+            ScreenshoterManager.GetInstance().JobType == JobType.Screenshot)
         {
             if (width <= m_screenshotMaxRTsize && height <= m_screenshotMaxRTsize)
             {

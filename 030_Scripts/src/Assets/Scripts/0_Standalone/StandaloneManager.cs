@@ -42,15 +42,15 @@ public class StandaloneManager : MonoBehaviour
                 switch (proxyMode)
                 {
                     case "manual":
-                        _httpProxy.Mode = ProxyMode.Manual;
+                        _httpProxy.Mode = ProxyMode.MANUAL;
                         break;
 
                     case "system":
-                        _httpProxy.Mode = ProxyMode.System;
+                        _httpProxy.Mode = ProxyMode.SYSTEM;
                         break;
 
                     default:
-                        _httpProxy.Mode = ProxyMode.None;
+                        _httpProxy.Mode = ProxyMode.AUTO;
                         break;
                 }
                 Debug.Log("HttpProxy mode from args: " + proxyMode);

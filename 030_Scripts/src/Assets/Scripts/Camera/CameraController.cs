@@ -4,7 +4,7 @@ using UnityEngine;
 using LORREDOR.Collision;
 using LORREDOR.Input;
 using LORREDOR.Utils;
-using LORREDOR.Utils.MathUtils;
+using static LORREDOR.Utils.MathUtils;
 using LORREDOR.UI.Interface;
 
 /// <summary>

@@ -80,7 +80,7 @@ namespace LORREDOR.UI
 
         private void Update()
         {
-            if (Input.GetKeyUp(KeyCode.Escape))
+            if (UnityEngine.Input.GetKeyUp(KeyCode.Escape))
             {
                 Close();
             }

@@ -39,7 +39,7 @@ public class UserUISettings : MonoBehaviour
 
         try
         {
-            _userSettings.GetSetting(Setting.UseHD, out bool useHD);
+            _userSettings.GetSetting(Setting.HD, out bool useHD);
             UseHD = useHD;
         }
         catch (Exception exception)
@@ -128,8 +128,8 @@ public class UserUISettings : MonoBehaviour
 
         _cancel.onClick.AddListener(delegate
         {
-            _userSettings.SetSetting(Setting.PostFx, PostFx);
-            _userSettings.SetSetting(Setting.UseHD, UseHD);
+            _userSettings.SetSetting(Setting.AO, PostFx);
+            _userSettings.SetSetting(Setting.HD, UseHD);
             Destroy(gameObject);
         });
     }

@@ -298,7 +298,7 @@ public class DummyLibItem : Item
     /// </summary>
     private Item CreateCompositeItem()
     {
-        if (ScreenshoterManager.GetInstance() != null && ScreenshoterManager.GetInstance().JobType == JobType.SSJT_Catalog)
+        if (ScreenshoterManager.GetInstance() != null && ScreenshoterManager.GetInstance().JobType == JobType.Thumbnails)
         {
             ScreenshoterManager.GetInstance().IsCompositeItem = true;
         }

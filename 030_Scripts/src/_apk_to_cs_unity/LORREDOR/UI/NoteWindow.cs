@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Logger = LORREDOR.Logger;
 
 namespace LORREDOR.UI
 {
@@ -472,7 +471,7 @@ namespace LORREDOR.UI
         {
             if (thumbnailResource?.texture == null)
             {
-                LORREDOR.Logger.LogError("thumbnail not received from " + url);
+                Logger.LogError("thumbnail not received from " + url);
             }
             else
             {

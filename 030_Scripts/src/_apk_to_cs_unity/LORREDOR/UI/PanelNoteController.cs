@@ -5,7 +5,6 @@ using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
-using Logger = LORREDOR.Logger;
 
 namespace LORREDOR.UI
 {

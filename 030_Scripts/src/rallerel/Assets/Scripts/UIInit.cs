@@ -32,7 +32,7 @@ namespace LORREDOR.UI
         {
             UIMainController.Instance.TooltipController.SceneObjectTooltip = UIMainController.Instance.DidAnyPointerHitUI || !UIMainController.Instance.TooltipController.EnableScenePickedItemInfoTooltip ? null : ProcessTooltipsOnSceneItems();
 
-            if (Input.GetKeyDown(KeyCode.Tab))
+            if (UnityEngine.Input.GetKeyDown(KeyCode.Tab))
             {
                 UIMainController.Instance.uiEnabled.Value = !UIMainController.Instance.uiEnabled.Value;
             }

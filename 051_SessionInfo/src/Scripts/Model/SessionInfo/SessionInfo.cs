@@ -5,7 +5,9 @@ using UnityEngine;
 public enum Project
 {
     SCREENSHOTER = 0,
-    DISPLAY = 1
+    DISPLAY = 1,
+    IW = 2,
+    GALRIRIX = 3
 }
 
 public abstract class SessionInfo : ISessionInfo

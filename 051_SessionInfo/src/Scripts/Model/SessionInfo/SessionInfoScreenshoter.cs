@@ -51,7 +51,7 @@ public sealed class SessionInfoScreenshoter : SessionInfo
 
         _jobSettings = job.CurrentSettings;
 
-        GuidelineContext = job.Type != JobType.CMP;
+        GuidelineContext = job.Type != JobType.Thumbnails;
 
         CheckValidity();
     }

@@ -19,7 +19,7 @@ public class UserInfosRequester : IUserInfosRequester
     {
         _onUserInfosAvailable = onUserInfosAvailable ?? throw new System.ArgumentNullException("onUserInfosAvailable");
 
-        _network.SendRequestAsync(_api.Url + "/privates/me", OnUserInfosRequestAnswered, Priority.High);
+        _network.SendRequestAsync(_api.Url + "/privates/me", OnUserInfosRequestAnswered, Priority.HIGH);
     }
 
     void OnUserInfosRequestAnswered(IHttpResponse response)

@@ -1,6 +1,7 @@
+global using GuidelineTypes;
 using System;
 
-namespace Guidelines
+namespace GuidelineTypes
 {
     public interface IGuidelineTypes
     {

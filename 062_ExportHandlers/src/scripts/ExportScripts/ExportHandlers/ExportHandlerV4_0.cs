@@ -144,7 +144,7 @@ public class ExportHandlerV4 : ExportHandler
         var byteRequest = System.Text.Encoding.UTF8.GetBytes(payload);
 
         _network.SendRequestAsync(url, onHttpResponseReceived,
-            Priority.HIGH_PRIORITY_REQUEST, MethodType.POST, byteRequest, timeoutMs);
+            Priority.HIGH, MethodType.POST, byteRequest, timeoutMs);
     }
 
     private string GetSerializedModel(IExportModel exportModel)

@@ -127,6 +127,6 @@ public class ExportHandlerV5 : ExportHandler
         });
 
         _network.SendRequestAsync(url, onHttpResponseReceived,
-            Priority.HIGH_PRIORITY_REQUEST, MethodType.POST, byteRequest, timeoutMs, headers);
+            Priority.HIGH, MethodType.POST, byteRequest, timeoutMs, headers);
     }
 }

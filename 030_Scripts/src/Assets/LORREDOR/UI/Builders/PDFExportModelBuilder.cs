@@ -284,7 +284,7 @@ public class PDFExportModelBuilder : MonoBehaviour
         NotificationManagerLoading notManager = (NotificationManagerLoading)NotificationFactory.NotificationController.DisplayNotification(
             new NotificationDataLoading("guideline.3d.notification.generatingPDF"), NotificationSkin.Loading, true
         );
-        var handler = _exportHandlerFactory.Create(_sessionInfo.ElementId, ExportType.Pdf);
+        var handler = _exportHandlerFactory.Create(_sessionInfo.ElementId, ExportType.PDF);
         notManager.OnDestroyEvent += handler.CancelExport;
         handler.CreateExport(exportModel, notManager.OnExportEnd);
     }

@@ -230,7 +230,7 @@ public class GraphicsManager : MonoBehaviour
         else if (shaderName == "Legacy Shaders/Transparent/Diffuse" || shaderName == "Transparent/Diffuse")
         {
             if (ScreenshoterManager.GetInstance() != null
-                && ScreenshoterManager.GetInstance().JobType == JobType.AR_CAMERA_HALO)
+                && ScreenshoterManager.GetInstance().JobType == JobType.ArCameraHalo)
             {
                 material.shader = m_transparentAlphaPrePassShader;
             }

@@ -14,7 +14,6 @@ using LORREDOR.Utils;
 using JetBrains.Annotations;
 using Zenject;
 using UnityEngine;
-using Logger = LORREDOR.Log.Logger;
 
 [AddComponentMenu("LORREDOR/Displayer/Managers/Manipulations manager")]
 
@@ -2164,7 +2163,7 @@ public class ManipulationsManager
                                 if (m_dragReferenceNode != null)
                                 {
                                     MultiShapeItem msItem = m_dragReferenceNode as MultiShapeItem;
-                                    if (msItem != null && (msItem.Model as MultiShapeItemModel).Shape != ShapeType.Cube)
+                                    if (msItem != null && (msItem.Model as MultiShapeItemModel).Shape != ShapeType.Laid)
                                     {
                                         followCursorOnMove = false;
                                     }

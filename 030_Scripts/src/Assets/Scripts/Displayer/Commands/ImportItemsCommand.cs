@@ -392,7 +392,7 @@ namespace LORREDOR.Displayer.Commands
                     bool stackingOnPrevItemInSameFolder = !itemsIndexes.Contains(prevItemIdxInThisFolder) && holder.ChildCount > 0;
                     
                     var mshapeItem = item as MultiShapeItem;
-                    if ((mshapeItem != null && mshapeItem.HasAVariantForShape(ShapeType.Wall)) || item.CanHaveBlisterBehaviour)
+                    if ((mshapeItem != null && mshapeItem.HasAVariantForShape(ShapeType.Hanging)) || item.CanHaveBlisterBehaviour)
                     {
                         var aabbSize = item.HierarchyAABB.Size;
                         // No previous row for the first item to stack: set to the first item's height in the new wall holder
@@ -461,9 +461,9 @@ namespace LORREDOR.Displayer.Commands
                         }
                         
                         // Make sure multi-shape items stored in the slab show the slab variant
-                        if (mshapeItem != null && mshapeItem.HasAVariantForShape(ShapeType.Floor))
+                        if (mshapeItem != null && mshapeItem.HasAVariantForShape(ShapeType.Laid))
                         {
-                            mshapeItem.SetVariant(ShapeType.Floor, slabNodeForTop, "0");
+                            mshapeItem.SetVariant(ShapeType.Laid, slabNodeForTop, "0");
                         }
                     }
                     prevFolderId = item.Model.GetExternalId();

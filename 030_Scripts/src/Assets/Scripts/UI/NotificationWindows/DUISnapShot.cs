@@ -139,7 +139,7 @@ public class DUISnapShot : MonoBehaviour
         //re enable the overlay to display the notification
         UIMainController.Instance.OverlayCanvas.enabled = true;
         NotificationManagerDownload notif = NotificationFactory.NotificationController.DisplayNotification(new NotificationDataDownload("guideline.3d.notification.snapshot",null, snapShotFileName.Replace("#", _snapShotIndex.ToString()), data), NotificationSkin.Download, true, transform.GetSiblingIndex()) as NotificationManagerDownload;
-        notif.FinishedExportType = ExportType.Image;
+        notif.FinishedExportType = ExportType.SNAPSHOT;
 
         _startFlash = true;
         flashColor.a = -1;

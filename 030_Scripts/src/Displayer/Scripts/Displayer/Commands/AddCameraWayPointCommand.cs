@@ -1,7 +1,6 @@
 using LORREDOR.Command;
 using LORREDOR.Displayer;
 using UnityEngine;
-using Logger = LORREDOR.Utils.Logger;
 
 namespace LORREDOR.Displayer.Commands
 {

@@ -2,7 +2,6 @@ using LORREDOR.Command;
 using LORREDOR.Displayer;
 using LORREDOR.Displayer.Items.Model;
 using LORREDOR.Manipulation;
-using Logger = LORREDOR.Utils.Logger;
 
 namespace LORREDOR.Displayer.Commands
 {

@@ -15,7 +15,7 @@ namespace LORREDOR.Displayer.Items.Model
         }
 
         [XmlIgnore]
-        public ShapeType Shape { get; private set; } = ShapeType.OnShelf;
+        public ShapeType Shape { get; private set; } = ShapeType.Laid;
 
         public void SetVariant(ShapeType shape, string variantId) {
             if (string.IsNullOrEmpty(variantId)) {
@@ -29,7 +29,7 @@ namespace LORREDOR.Displayer.Items.Model
         [XmlAttribute("shape")]
         public string sShape {
             get {
-                return Shape == ShapeType.OnShelf ? null : (Shape == ShapeType.OnHanger ? ShapeState.OnHanger.ToString() : ShapeState.OnModel.ToString());
+                return Shape == ShapeType.Laid ? null : (Shape == ShapeType.Hanging ? ShapeState.OnHanger.ToString() : ShapeState.OnModel.ToString());
             }
             set {
                 if (!string.IsNullOrEmpty(value)) {
@@ -54,14 +54,14 @@ namespace LORREDOR.Displayer.Items.Model
 
         public MultiShapeItemModel()
         {
-            Shape = ShapeType.OnShelf;
+            Shape = ShapeType.Laid;
             InitVariantIds("-1");
         }
 
         public MultiShapeItemModel(ItemModel model)
             : base(model)
         {
-            Shape = ShapeType.OnShelf;
+            Shape = ShapeType.Laid;
             InitVariantIds("-1");
         }
 

@@ -653,7 +653,7 @@ public class AssetManager : MonoBehaviour
         }
         else if (!m_requestedTextures.ContainsKey(textureId))
         {
-            _network.SendRequestAsync(textureURL + "&textureId=" + textureId, OnLDTextureReceived, Priority.Immediate);
+            _network.SendRequestAsync(textureURL + "&textureId=" + textureId, OnLDTextureReceived, Priority.HIGH);
             m_requestedTextures.Add(textureId, new TextureRequest(onTextureAvailableCallback, compress, extractContour));
         }
         else 
@@ -677,7 +677,7 @@ public class AssetManager : MonoBehaviour
         }
         else if (!m_requestedTextures.ContainsKey(textureId))
         {
-            _network.SendRequestAsync(textureURL + "&textureId=" + textureId, OnHDTextureReceived, Priority.Immediate);
+            _network.SendRequestAsync(textureURL + "&textureId=" + textureId, OnHDTextureReceived, Priority.HIGH);
             m_requestedTextures.Add(textureId, new TextureRequest(onTextureAvailableCallback, compress, extractContour));
         }
         else 
@@ -987,50 +987,50 @@ public class AssetManager : MonoBehaviour
         {
             Dictionary<ElementFilter.FilterCategory, List<string>> filters = new Dictionary<ElementFilter.FilterCategory, List<string>>
             {
-                {ElementFilter.FilterCategory.Ids, libEntriesToProcess},
-                {ElementFilter.FilterCategory.Enabled, new List<string> {"true"}}
+                {ElementFilter.FilterCategory.ID, libEntriesToProcess},
+                {ElementFilter.FilterCategory.IS_ENABLED, new List<string> {"true"}}
             };
 
-            CatalogItemRequestType requestType = CatalogItemRequestType.CatalogContext;
+            CatalogItemRequestType requestType = CatalogItemRequestType.SEARCH;
 
             bool retrieveCompositesOnly = !SceneManager.GetInstance().IsLoadingAnyScene;
             if (SceneManager.GetInstance().IsImportingGuidelineScene)
             {
-                filters.Add(ElementFilter.FilterCategory.GuidelineId, new List<string> {SceneManager.GetInstance().ImportedGuidelineId});
-                requestType = CatalogItemRequestType.GuidelineContext;
+                filters.Add(ElementFilter.FilterCategory.GUIDELINE_ID, new List<string> {SceneManager.GetInstance().ImportedGuidelineId});
+                requestType = CatalogItemRequestType.GUIDELINE_LOAD;
             }
             else if (SceneManager.GetInstance().IsLoadingCompositeScene)
             {
-                filters.Add(ElementFilter.FilterCategory.SceneCompositionId, new List<string> {_sessionInfo.Value.ElementId});
-                requestType = CatalogItemRequestType.SceneComposition;
+                filters.Add(ElementFilter.FilterCategory.COMPOSITE3D_ID, new List<string> {_sessionInfo.Value.ElementId});
+                requestType = CatalogItemRequestType.COMPOSITE_LOAD;
 
             }
             else if (!string.IsNullOrEmpty(compositeRootId) && !SceneManager.GetInstance().IsLoadingGuidelineScene)
             {
                 retrieveCompositesOnly = false;
                 Logger.Log("Importing a composite with id " + compositeRootId);
-                filters.Add(ElementFilter.FilterCategory.SceneCompositionId, new List<string> {compositeRootId});
-                requestType = CatalogItemRequestType.SceneComposition;
+                filters.Add(ElementFilter.FilterCategory.COMPOSITE3D_ID, new List<string> {compositeRootId});
+                requestType = CatalogItemRequestType.COMPOSITE_LOAD;
             }
-            else if (_sessionInfo.Value.Project == Project.LORREDOR && !_sessionInfo.Value.GuidelineContext)
+            else if (_sessionInfo.Value.Project == Project.DISPLAY && !_sessionInfo.Value.GuidelineContext)
             {
-                filters.Add(ElementFilter.FilterCategory.SceneCompositionId, new List<string> {_sessionInfo.Value.ElementId});
+                filters.Add(ElementFilter.FilterCategory.COMPOSITE3D_ID, new List<string> {_sessionInfo.Value.ElementId});
             }
             else if (_sessionInfo.Value.GuidelineContext)
             {
                 if (SceneManager.GetInstance().IsLoadingGuidelineScene)
                 {
-                    requestType = CatalogItemRequestType.GuidelineContext;
+                    requestType = CatalogItemRequestType.GUIDELINE_LOAD;
                 }
-                filters.Add(ElementFilter.FilterCategory.GuidelineId, new List<string> {_sessionInfo.Value.ElementId});
+                filters.Add(ElementFilter.FilterCategory.GUIDELINE_ID, new List<string> {_sessionInfo.Value.ElementId});
             }
 
-            filters.Add(ElementFilter.FilterCategory.RequestType, new List<string>{requestType.ToString()});
-            filters.Add(ElementFilter.FilterCategory.RetrieveCompositesOnly, new List<string>{retrieveCompositesOnly.ToString()});
-            if (requestType == CatalogItemRequestType.CatalogContext && _sessionInfo.Value.Project != Project.Galririx)
+            filters.Add(ElementFilter.FilterCategory.REQUEST_TYPE, new List<string>{requestType.ToString()});
+            filters.Add(ElementFilter.FilterCategory.RETRIEVE_COMPOSITES_ONLY, new List<string>{retrieveCompositesOnly.ToString()});
+            if (requestType == CatalogItemRequestType.SEARCH && _sessionInfo.Value.Project != Project.GALRIRIX)
             {
-                filters.Add(ElementFilter.FilterCategory.StaticVariant, new List<string> {"true"});
-                filters.Add(ElementFilter.FilterCategory.StaticVariantChild, new List<string> {"false"});
+                filters.Add(ElementFilter.FilterCategory.STATIC_VARIANT, new List<string> {"true"});
+                filters.Add(ElementFilter.FilterCategory.STATIC_VARIANT_CHILD, new List<string> {"false"});
             }
 
             var itemsFilter = _catalogFilterFactory.Create(filters);
@@ -1157,7 +1157,7 @@ public class AssetManager : MonoBehaviour
             }
             else
             {
-                UserSettings.GetInstance().GetSetting(Setting.HDTextures, ref setting);
+                UserSettings.GetInstance().GetSetting(Setting.HD, ref setting);
             }
         }
         catch (Exception e)
@@ -1339,7 +1339,7 @@ public class AssetManager : MonoBehaviour
 
     public Transform GenerateVariantFromImageVariantInfo(IVariantInfo variantInfo, List<Vector2> contourPoints, Material sharedMaterial, Vector2 textureSize)
     {
-        if(variantInfo == null || variantInfo.ShapeType == ShapeType.center)
+        if(variantInfo == null || variantInfo.ShapeType == ShapeType.Mannequin)
         {
             // Don't create mesh
             return null;
@@ -1380,13 +1380,13 @@ public class AssetManager : MonoBehaviour
                 contourPoints = contourPoints.ConvertAll(elem => elem - bottomLeftCornerInPixels);
             }
 
-            if (variantInfo.ShapeType == ShapeType.hanging)
+            if (variantInfo.ShapeType == ShapeType.Hanging)
             {
-                mesh = _imageToMeshExtruder.Extrude(contourPoints, textureSize, size, new Vector3(0.5f, 0.5f, 1f), Axis.z, variantInfo.EdgeRoundingLevel, pixelSize, bottomLeftCornerInPixels, 0f);
+                mesh = _imageToMeshExtruder.Extrude(contourPoints, textureSize, size, new Vector3(0.5f, 0.5f, 1f), CustomUnityMesh.Axis.Up, variantInfo.EdgeRoundingLevel, pixelSize, bottomLeftCornerInPixels, 0f);
             }
-            else if (variantInfo.ShapeType == ShapeType.carpet)
+            else if (variantInfo.ShapeType == ShapeType.Laid)
             {
-                mesh = _imageToMeshExtruder.Extrude(contourPoints, textureSize, size, new Vector3(0.5f, 1f, 0.5f), Axis.y, variantInfo.EdgeRoundingLevel, pixelSize, bottomLeftCornerInPixels, 0.06f);
+                mesh = _imageToMeshExtruder.Extrude(contourPoints, textureSize, size, new Vector3(0.5f, 1f, 0.5f), CustomUnityMesh.Axis.Forward, variantInfo.EdgeRoundingLevel, pixelSize, bottomLeftCornerInPixels, 0.06f);
             }
         }
         catch (Exception e)

@@ -7,7 +7,6 @@ using LORREDOR.UI.Interface;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;
-using Logger = LORREDOR.Logger;
 
 public class NotificationManagerDownload : NotificationManager
 {
@@ -67,10 +66,10 @@ public class NotificationManagerDownload : NotificationManager
     {
         switch (FinishedExportType)
         {
-            case ExportType.zip:
+            case ExportType.PNG:
                 _activityLogger.Log("downloadNotif_PNG_clicked", includeSession: true);
                 break;
-            case ExportType.snapshot:
+            case ExportType.SNAPSHOT:
                 _activityLogger.Log("downloadNotif_snapshot_clicked", includeSession: true);
                 break;
             default:
@@ -85,32 +84,32 @@ public class NotificationManagerDownload : NotificationManager
 
         switch (FinishedExportType)
         {
-            case ExportType.pdf:
+            case ExportType.PDF:
                 panelTitle = "Save PDF";
                 extensions = new string[1] { "pdf" };
                 break;
 
-            case ExportType.pptTemplate:
+            case ExportType.PPT:
                 panelTitle = "Save PPT";
                 extensions = new string[1] { "pptx" };
                 break;
 
-            case ExportType.zip:
+            case ExportType.PNG:
                 panelTitle = "Save ZIP";
                 extensions = new string[1] { "zip" };
                 break;
 
-            case ExportType.blueprint:
+            case ExportType.BLUEPRINT:
                 panelTitle = "Save PDF/PNG";
                 extensions = new string[1] { Path.GetExtension(fileName).Substring(1) };
                 break;
 
-            case ExportType.snapshot:
+            case ExportType.SNAPSHOT:
                 panelTitle = "Save PNG";
                 extensions = new string[1] { "png" };
                 break;
 
-            case ExportType.bom:
+            case ExportType.EXCEL:
                 panelTitle = "Save XLS";
                 extensions = new string[1] { "xls" };
                 break;
@@ -136,7 +135,7 @@ public class NotificationManagerDownload : NotificationManager
 
         if (canceled)
         {
-            LORREDOR.Logger.LogWarning("[Save File] Canceled");
+            Logger.LogWarning("[Save File] Canceled");
             ActivityLogger.Instance.Log("fileExplorer_button_cancel", includeSession: true);
 
             _mainthreadDispatcher.Dispatch(() =>
@@ -147,12 +146,12 @@ public class NotificationManagerDownload : NotificationManager
             });
             return;
         }
-        LORREDOR.Logger.Log("[Save File] You can now save the file to the path: " + filePath);
+        Logger.Log("[Save File] You can now save the file to the path: " + filePath);
         ActivityLogger.Instance.Log("fileExplorer_button_save", includeSession: true);
 
         if (!SaveResource(filePath, resourceBytes))
         {
-            LORREDOR.Logger.LogError("[Save File] file saving error");
+            Logger.LogError("[Save File] file saving error");
         }
 
         _mainthreadDispatcher.Dispatch(() =>

@@ -1,7 +1,6 @@
 using LORREDOR.UI.Interface;
 using UnityEngine;
 using UnityEngine.UI;
-using Logger = LORREDOR.Logger;
 
 public class NotificationManagerLoading : NotificationManager
 {
@@ -54,34 +53,34 @@ public class NotificationManagerLoading : NotificationManager
             string notifText = null;
             switch (type)
             {
-                case ExportType.pdf:
+                case ExportType.PDF:
                     notifText = "guideline.3d.notification.downloadPDF";
                     break;
-                case ExportType.zip:
+                case ExportType.PNG:
                     notifText = "guideline.3d.notification.downloadZip";
                     break;
-                case ExportType.blueprint_png:
+                case ExportType.PNG_BATCHES:
                     notifText = "guideline.3d.notification.PNGBatchesExportSent";
                     break;
-                case ExportType.pptTemplate:
+                case ExportType.PPT:
                     notifText = "guideline.3d.notification.downloadPPT";
                     break;
-                case ExportType.blueprint:
+                case ExportType.BLUEPRINT:
                     notifText = "guideline.3d.notification.downloadBlueprint";
                     break;
-                case ExportType.bom:
+                case ExportType.EXCEL:
                     notifText = "guideline.3d.notification.downloadExcel";
                     break;
-                case ExportType.snapshots:
+                case ExportType.SNAPSHOT:
                     notifText = "guideline.3d.notification.downloadZip";
                     break;
-                case ExportType.HDexport:
+                case ExportType.PNGHD:
                     notifText = "guideline.3d.notification.HDexportSent";
                     break;
             }
 
             Logger.Log(type + " export done!");
-            if (type != ExportType.HDexport && type != ExportType.blueprint_png)
+            if (type != ExportType.PNGHD && type != ExportType.PNG_BATCHES)
             {
                 var dlNotifMgr = NotificationFactory.NotificationController.DisplayNotification(new NotificationDataDownload(notifText, url), NotificationSkin.Download,
                     true, transform.GetSiblingIndex()) as NotificationManagerDownload;

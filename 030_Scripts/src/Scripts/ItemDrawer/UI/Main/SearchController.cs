@@ -92,7 +92,7 @@ namespace LORREDOR.UI
 
         public void OnSearchTextEntered(string searchText)
         {
-            if(Input.GetKeyDown(KeyCode.KeypadEnter) || Input.GetKeyDown(KeyCode.Return))
+            if(UnityEngine.Input.GetKeyDown(KeyCode.KeypadEnter) || UnityEngine.Input.GetKeyDown(KeyCode.Return))
             {
                 _activityLogger.Log("searchValidate", true);
 

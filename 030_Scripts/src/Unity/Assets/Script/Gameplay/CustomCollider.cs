@@ -1,7 +1,7 @@
 using UnityEngine;
 using LORREDOR.Collision;
 using LORREDOR.Utils;
-using LORREDOR.Utils.MathUtils;
+using static LORREDOR.Utils.MathUtils;
 
 public abstract class CustomCollider : MonoBehaviour {
 

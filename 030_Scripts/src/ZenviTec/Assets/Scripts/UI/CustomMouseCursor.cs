@@ -39,7 +39,7 @@ namespace LORREDOR.UI
 
         Dictionary<string, CursorConfig> m_cursorsByName = new Dictionary<string, CursorConfig>();
 
-        public Vector3 MousePosition { get { return Input.mousePosition + m_cursorCustomPixelOffset; } }
+        public Vector3 MousePosition { get { return UnityEngine.Input.mousePosition + m_cursorCustomPixelOffset; } }
 
         public Vector3 MouseDeltaPosition { get { return MousePosition - m_lastMousePosition; } }
 

@@ -87,7 +87,7 @@ namespace LORREDOR.UI
             if (_context == null)
                 return;
 
-            if (cancelButton && cancelButton.gameObject.activeSelf && Input.GetKeyUp(KeyCode.Escape))
+            if (cancelButton && cancelButton.gameObject.activeSelf && UnityEngine.Input.GetKeyUp(KeyCode.Escape))
             {
                 Cancel();
             }

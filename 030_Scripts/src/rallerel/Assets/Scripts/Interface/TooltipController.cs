@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 namespace LORREDOR.UI
 {
-
+    using Input = UnityEngine.Input;
     public class TooltipController : MonoBehaviour, ITooltipController
     {
         private Text m_uiText;

@@ -195,7 +195,7 @@ public class CrashDumpCheck : UnityEngine.MonoBehaviour
         try
         {
             string fileContent = System.IO.File.ReadAllText(fileFullPath);
-            log = _logFactory.Create(LogLevel.FILE, "Crash report " + crashName, fileContent);
+            log = _logFactory.Create(LogLevel.CRITICAL, "Crash report " + crashName, fileContent);
         }
         catch (Exception e)
         {

@@ -33,7 +33,7 @@ public class AssetListRequester : IAssetListRequester
 		}
 
 		_network.SendRequestAsync(_api.Url + "/model3ds/files/assetbundles",
-			response => { OnAssetsAvailable(response, onAssetsReceivedCallback); }, Priority.Low, MethodType.POST,
+			response => { OnAssetsAvailable(response, onAssetsReceivedCallback); }, Priority.LOW, MethodType.POST,
 			FillRequestPost(filter), -1, GetAdditionalHeaders());
 	}
 

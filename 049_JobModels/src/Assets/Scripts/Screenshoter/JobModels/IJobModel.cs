@@ -28,7 +28,8 @@ public enum JobType
 	Screenshot,
 	Blueprint,
 	Collada,
-	GuidelineDocument
+	GuidelineDocument,
+	ArCameraHalo
 }
 
 public interface IJobModel

@@ -44,7 +44,7 @@ public abstract class ElementListRequester<TElement, TFilter> : IElementListRequ
                                   {
                                       OnElementsAvailable(response, filter, onElementReceivedCallback);
                                   },
-                                  Priority.Medium, GetMethodType(), FillRequestPost(filter),
+                                  Priority.MEDIUM, GetMethodType(), FillRequestPost(filter),
                                   -1L, GetAdditionalHeaders());
     }
 }

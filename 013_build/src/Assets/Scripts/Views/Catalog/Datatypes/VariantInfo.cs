@@ -53,7 +53,7 @@ public class VariantInfo : IVariantInfo
     {
         get
         {
-            if (_modelInfos == null && Type == VariantType.GENERIC)
+            if (_modelInfos == null && Type == VariantType.IMAGE)
             {
                 return null;
             }

@@ -7,7 +7,6 @@ using LORREDOR.Utils;
 using LORREDOR.Collision;
 
 // Debug Log
-using Logger = Log.LORREDORLogger;
 
 
 [AddComponentMenu("LORREDOR/Displayer/Managers/Collision manager")]

@@ -193,16 +193,15 @@ public class GUIManager : UnityEngine.MonoBehaviour
 				ITechLog techLog = logsCopy[index];
 				switch (techLog.Level)
 				{
-					case LogLevel.Error:
-                    case LogLevel.Exception:
-                    case LogLevel.Assert:
+					case LogLevel.ERROR:
+                    case LogLevel.CRITICAL:
 						{
 							sb.Append("[ERROR] (" + userEmail + ")  ");
 							sb.AppendLine(techLog.Message + "\n");
 							sb.AppendLine(techLog.StackTrace);
 							break;
 						}
-					case LogLevel.Warn:
+					case LogLevel.WARN:
 						if (m_showWarnLog)
 						{
 							sb.Append("[WARNING] (" + userEmail + ")  ");
@@ -210,7 +209,7 @@ public class GUIManager : UnityEngine.MonoBehaviour
 							sb.AppendLine(techLog.StackTrace);
 						}
 						break;
-					case LogLevel.Log:
+					case LogLevel.INFO:
 					default:
 						if (m_showInfoLog)
 						{
@@ -317,12 +316,12 @@ public class GUIManager : UnityEngine.MonoBehaviour
         {
             splittedLine = consoleLines.Pop();
 
-            if (splittedLine.msgType == CommandManager.ConsoleLine.MsgType.INPUT)
+            if (splittedLine.msgType == CommandManager.ConsoleLine.MsgType.COMMAND)
                 commandCount++;
         }
         while (commandCount <= m_commandHistoryIndex && consoleLines.Count > 0);
         
-        if (splittedLine.msgType == CommandManager.ConsoleLine.MsgType.INPUT)
+        if (splittedLine.msgType == CommandManager.ConsoleLine.MsgType.COMMAND)
             m_commandLine = splittedLine.msg;
     }
 

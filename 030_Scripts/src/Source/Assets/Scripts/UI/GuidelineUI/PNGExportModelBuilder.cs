@@ -116,8 +116,8 @@ namespace LORREDOR.UI
 
         private void SendExportPNG(IPNGExportModel exportModel, bool useBatches)
         {
-            ExportType exportType = useHDRaycasterToggle.isOn ? ExportType.STANDARD_HD :
-                useBatches ? ExportType.BATCH : ExportType.STANDARD;
+            ExportType exportType = useHDRaycasterToggle.isOn ? ExportType.PNGHD :
+                useBatches ? ExportType.PNG_BATCHES : ExportType.PNG;
 
             var notify = (NotificationManagerLoading) NotificationFactory.NotificationController
                 .DisplayNotification(new NotificationDataLoading("guideline.3d.notification.generatingZip"));

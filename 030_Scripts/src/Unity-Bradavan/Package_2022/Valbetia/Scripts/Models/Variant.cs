@@ -101,7 +101,7 @@ public partial class Variant : IVariant
     {
         if (variantInfo == null) { throw new NullReferenceException("variantInfo"); }
         if (string.IsNullOrEmpty(variantInfo.Id)) { throw new NullReferenceException("Id"); }
-        if (variantInfo.Type != VariantType.Image) { throw new ArgumentException("Can't generate a variant from image for a non-image type variant info"); }
+        if (variantInfo.Type != VariantType.IMAGE) { throw new ArgumentException("Can't generate a variant from image for a non-image type variant info"); }
         if (variantInfo.ShapeType == ShapeType.Mannequin) { throw new ArgumentException("Can't generate a variant from image for the mannequin shape"); }
         if (string.IsNullOrEmpty(itemType)) { throw new ArgumentNullException("itemType"); }
         if (material == null) { throw new NullReferenceException("material"); }
@@ -493,7 +493,7 @@ public partial class Variant : IVariant
                 if (transformName.IndexOf("_nc") == -1 && !transformName.EndsWith("shadow"))
                 {
                     CustomMeshCollider meshCollider = gameObject.AddComponent<CustomMeshCollider>();
-                    if (_itemType == _itemTypes.Cloth.Name && meshFilter != null && _shape == ShapeType.BOX)
+                    if (_itemType == _itemTypes.Cloth.Name && meshFilter != null && _shape == ShapeType.Laid)
                     {
                         // LO-1007 Setting mesh one box on cloth _mains because the ratio
                         // between mesh box part and UV fabric part does not fit

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using LORREDOR.Utils;
-using LORREDOR.Utils.MathUtils;
+using static LORREDOR.Utils.MathUtils;
 using LORREDOR.Collision;
 
 public class CustomCharacterController : MonoBehaviour {

@@ -181,7 +181,7 @@ namespace LORREDOR.UI
             else
                 notif = NotificationFactory.NotificationController.DisplayNotification(new NotificationDataLoading("guideline.3d.notification.generatingZip"), NotificationSkin.Loading, true);
 
-            var result = _exportHandlerFactory.Create(_sessionInfo.ElementId, ExportType.GuidelineBlueprint);
+            var result = _exportHandlerFactory.Create(_sessionInfo.ElementId, ExportType.BLUEPRINT);
             notif.OnDestroyEvent += result.CancelExport;
             result.CreateExport(exportModel, new Action<bool, string, ExportType>(((NotificationManagerLoading)notif).OnExportEnd));
         }

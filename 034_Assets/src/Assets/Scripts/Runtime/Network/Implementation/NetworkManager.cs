@@ -240,7 +240,7 @@ public class NetworkManager : MonoBehaviour, INetwork
 
         if (priority == Priority.HIGH)
             SendAsyncRequestInternal(new HttpRequestToSendInfo(uri, payload, onHttpResponseReceived, overrideRequestTimeoutMs, finalHeaders, methodType));
-        else if (priority == Priority.NORMAL)
+        else if (priority == Priority.MEDIUM)
             _priority1HttpRequestsToSend.Enqueue(new HttpRequestToSendInfo(uri, payload, onHttpResponseReceived, overrideRequestTimeoutMs, finalHeaders, methodType));
         else
             _priority2HttpRequestsToSend.Enqueue(new HttpRequestToSendInfo(uri, payload, onHttpResponseReceived, overrideRequestTimeoutMs, finalHeaders, methodType));

@@ -33,6 +33,6 @@ public enum MethodType
 public enum Priority
 {
     HIGH,
-    NORMAL,
+    MEDIUM,
     LOW
 }

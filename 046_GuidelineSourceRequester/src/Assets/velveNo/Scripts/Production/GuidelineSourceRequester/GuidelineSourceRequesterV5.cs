@@ -1,4 +1,3 @@
-using Logger = KIT.Logger;
 
 public class GuidelineSourceRequesterV5 : IGuidelineSourceRequester
 {

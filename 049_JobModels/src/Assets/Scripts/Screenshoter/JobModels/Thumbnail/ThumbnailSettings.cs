@@ -89,7 +89,7 @@ public class ThumbnailSettings : IJobSettings
 		}
 
 		public string UUID => Id;
-		public Model3DType ModelType => Model3DType.Model3D;
+		public Model3DType ModelType => Model3DType.SPECIFIC;
 		public bool IsPlanOrPoster { get; }
 	}
 

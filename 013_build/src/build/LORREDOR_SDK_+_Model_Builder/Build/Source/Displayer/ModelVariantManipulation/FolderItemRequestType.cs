@@ -1,5 +1,5 @@
 public enum FolderItemRequestType
 {
-    CATALOG,
-    PERSONAL_GUIDELINES
+    Catalog,
+    Personal
 }

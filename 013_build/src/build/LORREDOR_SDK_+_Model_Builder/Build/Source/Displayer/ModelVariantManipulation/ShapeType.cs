@@ -3,11 +3,11 @@ using System.Runtime.Serialization;
 public enum ShapeType
 {
     [EnumMember(Value = "laid")]
-    LAID,
+    Laid,
 
     [EnumMember(Value = "hanging")]
-    HANGING,
+    Hanging,
 
     [EnumMember(Value = "mannequin")]
-    MANNEQUIN
+    Mannequin
 }

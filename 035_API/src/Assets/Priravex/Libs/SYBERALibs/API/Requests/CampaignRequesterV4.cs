@@ -18,7 +18,7 @@ public class CampaignRequesterV4 : ICampaignRequester
 			throw new ArgumentNullException("onCampaignReceivedCallback");
 		}
 		this._onCampaignReceivedCallback = onCampaignReceivedCallback;
-		this._network.SendRequestAsync(this._api.Url + "/data/campaign/get?parameters=<id>" + campaignId + "</id>", new Action<IHttpResponse>(this.OnCampaignAvailable), Priority.Highest, MethodType.Get, null, -1L, null);
+		this._network.SendRequestAsync(this._api.Url + "/data/campaign/get?parameters=<id>" + campaignId + "</id>", new Action<IHttpResponse>(this.OnCampaignAvailable), Priority.HIGH, MethodType.GET, null, -1L, null);
 	}
 
 	protected void OnCampaignAvailable(IHttpResponse response)

@@ -16,7 +16,7 @@ public class CampaignRequesterV5 : ICampaignRequester
 			throw new ArgumentNullException("onCampaignReceived");
 		}
 		this._onCampaignReceived = onCampaignReceived;
-		this._network.SendRequestAsync(this._api.Url + "/guidelines/campaigns/" + campaignId, new Action<IHttpResponse>(this.OnCampaignAvailable), Priority.Highest, MethodType.Get, null, -1L, null);
+		this._network.SendRequestAsync(this._api.Url + "/guidelines/campaigns/" + campaignId, new Action<IHttpResponse>(this.OnCampaignAvailable), Priority.HIGH, MethodType.GET, null, -1L, null);
 	}
 
 	private void OnCampaignAvailable(IHttpResponse response)

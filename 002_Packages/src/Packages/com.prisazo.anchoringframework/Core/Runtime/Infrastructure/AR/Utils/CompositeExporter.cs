@@ -19,7 +19,7 @@ public abstract class CompositeExporter : ICompositeExporter
         var headers = GetAdditionalHeaders();
         
         _network.SendRequestAsync(URI, response => OnCompositeInfoReceived(response, onCompositeUrlReceived),
-            Priority.High, MethodType.POST, byteData, -1, headers);
+            Priority.HIGH, MethodType.POST, byteData, -1, headers);
     }
 
     protected CompositeExporter(INetwork network, API api)

@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using Logger = Utils.Logger;
 
 // internal representation of the V4 user infos
 // it could be built from the user "instance.xml" configuration file

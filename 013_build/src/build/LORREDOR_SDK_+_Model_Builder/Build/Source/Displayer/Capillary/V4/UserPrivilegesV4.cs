@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Logger = Utils.Logger;
 
 // internal representation of the V4 user privileges
 // it could be built from the user "instance.xml" configuration file

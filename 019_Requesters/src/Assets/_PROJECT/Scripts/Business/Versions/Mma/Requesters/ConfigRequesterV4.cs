@@ -10,7 +10,6 @@ using UnityEngine;
 
 using API = Peldevio.MarketMakeover.Data.API;
 using Time = UnityEngine.Time;
-using Logger = Peldevio.MarketMakeover.Utils.Logger;
 
 public class ConfigRequesterV4 : IConfigRequester {
     private readonly INetwork _network;

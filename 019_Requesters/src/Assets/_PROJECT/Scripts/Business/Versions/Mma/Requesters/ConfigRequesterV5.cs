@@ -1,7 +1,6 @@
 using System;
 using Peldevio.MarketMakeover.Network;
 
-using Logger = Peldevio.MarketMakeover.Utils.Logger;
 
 
 public class ConfigRequesterV5 : IConfigRequester {

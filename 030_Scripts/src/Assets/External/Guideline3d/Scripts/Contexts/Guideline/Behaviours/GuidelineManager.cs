@@ -21,7 +21,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Rendering.PostProcessing;
 using Zenject;
-using Logger = LORREDOR.Tool.Logger;
 using SceneSaver = LORREDOR.Exporter.SceneSaver;
 
 [AddComponentMenu("Guideline3d/Managers/Guideline manager")]
@@ -415,7 +414,7 @@ public partial class GuidelineManager : Display3DManager
 
     void ActivateAO()
     {
-        FindObjectOfType<PostProcessingSwitch>().imageFxActivated = _userSettings.Value.GetSetting(Setting.AoSetting, true);
+        FindObjectOfType<PostProcessingSwitch>().imageFxActivated = _userSettings.Value.GetSetting(Setting.AO, true);
     }
     
     void EnableUIAndLibrary()
@@ -565,12 +564,12 @@ public partial class GuidelineManager : Display3DManager
         _locales = locales;
         _itemTypes = itemTypes;
 
-        if (!_userSettings.Value.HasSetting(Setting.UseHdSetting))
+        if (!_userSettings.Value.HasSetting(Setting.HD))
         {
-            _userSettings.Value.SetSetting(Setting.UseHdSetting, isHdClient);
+            _userSettings.Value.SetSetting(Setting.HD, isHdClient);
         }
 
-        _userSettings.Value.GetSetting(Setting.UseHdSetting, out bool useHd);
+        _userSettings.Value.GetSetting(Setting.HD, out bool useHd);
         Logger.Log("USE HD: " + useHd);
 
         var userInfosV4 = _userInfos as UserInfosV4;

@@ -1160,7 +1160,7 @@ public class G2dItem : Item
         }
     }
 
-    DummyLibItem InstantiateDummyLibItem(string libEntryId, Transform parent, Vector3 worldPosition, Quaternion worldRotation, ShapeType shape = ShapeType.Flat, UpAxisMapping upAxisMapping = UpAxisMapping.Up)
+    DummyLibItem InstantiateDummyLibItem(string libEntryId, Transform parent, Vector3 worldPosition, Quaternion worldRotation, ShapeType shape = ShapeType.Laid, UpAxisMapping upAxisMapping = UpAxisMapping.Up)
     {
         GameObject dummyGameObject = new GameObject("dummy");
         dummyGameObject.transform.parent   = parent;
@@ -1347,7 +1347,7 @@ public class G2dItem : Item
             childRootOverride = m_g2dItemModel.MappingItem.Transform;
         }
         
-        DummyLibItem childItem = InstantiateDummyLibItem(id, childRootOverride, childPositionOverride, parentTransform.rotation, ShapeType.Flat, 
+        DummyLibItem childItem = InstantiateDummyLibItem(id, childRootOverride, childPositionOverride, parentTransform.rotation, ShapeType.Laid, 
                                                          UpAxisMapping.Backward);
         if (rotation != 0f)
         {
@@ -1554,7 +1554,7 @@ public class G2dItem : Item
                     {
                         newDummyItem = InstantiateDummyLibItem(sExternalId, itemRootOverride, 
                                                                positionOverride + (localItemSize.y * Vector3.up), parentRotation, 
-                                                               ShapeType.Canister, dummyItemUpAxisMapping);
+                                                               ShapeType.Hanging, dummyItemUpAxisMapping);
                         if (holderType == HolderType.HangerSide)
                         {
                             newDummyItem.Transform.Rotate(Vector3.up, 90f, Space.Self);
@@ -1562,7 +1562,7 @@ public class G2dItem : Item
                     }
                     else
                     {
-                        newDummyItem = InstantiateDummyLibItem(sExternalId, itemRootOverride, positionOverride, parentRotation, ShapeType.Flat, dummyItemUpAxisMapping);
+                        newDummyItem = InstantiateDummyLibItem(sExternalId, itemRootOverride, positionOverride, parentRotation, ShapeType.Laid, dummyItemUpAxisMapping);
                     }
                     
                     if (checkStockItem)
@@ -1628,7 +1628,7 @@ public class G2dItem : Item
                 dummyItemRotation *= Quaternion.Euler(0, 180, 0);
             }
             
-            newDummyItem = InstantiateDummyLibItem(sExternalId, parent, parent.position + localPosition, dummyItemRotation, ShapeType.Flat, dummyItemUpAxisMapping);
+            newDummyItem = InstantiateDummyLibItem(sExternalId, parent, parent.position + localPosition, dummyItemRotation, ShapeType.Laid, dummyItemUpAxisMapping);
             if (checkStock)
             {
                 m_computedStockItemsStockAreaDepth.Add(newDummyItem.m_id, stockAreaDepth);

@@ -1,0 +1,4 @@
+public interface ISystemInfo
+{
+    bool SupportsComputeShader { get; }
+}

@@ -1,0 +1,6 @@
+public interface ITimeUtils
+{
+    float RealTimeSinceStartup { get; }
+
+    long GetUnixTime();
+}

@@ -1,0 +1,82 @@
+// Stand-in for the Unity engine: immediate-mode GUI (GUI, GUILayout, GUIContent, GUISkin, GUIStyle, GUIUtility, Event...), drawing nothing.
+namespace UnityEngine
+{
+    public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8 }
+
+    public class Event
+    {
+        public EventType type { get; set; } = EventType.Repaint;
+        public static Event current { get; set; } = new Event();
+    }
+
+    public class GUIContent
+    {
+        public GUIContent() { }
+        public GUIContent(string text) { this.text = text; }
+        public string text { get; set; } = "";
+    }
+
+    public class GUIStyleState
+    {
+        public Color textColor { get; set; } = new Color(0f, 0f, 0f, 1f);
+    }
+
+    public class GUIStyle
+    {
+        public GUIStyle() { }
+        public GUIStyle(GUIStyle other) { normal = new GUIStyleState { textColor = other.normal.textColor }; }
+        public GUIStyleState normal { get; set; } = new GUIStyleState();
+
+        // A rough measure of the default 13-pixel font: 7 pixels a character, 16 a line.
+        public Vector2 CalcSize(GUIContent content) => new Vector2((content.text ?? "").Length * 7f, 16f);
+    }
+
+    public class GUISkin
+    {
+        public GUIStyle box { get; set; } = new GUIStyle();
+    }
+
+    public sealed class GUILayoutOption { }
+
+    public static class GUIUtility
+    {
+        public static int keyboardControl { get; set; }
+        public static int hotControl { get; set; }
+    }
+
+    public static class GUI
+    {
+        public static GUISkin skin { get; set; } = new GUISkin();
+        public static Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
+
+        public static void Label(Rect position, string text) { }
+        public static void Label(Rect position, string text, GUIStyle style) { }
+        public static void Box(Rect position, string text) { }
+        public static bool Button(Rect position, string text) => false;
+        public static string TextField(Rect position, string text) => text;
+        public static void DrawTexture(Rect position, Texture image) { }
+        public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) => scrollPosition;
+        public static void EndScrollView() { }
+        public static void SetNextControlName(string name) { }
+        public static string GetNameOfFocusedControl() => "";
+    }
+
+    public static class GUILayout
+    {
+        public static void BeginArea(Rect screenRect) { }
+        public static void EndArea() { }
+        public static void BeginHorizontal(params GUILayoutOption[] options) { }
+        public static void EndHorizontal() { }
+        public static void BeginVertical(params GUILayoutOption[] options) { }
+        public static void EndVertical() { }
+        public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) => scrollPosition;
+        public static void EndScrollView() { }
+        public static void Label(string text, params GUILayoutOption[] options) { }
+        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }
+        public static bool Button(string text, params GUILayoutOption[] options) => false;
+        public static bool Toggle(bool value, string text, params GUILayoutOption[] options) => value;
+        public static string TextField(string text, params GUILayoutOption[] options) => text;
+        public static string TextArea(string text, int maxLength, params GUILayoutOption[] options) => text;
+        public static GUILayoutOption Width(float width) => new GUILayoutOption();
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the Unity engine: Gizmos (editor drawing, a no-op).
+namespace UnityEngine
+{
+    public static class Gizmos
+    {
+        public static Color color { get; set; }
+        public static void DrawLine(Vector3 from, Vector3 to) { }
+        public static void DrawSphere(Vector3 center, float radius) { }
+    }
+}

@@ -1,0 +1,174 @@
+// Stand-in for the Unity engine: Host, the frame loop a start program drives (Unity's player loop without rendering).
+// One frame: Start for behaviours not started yet, Update, coroutines waiting on null/WaitForSeconds/AsyncOperation,
+// LateUpdate, WaitForEndOfFrame coroutines, deferred Destroy; then Time advances.
+using System;
+using System.Collections;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public static class Host
+    {
+        static string s_resourcesPath;
+        public static string ResourcesPath
+        {
+            get => s_resourcesPath ??= Path.Combine(AppContext.BaseDirectory, "Resources");
+            set => s_resourcesPath = value;
+        }
+
+        public static bool QuitRequested { get; internal set; }
+        public static int ExitCode { get; internal set; }
+        public static List<string> OpenedURLs { get; } = new List<string>();   // what Application.OpenURL was asked to open
+
+        internal static readonly List<GameObject> s_roots = new List<GameObject>();
+        internal static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
+        internal static List<Coroutine> s_poll = new List<Coroutine>();
+        internal static List<Coroutine> s_endOfFrame = new List<Coroutine>();
+        internal static readonly List<(Object obj, float time)> s_pendingDestroy = new List<(Object, float)>();
+        internal static int s_tick;
+
+        public static List<GameObject> SceneObjects() => new List<GameObject>(s_roots);
+
+        public static void Frame()
+        {
+            s_tick++;
+            s_behaviours.RemoveAll(b => b.m_destroyed);
+            RunStarts();
+            foreach (var b in s_behaviours.ToArray())
+                if (!b.m_destroyed && b.m_started && b.m_enabledSent) Send(b, "Update");
+
+            var poll = s_poll; s_poll = new List<Coroutine>();
+            foreach (var c in poll)
+            {
+                if (c.m_done) continue;
+                if (s_tick >= c.m_readyTick && (c.m_until == null || c.m_until())) { c.m_until = null; c.Step(); }
+                else s_poll.Add(c);
+            }
+
+            foreach (var b in s_behaviours.ToArray())
+                if (!b.m_destroyed && b.m_started && b.m_enabledSent) Send(b, "LateUpdate");
+
+            var eof = s_endOfFrame; s_endOfFrame = new List<Coroutine>();
+            foreach (var c in eof) if (!c.m_done) c.Step();
+
+            ProcessDestroys(false);
+            Time.Advance();
+        }
+
+        public static bool Run(Func<bool> until, int maxFrames)
+        {
+            for (int i = 0; i < maxFrames && !QuitRequested; i++)
+            {
+                if (until()) return true;
+                Frame();
+            }
+            return until();
+        }
+
+        public static void Reset()
+        {
+            foreach (var root in s_roots.ToArray()) Object.DestroyImmediate(root);
+            ProcessDestroys(true);
+            s_roots.Clear();
+            s_behaviours.Clear();
+            s_poll.Clear();
+            s_endOfFrame.Clear();
+            s_tick = 0;
+            QuitRequested = false;
+            ExitCode = 0;
+            OpenedURLs.Clear();
+            Application.ResetState();
+            Time.ResetState();
+        }
+
+        static void RunStarts()
+        {
+            bool any = true;
+            while (any)
+            {
+                any = false;
+                foreach (var b in s_behaviours.ToArray())
+                    if (!b.m_destroyed && !b.m_started && b.m_enabledSent) { b.m_started = true; any = true; Send(b, "Start"); }
+            }
+        }
+
+        static void ProcessDestroys(bool all)
+        {
+            while (true)
+            {
+                var ready = s_pendingDestroy.FindAll(p => all || p.time <= Time.time);
+                if (ready.Count == 0) return;
+                s_pendingDestroy.RemoveAll(p => all || p.time <= Time.time);
+                foreach (var p in ready) Object.DestroyImmediate(p.obj, true);
+            }
+        }
+
+        // ---- activation: Awake once when first active, OnEnable/OnDisable when "active and enabled" changes ----
+        internal static void Refresh(GameObject go)
+        {
+            if (!go.m_inScene || go.m_destroyed) return;
+            foreach (var c in go.m_components.ToArray())
+                if (c is MonoBehaviour mb) RefreshComponent(mb);
+            foreach (var child in go.m_transform.m_children.ToArray()) Refresh(child.m_gameObject);
+        }
+
+        internal static void RefreshComponent(MonoBehaviour mb)
+        {
+            var go = mb.m_gameObject;
+            if (go == null || !go.m_inScene || mb.m_destroyed) return;
+            bool active = go.activeInHierarchy;
+            if (active && !mb.m_awoken)
+            {
+                mb.m_awoken = true;
+                Send(mb, "Awake");
+                if (mb.m_destroyed) return;
+                active = go.activeInHierarchy;
+            }
+            bool want = active && mb.m_enabled && mb.m_awoken;
+            if (want != mb.m_enabledSent)
+            {
+                mb.m_enabledSent = want;
+                Send(mb, want ? "OnEnable" : "OnDisable");
+            }
+            if (!active && mb.m_coroutines.Count > 0) mb.StopAllCoroutines();
+        }
+
+        // ---- messages by reflection (any access level, most derived declaration) ----
+        static readonly ConcurrentDictionary<(Type, string), MethodInfo> s_messages = new ConcurrentDictionary<(Type, string), MethodInfo>();
+
+        internal static MethodInfo FindMessage(Type type, string name) => s_messages.GetOrAdd((type, name), k =>
+        {
+            for (var t = k.Item1; t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(Object); t = t.BaseType)
+            {
+                var m = t.GetMethod(k.Item2, BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+                if (m != null) return m;
+            }
+            return null;
+        });
+
+        internal static void Send(Object target, string message)
+        {
+            var m = FindMessage(target.GetType(), message);
+            if (m != null) Invoke(target, m, null);
+        }
+
+        internal static void Invoke(Object target, MethodInfo m, object[] args)
+        {
+            try
+            {
+                var r = m.Invoke(target, args);
+                if (r is IEnumerator e && target is MonoBehaviour mb) mb.StartCoroutine(e);
+            }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, target); }
+        }
+
+        internal static void SendToAll(string message)
+        {
+            foreach (var b in s_behaviours.ToArray())
+                if (!b.m_destroyed && b.m_awoken) Send(b, message);
+        }
+    }
+}
