@@ -27,7 +27,7 @@ namespace UnityEngine.EventSystems
             if (target == null) return false;
             var handlers = new List<T>();
             foreach (var c in target.GetComponents<Component>())
-                if (c is T h && (c is not Behaviour b || (b.enabled && b.gameObject.activeInHierarchy)))
+                if (c is T h && (c is not Behaviour b || b.isActiveAndEnabled))
                     handlers.Add(h);
             foreach (var h in handlers)
             {

@@ -42,6 +42,9 @@ namespace UnityEngine.UI
         }
         public virtual float preferredHeight => m_Text.Length == 0 ? 0f : m_Text.Split('\n').Length * m_FontSize * m_LineSpacing;
 
-        public TextGenerationSettings GetGenerationSettings(Vector2 extents) => default;
+        public TextGenerationSettings GetGenerationSettings(Vector2 extents) => new TextGenerationSettings
+        {
+            font = m_Font, fontSize = m_FontSize, fontStyle = m_FontStyle, lineSpacing = m_LineSpacing, scaleFactor = 1f, generationExtents = extents,
+        };
     }
 }
