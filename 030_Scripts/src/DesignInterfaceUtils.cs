@@ -114,13 +114,15 @@ namespace LORREDOR.UI.Interface
 		public System.Action okCallback;
 		public System.Action cancelCallback;
 		public System.Action cancelQuitCallback;
+		public bool mustTranslate = true;
 
 		public PopupContext()
 		{
 		}
 
-		public PopupContext(string title, string text, Mode mode, bool isModal, object data, System.Action okCallback, System.Action cancelCallback)
+		public PopupContext(string title, string text, Mode mode, bool isModal = true, object data = null, System.Action okCallback = null, System.Action cancelCallback = null, bool mustTranslate = true)
 		{
+			this.mustTranslate = mustTranslate;
 			this.title = title;
 			this.text = text;
 			this.mode = mode;

@@ -82,6 +82,7 @@ namespace UnityEngine
         public MaterialPropertyBlock() { }
 
         public void SetInt(string name, int value) => _props[Shader.PropertyToID(name)] = (float)value;
+        public void SetInt(int nameID, int value) => _props[nameID] = (float)value;
         public void SetTexture(int nameID, Texture value) => _props[nameID] = value;
         public void Clear() => _props.Clear();
     }

@@ -256,12 +256,6 @@ internal class Garment3DRenderer
         CVec2d prevPt = default(CVec2d);
         CVec2d nextPt = default(CVec2d);
 
-        // perform cross product of |NextPt-PrevPt| with |0,0,1|
-        Point3D normal = new Point3D(nextPt.m_x - prevPt.m_x, nextPt.m_y - prevPt.m_y, 0.0)
-            ^ new Point3D(0.0, 0.0, 1.0);
-
-        normal.x *= nMirror;
-
         POSITION pos = poly.GetHeadPosition();
         
         if (pos.IsNULL())
@@ -281,6 +275,12 @@ internal class Garment3DRenderer
             nextPt = poly.GetNext(ref pos, true);
             
             next_tc = Conversion.FloorToBitmap(nextPt, scale, insertion_point) + texClip;
+
+            // perform cross product of |NextPt-PrevPt| with |0,0,1|
+            Point3D normal = new Point3D(nextPt.m_x - prevPt.m_x, nextPt.m_y - prevPt.m_y, 0.0)
+                ^ new Point3D(0.0, 0.0, 1.0);
+
+            normal.x *= nMirror;
 
             glBegin(PrimitiveTypes.GL_QUADS);
 

@@ -1,4 +1,3 @@
-using LORREDOR.Displayer.Addressables;
 using LORREDOR.Utils;
 using LORREDOR.Collision;
 using System;
@@ -92,6 +91,40 @@ public partial class Node : MonoBehaviour, LORREDOR.Displayer.Items.IBoundedObje
     public virtual void SetAnchor(Vector3 position) { m_transform.position = position; }
     /// <summary>Get center position of node (not totally)</summary>
     public virtual Vector3 GetLocalAnchor() { return m_transform.localPosition; }
+    /// <summary>Get center (world position) of the node bounds</summary>
+    public virtual Vector3 GetCenter() { return m_transform.TransformPoint(GetLocalCenter()); }
+    /// <summary>Get center of the node bounds, in node space</summary>
+    public virtual Vector3 GetLocalCenter() { return GetNodeAlignedBounds().center; }
+    /// <summary>Get extents of the node bounds, along the node axes</summary>
+    public virtual Vector3 GetExtents() { return GetNodeAlignedBounds().extents; }
+
+    /// <summary>Bounds of the node pickables in node space (the hierarchy box if the node has none)</summary>
+    private Bounds GetNodeAlignedBounds()
+    {
+        Bounds bounds = new Bounds(Vector3.zero, Vector3.zero);
+        bool found = false;
+        if (m_nodeObjects != null)
+        {
+            foreach (NodeObject nodeObject in m_nodeObjects)
+            {
+                if (!(nodeObject is Pickable) || !nodeObject.IsActive) { continue; }
+                Vector3 localCenter = m_transform.InverseTransformPoint(nodeObject.GetCenter());
+                Bounds objectBounds = new Bounds(localCenter, 2f * nodeObject.GetExtents());
+                if (found) { bounds.Encapsulate(objectBounds); } else { bounds = objectBounds; found = true; }
+            }
+        }
+        if (!found && m_hierarchyAABB != null && m_hierarchyAABB.IsValid())
+        {
+            Vector3 min = m_hierarchyAABB.min, max = m_hierarchyAABB.max;
+            for (int i = 0; i < 8; i++)
+            {
+                Vector3 corner = new Vector3((i & 1) == 0 ? min.x : max.x, (i & 2) == 0 ? min.y : max.y, (i & 4) == 0 ? min.z : max.z);
+                Vector3 localCorner = m_transform.InverseTransformPoint(corner);
+                if (found) { bounds.Encapsulate(localCorner); } else { bounds = new Bounds(localCorner, Vector3.zero); found = true; }
+            }
+        }
+        return bounds;
+    }
 
     public NodeReference Reference { get { if (m_nodeReference == null || m_nodeReference.Node == null) { m_nodeReference = new NodeReference(this); } return m_nodeReference; } }
 

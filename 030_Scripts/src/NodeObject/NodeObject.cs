@@ -116,5 +116,20 @@ public partial class NodeObject : NodeReferrer, LORREDOR.Displayer.Items.IBounde
 
     public virtual void OnSetUpAxis() { }
 
+    #region IBoundedObject
+    /// <summary>Gets the center (world position) of the rendered object</summary>
+    public virtual Vector3 GetCenter() { return Renderer != null ? Renderer.bounds.center : transform.position; }
+    /// <summary>Gets the center of the rendered object in node space</summary>
+    public virtual Vector3 GetLocalCenter() { return NodeTransform.InverseTransformPoint(GetCenter()); }
+    /// <summary>Gets the extents of the rendered object</summary>
+    public virtual Vector3 GetExtents() { return Renderer != null ? Renderer.bounds.extents : Vector3.zero; }
+    /// <summary>Gets the anchor: the node position</summary>
+    public virtual Vector3 GetAnchor() { return NodeTransform.position; }
+    /// <summary>Sets the anchor: the node position</summary>
+    public virtual void SetAnchor(Vector3 position) { NodeTransform.position = position; }
+    /// <summary>Gets the local anchor</summary>
+    public virtual Vector3 GetLocalAnchor() { return Vector3.zero; }
+    #endregion
+
     public virtual void OnAssetTransformChanged() { }
 }

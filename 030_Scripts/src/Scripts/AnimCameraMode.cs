@@ -1,14 +1,8 @@
 using System;
 using UnityEngine;
 using LORREDOR.UI.Interface;
-using LORREDOR.RemoteAPI;
 using LORREDOR.Utils;
 using LORREDOR;
-using LORREDOR.Authentication;
-using LORREDOR.SourceManager;
-using LORREDOR.SourceManager.Source;
-using LORREDOR.UI.Export;
-using LORREDOR.TypeDefinitions;
 
 namespace Guideline3d
 {

@@ -1,6 +1,4 @@
-using LORREDOR.Parsers;
 using LORREDOR.Input;
-using LORREDOR.DataStructures;
 using UnityEngine;
 using System.Collections.Generic;
 using System;

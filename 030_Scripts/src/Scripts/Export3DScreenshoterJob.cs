@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using LORREDOR.Export;
-using LORREDOR.Utils.COLLADA;
 
 namespace LORREDOR.Screenshoter.Job
 {

@@ -1,4 +1,3 @@
-using Localisation;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -9,8 +8,6 @@ using System.Xml;
 using System.Xml.XPath;
 using UnityEngine;
 using UnityEngine.Networking;
-using ChangeType = Node.ChangeType;
-using LORREDOR.Network.Authentication;
 
 /// <summary>
 /// Manages the lifecycle of the current guideline document
@@ -2198,7 +2195,7 @@ public partial class SceneManager : MonoBehaviour
 
         if (success)
         {
-            CommandManager.GetInstance().FlushCommandLog();
+            CommandManager.GetInstance().FlushCommandLog(false);
             CommandManager.GetInstance().IsSceneAltered = false;
             NotificationFactory.NotificationController.DisplayNotification(new LORREDOR.UI.Interface.NotificationDataBasic(CommonEnums.NotificationLevel.Info, "guideline.3d.notification.saved", 3), LORREDOR.UI.Interface.NotificationSkin.Basic);
         }
@@ -2287,7 +2284,7 @@ public partial class SceneManager : MonoBehaviour
             {
                 _guidelineBackup.Value.DeleteBackupFile();
             }
-            CommandManager.GetInstance().FlushCommandLog();
+            CommandManager.GetInstance().FlushCommandLog(false);
             CommandManager.GetInstance().IsSceneAltered = false;
             NotificationFactory.NotificationController.DisplayNotification(new LORREDOR.UI.Interface.NotificationDataBasic(CommonEnums.NotificationLevel.Info, "guideline.3d.notification.saved", 3), LORREDOR.UI.Interface.NotificationSkin.Basic);
         }

@@ -1,6 +1,3 @@
-using LORREDOR.Achievements;
-using LORREDOR.LORREDORGraphicsUtils;
-using LORREDOR.OperationTriggers;
 using LORREDOR.UI;
 using LORREDOR.UI.Interface;
 using System;

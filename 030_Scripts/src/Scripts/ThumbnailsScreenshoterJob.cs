@@ -1,14 +1,9 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using LORREDOR.Visual;
-using LORREDOR.LORREDORGraphicsUtils;
 using LORREDOR.UI;
 using LORREDOR.UI.Interface;
-using LORREDOR.ItemSheet.Model;
 using LORREDOR.Displayer.Items.Model;
-using LORREDOR.Utils.Mesh;
-using LORREDOR.Displayer.Visualizable;
 
 namespace LORREDOR.Screenshoter.Job
 {
@@ -223,7 +218,7 @@ namespace LORREDOR.Screenshoter.Job
                 }
             }
 
-            m_multiShapeItem.SetVariant(state); // Default variant
+            m_multiShapeItem.SetVariant(state, m_multiShapeItem.Parent, ((LORREDOR.Displayer.Items.Model.MultiShapeItemModel)m_multiShapeItem.Model).VariantIdByShape[state]); // Default variant
             if (m_multiShapeItem.Model.LibEntry.CatalogItem.Type == itemTypes.Cloth.Name)
             {
                 if (m_multiShapeItem.CurrentShape == ShapeType.Hanging)

@@ -105,7 +105,7 @@ namespace LORREDOR.Screenshoter.Job
             }
             else
             {
-                m_cameraController.TakeScreenshot(ImageWidth, ImageHeight, imagePath, false);
+                m_cameraController.TakeScreenshot(ImageWidth, ImageHeight, imagePath, false, null);
             }
         }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using JetBrains.Annotations;
 using UnityEngine;
-using UtilsModule;
 using Zenject;
 
 public class AppUpdateChecker : IAppUpdateChecker

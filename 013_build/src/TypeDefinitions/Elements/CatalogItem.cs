@@ -183,6 +183,47 @@ public class CatalogItem : Element, ICatalogItem
         }
     }
 
+    public Vector3 Size
+    {
+        get
+        {
+            if (_size != null)
+            {
+                return _size.Value;
+            }
+
+            if (Model3D?.Asset == null)
+            {
+                _size = Vector3.zero;
+                return _size.Value;
+            }
+
+            if (Model3D.ModelType == Model3DType.SPECIFIC)
+            {
+                _size = Vector3.zero;
+                return _size.Value;
+            }
+
+            if (IsShelfTalker || IsPlanOrPoster || (Model3D?.IsPlanOrPoster ?? false))
+            {
+                _size = new Vector3(Width, Mathf.Max(Depth, 0.004f), Height);
+                return _size.Value;
+            }
+
+            if (Width <= 0.004f && Height <= 0.004f && Depth <= 0.004f)
+            {
+                _size = Vector3.zero;
+            }
+            else
+            {
+                _size = new Vector3(Width, Height, Depth);
+            }
+
+            return _size.Value;
+        }
+        set => _size = value;
+    }
+
     private IModel3D _model3D = null;
     public IModel3D Model3D
     {

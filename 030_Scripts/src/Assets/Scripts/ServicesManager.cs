@@ -8,8 +8,6 @@ using System.Xml;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
 using JetBrains.Annotations;
-using LORREDOR.Displayer.System;
-using LORREDOR.Displayer.Network;
 using UnityEngine;
 using Zenject;
 

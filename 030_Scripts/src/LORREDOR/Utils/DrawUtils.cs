@@ -99,7 +99,7 @@ namespace LORREDOR.Utils {
             graphicsManager.DrawLine(worldCenter + right + up - forward, worldCenter + right - up - forward, color, overlay);
         }
 
-        public static void DrawBox(Vector3 worldExtents, Vector3 worldCenter, Transform transform, Color color, bool overlay) {
+        public static void DrawBox(Vector3 worldExtents, Vector3 worldCenter, Transform transform, Color color, bool overlay = false) {
             Vector3 right = worldExtents.x * transform.right;
             Vector3 up = worldExtents.y * transform.up;
             Vector3 forward = worldExtents.z * transform.forward;
@@ -240,7 +240,7 @@ namespace LORREDOR.Utils {
         }
 
 
-        public static void DrawPoint(Vector3 point, Color color, float size, bool overlay, bool debug) {
+        public static void DrawPoint(Vector3 point, Color color, float size, bool overlay = false, bool debug = false) {
             float pointSize = 0.5f * size;
 
             GraphicsManager graphicsManager = GraphicsManager.GetInstance();
@@ -263,7 +263,7 @@ namespace LORREDOR.Utils {
             Debug.DrawLine(point + pointSize * Vector3.down, point + pointSize * Vector3.up, color);
         }
 
-        public static void Draw2DPoint(Vector3 point, Color color, float size, bool overlay) {
+        public static void Draw2DPoint(Vector3 point, Color color, float size, bool overlay = false) {
             float halfSize = 0.5f * size;
             Vector3 camRight = CameraController.Main.transform.right;
             Vector3 camUp = CameraController.Main.transform.up;
@@ -288,11 +288,11 @@ namespace LORREDOR.Utils {
             }
         }
 
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, bool overlay) {
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, bool overlay = false) {
             GraphicsManager.GetInstance().DrawLine(start, end, color, overlay);
         }
 
-        public static void Draw2DCircle(Vector3 position, float radius, int sidesCount, Color color, bool overlay) {
+        public static void Draw2DCircle(Vector3 position, float radius, int sidesCount, Color color, bool overlay = false) {
             GraphicsManager graphicsManager = GraphicsManager.GetInstance();
 
             float deltaAngle = (2.0f * Mathf.PI) / sidesCount;

@@ -252,7 +252,7 @@ public class AnimatedItem : Item {
             MeshFilter[] others = clothesRenderers.Values.Except(new List<MeshFilter>(){pair.Value}).ToArray();
             TriangleVisibilityProcessor processor;
             try{   //Try is needed since it's perfectly possible the compute shader is not supported by current hardware     
-                processor = new TriangleVisibilityProcessor(pair.Value, others, cs, width:1024);
+                processor = new TriangleVisibilityProcessor(pair.Value, others, cs, textureSize:1024);
             }catch (NotSupportedException e){
 
                 _computeShadersSupported = false;

@@ -6,7 +6,6 @@ using LORREDOR.Displayer.Items.Model;
 using LORREDOR.Displayer.Note;
 using static LORREDOR.Displayer.Scene.Document.DocumentStarItemIcons;
 using LORREDOR.Displayer.Scene.FurnitureLocator;
-using LORREDORTypeDefinitions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
@@ -164,7 +163,7 @@ public class DataSerializer
         }
         else
         {
-            var children = serializableItem.GetChildren();
+            var children = serializableItem.GetChildren(false);
             foreach (var child in children)
             {
                 if (furnitureNodesIds != null && !furnitureNodesIds.Contains(child.GetInternalId()))

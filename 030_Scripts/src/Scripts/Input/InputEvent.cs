@@ -6,6 +6,14 @@ namespace LORREDOR.Input
     {
         None = 0x000000,
 
+        #region Devices
+
+        EKeyboard = 0x0100_0000,
+        EMouse = 0x1000_0000,
+        EDeviceMask = 0x7F00_0000,
+
+        #endregion
+
         #region Keyboard
 
         KeyDown = 0x0100_0001,

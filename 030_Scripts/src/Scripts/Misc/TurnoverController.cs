@@ -504,7 +504,7 @@ namespace LORREDOR.Displayer.Turnover {
 
 		public void SetNodesForZone( Zone zone ) {
 			List<Node> nodes = new List<Node>();
-			m_sceneManager.GetRootNode().GetChildren( ref nodes );
+			m_sceneManager.GetRootNode().GetChildren( ref nodes, false );
 
 			zone.CleanNodes();
 

@@ -1,7 +1,6 @@
 using LORREDOR.Displayer.Items.Model;
 using LORREDOR.Manipulation;
-using LORREDOR.Simulation;
-using LORREDOR.UIControlAttributes;
+using UIControlAttributes;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using LORREDOR.Command;
 using LORREDOR.UI.Interface;
-using LORREDOR.UI.Core;
 using LORREDOR.Displayer.Commands;
 
 [AddComponentMenu("Guideline3d/Managers/Guideline UI manager")]
@@ -33,11 +32,11 @@ public class GuidelineUIManager : UIModeManager
     {
         base.Start();
 
-        this.SetCurrentMode<UI.SceneEditionUIMode>();
+        this.SetCurrentMode<SceneEditionUIMode>();
         if (InputController.Main)
         {
             m_inputController = InputController.Main;
-            m_inputEventListener = new LORREDOR.Input.InputEventListener(m_inputController);
+            m_inputEventListener = new LORREDOR.Input.InputEventListener(m_inputController, "itemCreation");
             m_inputEventListener.AddInputModeToListen("itemCreation");
             m_inputEventListener.AddInputModeToListen("guidelineImport");
         }
@@ -64,7 +63,7 @@ public class GuidelineUIManager : UIModeManager
                 {
                     GameObject cube = AssetManager.GetInstance().GetCube();
                     cube.name = "item_creator_dummy";
-                    m_dummyItem = cube.GetComponent<LORREDOR.Displayer.Items.Item>();
+                    m_dummyItem = cube.GetComponent<Item>();
                     m_dummyItem.Model = new LORREDOR.Displayer.Items.Model.ItemModel();
                     m_dummyItem.AssetTransform = cube.transform.GetChild(0);
                 }
@@ -92,7 +91,7 @@ public class GuidelineUIManager : UIModeManager
                     }
                     else
                     {
-                        m_dummyItem.OnDrop(LORREDOR.Displayer.Nodes.DropSnapType.Default, parentNode);
+                        m_dummyItem.OnDrop(DropSnapType.Default, parentNode);
 
                         // Orient +Y along pickNormal :
                         Vector3 dummyItemUpWS = m_dummyItem.Transform.up; 
@@ -184,7 +183,7 @@ public class GuidelineUIManager : UIModeManager
             PickInfo pickInfo = m_manipulationManager.GetMouseHoverPickInfo();
             if (pickInfo.pickable != null)
             {
-				if (m_guidelineType == LORREDOR.Displayer.Items.Item.Guideline_Type.guideline2D) {
+				if (m_guidelineType == Guideline_Type.guideline2D) {
 					m_commandManager.SetCommand<Import2dGuidelineCommand> (m_guidelineToImportId, pickInfo.pickPoint, pickInfo.pickable.Node);
 				} else {
 					m_commandManager.SetCommand<Import3dGuidelineCommand> (m_guidelineToImportId, pickInfo.pickPoint, pickInfo.pickable.Node);
@@ -333,10 +332,10 @@ public class GuidelineUIManager : UIModeManager
     {
         set
         {
-            if (m_currentUiMode is UI.SceneEditionUIMode)
-                (m_currentUiMode as UI.SceneEditionUIMode).ShowNotes = value;
+            if (m_currentUiMode is SceneEditionUIMode)
+                (m_currentUiMode as SceneEditionUIMode).ShowNotes = value;
             else
-                UI.HUDNoteV2Manager.Instance.ShowNotes = value;
+                HUDNoteV2Manager.Instance.ShowNotes = value;
         }
     }
 
@@ -344,8 +343,8 @@ public class GuidelineUIManager : UIModeManager
     {
         set
         {
-            if (m_currentUiMode is UI.SceneEditionUIMode)
-                (m_currentUiMode as UI.SceneEditionUIMode).ShowBackground = value;
+            if (m_currentUiMode is SceneEditionUIMode)
+                (m_currentUiMode as SceneEditionUIMode).ShowBackground = value;
             else
                 m_graphicsManager.ShowBackground = value;
         }
@@ -355,8 +354,8 @@ public class GuidelineUIManager : UIModeManager
     {
         set
         {
-            if (m_currentUiMode is UI.SceneEditionUIMode)
-                (m_currentUiMode as UI.SceneEditionUIMode).ShowGrid = value;
+            if (m_currentUiMode is SceneEditionUIMode)
+                (m_currentUiMode as SceneEditionUIMode).ShowGrid = value;
             else
                 m_graphicsManager.ShowGrid = value;
         }
@@ -366,15 +365,15 @@ public class GuidelineUIManager : UIModeManager
     {
         get
         {
-            if (m_currentUiMode is UI.SceneEditionUIMode)
-                return (m_currentUiMode as UI.SceneEditionUIMode).OverrideStarifyToggleState;
+            if (m_currentUiMode is SceneEditionUIMode)
+                return (m_currentUiMode as SceneEditionUIMode).OverrideStarifyToggleState;
             else
                 return false;
         }
         set
         {
-            if (m_currentUiMode is UI.SceneEditionUIMode)
-                (m_currentUiMode as UI.SceneEditionUIMode).OverrideStarifyToggleState = value;
+            if (m_currentUiMode is SceneEditionUIMode)
+                (m_currentUiMode as SceneEditionUIMode).OverrideStarifyToggleState = value;
         }
     }
 
@@ -535,7 +534,7 @@ public class GuidelineUIManager : UIModeManager
         {
             if (!_brideBex.Value.OpenUrl(url))
             {
-                Helpers.NotificationFactory.NotificationController.DisplayNotification(new NotificationDataBasic(CommonEnums.NotificationLevel.Error, "guideline.3d.notification.displayApp.NotFoundWhenCheckingItemSheet"));
+                NotificationFactory.NotificationController.DisplayNotification(new NotificationDataBasic(CommonEnums.NotificationLevel.Error, "guideline.3d.notification.displayApp.NotFoundWhenCheckingItemSheet"));
             }
         }
         else
@@ -568,7 +567,7 @@ public class GuidelineUIManager : UIModeManager
 
     private LORREDOR.Input.InputEventListener m_inputEventListener;
 
-    private LORREDOR.Displayer.Items.Item m_dummyItem;
+    private Item m_dummyItem;
 
     private string m_itemToCreateId = "-1";
     private string m_guidelineToImportId = "-1";

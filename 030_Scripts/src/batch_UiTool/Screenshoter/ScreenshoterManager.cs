@@ -4,28 +4,17 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
-using IO.Swagger.Api.v5;
-using IO.Swagger.Client;
-using IO.Swagger.Model.v5;
-using LORREDOR.Account;
-using LORREDOR.TelrenoPreCheck;
-using LORREDOR.Displayer.Extensions;
 using LORREDOR.Displayer.Items;
 using LORREDOR.Displayer.Items.Fake;
 using LORREDOR.Displayer.Items.Model;
 using LORREDOR.Displayer.Resources;
-using LORREDOR.Network;
 using LORREDOR.Screenshoter;
 using LORREDOR.Screenshoter.Job;
-using LORREDOR.StatusInfo;
-using LORREDOR.ThumbnailsGenerator.Settings;
-using LORREDOR.Tool.Model;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
 using UnityEngine;
 using Zenject;
 using Debug = UnityEngine.Debug;
-using ThumbnailSettings = LORREDOR.Screenshoter.ThumbnailSettings;
 
 [AddComponentMenu("Screenshoter/Managers/Screenshoter manager")]
 public class ScreenshoterManager : Display3DManager
@@ -228,7 +217,7 @@ public class ScreenshoterManager : Display3DManager
 				m_itemsToLoadCount = toLoadCount;
 
 				m_currentItemCount = 0;
-				SceneManager.GetInstance().GetRootNode().GetItemsCountRecursive(ref m_currentItemCount);
+				SceneManager.GetInstance().GetRootNode().GetItemsCountRecursive(ref m_currentItemCount, false, false, false);
 
 				m_lastUpdateGUItime = DateTime.UtcNow.Ticks;
 			}

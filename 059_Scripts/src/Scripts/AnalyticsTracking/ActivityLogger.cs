@@ -91,7 +91,7 @@ public class ActivityLogger : IActivityLogger
 						Logger.LogError("failed to send activity with action : " + action);
 				},
 				Priority.LOW, MethodType.POST,
-				_encoding.GetUTF8Bytes(json), headers: _additionalHeaders);
+				_encoding.GetUTF8Bytes(json), additionalHeaders: _additionalHeaders);
 		}
 		catch (Exception e)
 		{

@@ -1,5 +1,4 @@
 using Zenject;
-using Zenvanix;
 
 /// <summary>
 /// Binder for delayed authentication key installation

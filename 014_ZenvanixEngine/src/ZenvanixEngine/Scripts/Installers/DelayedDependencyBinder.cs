@@ -1,5 +1,4 @@
 using Zenject;
-using Zenvanix;
 
 //-------------------------------
 /// <summary>

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Zenject;
-using Zenvanix;
-using ItemDetailPanel;
 
 /// <summary>
 /// Binder for delayed display dependent bindings

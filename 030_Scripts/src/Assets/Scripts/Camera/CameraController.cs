@@ -473,7 +473,7 @@ public class CameraController : MonoBehaviour
 
     }
 
-    public void FocusOnScene(ViewOrientation viewOrientation, bool useTransition)
+    public void FocusOnScene(ViewOrientation viewOrientation, bool useTransition = true)
     {
         FocusOnScene(viewOrientation, useTransition, FocusFitScheme.AutoFit, null);
     }
@@ -481,7 +481,7 @@ public class CameraController : MonoBehaviour
     /// <summary>
     /// Focus camera on current scene objects.
     /// </summary>
-    public void FocusOnScene(ViewOrientation viewOrientation, bool useTransition, FocusFitScheme fitScheme, List<Node> selectedNodes)
+    public void FocusOnScene(ViewOrientation viewOrientation, bool useTransition, FocusFitScheme fitScheme, List<Node> selectedNodes = null)
     {
         if (m_isInTransition)
             return;

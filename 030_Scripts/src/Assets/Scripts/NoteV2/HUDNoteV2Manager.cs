@@ -1,6 +1,5 @@
 using LORREDOR.Displayer.Note;
 using LORREDOR.UI;
-using LORREDOR.UI.HUD.NoteWindowUI;
 using LORREDOR.Utils;
 using JetBrains.Annotations;
 using System.Collections.Generic;

@@ -120,7 +120,7 @@ namespace UIControlAttributes
 		}
 	}
 
-	[AttributeUsage (AttributeTargets.Field)]
+	[AttributeUsage (AttributeTargets.Field | AttributeTargets.Property)]
 	public class FloatField : GUIAttribute
 	{
 		public float min;
@@ -220,7 +220,7 @@ namespace UIControlAttributes
 		}
 	}
 
-	[AttributeUsage (AttributeTargets.Field)]
+	[AttributeUsage (AttributeTargets.Field | AttributeTargets.Property)]
 	public class CheckBox : GUIAttribute
 	{
 		public CheckBox (string label) : base (label)

@@ -7,8 +7,6 @@ using LORREDOR.Displayer.Commands;
 using LORREDOR.Displayer.Items.Model;
 using LORREDOR.Displayer.Modifier;
 using System.Collections.Generic;
-using Base.Utils;
-using Countdown;
 using GuidelineTypes;
 using JetBrains.Annotations;
 using Zenject;

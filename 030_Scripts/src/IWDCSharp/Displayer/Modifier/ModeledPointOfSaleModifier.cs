@@ -2032,7 +2032,7 @@ namespace LORREDOR.Displayer.Modifier
 			}
 			else
 			{
-				if( (m_editedOutline != m_pickedControlOutline) && (m_controlOutlineHitInfo.intersectionType == OutlineIntersectionType.Undefined) )
+				if( (m_editedOutline != m_pickedControlOutline) && (m_controlOutlineHitInfo.intersectionType == OutlineIntersectionType.None) )
 				{
 					EditOutline(null);
 				}
@@ -2631,7 +2631,7 @@ namespace LORREDOR.Displayer.Modifier
 				if( m_controlOutlines.Count > 0 )
 				{
                     Logger.LogWarning("There should be at least one outline mesh visible\n");
-					NotificationFactory.NotificationController.DisplayNotification(new NotificationDataBasic(CommonEnums.NotificationLevel.WARN, "guideline.3d.notification.posEdition.noVisible3DModel", 3.0f), NotificationSkin.Basic);
+					NotificationFactory.NotificationController.DisplayNotification(new NotificationDataBasic(CommonEnums.NotificationLevel.Warning, "guideline.3d.notification.posEdition.noVisible3DModel", 3.0f), NotificationSkin.Basic);
 
 					m_controlOutlines[0].ShowMesh = true;
 				}

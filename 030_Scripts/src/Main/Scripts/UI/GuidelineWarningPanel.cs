@@ -2,7 +2,6 @@ using LORREDOR.Displayer.Resources;
 using LORREDOR.UI.Interface;
 using System.Collections.Generic;
 using CommonEnums;
-using UIMain;
 using UnityEngine;
 using UnityEngine.UI;
 

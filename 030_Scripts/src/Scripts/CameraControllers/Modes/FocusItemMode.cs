@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using LORREDOR.Input;
 using LORREDOR.UI.Interface;
+using LORREDOR.Displayer.Items;
 using LORREDOR.Displayer.Items.Model;
 using LORREDOR.Displayer.Layers;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using Zenject;
 
 using LORREDOR.UI.Interface;
-using LORREDOR.IO;
 using LORREDOR.Utils;
 using LORREDOR.Displayer.Items.Model;
 

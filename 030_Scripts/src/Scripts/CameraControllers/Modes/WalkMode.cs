@@ -4,7 +4,6 @@ using Zenject;
 
 using LORREDOR.Input;
 using LORREDOR.UI.Interface;
-using LORREDOR.IO;
 using LORREDOR.Utils;
 using LORREDOR.Displayer.Items.Model;
 

@@ -1,7 +1,6 @@
 using System;
 using LORREDOR.Displayer.Items;
 using LORREDOR.Displayer.Items.Behaviours;
-using LORREDOR.ExtendedDisplayer.Items.Behaviour;
 using UnityEngine;
 
 namespace LORREDOR.UI.Interface

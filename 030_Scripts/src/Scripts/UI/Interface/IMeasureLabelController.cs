@@ -1,5 +1,4 @@
 using LORREDOR.Displayer.Items.Behaviours;
-using LORREDOR.ExtendedDisplayer.Items;
 using UnityEngine;
 
 

@@ -1,4 +1,3 @@
-using LORREDOR.Displayer.GenericDisplayer;
 using LORREDOR.Displayer.Items;
 
 namespace LORREDOR.UI.Interface

@@ -8,7 +8,6 @@ using LORREDOR.Manipulation;
 using LORREDOR.Manipulation.Renderer;
 using LORREDOR.Manipulation.Controller;
 using LORREDOR.UI.Interface;
-using LORREDOR.UI.Interface.Root;
 
 using LORREDOR.Displayer.Modifier.ModularObject;
 

@@ -1,9 +1,7 @@
 using UnityEngine;
 
-using LORREDOR.UI.Core;
 using LORREDOR.Displayer.Modifier.ModularObject;
 using LORREDOR.Manipulation.Controller;
-using LORREDOR.UI.Common;
 
 public class ModularItemTranslateAnchorManipulator : SphereTranslateManipulator
 {

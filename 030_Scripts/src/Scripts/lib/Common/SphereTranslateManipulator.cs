@@ -3,7 +3,6 @@ using UnityEngine;
 using LORREDOR.Input;
 using LORREDOR.Utils;
 using LORREDOR.UI.Interface;
-using LORREDOR.UI.Interface.Root;
 using LORREDOR.Manipulation.Controller;
 using LORREDOR.Manipulation.Renderer;
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using LORREDOR.Input;
 using LORREDOR.Utils;
 using LORREDOR.UI.Interface;
-using LORREDOR.UI.Interface.Root;
 
 public class SphereTranslateManipulatorPickingController : MonoBehaviour
 {

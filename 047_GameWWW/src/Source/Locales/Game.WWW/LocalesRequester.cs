@@ -21,7 +21,7 @@ public class LocalesRequester : ILocalesRequester
     {
         _onLocalesAvailable = onLocalesAvailable ?? throw new ArgumentNullException(nameof(onLocalesAvailable));
 
-        _network.SendRequestAsync(uri: _api.Url + "/privates/instance/translation/legacy", onResponse: OnLocalesRequestAnswered);
+        _network.SendRequestAsync(uri: _api.Url + "/privates/instance/translation/legacy", onHttpResponseReceived: OnLocalesRequestAnswered);
     }
 
     private void OnLocalesRequestAnswered(IHttpResponse response)
@@ -30,7 +30,7 @@ public class LocalesRequester : ILocalesRequester
         {
             try
             {
-                _locales.Populate(serializedContent: response.Text);
+                _locales.Populate(serializedSource: response.Text);
             }
             catch (Exception e)
             {

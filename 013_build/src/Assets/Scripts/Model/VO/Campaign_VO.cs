@@ -16,4 +16,10 @@ public class Campaign_VO : ICampaign
 	
 	public DateTime StartDate { get; }
 	public DateTime EndDate { get; }
+
+	// V4 VOs are read by XmlSerializer, not by the cross-platform Populate
+	public void Populate(string serializedSource)
+	{
+		throw new NotSupportedException();
+	}
 }

@@ -58,6 +58,7 @@ public class Guideline_Filter_VO : VO_Document_Filter, IGuidelineFilter, IElemen
 	[XmlIgnore]
 	public IList<string> MarketIds { get; }
 
+	[XmlIgnore]
 	public string FolderId
 	{
 		get { return categoryId[0]; }

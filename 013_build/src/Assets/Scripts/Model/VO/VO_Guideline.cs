@@ -52,4 +52,10 @@ public class Guideline_VO : VO_Document, IGuideline
 	public bool IsMigratedFromV4 => false;
 	public IImageAsset Thumbnail => image;
 	public DateTime? SourceLastSaveDateUTC { get; set; }
+
+	// V4 VOs are read by XmlSerializer, not by the cross-platform Populate
+	public void Populate(string serializedSource)
+	{
+		throw new NotSupportedException();
+	}
 }

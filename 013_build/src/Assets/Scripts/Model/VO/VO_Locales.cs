@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 public class Locales_VO : SerializableDictionary<string, SerializableDictionary<string, string>>, ILocales
@@ -8,5 +9,11 @@ public class Locales_VO : SerializableDictionary<string, SerializableDictionary<
 		{
 			return this.CastValuesTo<Dictionary<string, string>>();
 		}
+	}
+
+	// V4 VOs are read by XmlSerializer, not by the cross-platform Populate
+	public void Populate(string serializedSource)
+	{
+		throw new NotSupportedException();
 	}
 }

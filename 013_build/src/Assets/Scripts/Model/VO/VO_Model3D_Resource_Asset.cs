@@ -1,3 +1,4 @@
+using System;
 using Newtonsoft.Json;
 
 public class VO_Model3D_Resource_Asset : VO_Resource, IAsset
@@ -19,5 +20,20 @@ public class VO_Model3D_Resource_Asset : VO_Resource, IAsset
 		{
 			return this.checksum;
 		}
+	}
+
+	// a V4 asset is nested in its VO_Model3D and does not carry the model3D id
+	public string Model3dId
+	{
+		get
+		{
+			throw new NotSupportedException();
+		}
+	}
+
+	// V4 VOs are read by XmlSerializer, not by the cross-platform Populate
+	public void Populate(string serializedSource)
+	{
+		throw new NotSupportedException();
 	}
 }

@@ -4,7 +4,6 @@ using UnityEngine;
 using Zenject;
 using Random = UnityEngine.Random;
 using System.Collections.Generic;
-using LORREDOR.PropertyDrawers;
 using UnityEngine.Rendering;
 
 

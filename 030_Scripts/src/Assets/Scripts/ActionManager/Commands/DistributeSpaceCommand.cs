@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using LORREDOR.Displayer.Turnover;
+using LORREDOR.Displayer.UI;
 
 namespace LORREDOR.Displayer.Commands
 {

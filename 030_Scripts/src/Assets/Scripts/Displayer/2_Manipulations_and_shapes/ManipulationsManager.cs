@@ -4,8 +4,8 @@ using System.Linq;
 
 using LORREDOR.Displayer.Commands;
 using LORREDOR.Displayer.Layers;
-using LORREDOR.Displayer.Location;
 using LORREDOR.Displayer.Turnover;
+using LORREDOR.Displayer.UI;
 using LORREDOR.Displayer.Items.Model;
 using LORREDOR.Input;
 using LORREDOR.UI.Interface;

@@ -62,7 +62,7 @@ namespace LORREDOR.Displayer.Commands
 
                 if (newAxisMappingAsInt >= (int)UpAxisMapping.COUNT)
                 {
-                    newAxisMappingAsInt = (int)UpAxisMapping.POSITIVE_X;
+                    newAxisMappingAsInt = (int)UpAxisMapping.Right;
                 }
 
                 bool isItemPushPullTarget = PushPullGizmo.GetInstance().IsActive() && PushPullGizmo.GetInstance().AffectedNode == item;

@@ -232,7 +232,7 @@ public class ControlEdge : ControlShape {
 		m_hudMeasurePopup.Show = false;
 	}
 
-	public void ToggleMeasure(bool showText, bool enabledEditPopup) {
+	public void ToggleMeasure(bool showText, bool enabledEditPopup = false) {
 		if (_label != null) {
 			if (!showText) {
 				_label.Dispose();

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
 
-using TelteRix;
 
 using LORREDOR.Displayer.Commands;
 using LORREDOR.Utils;

@@ -1,7 +1,6 @@
 using LORREDOR.Collision;
 using LORREDOR.Displayer;
 using LORREDOR.Displayer.Commands.ModeledPointOfSale;
-using LORREDOR.Graphics;
 using LORREDOR.Manipulation;
 using LORREDOR.Manipulation.Controller;
 using LORREDOR.Utils;
@@ -290,11 +289,11 @@ namespace LORREDOR.Displayer.Modifier.ModeledPointOfSale
             {
                 if (m_measureUnit == "mm")
                 {
-                    return MathUtils.FormatLengthMetric(m_manipulator.WallsHeight, MathUtils.MetricLengthFormat.Millimeters);
+                    return MathUtils.FormatLengthMetric(m_manipulator.WallsHeight, MathUtils.MetricLengthFormat.Millimeters, true, true);
                 }
                 else
                 {
-                    return MathUtils.FormatLengthImperial(m_manipulator.WallsHeight);
+                    return MathUtils.FormatLengthImperial(m_manipulator.WallsHeight, false, MathUtils.ImperialLengthFormat.Feet);
                 }
             }
             set
@@ -999,7 +998,7 @@ namespace LORREDOR.Displayer.Modifier.ModeledPointOfSale
             {
                 for (int i = 0; i < m_controlWalls.Count; ++i)
                 {
-                    m_controlWalls[i].UpdateTransform();
+                    m_controlWalls[i].UpdateTransform(true);
                 }
             }
 
@@ -1515,7 +1514,7 @@ namespace LORREDOR.Displayer.Modifier.ModeledPointOfSale
             m_doubleSidedWallMaterial.SetFloat("_RimCoeff", coefficient);
         }
 
-        public void ToggleMeasures(bool showText, bool enabledEditPopup)
+        public void ToggleMeasures(bool showText, bool enabledEditPopup = false)
         {
             if (m_controlEdges != null && m_controlEdges.Count > 0)
             {

@@ -1,5 +1,3 @@
-using LORREDOR.Displayer.Items.Reader.Document;
-using LORREDOR.Displayer.Items.Writer.Document;
 using LORREDOR.Displayer.Scene.Reader;
 using LORREDOR.Displayer.Scene.Writer;
 using Newtonsoft.Json;

@@ -1,4 +1,3 @@
-using LORREDOR.Displayer.Scene.Writer.Objects;
 using System.Xml;
 
 namespace LORREDOR.Displayer.Scene.Writer

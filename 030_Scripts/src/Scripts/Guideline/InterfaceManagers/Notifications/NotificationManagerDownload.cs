@@ -67,10 +67,10 @@ public class NotificationManagerDownload : NotificationManager
         switch (FinishedExportType)
         {
             case ExportType.PNG:
-                _activityLogger.Log("downloadNotif_PNG_clicked", includeSession: true);
+                _activityLogger.Log("downloadNotif_PNG_clicked");
                 break;
             case ExportType.SNAPSHOT:
-                _activityLogger.Log("downloadNotif_snapshot_clicked", includeSession: true);
+                _activityLogger.Log("downloadNotif_snapshot_clicked");
                 break;
             default:
                 break;
@@ -136,7 +136,7 @@ public class NotificationManagerDownload : NotificationManager
         if (canceled)
         {
             Logger.LogWarning("[Save File] Canceled");
-            ActivityLogger.Instance.Log("fileExplorer_button_cancel", includeSession: true);
+            ActivityLogger.Instance.Log("fileExplorer_button_cancel");
 
             _mainthreadDispatcher.Dispatch(() =>
             {
@@ -147,7 +147,7 @@ public class NotificationManagerDownload : NotificationManager
             return;
         }
         Logger.Log("[Save File] You can now save the file to the path: " + filePath);
-        ActivityLogger.Instance.Log("fileExplorer_button_save", includeSession: true);
+        ActivityLogger.Instance.Log("fileExplorer_button_save");
 
         if (!SaveResource(filePath, resourceBytes))
         {

@@ -43,7 +43,7 @@ namespace LORREDOR.Displayer.Commands
             Item item = node as Item;
             if (item != null && item.Model.IsCompositePart)
             {
-                item.Model.SetCompositePart(false);
+                item.Model.SetCompositePart(false, null);
                 m_compositesPartNodes[compositeRoot.Reference].Add(node.Reference);
             }
 
@@ -101,7 +101,7 @@ namespace LORREDOR.Displayer.Commands
                             Item item = parts[i].Node as Item;
                             if (item != null)
                             {
-                                item.Model.SetCompositePart(false);
+                                item.Model.SetCompositePart(false, null);
                                 if (item.Parent == compositeRoot)
                                 {
                                     item.Parent = compositeRoot.Parent;

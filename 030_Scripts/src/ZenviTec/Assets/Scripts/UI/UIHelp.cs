@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using LORREDOR.UI.Interface;
-using Localization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -56,7 +55,7 @@ namespace LORREDOR.UI
         {
             if (this.displayCaptionLabels != UIMainController.Instance.displayCaptionLabels.Value)
             {
-                NotificationFactory.NotificationController.DisplayNotification(new NotificationDataBasic(CommonEnums.NotificationLevel.success, "guideline.3d.notification.uiSettings.settingChanged", 3f), NotificationSkin.Basic);
+                NotificationFactory.NotificationController.DisplayNotification(new NotificationDataBasic(CommonEnums.NotificationLevel.Info, "guideline.3d.notification.uiSettings.settingChanged", 3f), NotificationSkin.Basic);
             }
         }
 

@@ -226,7 +226,7 @@ public class CrashDumpCheck : UnityEngine.MonoBehaviour
 
         if (reportsSent)
         {
-            NotificationFactory.NotificationController.DisplayNotification(new NotificationDataBasic(CommonEnums.NotificationLevel.WARNING, "guideline.3d.notification.appCrashed", 5), NotificationSkin.Basic);
+            NotificationFactory.NotificationController.DisplayNotification(new NotificationDataBasic(CommonEnums.NotificationLevel.Warning, "guideline.3d.notification.appCrashed", 5), NotificationSkin.Basic);
         }
     }
 

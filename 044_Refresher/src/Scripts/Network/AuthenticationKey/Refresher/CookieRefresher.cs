@@ -34,7 +34,7 @@ public class CookieRefresher : IAuthRefresher
             document.XmlResolver = null;
             document.LoadXml(response.Text);
 
-            if (XmlUtils.GetXmlValue(document, "item,type=bool", out textToFind)) {
+            if (JTools.GetXmlValue(document, "item,type=bool", out textToFind)) {
                 if (textToFind.ToLower().Equals("false")) {
                     Logger.LogWarning("OnTryRefreshResponseReceived: Disconnected from server");
                     OnSessionExpired?.Invoke();

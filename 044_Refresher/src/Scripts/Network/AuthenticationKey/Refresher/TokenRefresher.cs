@@ -32,7 +32,7 @@ public class TokenRefresher : IAuthRefresher {
 
     private void RefreshToken() {
         var url = $"{_api.Url}/auth/token/refresh";
-        _network.SendRequestAsync(url, OnTokenRefresherResponse, method: MethodType.POST);
+        _network.SendRequestAsync(url, OnTokenRefresherResponse, methodType: MethodType.POST);
     }
 
     private void OnTokenRefresherResponse(IHttpResponse response) {

@@ -38,7 +38,7 @@ public class AuthenticationCookie : IAuthenticationKey
 
         foreach (string cookieComponent in cookieComponents)
         {
-            string[] cookieNameContent = cookieComponent.Split(new[] { '=' }, 2);
+            string[] cookieNameContent = cookieComponent.Trim().Split(new[] { '=' }, 2);
 
             if (cookieNameContent.Length == 2)
             {

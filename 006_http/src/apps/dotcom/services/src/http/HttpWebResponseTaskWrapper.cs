@@ -1,6 +1,5 @@
 using System.Net;
 using System.Threading.Tasks;
-using Extensions;
 
 public class HttpWebResponseTaskWrapper : IHttpWebResponseTaskWrapper
 {

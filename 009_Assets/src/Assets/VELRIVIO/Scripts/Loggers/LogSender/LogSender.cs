@@ -60,7 +60,7 @@ public abstract class LogSender<T> : MonoBehaviour, ILogSender<T>
             _network.SendRequestAsync(BuildRequestURI(), (r) =>
             {
                 onDone?.Invoke(r.StatusDone);
-            }, Priority.MEDIUM, MethodType.POST, FillRequestPost(logs), timeoutSeconds: -1, additionalHeaders: GetAdditionalHeaders());
+            }, Priority.MEDIUM, MethodType.POST, FillRequestPost(logs), overrideRequestTimeoutMs: -1, additionalHeaders: GetAdditionalHeaders());
         }
         catch (Exception e)
         {

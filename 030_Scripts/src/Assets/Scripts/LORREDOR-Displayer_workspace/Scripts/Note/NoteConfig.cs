@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using UnityEngine;
 
 using LORREDOR.Displayer;
-using LORREDOR.Resources;
 
 using LORREDOR.Utils;
 

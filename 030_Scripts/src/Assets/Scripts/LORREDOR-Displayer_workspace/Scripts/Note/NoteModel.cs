@@ -9,7 +9,6 @@ using UnityEngine;
 
 using LORREDOR.Displayer;
 using LORREDOR.Displayer.Resources;
-using LORREDOR.Resources;
 
 using LORREDOR.Utils;
 

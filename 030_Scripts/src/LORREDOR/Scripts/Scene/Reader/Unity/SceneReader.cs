@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Xml.Serialization;
 using UnityEngine;
-using LORREDOR.Displayer.Item;
 using LORREDOR.Displayer.Scene.Document;
 using LORREDOR.Displayer.Turnover;
 using LORREDOR.Utils;
@@ -14,7 +13,7 @@ namespace LORREDOR.Displayer.Scene.Reader.Unity
     {
         private DocumentHandler m_sceneDocument;
 
-        private Item.Item m_rootItem;
+        private Item m_rootItem;
         private Vector3 m_localPosition;
         private Vector3 m_resetDocumentTranslatePosition;
 
@@ -30,7 +29,7 @@ namespace LORREDOR.Displayer.Scene.Reader.Unity
             m_sceneManager = SceneManager.GetInstance();
         }
 
-        public SceneReader(Item.Item rootItem, Vector3 localPosition)
+        public SceneReader(Item rootItem, Vector3 localPosition)
         {
             m_sceneDocument = null;
             m_rootItem = rootItem;
@@ -40,7 +39,7 @@ namespace LORREDOR.Displayer.Scene.Reader.Unity
             m_sceneManager = SceneManager.GetInstance();
         }
 
-        public SceneReader(Item.Item rootItem, Vector3 localPosition, Vector3 resetDocumentTranslatePosition)
+        public SceneReader(Item rootItem, Vector3 localPosition, Vector3 resetDocumentTranslatePosition)
         {
             m_sceneDocument = null;
             m_rootItem = rootItem;

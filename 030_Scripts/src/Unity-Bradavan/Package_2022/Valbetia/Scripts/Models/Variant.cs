@@ -1,13 +1,9 @@
-using LORREDOR.Displayer.Core;
-using LORREDOR.Displayer.ImageToGenerator;
 using LORREDOR.Displayer.Layers;
-using LORREDOR.UniformTextures;
 using LORREDOR.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Types;
 using UnityEngine;
 using UnityEngine.Rendering;
 using Object = UnityEngine.Object;

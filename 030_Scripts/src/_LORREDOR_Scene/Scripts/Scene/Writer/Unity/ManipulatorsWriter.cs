@@ -18,7 +18,7 @@ namespace LORREDOR.Displayer.Scene.Writer.Unity
         {
 			DocumentManipulators document = new DocumentManipulators();
 
-			if(m_mode == SceneWriter.Mode.Authoring)
+			if(m_mode == SceneWriter.Mode.SaveGuideline)
 			{
 				document.MaxInternalId = BaseManipulator.MaxInternalId;
 			}

@@ -49,7 +49,7 @@ namespace LORREDOR.Displayer.Scene.Writer.Unity
 
             if (noteDocument.list.Count > 0)
             {
-                if (m_mode == SceneWriter.Mode.Authoring)
+                if (m_mode == SceneWriter.Mode.SaveGuideline)
                 {
                     noteDocument.showNotes = HUDNoteV2Manager.Instance.ShowNotes;
                     noteDocument.MaxInternalId = HUDNoteV2Manager.Instance.MaxNoteInternalId;

@@ -3,7 +3,7 @@ using System.Xml;
 using LORREDOR.Displayer.Scene.Document;
 using System.Xml.Serialization;
 using UnityEngine;
-using static LORREDOR.Displayer.Scene.HUDRuler;
+using static HUDRuler;
 
 namespace LORREDOR.Displayer.Scene.Writer.Unity
 {
@@ -41,7 +41,7 @@ namespace LORREDOR.Displayer.Scene.Writer.Unity
                 return true;
 
             DocumentRulers rulerDocument = new DocumentRulers();
-            if (m_mode == SceneWriter.Mode.Authoring)
+            if (m_mode == SceneWriter.Mode.SaveGuideline)
             {
                 rulerDocument.showRulers = HUDRuler.ShowRulers;
                 rulerDocument.MaxInternalId = HUDRuler.MaxRulerInternalId;

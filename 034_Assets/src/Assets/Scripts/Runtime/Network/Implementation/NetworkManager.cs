@@ -36,7 +36,7 @@ public class NetworkManager : MonoBehaviour, INetwork
             return;
 
         _allRequestsBlocked = true;
-        SendNotificationOnMainThread(CommonEnums.NotificationLevel.ERROR, reason);
+        SendNotificationOnMainThread(CommonEnums.NotificationLevel.Error, reason);
         SendAllRequestsBlockedOnMainThread();
     }
 
@@ -230,8 +230,8 @@ public class NetworkManager : MonoBehaviour, INetwork
     /// </summary>
     public void SendRequestAsync(string uri,
                                  Action<IHttpResponse> onHttpResponseReceived,
-                                 Priority priority,
-                                 MethodType methodType,
+                                 Priority priority = Priority.MEDIUM,
+                                 MethodType methodType = MethodType.GET,
                                  byte[] payload = null,
                                  long overrideRequestTimeoutMs = -1,
                                  IHttpHeaders additionalHeaders = null)

@@ -9,8 +9,8 @@ public interface INetwork
 
     void SendRequestAsync(string uri,
                           Action<IHttpResponse> onHttpResponseReceived,
-                          Priority priority,
-                          MethodType methodType,
+                          Priority priority = Priority.MEDIUM,
+                          MethodType methodType = MethodType.GET,
                           byte[] postData = null,
                           long overrideRequestTimeoutMs = -1,
                           IHttpHeaders additionalHeaders = null);

@@ -103,7 +103,7 @@ public class JobUISettings
 	[JsonProperty("minimizeNote")]
 	public bool MinimizeNote;
 
-	public static JobUISettings Default { get; } = new JobUISettings
+	public static JobUISettings Default => new JobUISettings
 	{
 		ShowGrid = false,
 		ShowBackground = false,

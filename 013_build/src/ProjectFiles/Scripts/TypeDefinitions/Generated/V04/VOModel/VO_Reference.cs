@@ -1,13 +1,3 @@
-using LORREDOR.ItemTypes;
-using LORREDOR.TypeDefinitions.Adapters;
-using LORREDOR.TypeDefinitions.Catalog;
-using LORREDOR.TypeDefinitions.Folder;
-using LORREDOR.TypeDefinitions.Guidelines;
-using LORREDOR.TypeDefinitions.LocationRestauration;
-using LORREDOR.TypeDefinitions.Logger;
-using LORREDOR.TypeDefinitions.TextParser;
-using LORREDOR.TypeDefinitions.Variant;
-using LORREDOR.TypeDefinitions.VSD;
 using JetBrains.Annotations;
 using Newtonsoft.Json.Linq;
 using System;

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using LORREDOR.ItemTypes;
-using LORREDOR.TypeDefinitions.Catalog;
 using Zenject;
 
 public class CatalogItemFilterFactoryV4 : IFactory<Dictionary<ElementFilter.FilterCategory, List<string>>, ICatalogItemFilter>

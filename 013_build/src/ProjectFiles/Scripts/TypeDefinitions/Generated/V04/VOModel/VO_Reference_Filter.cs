@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using Newtonsoft.Json.Linq;
-using LORREDOR.TypeDefinitions.Catalog;
-using LORREDOR.TypeDefinitions.Folder;
 
 public class VO_Reference_Filter : VO_Content_Filter, ICatalogItemFilter, IFolderItemFilter
 {

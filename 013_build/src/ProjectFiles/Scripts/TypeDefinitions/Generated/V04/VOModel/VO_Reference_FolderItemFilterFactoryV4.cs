@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using LORREDOR.ItemTypes;
-using LORREDOR.TypeDefinitions.Catalog;
-using LORREDOR.TypeDefinitions.Folder;
 using Zenject;
 
 public class FolderItemFilterFactoryV4 : IFactory<Dictionary<ElementFilter.FilterCategory, List<string>>, IFolderItemFilter>

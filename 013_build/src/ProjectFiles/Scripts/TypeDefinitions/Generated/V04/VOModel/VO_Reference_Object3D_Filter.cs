@@ -1,4 +1,3 @@
-using LORREDOR.TypeDefinitions.Folder;
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;

@@ -1,4 +1,3 @@
-using LORREDOR.TypeDefinitions.Folder;
 using System.Xml.Serialization;
 
 public class VO_Reference_POSRepresentation : VO_Reference

@@ -1,4 +1,3 @@
-using LORREDOR.TypeDefinitions.Folder;
 
 public class VO_Reference_Watch : VO_Reference
 {

@@ -1,4 +1,3 @@
-using LORREDOR.TypeDefinitions.Catalog;
 using System.Xml.Serialization;
 using UnityEngine;
 

@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
@@ -48,6 +51,74 @@ public class GuidelineListRequesterV4 : ElementListRequester<IGuideline, IGuidel
 	[CanBeNull]
 	protected override IHttpHeaders GetAdditionalHeaders()
 	{
+		return null;
+	}
+
+	protected override void OnElementsAvailable(IHttpResponse response, IGuidelineFilter filter, Action<List<IGuideline>, List<string>> onElementListReceivedCallback)
+	{
+		List<IGuideline> guidelineList = null;
+		if (response.StatusDone)
+		{
+			if (!string.IsNullOrEmpty(response.Text))
+			{
+				guidelineList = DeserializeGuidelineArray(response.Text);
+			}
+		}
+		else
+		{
+			Logger.LogError("Error requesting : " + response.RequestURI + "\n");
+		}
+
+		onElementListReceivedCallback(guidelineList, null);
+	}
+
+	private List<IGuideline> DeserializeGuidelineArray(string xmlString)
+	{
+		try
+		{
+			var parsedDoc = new XmlDocument();
+			parsedDoc.XmlResolver = null;
+			parsedDoc.LoadXml(xmlString);
+
+			var inner = parsedDoc.ChildNodes[1].InnerXml;
+
+			if (!string.IsNullOrEmpty(inner))
+			{
+				var sw = new StringWriter();
+				var xw = new XmlTextWriter(sw);
+				xw.WriteStartElement(typeof(VO_Element_Array).Name);
+				xw.WriteStartElement("array");
+				xw.WriteRaw(inner);
+				xw.WriteEndElement();
+				xw.WriteEndElement();
+				xw.Flush();
+
+				var reader = new StringReader(sw.ToString());
+				var deserializer = new XmlSerializer(typeof(VO_Element_Array));
+				try
+				{
+					var deserializedObject = (VO_Element_Array)deserializer.Deserialize(reader);
+
+					if (deserializedObject?.array != null && deserializedObject.array.Count > 0)
+					{
+						var array = new VO_Element[deserializedObject.array.Count];
+						deserializedObject.array.Values.CopyTo(array, 0);
+						return array.Cast<IGuideline>().ToList();
+					}
+
+					Logger.LogError("Element array is empty\n");
+				}
+				catch (Exception ex)
+				{
+					Logger.LogError("Error while deserializing VO_Element_Array. Exception : " + ex + "\n");
+				}
+			}
+		}
+		catch (Exception ex)
+		{
+			Logger.LogError("ParseVoElementArray exception : " + ex + "\n");
+		}
+
 		return null;
 	}
 }

@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using System.Collections.Generic;
 
 using UnityEngine;
-using LORREDOR.Utils.Extensions;
 
 namespace LORREDOR.Displayer.Scene.Document
 {

@@ -7,10 +7,13 @@ using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 using Microsoft.CSharp.RuntimeBinder;
-using Utils;
 
 public class SerializableDictionary<TKey, TValue> : Dictionary<TKey, TValue>, IXmlSerializable
 {
+    public SerializableDictionary () { }
+
+    public SerializableDictionary ( IDictionary<TKey, TValue> dictionary ) : base ( dictionary ) { }
+
     public Dictionary<TKey, T> CastValuesTo<T>()
     {
         if ( !typeof ( T ).IsAssignableFrom ( typeof ( TValue ) ) )
@@ -343,12 +346,14 @@ public class SerializableDictionary<TKey, TValue> : Dictionary<TKey, TValue>, IX
         {
             m_serializableTypesByName = new Dictionary<string, SerializableTypeInfo> ();
 
-            var asm  = Assembly.Load ( "TypeDefinitions" );
+            // the VOs are built into this same assembly (no separate "TypeDefinitions" assembly)
+            var asm  = typeof ( SerializableTypeInfo ).Assembly;
             var types = asm.GetTypes ();
             foreach ( var Type in types )
             {
                 // Don't add compiler generated class
-                if ( Attribute.GetCustomAttribute ( Type, typeof ( System.Runtime.CompilerServices.CompilerGeneratedAttribute ) ) == null )
+                // (and only the VOs: top-level global or LORREDOR.Displayer.VO types; other namespaces may reuse their names)
+                if ( Attribute.GetCustomAttribute ( Type, typeof ( System.Runtime.CompilerServices.CompilerGeneratedAttribute ) ) == null && ( Type.Namespace == null || Type.Namespace.StartsWith ( "LORREDOR.Displayer.VO" ) ) && !Type.IsNested )
                 {
                     m_serializableTypesByName.Add ( Type.Name, new SerializableTypeInfo ( Type ) );
                 }

@@ -2,13 +2,8 @@ using System;
 using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
-using Peldevio.MarketMakeover.Business;
-using Peldevio.MarketMakeover.Data;
-using Peldevio.MarketMakeover.Network;
-using Peldevio.MarketMakeover.Utils;
 using UnityEngine;
 
-using API = Peldevio.MarketMakeover.Data.API;
 using Time = UnityEngine.Time;
 
 public class ConfigRequesterV4 : IConfigRequester {

@@ -1,5 +1,4 @@
 using System;
-using Peldevio.MarketMakeover.Network;
 
 
 

@@ -3,25 +3,16 @@ using System.Collections;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Xml.Serialization;
-using LORREDOR.Account;
 using LORREDOR.Common;
-using LORREDOR.Common.Utils;
 using LORREDOR.Displayer.Note;
 using LORREDOR.Displayer.Turnover;
-using LORREDOR.Exporter;
-using LORREDOR.ImageToMeshExtruder;
-using LORREDOR.Importer.Request;
-using LORREDOR.Plugin.ImageToMeshExtruder;
-using LORREDOR.SessionInfo;
 using LORREDOR.UI;
 using LORREDOR.UI.Interface;
 using JetBrains.Annotations;
-using LORREDOR.Tool.UtilsUI;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Rendering.PostProcessing;
 using Zenject;
-using SceneSaver = LORREDOR.Exporter.SceneSaver;
 
 [AddComponentMenu("Guideline3d/Managers/Guideline manager")]
 public partial class GuidelineManager : Display3DManager
@@ -242,7 +233,7 @@ public partial class GuidelineManager : Display3DManager
     {
         if (Application.isEditor)
         {
-            CommandManager.GetInstance()?.FlushCommandLog();
+            CommandManager.GetInstance()?.FlushCommandLog(true);
 
             _network.NotificationCallback -= SendNotification;
 
@@ -258,7 +249,7 @@ public partial class GuidelineManager : Display3DManager
         }
         else
         {
-            CommandManager.GetInstance()?.FlushCommandLog();
+            CommandManager.GetInstance()?.FlushCommandLog(true);
         }
     }
 

@@ -24,7 +24,7 @@ namespace LORREDOR.Displayer.Scene.Reader.Unity
                     {
                         var d = xmlData.list[i];
                         // Currently only parse Guideline 2D Assets, not 3D 
-                        if (d.documentFormat == ImportedDocument_DocumentFormat.Guideline2D)
+                        if (d.documentFormat == ImportedDocument.DocumentFormat.Guideline2D)
                         {
                             // Create a 2D element in the scene
                             if (!string.IsNullOrEmpty(d.index))

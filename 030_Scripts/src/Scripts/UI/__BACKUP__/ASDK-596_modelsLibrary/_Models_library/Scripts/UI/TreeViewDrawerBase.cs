@@ -504,7 +504,7 @@ namespace LORREDOR.UI
 
                 if (img.texture == null)
                 {
-                    AssetManager.GetInstance().RequestLDTexture(Thumbnail?.Id, Thumbnail?.LodefURL, OnReceivedThumbnail);
+                    AssetManager.GetInstance().RequestLDTexture(Thumbnail?.Id, Thumbnail?.LodefURL, OnReceivedThumbnail, false, false);
                 }
                 else
                 {
@@ -686,7 +686,7 @@ namespace LORREDOR.UI
         private List<Node> GetChildrenOfNodes(Node node)
         {
             var childrenNodes = new List<Node>();
-            node.GetChildren(ref childrenNodes, deleted: false, addSelf: false, headOnly: false);
+            node.GetChildren(ref childrenNodes, false, false);
             return childrenNodes;
         }
 

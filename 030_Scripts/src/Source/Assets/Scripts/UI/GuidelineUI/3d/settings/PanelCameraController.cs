@@ -55,7 +55,7 @@ namespace LORREDOR.UI {
 				var notificationText = $"{Localizer.GetInstance().Localize("guideline.3d.warning.duplicateCamera")}" +
 				                       $": {nameDuplicate}";
 				NotificationFactory.NotificationController.DisplayNotification(
-					new LORREDOR.UI.Interface.NotificationDataBasic(CommonEnums.NotificationLevel.WARNING, notificationText));
+					new LORREDOR.UI.Interface.NotificationDataBasic(CommonEnums.NotificationLevel.Warning, notificationText));
 				return;
 			}
 

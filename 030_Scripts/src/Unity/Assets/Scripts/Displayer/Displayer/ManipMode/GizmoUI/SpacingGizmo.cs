@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace LORREDOR.Displayer.UI
 {
-    [AddComponentMenu(path: "LORREDOR/Displayer/Scene/ManipGizmos/SpacingGizmo")]
+    [AddComponentMenu("LORREDOR/Displayer/Scene/ManipGizmos/SpacingGizmo")]
     public class SpacingGizmo : AlignSpacingGizmoBase
     {
         private bool m_resizedGlobalBBox = false;
@@ -62,7 +62,7 @@ namespace LORREDOR.Displayer.UI
 
         public void Distribute(List<Node> selectedNodes, string distributeSideName, bool overrideSorting = false)
         {
-            IgnoreRayCast(value: false);
+            IgnoreRayCast(false);
             ComputeNodesBBoxes(selectedNodes);
             m_currentSideName = distributeSideName;
 

@@ -1,0 +1,67 @@
+namespace COLLADA_Unity {
+    using System.Xml.Serialization;
+    
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.3038")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://www.collada.org/2005/11/COLLADASchema")]
+    public partial class effectFx_profile_abstractProfile_COMMONTechniqueBlinn {
+        
+        private common_color_or_texture_type emissionField;
+        
+        private common_color_or_texture_type ambientField;
+        
+        private common_color_or_texture_type diffuseField;
+        
+        private common_color_or_texture_type specularField;
+        
+        private common_color_or_texture_type reflectiveField;
+        
+        public common_color_or_texture_type emission {
+            get {
+                return this.emissionField;
+            }
+            set {
+                this.emissionField = value;
+            }
+        }
+        
+        public common_color_or_texture_type ambient {
+            get {
+                return this.ambientField;
+            }
+            set {
+                this.ambientField = value;
+            }
+        }
+        
+        public common_color_or_texture_type diffuse {
+            get {
+                return this.diffuseField;
+            }
+            set {
+                this.diffuseField = value;
+            }
+        }
+        
+        public common_color_or_texture_type specular {
+            get {
+                return this.specularField;
+            }
+            set {
+                this.specularField = value;
+            }
+        }
+        
+        public common_color_or_texture_type reflective {
+            get {
+                return this.reflectiveField;
+            }
+            set {
+                this.reflectiveField = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,34 @@
+namespace COLLADA_Unity {
+    using System.Xml.Serialization;
+    
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.3038")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://www.collada.org/2005/11/COLLADASchema")]
+    public partial class effectFx_profile_abstractProfile_GLESTechniquePassAlpha_func {
+        
+        private effectFx_profile_abstractProfile_GLESTechniquePassAlpha_funcFunc funcField;
+        
+        private effectFx_profile_abstractProfile_GLESTechniquePassAlpha_funcValue valueField;
+        
+        public effectFx_profile_abstractProfile_GLESTechniquePassAlpha_funcFunc func {
+            get {
+                return this.funcField;
+            }
+            set {
+                this.funcField = value;
+            }
+        }
+        
+        public effectFx_profile_abstractProfile_GLESTechniquePassAlpha_funcValue value {
+            get {
+                return this.valueField;
+            }
+            set {
+                this.valueField = value;
+            }
+        }
+    }
+}

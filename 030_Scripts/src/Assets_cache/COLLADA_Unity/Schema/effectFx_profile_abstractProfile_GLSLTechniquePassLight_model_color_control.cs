@@ -1,0 +1,41 @@
+namespace COLLADA_Unity {
+    using System.Xml.Serialization;
+    
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.3038")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://www.collada.org/2005/11/COLLADASchema")]
+    public partial class effectFx_profile_abstractProfile_GLSLTechniquePassLight_model_color_control {
+        
+        private gl_light_model_color_control_type valueField;
+        
+        private string paramField;
+        
+        public effectFx_profile_abstractProfile_GLSLTechniquePassLight_model_color_control() {
+            this.valueField = gl_light_model_color_control_type.SINGLE_COLOR;
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        [System.ComponentModel.DefaultValueAttribute(gl_light_model_color_control_type.SINGLE_COLOR)]
+        public gl_light_model_color_control_type value {
+            get {
+                return this.valueField;
+            }
+            set {
+                this.valueField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute(DataType="NCName")]
+        public string param {
+            get {
+                return this.paramField;
+            }
+            set {
+                this.paramField = value;
+            }
+        }
+    }
+}

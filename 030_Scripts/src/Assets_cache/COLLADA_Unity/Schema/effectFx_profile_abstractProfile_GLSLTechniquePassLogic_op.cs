@@ -1,0 +1,41 @@
+namespace COLLADA_Unity {
+    using System.Xml.Serialization;
+    
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.3038")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://www.collada.org/2005/11/COLLADASchema")]
+    public partial class effectFx_profile_abstractProfile_GLSLTechniquePassLogic_op {
+        
+        private gl_logic_op_type valueField;
+        
+        private string paramField;
+        
+        public effectFx_profile_abstractProfile_GLSLTechniquePassLogic_op() {
+            this.valueField = gl_logic_op_type.COPY;
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        [System.ComponentModel.DefaultValueAttribute(gl_logic_op_type.COPY)]
+        public gl_logic_op_type value {
+            get {
+                return this.valueField;
+            }
+            set {
+                this.valueField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute(DataType="NCName")]
+        public string param {
+            get {
+                return this.paramField;
+            }
+            set {
+                this.paramField = value;
+            }
+        }
+    }
+}

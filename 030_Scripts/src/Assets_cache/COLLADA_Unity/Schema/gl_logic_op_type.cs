@@ -1,0 +1,40 @@
+namespace COLLADA_Unity {
+    using System.Xml.Serialization;
+    
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.3038")]
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.collada.org/2005/11/COLLADASchema")]
+    public enum gl_logic_op_type {
+        
+        CLEAR,
+        
+        AND,
+        
+        AND_REVERSE,
+        
+        COPY,
+        
+        AND_INVERTED,
+        
+        NOOP,
+        
+        XOR,
+        
+        OR,
+        
+        NOR,
+        
+        EQUIV,
+        
+        INVERT,
+        
+        OR_REVERSE,
+        
+        COPY_INVERTED,
+        
+        NAND,
+        
+        SET,
+    }
+}

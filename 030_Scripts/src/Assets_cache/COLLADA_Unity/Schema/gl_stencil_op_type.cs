@@ -1,0 +1,26 @@
+namespace COLLADA_Unity {
+    using System.Xml.Serialization;
+    
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.3038")]
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.collada.org/2005/11/COLLADASchema")]
+    public enum gl_stencil_op_type {
+        
+        KEEP,
+        
+        ZERO,
+        
+        REPLACE,
+        
+        INCR,
+        
+        DECR,
+        
+        INVERT,
+        
+        INCR_WRAP,
+        
+        DECR_WRAP,
+    }
+}

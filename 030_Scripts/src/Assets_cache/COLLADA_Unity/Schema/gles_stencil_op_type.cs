@@ -1,0 +1,22 @@
+namespace COLLADA_Unity {
+    using System.Xml.Serialization;
+    
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.3038")]
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.collada.org/2005/11/COLLADASchema")]
+    public enum gles_stencil_op_type {
+        
+        KEEP,
+        
+        ZERO,
+        
+        REPLACE,
+        
+        INCR,
+        
+        DECR,
+        
+        INVERT,
+    }
+}

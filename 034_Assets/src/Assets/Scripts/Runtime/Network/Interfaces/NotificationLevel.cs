@@ -1,0 +1,9 @@
+namespace CommonEnums
+{
+    public enum NotificationLevel
+    {
+        Info,
+        Warning,
+        Error
+    }
+}
