@@ -829,9 +829,9 @@ namespace LORREDOR.UI.Interface
 
 		public ApplicationRights(bool readWriteAccess, bool guidelineContext, bool compositeWriteEnabled, bool isV5)
 		{
-			accessMode = readWriteAccess ? AccessMode.Edit : AccessMode.View;
+			accessMode = readWriteAccess ? AccessMode.READ_AND_WRITE : AccessMode.READ_ONLY;
 			editContext = guidelineContext ? EditContext.Guideline : EditContext.Composite;
-			compositeMode = compositeWriteEnabled ? CompositeMode.Legacy : CompositeMode.PairMatching;
+			compositeMode = compositeWriteEnabled ? CompositeMode.COMPOSITE_WRITE_ENABLED : CompositeMode.COMPOSITE_WRITE_DISABLED;
 			apiVersion = isV5 ? ApiVersion.V5 : ApiVersion.V4;
 		}
 

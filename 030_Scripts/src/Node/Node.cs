@@ -379,7 +379,7 @@ public partial class Node : MonoBehaviour, LORREDOR.Displayer.Items.IBoundedObje
     }
 
     private bool m_isInManipulationMode = false;
-    public void SetManipulationMode(bool active, bool recursive)
+    public void SetManipulationMode(bool active, bool recursive = true)
     {
         m_isInManipulationMode = active;
         if (IsVisible) { IgnoreRayCast = active; }
@@ -737,7 +737,7 @@ public partial class Node : MonoBehaviour, LORREDOR.Displayer.Items.IBoundedObje
     /// if there is a registered node with the same id or in the case the
     /// node hasn't been saved yet (temporary node id < -1)
     /// </param>
-    public void DestroySelf(bool unregister)
+    public void DestroySelf(bool unregister = true)
     {
         DestroyComponent(unregister, false);
 

@@ -1,6 +1,7 @@
 using System;
 using LORREDOR.Displayer;
 using LORREDOR.Displayer.Scene;
+using FurnitureLocator = LORREDOR.Displayer.Scene.FurnitureLocator;
 
 
 namespace LORREDOR.Screenshoter.Job
@@ -29,7 +30,7 @@ namespace LORREDOR.Screenshoter.Job
             _settingsItem = (GuidelineDocumentSettings.Item)settings.CurrentItem;
 
             // We have a first call to the job, with no camSetting nor node id, so we create a parameter for it !
-            if(_settingsItem.Type == GuidelineDocumentSettings.GuidelineDocumentItemType.Preview)
+            if(_settingsItem.Type == GuidelineDocumentSettings.GuidelineDocumentItemType.GuidelinePreview)
             {
                 GuidelineDocumentSettings.ShootSettings guidelinePreviewCamSetting = new GuidelineDocumentSettings.ShootSettings();
                 guidelinePreviewCamSetting.NodeId = -1;
@@ -76,7 +77,7 @@ namespace LORREDOR.Screenshoter.Job
 
         protected override bool AreCamSettingsValid()
         {
-            return _settingsItem.Type == GuidelineDocumentSettings.GuidelineDocumentItemType.Fixtures
+            return _settingsItem.Type == GuidelineDocumentSettings.GuidelineDocumentItemType.FixturesPreview
                    || _settingsItem.CamSettings.Count > 0;
         }
 
@@ -102,7 +103,7 @@ namespace LORREDOR.Screenshoter.Job
         protected override bool PrepareShoot()
         {
             // We have a particular setup if we are calling for a preview
-            if(_settingsItem.Type == GuidelineDocumentSettings.GuidelineDocumentItemType.Preview)
+            if(_settingsItem.Type == GuidelineDocumentSettings.GuidelineDocumentItemType.GuidelinePreview)
             {
                 return SetupMainCamera();
             }
@@ -132,7 +133,7 @@ namespace LORREDOR.Screenshoter.Job
                 }
                 else
                 {
-                    setupSuccess = PrepareOrthoShoot(_settingsItem.Orientation, _nodeToShoot);
+                    setupSuccess = PrepareOrthoShoot((CameraController.ViewOrientation)_settingsItem.Orientation, _nodeToShoot);
                 }
                 if (!setupSuccess)
                     return false;

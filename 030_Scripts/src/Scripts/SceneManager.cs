@@ -2168,7 +2168,7 @@ public partial class SceneManager : MonoBehaviour
             m_currentNotification = NotificationFactory.NotificationController.DisplayNotification(new LORREDOR.UI.Interface.NotificationDataLoading("guideline.3d.notification.saving"), LORREDOR.UI.Interface.NotificationSkin.Loading);
             try
             {
-                _sceneSourceSaver.Value.Save(_sessionInfo.Value.ElementId, documentXmlToSave, OnCompositeSaved, SourceSaverRequestType.Composite, null);
+                _sceneSourceSaver.Value.Save(_sessionInfo.Value.ElementId, documentXmlToSave, OnCompositeSaved, SourceSaverRequestType.COMPOSITE, null);
             }
             catch (Exception e)
             {
@@ -2251,7 +2251,7 @@ public partial class SceneManager : MonoBehaviour
 
         try
         {
-            _sceneSourceSaver.Value.Save(_sessionInfo.Value.ElementId, documentXmlToSave, OnGuidelineSaved, SourceSaverRequestType.Guideline, documentJsonToSave);
+            _sceneSourceSaver.Value.Save(_sessionInfo.Value.ElementId, documentXmlToSave, OnGuidelineSaved, SourceSaverRequestType.GUIDELINE, documentJsonToSave);
         }
         catch (Exception e)
         {
@@ -2405,5 +2405,21 @@ public partial class SceneManager : MonoBehaviour
     private void OnAllRequestsBlocked()
     {
         _guidelineBackup.Value.Save();
+    }
+
+    /// <summary>
+    /// Prepares the local backup of the guideline: the backup saves the guideline XML source produced by the scene writer,
+    /// automatically if enableAutoBackup, and when all the network requests are blocked.
+    /// </summary>
+    private void SetupGuidelineBackup(IGuideline guideline, bool enableAutoBackup)
+    {
+        _guidelineBackup.Value.Setup(guideline.Id, () =>
+        {
+            string source;
+            return GenerateSceneSources().TryGetValue(LORREDOR.Displayer.Scene.Writer.DataFormat.Xml, out source) ? source : null;
+        });
+        _guidelineBackup.Value.EnableAutoBackup(enableAutoBackup);
+        _network.OnAllRequestsBlocked -= OnAllRequestsBlocked;
+        _network.OnAllRequestsBlocked += OnAllRequestsBlocked;
     }
 }

@@ -51,7 +51,7 @@ namespace LORREDOR.Screenshoter.Job
 
             if (shootProperty.Orientation != CameraSettingBase.Orientation.Perspective)
             {
-                return PrepareOrthoShoot(shootProperty.Orientation, ImagePPM > 0.0f);
+                return PrepareOrthoShoot((CameraController.ViewOrientation)shootProperty.Orientation, ImagePPM > 0.0f);
             }
             else
             {

@@ -273,7 +273,7 @@ namespace LORREDOR.Utils {
             graphicsManager.DrawLine(point + halfSize * camUp, point - halfSize * camUp, color, overlay);
         }
 
-        public static void DrawAxis(Vector3 position, float axisSize, bool overlay, float drawDuration) {
+        public static void DrawAxis(Vector3 position, float axisSize, bool overlay = false, float drawDuration = 0f) {
             GraphicsManager graphicsManager = GraphicsManager.GetInstance();
             graphicsManager.DrawLine(position, position + axisSize * Vector3.right, Color.red, overlay, drawDuration);
             graphicsManager.DrawLine(position, position + axisSize * Vector3.up, Color.green, overlay, drawDuration);

@@ -127,7 +127,7 @@ public class AnimatedItem : Item {
                 Mesh mesh = new Mesh();
                 _smr.BakeMesh(mesh);
                 mesh.triangles = _unskinnedMeshFilter.sharedMesh.triangles;
-                _meshCollider.SetMesh(mesh, infiniteThickness: false);
+                _meshCollider.SetMesh(mesh, false);
                 if (SnapManager.GetInstance() != null)
                 {
                     SnapManager.GetInstance().InvalidateMeshColliderData(_meshCollider);
@@ -157,7 +157,7 @@ public class AnimatedItem : Item {
 
                             if (SnapManager.GetInstance() != null && meshCollider)
                             {
-                                meshCollider.SetMesh(mesh, infiniteThickness: false);
+                                meshCollider.SetMesh(mesh, false);
                                 SnapManager.GetInstance().InvalidateMeshColliderData(meshCollider);
                             }
                         }

@@ -237,7 +237,7 @@ namespace LORREDOR.Displayer.Turnover {
 
 		private void OnItemsColorsAvailable( Dictionary<string, UnityEngine.Color> itemsColors ) {
 			if( (itemsColors == null) || (itemsColors.Count == 0) ) {
-				NotificationFactory.NotificationController.DisplayNotification( new NotificationDataBasic( CommonEnums.NotificationLevel.WARNING, "guideline.3d.notification.noSalesData", 3 ), NotificationSkin.Basic, true );
+				NotificationFactory.NotificationController.DisplayNotification( new NotificationDataBasic( CommonEnums.NotificationLevel.Warning, "guideline.3d.notification.noSalesData", 3 ), NotificationSkin.Basic, true );
 				if( itemsColors == null ) {
 					itemsColors = new Dictionary<string, UnityEngine.Color>();
 				}

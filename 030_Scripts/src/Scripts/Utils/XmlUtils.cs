@@ -23,7 +23,7 @@ public static class XmlUtils
     /// <summary>
     /// Tells whether the node has the attribute, and gives its value (null when absent).
     /// </summary>
-    public static bool HasAttribute(XmlNode node, string attributeName, out string attributeValue)
+    public static bool HasAttribute(this XmlNode node, string attributeName, out string attributeValue)
     {
         attributeValue = null;
 

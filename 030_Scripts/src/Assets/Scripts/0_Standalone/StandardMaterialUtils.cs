@@ -10,7 +10,7 @@ public class StandardMaterialUtils : MonoBehaviour
     public const string STDIWD = "StandardLORREDOR";
     public const string STDIWD_SPEC = "StandardLORREDOR (Specular setup)";
 
-    public static void SetStandardShader(Material material, bool forceCutout, string shaderName = null)
+    public static void SetStandardShader(Material material, bool forceCutout = false, string shaderName = null)
     {
         if(material != null)
         {

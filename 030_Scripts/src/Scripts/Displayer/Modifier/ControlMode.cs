@@ -4,5 +4,6 @@ namespace LORREDOR.Displayer.Modifier
     {
         MeasurementDrawing,
         Anchor,
+        Free,
     }
 }

@@ -1160,8 +1160,8 @@ public class BluePrintEffect : MonoBehaviour
                 int productItemImageInfoIndex = indicesOfItemWithSameShade[i];
                 if (!computedIndices.Contains(productItemImageInfoIndex))
                 {
-                    if (!(m_cameraMode.m_exportedItems == BlueprintSettings.BlueprintJobItemTypes.ItemsWithoutTesters && IsTesterItem(productItemImageInfoIndex)) &&
-                        !(m_cameraMode.m_exportedItems == BlueprintSettings.BlueprintJobItemTypes.TestersOnly && !IsTesterItem(productItemImageInfoIndex)))
+                    if (!(m_cameraMode.m_exportedItems == BlueprintSettings.BlueprintJobItemTypes.productsOnly && IsTesterItem(productItemImageInfoIndex)) &&
+                        !(m_cameraMode.m_exportedItems == BlueprintSettings.BlueprintJobItemTypes.testersOnly && !IsTesterItem(productItemImageInfoIndex)))
                     {
                         ItemImageInfo imageInfo = m_productItemImageInfos[productItemImageInfoIndex];
                         if (imageInfo.pixelRects.Count > 0 && imageInfo.bestPixelRectIndex >= 0)
@@ -1373,8 +1373,8 @@ public class BluePrintEffect : MonoBehaviour
             {
                 Vector2 refItemRectCenter;
                 int productItemImageInfoIndex = indicesOfItemWithSameName[i];
-                if (!(m_cameraMode.m_exportedItems == BlueprintSettings.BlueprintJobItemTypes.ItemsWithoutTesters && IsTesterItem(productItemImageInfoIndex)) &&
-                    !(m_cameraMode.m_exportedItems == BlueprintSettings.BlueprintJobItemTypes.TestersOnly && !IsTesterItem(productItemImageInfoIndex)))
+                if (!(m_cameraMode.m_exportedItems == BlueprintSettings.BlueprintJobItemTypes.productsOnly && IsTesterItem(productItemImageInfoIndex)) &&
+                    !(m_cameraMode.m_exportedItems == BlueprintSettings.BlueprintJobItemTypes.testersOnly && !IsTesterItem(productItemImageInfoIndex)))
                 {
                     if (!computedIndices.Contains(productItemImageInfoIndex))
                     {

@@ -210,7 +210,7 @@ public class DummyLibItem : Item
 
     private Item CreateModularItem()
     {
-        LORREDOR.Displayer.Items.ModularItem modularItem = gameObject.AddComponent<LORREDOR.Displayer.Items.ModularItem>();
+        ModularItem modularItem = gameObject.AddComponent<ModularItem>();
 
         // Prepare model
         LORREDOR.Displayer.Items.Model.ModifiableItemModel model = new LORREDOR.Displayer.Items.Model.ModifiableItemModel(m_dummyLibItemModel);
@@ -507,7 +507,7 @@ public class DummyLibItem : Item
             }
 
             // Destroy unnecessary components
-            DestroyComponent();
+            DestroyComponent(false, true);
 
             // In some cases, like blister, loaded callback might have been executed already
             if (!m_createdItem.IsLoaded)
@@ -589,7 +589,7 @@ public class DummyLibItem : Item
         // We need to destroy immediately this component so it won't be serialized
         // That also leads to a null problem
         // Destroy unnecessary components
-        DestroyComponent();
+        DestroyComponent(false, true);
 
         // As the current item will be completely destroyed
         // we immediately execute the loaded callback 
@@ -683,7 +683,7 @@ public class DummyLibItem : Item
 
             if(m_onLoadedCallback != null)
             {
-                m_onLoadedCallback(new LORREDOR.Displayer.Items.ItemLoadInfo(null));
+                m_onLoadedCallback(new LORREDOR.Displayer.Items.ItemLoadInfo((Item)null));
             }
 
             DestroySelf();
@@ -705,8 +705,8 @@ public class DummyLibItem : Item
                 // Notification not displayed when loading scene
                 if (!SceneManager.GetInstance().IsLoadingAnyScene && GuidelineManager.GetInstance() != null)
                 {
-                    LORREDOR.Displayer.Notification.NotificationFactory.NotificationController.DisplayNotification(
-                    new LORREDOR.UI.Interface.NotificationDataBasic(LORREDOR.Displayer.Notification.CommonEnums.NotificationLevel.Warning, "Item #" + m_dummyLibItemModel.LibEntry.CatalogItem.Id + " 3D content is not valid", 2.0f),
+                    NotificationFactory.NotificationController.DisplayNotification(
+                    new LORREDOR.UI.Interface.NotificationDataBasic(CommonEnums.NotificationLevel.Warning, "Item #" + m_dummyLibItemModel.LibEntry.CatalogItem.Id + " 3D content is not valid", 2.0f),
                         NotificationSkin.Basic);
                 }
                 
@@ -715,7 +715,7 @@ public class DummyLibItem : Item
 
                 if (m_onLoadedCallback != null)
                 {
-                    m_onLoadedCallback(new LORREDOR.Displayer.Items.ItemLoadInfo(null));
+                    m_onLoadedCallback(new LORREDOR.Displayer.Items.ItemLoadInfo((Item)null));
                 }
 
                 DestroySelf();
@@ -797,8 +797,8 @@ public class DummyLibItem : Item
                 // Notification not displayed when loading scene
                 if (!SceneManager.GetInstance().IsLoadingAnyScene && !(bool)ScreenshoterManager.GetInstance())
                 {
-                    LORREDOR.Displayer.Notification.NotificationFactory.NotificationController?.DisplayNotification(
-                        new LORREDOR.UI.Interface.NotificationDataBasic(LORREDOR.Displayer.Notification.CommonEnums.NotificationLevel.Warning, "Item #" + m_id + ", id: " + libEntry.CatalogItem.Id + " 3D content is undefined (Check asset bundle in database)", 2.0f),
+                    NotificationFactory.NotificationController?.DisplayNotification(
+                        new LORREDOR.UI.Interface.NotificationDataBasic(CommonEnums.NotificationLevel.Warning, "Item #" + m_id + ", id: " + libEntry.CatalogItem.Id + " 3D content is undefined (Check asset bundle in database)", 2.0f),
                         NotificationSkin.Basic);
                 }                
 

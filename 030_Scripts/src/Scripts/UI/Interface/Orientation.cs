@@ -2,7 +2,7 @@ namespace LORREDOR.UI.Interface
 {
     public enum Orientation
     {
-        Billboard,
+        View,
         Plane
     }
 }

@@ -88,7 +88,7 @@ public class CustomMeshCollider : CustomCollider
     /// <summary>
     /// Setter to the mesh, when the mesh changed to update other values. Avoids the user not calling some functions. 
     /// </summary>
-    public void SetMesh(Mesh newMesh, bool meshIsShared)
+    public void SetMesh(Mesh newMesh, bool meshIsShared = true)
     {
         if (m_mesh != null && !_currentMeshIsShared)
         {

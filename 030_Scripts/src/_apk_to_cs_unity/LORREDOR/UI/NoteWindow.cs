@@ -457,7 +457,7 @@ namespace LORREDOR.UI
 
             if (_thumbnail == null)
             {
-                AssetManager.GetInstance().RequestTexture(tempModel.ItemThumbnail, OnThumbnailReceived);
+                AssetManager.GetInstance().RequestTexture(tempModel.ItemThumbnail, OnThumbnailReceived, false, false);
             }
             else
             {

@@ -1,5 +1,5 @@
 public enum EditContext
 {
-    GUIDELINE,
-    COMPOSITE
+    Guideline,
+    Composite
 }

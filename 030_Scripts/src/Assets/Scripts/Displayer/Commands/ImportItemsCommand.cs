@@ -180,7 +180,7 @@ namespace LORREDOR.Displayer.Commands
                 
                 // Items and unused structures will be transferred to the new wall structure
                 m_currentParent.TransferChildrenTo(wall);
-                m_currentParent.DestroyRecursively(cancelSelection : false);
+                m_currentParent.DestroyRecursively(false);
                 // The new parent will get the items, this is the top most structure created and returned
                 m_currentParent = wall;
                 m_currentParent.transform.position = FindFreeSpotInFront(0.5f, m_currentParent);
@@ -477,7 +477,7 @@ namespace LORREDOR.Displayer.Commands
                 // If there are no multishape item to stick on the holder, delete the wall!
                 m_createdNodes.Remove(wallNode);
                 wallNode.IsDeleted = true;
-                wallNode.DestroyRecursively(cancelSelection : false);
+                wallNode.DestroyRecursively(false);
             }
             else 
             {

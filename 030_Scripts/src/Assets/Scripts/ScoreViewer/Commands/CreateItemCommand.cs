@@ -29,7 +29,7 @@ namespace LORREDOR.Displayer.Commands
 
         public CreateItemCommand() { }
 
-        public CreateItemCommand(string libEntryId, Vector3 position, Quaternion rotation, Node parent, DropSnapType dropType, bool showLoadingIcon, SnapCollider snapCollider)
+        public CreateItemCommand(string libEntryId, Vector3 position, Quaternion rotation, Node parent, DropSnapType dropType, bool showLoadingIcon = true, SnapCollider snapCollider = null)
         {
             m_libEntryId = libEntryId;
             m_position = position;

@@ -1157,7 +1157,7 @@ public class AssetManager : MonoBehaviour
             }
             else
             {
-                UserSettings.GetInstance().GetSetting(Setting.HD, ref setting);
+                UserSettings.GetInstance().GetSetting(Setting.HD, out setting);
             }
         }
         catch (Exception e)

@@ -56,7 +56,7 @@ namespace LORREDOR.UI
 
             if (okButton)
             {
-                okButton.gameObject.SetActive(_context.mode == PopupContext.Mode.None || _context.mode == PopupContext.Mode.OkCancel || _context.mode == PopupContext.Mode.YesNo);
+                okButton.gameObject.SetActive(_context.mode == PopupContext.Mode.Ok || _context.mode == PopupContext.Mode.OkCancel || _context.mode == PopupContext.Mode.YesNo);
                 okButton.onClick.AddListener(Ok);
                 if (getButtonLabelsFromContext) okButton.GetComponentInChildren<Text>().text = _context.mode == PopupContext.Mode.YesNo ? "guideline.3d.dialog.yes" : "guideline.3d.dialog.ok";
             }

@@ -734,7 +734,7 @@ public partial class Variant : IVariant
 
                     // Set the resized texture only if it needs resizing
                     var isNormalMap = pair.Value.Equals("_BumpMap");
-                    var success = uniformTextureProcessor.TryGetResizedUniform(initialTexture, out resizedTexture, isNormalMap);
+                    var success = uniformTextureProcessor.TryGetResizedUniform(initialTexture, ref resizedTexture, isNormalMap);
                     if (success)
                     {
                         originalToResized.Add(initialTexture, resizedTexture);
@@ -954,7 +954,7 @@ public partial class Variant : IVariant
         {
             try
             {
-                this._userSettings.GetSetting(CommonSettings.SETTING_HD, out replaceHDShader);
+                this._userSettings.GetSetting(Setting.HD, out replaceHDShader);
             }
             catch (Exception e)
             {
@@ -1328,6 +1328,11 @@ public partial class Variant : IVariant
         {
             GetMaterialsByName(iRoot.GetChild(i), iMaterialName, matList);
         }
+    }
+
+    private void PrefixNameByShapeType()
+    {
+        this.Transform.name = this._shape + "_" + this.Transform.name;
     }
 
     private void HideInHierarchy()

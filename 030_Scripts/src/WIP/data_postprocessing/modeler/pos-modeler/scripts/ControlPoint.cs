@@ -61,7 +61,7 @@ namespace LORREDOR.Displayer.Modifier.ModeledPointOfSale
         public void Draw()
         {
             Color color = m_isSelected ? Color.yellow : Color.red;
-            DrawUtils.DrawSphere(m_transform.position, m_radius, color);
+            DrawUtils.DrawSphere(m_transform.position, m_radius, color, false, false);
         }
 
         public override void DragMove(Vector3 offset)

@@ -155,7 +155,7 @@ namespace LORREDOR.UI
 
         public void ScrollToTarget(RectTransform target)
         {
-            _scrollView.VerticalScrollTo(target, UIExtensions.ScrollAnchor.Center);
+            _scrollView.VerticalScrollTo(target, UIExtensions.ScrollAnchor.CENTER);
         }
 
         #region Callbacks

@@ -9,6 +9,7 @@ using LORREDOR.Displayer.Commands;
 using Zenject;
 using JetBrains.Annotations;
 using System.Reflection;
+using ModeledPointOfSale = LORREDOR.Displayer.Commands.ModeledPointOfSale;
 
 [AddComponentMenu("LORREDOR/Displayer/Managers/Command manager")]
 public class CommandManager : MonoBehaviour

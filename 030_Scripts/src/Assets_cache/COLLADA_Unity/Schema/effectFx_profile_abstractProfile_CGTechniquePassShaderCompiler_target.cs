@@ -1,0 +1,24 @@
+namespace COLLADA_Unity {
+    using System.Xml.Serialization;
+    
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.3038")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://www.collada.org/2005/11/COLLADASchema")]
+    public partial class effectFx_profile_abstractProfile_CGTechniquePassShaderCompiler_target {
+        
+        private string valueField;
+        
+        [System.Xml.Serialization.XmlTextAttribute(DataType="NMTOKEN")]
+        public string Value {
+            get {
+                return this.valueField;
+            }
+            set {
+                this.valueField = value;
+            }
+        }
+    }
+}

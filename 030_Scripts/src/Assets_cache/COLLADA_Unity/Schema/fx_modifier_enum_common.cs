@@ -1,0 +1,24 @@
+namespace COLLADA_Unity {
+    using System.Xml.Serialization;
+    
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.3038")]
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.collada.org/2005/11/COLLADASchema")]
+    public enum fx_modifier_enum_common {
+        
+        CONST,
+        
+        UNIFORM,
+        
+        VARYING,
+        
+        STATIC,
+        
+        VOLATILE,
+        
+        EXTERN,
+        
+        SHARED,
+    }
+}
