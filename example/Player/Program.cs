@@ -12,11 +12,13 @@ public static class Player
         switch (mode)
         {
             case "display":
+                Host.FrameSeconds = 1f / 60f;
                 LoadDisplayScene();
-                Host.Run(() => false, 600);
+                Host.Run(IsSceneReady, 60 * 120);
                 RunConsole(Console.In, Console.Out);
                 return Host.ExitCode;
             case "screenshoter":
+                Host.FrameSeconds = 1f / 60f;
                 LoadScreenshoterScene();
                 Host.Run(() => false, int.MaxValue);
                 return Host.ExitCode;
@@ -33,13 +35,31 @@ public static class Player
         {
             root.AddComponent<GuidelineManager>();
             root.AddComponent<StandaloneManager>();
+            var camera = new GameObject("Main Camera");
+            camera.tag = "MainCamera";
+            camera.transform.SetParent(root.transform);
+            camera.AddComponent<Camera>();
+            foreach (var mode in new[] { typeof(OrbitCameraMode), typeof(PanCameraMode), typeof(ZoomCameraMode), typeof(WalkCameraMode),
+                         typeof(FreeCameraMode), typeof(FocusItemCameraMode), typeof(Guideline3d.AnimCameraMode), typeof(Guideline3d.BlueprintCameraMode) })
+            {
+                camera.AddComponent(mode);
+            }
+            camera.AddComponent<Guideline3d.GuidelineCameraController>();
         }, "GuidelineManager");
     }
 
     // The Screenshoter scene: SceneContext + ScreenshoterInstaller, and ScreenshoterManager.
     public static SceneContext LoadScreenshoterScene()
     {
-        return LoadScene<ScreenshoterInstaller>(root => root.AddComponent<ScreenshoterManager>(), "ScreenshoterManager");
+        return LoadScene<ScreenshoterInstaller>(root =>
+        {
+            root.AddComponent<ScreenshoterManager>();
+            var camera = new GameObject("Main Camera");
+            camera.tag = "MainCamera";
+            camera.transform.SetParent(root.transform);
+            camera.AddComponent<Camera>();
+            camera.AddComponent<ScreenshoterCameraController>().m_downSample4xShader = Shader.Find("Hidden/DownSample4x");
+        }, "ScreenshoterManager");
     }
 
     static SceneContext LoadScene<TInstaller>(Action<GameObject> addManagers, string managerName) where TInstaller : MonoInstaller
@@ -57,6 +77,14 @@ public static class Player
         contextObject.SetActive(true);
         managers.SetActive(true);
         return context;
+    }
+
+    // The editor is ready for commands once its guideline or item is loaded (or the start gave up with an error).
+    public static bool IsSceneReady()
+    {
+        var sceneManager = SceneManager.GetInstance();
+        return CommandManager.GetInstance() != null && sceneManager != null && sceneManager.IsDocumentAvailable
+               && !sceneManager.IsLoadingAnyScene;
     }
 
     // The command console: each line goes to CommandManager.SetCommand; frames run until the command ends; the new

@@ -42,7 +42,7 @@ namespace UnityEngine
                 return Dir(string.IsNullOrEmpty(env) ? Path.Combine(Root, "persistent") : env);
             }
         }
-        public static string dataPath => Dir(Path.Combine(Root, "Data"));
+        public static string dataPath => Dir(Path.Combine(AppContext.BaseDirectory, "Data"));   // the player's data folder, beside the program
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
         public static string temporaryCachePath => Dir(Path.Combine(Root, "cache"));
 

@@ -32,6 +32,10 @@ namespace UnityEngine
 
         public static List<GameObject> SceneObjects() => new List<GameObject>(s_roots);
 
+        // Real-time pacing: when above 0, a frame lasts at least this many seconds (the player runs at its frame rate).
+        public static float FrameSeconds { get; set; }
+        static readonly System.Diagnostics.Stopwatch s_frameClock = System.Diagnostics.Stopwatch.StartNew();
+
         public static void Frame()
         {
             s_tick++;
@@ -56,6 +60,9 @@ namespace UnityEngine
 
             ProcessDestroys(false);
             Time.Advance();
+            var wait = FrameSeconds - s_frameClock.Elapsed.TotalSeconds;
+            if (wait > 0) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(wait));
+            s_frameClock.Restart();
         }
 
         public static bool Run(Func<bool> until, int maxFrames)

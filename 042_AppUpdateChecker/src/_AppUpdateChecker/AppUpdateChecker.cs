@@ -124,7 +124,7 @@ public class AppUpdateChecker : IAppUpdateChecker
 
     private string GetConfigFileContent()
     {
-        var url = "https://downloads.example/display3d/configFile.json";
+        var url = (Environment.GetEnvironmentVariable("LORREDOR_DOWNLOADS_URL") ?? "https://downloads.example") + "/display3d/configFile.json";
         var httpResponse = _network.SendRequest(url, MethodType.GET);
         return httpResponse.Text;
     }

@@ -81,7 +81,7 @@ public class ActivityLogger : IActivityLogger
 			var json = _serializer.Serialize(activity, renewJsonSerializerSettings: false);
 
 			_network.SendRequestAsync(
-				$"https://analytics.planhat.com/analytics/{TENANT_UUID}",
+				$"{System.Environment.GetEnvironmentVariable("LORREDOR_ANALYTICS_URL") ?? "https://analytics.planhat.com/analytics"}/{TENANT_UUID}",
 				result =>
 				{
 					if (result.StatusDone)

@@ -1,0 +1,211 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+// Issue 5: the requesters and senders, resolved from the Display scene's container after the session's delayed
+// bindings are installed as Display3DManager / GuidelineManager.SetClientSessionInfo install them.
+public abstract class SessionSceneTest : SceneTest
+{
+    protected SessionSceneTest(ApiFixture fixture) : base(fixture) { }
+
+    // Builds a SceneContext with DisplayInstaller and installs the session's delayed bindings, auth key, API.Url and
+    // common headers (the part of GuidelineManager.SetClientSessionInfo before the config request).
+    protected DiContainer Session(bool v5, string element = "GuidelineId=3939")
+    {
+        var contextObject = new GameObject("SceneContext");
+        contextObject.SetActive(false);
+        var context = contextObject.AddComponent<SceneContext>();
+        contextObject.AddComponent<DisplayInstaller>();
+        context.Run();
+        contextObject.SetActive(true);
+        var container = context.Container;
+        var info = new SessionInfoDisplay(v5 ? Fixture.V5Session(element) : Fixture.V4Session(element));
+        var binder = container.Resolve<IDelayedDependencyBinder>();
+        binder.InstallSessionInfoInstance(info);
+        binder.InstallDelayedBindings(info.IsV5);
+        binder.InstallAuthKeyInstance(info.IsV5, container.Resolve<IAuthKeyFactory>().Create(info.StartupAuthKeyContent));
+        container.Resolve<API>().Url = info.ApiUrl;
+        var network = container.Resolve<INetwork>();
+        if (info.IsV5)
+        {
+            network.SetCommonHeaders("X-LORREDOR-INSTANCE", info.InstanceName);
+            network.SetCommonHeaders("Authorization", "Bearer " + container.Resolve<IAuthenticationKey>().Content);
+        }
+        else
+        {
+            network.SetCommonHeaders("Content-Type", "application/x-www-form-urlencoded");
+            network.UpdateCookies(container.Resolve<IAuthenticationKey>().Content, ';', info.ClientBaseUrl);
+        }
+        return container;
+    }
+
+    // Calls a requester and runs frames until its callback gives a result.
+    protected T Await<T>(Action<Action<T>> call, float seconds = 20f)
+    {
+        T result = default;
+        bool done = false;
+        call(r => { result = r; done = true; });
+        Assert.True(RunUntil(() => done, seconds), "no callback");
+        return result;
+    }
+}
+
+public class RequesterJobTests : SessionSceneTest
+{
+    public RequesterJobTests(ApiFixture fixture) : base(fixture) { }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void S15_GuidelineIsRequested(bool v5)
+    {
+        var c = Session(v5);
+        var guideline = Await<IGuideline>(cb => c.Resolve<IGuidelineRequester>().Request("3939", cb));
+        Assert.Equal("Spring window", guideline.Name);
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void S14_CampaignIsRequested(bool v5)
+    {
+        var c = Session(v5);
+        Assert.Equal("Spring 2025", Await<ICampaign>(cb => c.Resolve<ICampaignRequester>().Request("301", cb)).Name);
+    }
+
+    [Fact]
+    public void S15_V4SourceDateIsTheLastSave()
+    {
+        var c = Session(false);
+        Assert.True(Await<bool>(cb => c.Resolve<ISceneSourceSaver>().Save("3939", SourceOf("3939"), cb, SourceSaverRequestType.GUIDELINE)));
+        var date = Await<DateTime?>(cb => c.Resolve<IGuidelineSourceDateRequester>().Request("3939", cb));
+        Assert.True(date > DateTime.UtcNow.AddMinutes(-5));
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void S16_GuidelineListOfAPersonalFolder(bool v5)
+    {
+        var c = Session(v5);
+        var filter = c.Resolve<ElementFilterFactory<IGuidelineFilter>>().Create(new Dictionary<ElementFilter.FilterCategory, List<string>>
+        {
+            { ElementFilter.FilterCategory.FOLDER_IDS, new List<string> { "401" } },
+            { ElementFilter.FilterCategory.GUIDELINE_TYPES, new List<string> { c.Resolve<GuidelineTypes.IGuidelineTypes>().Guideline3D } },
+        });
+        var list = Await<List<IGuideline>>(cb => c.Resolve<IElementListRequester<IGuideline, IGuidelineFilter>>().Request(filter, (l, _) => cb(l)));
+        Assert.Equal(new[] { "3939" }, list.Select(g => g.Id));
+    }
+
+    string SourceOf(string id)
+    {
+        lock (Fixture.Api.Store.Sync) return Fixture.Api.Store.Sources.GetValueOrDefault(id) ?? "";
+    }
+
+    // S17 + S18: a saved source is returned by the next load (V5: through the guideline's source file; V4: by id).
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void S18_SavedSourceIsLoadedBack(bool v5)
+    {
+        var c = Session(v5);
+        var original = SourceOf("3939");
+        var xml = original.Replace("</Document>", "<!-- saved " + v5 + " --></Document>");
+        Assert.True(Await<bool>(cb => c.Resolve<ISceneSourceSaver>().Save("3939", xml, cb, SourceSaverRequestType.GUIDELINE, "{}")));
+        var sources = c.Resolve<IGuidelineSourceRequester>();
+        string loaded = v5
+            ? Await<string>(cb => sources.Request(Await<IGuideline>(g => c.Resolve<IGuidelineRequester>().Request("3939", g)), cb))
+            : Await<string>(cb => sources.Request("3939", cb));
+        Assert.Equal(xml, loaded);
+        if (v5) Assert.Equal(xml, Await<string>(cb => sources.Request("3939", cb)));
+        Assert.True(Await<bool>(cb => c.Resolve<ISceneSourceSaver>().Save("3939", original, cb, SourceSaverRequestType.GUIDELINE, "{}")));
+    }
+
+    static Dictionary<ElementFilter.FilterCategory, List<string>> Filter(params (ElementFilter.FilterCategory, string[])[] parts) =>
+        parts.ToDictionary(p => p.Item1, p => p.Item2.ToList());
+
+    List<ICatalogItem> Items(DiContainer c, Dictionary<ElementFilter.FilterCategory, List<string>> filter, out List<string> missing, int perPage = 50)
+    {
+        var itemFilter = c.Resolve<ElementFilterFactory<ICatalogItemFilter>>().Create(filter);
+        if (itemFilter is CatalogItemFilter v5Filter) v5Filter.ItemsPerPage = perPage;
+        List<string> notFound = null;
+        var items = Await<List<ICatalogItem>>(cb => c.Resolve<IElementListRequester<ICatalogItem, ICatalogItemFilter>>().Request(itemFilter, (l, m) => { notFound = m; cb(l); }));
+        missing = notFound;
+        return items;
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void S20_ItemsByIdAndTheMissingOnes(bool v5)
+    {
+        var c = Session(v5);
+        var items = Items(c, Filter((ElementFilter.FilterCategory.ID, new[] { "1001", "1003", "9999" }),
+            (ElementFilter.FilterCategory.GUIDELINE_ID, new[] { "3939" }),
+            (ElementFilter.FilterCategory.REQUEST_TYPE, new[] { CatalogItemRequestType.GUIDELINE_LOAD.ToString() })), out var missing);
+        Assert.Equal(new[] { "Serum 30ml", "Wall shelf 120" }, items.Select(i => i.Name).OrderBy(n => n));
+        Assert.Equal(new[] { "9999" }, missing);
+    }
+
+    [Fact]
+    public void S20_SearchIsReadPageByPage()
+    {
+        var c = Session(true);
+        var items = Items(c, Filter((ElementFilter.FilterCategory.IS_ARCHIVED, new[] { "false" }), (ElementFilter.FilterCategory.TYPES, new[] { "product", "tester", "furniture", "accessory" }),
+            (ElementFilter.FilterCategory.REQUEST_TYPE, new[] { CatalogItemRequestType.SEARCH.ToString() })), out _, perPage: 3);
+        Assert.Equal(new[] { "1001", "1002", "1003", "1004" }, items.Select(i => i.Id).OrderBy(n => n));
+    }
+
+    // S21 (with S22 and S23 V5): a guideline load asks for the items' asset bundles and composite sources.
+    [Fact]
+    public void S21_ItemsAreCompletedWithAssetsAndCompositeSources()
+    {
+        var c = Session(true);
+        var items = Items(c, Filter((ElementFilter.FilterCategory.ID, new[] { "1001", "1005" }),
+            (ElementFilter.FilterCategory.GUIDELINE_ID, new[] { "3939" }),
+            (ElementFilter.FilterCategory.REQUEST_ASSET, new[] { "true" }), (ElementFilter.FilterCategory.REQUEST_COMPOSITE_SOURCE, new[] { "true" }),
+            (ElementFilter.FilterCategory.REQUEST_TYPE, new[] { CatalogItemRequestType.GUIDELINE_LOAD.ToString() })), out _);
+        Assert.EndsWith("/files/assets/501.json", items.Single(i => i.Id == "1001").Model3D.Asset.Url);
+        Assert.StartsWith("<Document", items.Single(i => i.Id == "1005").CompositeSource);
+    }
+
+    [Fact]
+    public void S23_V4CompositeSource()
+    {
+        var c = Session(false);
+        Assert.StartsWith("<Document", Await<string>(cb => c.Resolve<ICompositeSourceRequester>().Request("1005", null, cb)));
+    }
+
+    [Fact]
+    public void S24_ItemVariants()
+    {
+        var c = Session(true);
+        var variants = Await<List<IItemVariants>>(cb => c.Resolve<IItemVariantsRequester>().Request(new List<string> { "1001", "1002" }, cb));
+        Assert.Equal("v-1001-m3d", variants.Single().DefaultVariantIds.Mannequin);
+    }
+
+    [Theory]
+    [InlineData(true, "Catalog", "201,202")]
+    [InlineData(false, "Catalog", "201,202")]
+    [InlineData(true, "Personal", "401")]
+    [InlineData(false, "Personal", "402")]
+    public void S19_FolderLists(bool v5, string type, string expected)
+    {
+        var c = Session(v5);
+        var filter = c.Resolve<ElementFilterFactory<IFolderItemFilter>>().Create(Filter(
+            (ElementFilter.FilterCategory.GUIDELINE_ID, new[] { "3939" }), (ElementFilter.FilterCategory.REQUEST_TYPE, new[] { type })));
+        var folders = Await<List<IFolderItem>>(cb => c.Resolve<IElementListRequester<IFolderItem, IFolderItemFilter>>().Request(filter, (l, _) => cb(l)));
+        Assert.Equal(expected, string.Join(",", folders.Select(f => f.Id).Where(id => id != "101").OrderBy(id => id)));
+    }
+
+    [Theory]
+    [InlineData(true, "http://h/catalog/1001")]
+    [InlineData(false, "http://h/#/item/edit?itemId=1001")]
+    public void S35_ItemSheetUrl(bool v5, string expected)
+    {
+        Assert.Equal(expected, Session(v5).Resolve<IItemSheetUrlProvider>().GetUrl("http://h", "1001"));
+    }
+}
