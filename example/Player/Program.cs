@@ -44,7 +44,25 @@ public static class Player
             {
                 camera.AddComponent(mode);
             }
-            camera.AddComponent<Guideline3d.GuidelineCameraController>();
+            camera.AddComponent<Guideline3d.GuidelineCameraController>().enabled = false;
+            camera.AddComponent<PostProcessingSwitch>();
+            var ui = new GameObject("UI");
+            ui.transform.SetParent(root.transform);
+            var canvas = new GameObject("Canvas");
+            canvas.transform.SetParent(ui.transform);
+            canvas.AddComponent<Canvas>();
+            canvas.AddComponent<UnityEngine.UI.CanvasScaler>();
+            var tooltip = new GameObject("Tooltip");
+            tooltip.transform.SetParent(ui.transform);
+            tooltip.AddComponent<RectTransform>();
+            tooltip.AddComponent<Canvas>();
+            var tooltipText = new GameObject("Text");
+            tooltipText.transform.SetParent(tooltip.transform);
+            tooltipText.AddComponent<UnityEngine.UI.Text>();
+            tooltipText.AddComponent<UnityEngine.UI.LayoutElement>();
+            tooltip.AddComponent<LORREDOR.UI.TooltipController>();
+            ui.AddComponent<LORREDOR.UI.UIInit>().uiRootTransform = ui.transform;
+            ui.AddComponent<LORREDOR.UI.CustomMouseCursor>();
         }, "GuidelineManager");
     }
 

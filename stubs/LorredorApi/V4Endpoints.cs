@@ -359,7 +359,7 @@ namespace LorredorApi
         static Reply Export(Call c, string endpoint, string format)
         {
             var p = c.V4Params() ?? "";
-            var gid = Regex.Match(p, "<item key=\"0\"[^>]*>\\s*([^<\\s]+)\\s*</item>").Groups[1].Value;
+            var gid = Regex.Match(p, "<item[^>]*\\bkey=\"0\"[^>]*>\\s*([^<\\s]+)\\s*</item>").Groups[1].Value;
             if (c.Store.Guideline(gid) == null) return Reply.Status(404, "no such guideline: " + gid);
             if (format == "office") format = p.Contains("Excel", StringComparison.OrdinalIgnoreCase) ? "xlsx" : "pptx";
             var job = c.Store.CreateExport("v4", gid, format, "/data/guideline/" + endpoint, p, readyNow: endpoint == "export");
@@ -394,8 +394,9 @@ namespace LorredorApi
 
         static Reply TurnoverPeriods(Call c)
         {
-            var months = Enumerable.Range(1, 3).Select(m => new XElement("item", new XAttribute("key", $"2025-{m:00}"), new DateTimeOffset(2025, m, 1, 0, 0, 0, TimeSpan.Zero).ToUnixTimeSeconds()));
-            return Envelope(new[] { new XElement("item", new XAttribute("key", "month"), months) });
+            // the client reads SerializableDictionary<int, SerializableDictionary<int, double>>: granularity id -> period (unix s) -> turnover
+            var months = Enumerable.Range(1, 3).Select(m => new XElement("item", new XAttribute("key", new DateTimeOffset(2025, m, 1, 0, 0, 0, TimeSpan.Zero).ToUnixTimeSeconds()), 1000 * m));
+            return Envelope(new[] { new XElement("item", new XAttribute("key", 0), months) });
         }
 
         static Reply WhatsNew(Call c)

@@ -14,6 +14,7 @@ namespace UnityEngine
         // The same name always gives the same Shader, so code may compare shaders by reference.
         public static Shader Find(string name)
         {
+            if (name == null) return null;   // Unity finds no shader without a name
             lock (shaders)
             {
                 if (!shaders.TryGetValue(name, out var s)) shaders[name] = s = new Shader { name = name };

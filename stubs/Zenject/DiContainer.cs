@@ -72,7 +72,7 @@ namespace Zenject
         // The contract types bound so far (Zenject's AllContracts, as types).
         public IEnumerable<Type> AllContractTypes { get { lock (_sync) return _bindings.Where(b => b.Value.Count > 0).Select(b => b.Key).ToList(); } }
 
-        internal object Resolve(Type type)
+        public object Resolve(Type type)
         {
             lock (_sync)
             {

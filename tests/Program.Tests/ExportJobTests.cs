@@ -10,14 +10,14 @@ public class ExportJobTests : SessionSceneTest
     public ExportJobTests(ApiFixture fixture) : base(fixture) { }
 
     // S33: a PNG export as PNGExportModelBuilder sends it; the handler pings until the job is done, and the result file
-    // is fetched as NotificationManagerDownload does.
+    // is fetched as NotificationManagerDownload does. V4's job answers "pending" once: the handler pings again 5 s later.
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
     public void S33_ExportIsCreatedAndPolledUntilDone(bool v5)
     {
         var c = Session(v5);
-        Fixture.Api.Store.ExportPollsBeforeDone = 0;
+        Fixture.Api.Store.ExportPollsBeforeDone = v5 ? 0 : 1;
         try
         {
             var model = c.Resolve<ExportModelFactory<IPNGExportModel>>().Create();

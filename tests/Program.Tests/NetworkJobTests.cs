@@ -31,8 +31,8 @@ public class NetworkJobTests : SceneTest
     }
 
     // Then the session as GuidelineManager.SetClientSessionInfo installs it: session info, delayed bindings, auth key,
-    // API.Url and the V5 / V4 session headers and cookies.
-    static DiContainer StartSession(string sessionString)
+    // API.Url and the V5 / V4 session headers and cookies (without the key: as the screenshoter before its sign-in).
+    static DiContainer StartSession(string sessionString, bool startupKey = true)
     {
         var container = StartScene();
         var session = container.Resolve<SessionInfoFromStringFactory>().Create(sessionString);
@@ -40,10 +40,12 @@ public class NetworkJobTests : SceneTest
         container.Resolve<API>().Url = session.ApiUrl;
         binder.InstallSessionInfoInstance(session);
         binder.InstallDelayedBindings(session.IsV5);
-        var key = container.Resolve<IAuthKeyFactory>().Create(((SessionInfoDisplay)session).StartupAuthKeyContent);
-        binder.InstallAuthKeyInstance(session.IsV5, key);
         var network = container.Resolve<INetwork>();
         network.SetCommonHeaders("X-LORREDOR-APPLICATION", "DISPLAY EDITOR 3D");
+        if (!startupKey)
+            return container;
+        var key = container.Resolve<IAuthKeyFactory>().Create(((SessionInfoDisplay)session).StartupAuthKeyContent);
+        binder.InstallAuthKeyInstance(session.IsV5, key);
         if (session.IsV5)
         {
             network.SetCommonHeaders("X-LORREDOR-INSTANCE", session.InstanceName);
@@ -62,11 +64,18 @@ public class NetworkJobTests : SceneTest
         lock (Fixture.Api.Store.Sync) return Fixture.Api.Store.Sessions.TryGetValue(key, out var s) ? s : null;
     }
 
-    // The screenshoter's sign-in (ScrM: LogIn(instance, account, password, cb, usurped)), through the installed binding.
-    string LogIn(DiContainer container, string email, string password, string usurped)
+    static string CookieSession(IAuthenticationKey cookie) => cookie.Content.Split(';')[0].Split('=')[1];
+
+    // The screenshoter's sign-in (ScrM: LogIn(instance, account, password, cb, usurped), then the key from the factory
+    // is installed), through the installed bindings.
+    static IAuthenticationKey SignIn(DiContainer container, string email, string password, string usurped = null)
     {
-        string key = null;
-        container.Resolve<IAuthentication>().LogIn("local", email, password, k => key = k, usurped);
+        IAuthenticationKey key = null;
+        container.Resolve<IAuthentication>().LogIn("local", email, password, content =>
+        {
+            key = container.Resolve<IAuthKeyFactory>().Create(content);
+            container.Resolve<IDelayedDependencyBinder>().InstallAuthKeyInstance(key is IToken, key);
+        }, usurped);
         return key;
     }
 
@@ -134,49 +143,47 @@ public class NetworkJobTests : SceneTest
     [Fact]
     public void S05_LogInGivesAUsableSessionKey()
     {
-        var v5 = StartSession(Fixture.V5Session());
-        var token = LogIn(v5, "screenshotter@company.example", "shoot3d", "anna.v5@company.example");
-        Assert.Equal("u-anna", ServerSession(token).UserId);
+        var v5 = StartSession(Fixture.V5Session(), startupKey: false);
+        var token = SignIn(v5, "screenshotter@company.example", "shoot3d", "anna.v5@company.example");
+        Assert.Equal("u-anna", ServerSession(token.Content).UserId);
         IUserInfos user = null;
-        v5.Resolve<IUserInfosRequester>().Request(u => user = u);   // the new Bearer header is used
+        v5.Resolve<IUserInfosRequester>().Request(u => user = u);   // with the new Bearer header
         Assert.True(RunUntil(() => user != null));
         Assert.Equal("anna.v5@company.example", user.Email);
 
-        var v4 = StartSession(Fixture.V4Session());
-        var cookie = v4.Resolve<IAuthKeyFactory>().Create(LogIn(v4, "screenshotter@company.example", "shoot3d", "bruno.v4@company.example"));
-        var session = cookie.Content.Split(';')[0].Split('=')[1];
-        Assert.Equal("bruno.v4@company.example", ServerSession(session).UserId);
+        var v4 = StartSession(Fixture.V4Session(), startupKey: false);
+        var cookie = SignIn(v4, "screenshotter@company.example", "shoot3d", "bruno.v4@company.example");
+        Assert.Equal("bruno.v4@company.example", ServerSession(CookieSession(cookie)).UserId);
     }
 
     [Fact]
     public void S06_LogOutEndsTheServerSession()
     {
-        var v5 = StartSession(Fixture.V5Session());
-        var token = LogIn(v5, "screenshotter@company.example", "shoot3d", null);
+        var v5 = StartSession(Fixture.V5Session(), startupKey: false);
+        var token = SignIn(v5, "screenshotter@company.example", "shoot3d");
         var v5Done = false;
         v5.Resolve<IAuthentication>().LogOut(() => v5Done = true);
         Assert.True(RunUntil(() => v5Done));
-        Assert.Null(ServerSession(token));
+        Assert.Null(ServerSession(token.Content));
 
-        var session = StartSession(Fixture.V4Session());
-        var cookie = LogIn(session, "bruno.v4@company.example", "display4", null);
+        var v4 = StartSession(Fixture.V4Session(), startupKey: false);
+        var cookie = SignIn(v4, "bruno.v4@company.example", "display4");
         var v4Done = false;
-        session.Resolve<IAuthentication>().LogOut(() => v4Done = true);
+        v4.Resolve<IAuthentication>().LogOut(() => v4Done = true);
         Assert.True(RunUntil(() => v4Done));
-        Assert.Null(ServerSession(cookie.Split(';')[0].Split('=')[1]));
+        Assert.Null(ServerSession(CookieSession(cookie)));
     }
 
     [Fact]
     public void S07_KeepAliveRefreshesATokenCloseToExpiry()
     {
-        var container = StartSession(Fixture.V5Session());
-        string token;
+        var container = StartSession(Fixture.V5Session(), startupKey: false);
+        IAuthenticationKey key;
         var lifetime = Fixture.Api.Store.TokenLifetime;
         Fixture.Api.Store.TokenLifetime = TimeSpan.FromMinutes(30);
-        try { token = LogIn(container, "anna.v5@company.example", "display5", null); }
+        try { key = SignIn(container, "anna.v5@company.example", "display5"); }
         finally { Fixture.Api.Store.TokenLifetime = lifetime; }
-        var key = container.Resolve<IAuthKeyFactory>().Create(token);
-        container.Resolve<IDelayedDependencyBinder>().InstallAuthKeyInstance(true, key);
+        var token = key.Content;
         container.Resolve<IAuthRefresher>().KeepAlive();
         Assert.True(RunUntil(() => key.Content != token));
         Assert.True(ServerSession(key.Content).Exp > DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeSeconds());
@@ -226,7 +233,7 @@ public class NetworkJobTests : SceneTest
     }
 
     [Fact]
-    public void S11_V5ConfigIsLoaded()
+    public void S10_S11_V5ConfigIsLoaded()
     {
         var container = StartSession(Fixture.V5Session());
         IUserPrivileges privileges = null; IUserInfos user = null; ILocales locales = null; IItemTypes types = null; bool done = false;
@@ -273,20 +280,26 @@ public class NetworkJobTests : SceneTest
         Assert.False(types.Visual.IsUsed);
     }
 
+    // Days left before the block date of a newer required version (0 once it is past: the start is refused).
     [Fact]
     public void S30_UpdateCheckCountsTheDaysLeft()
     {
         var store = Fixture.Api.Store;
         var config = store.UpdateConfig;
-        store.UpdateConfig = "[{\"blockDisplayDate\":\"" + DateTime.UtcNow.Date.AddDays(3).ToString("dd/MM/yyyy") +
-                             "\",\"minimalRequiredVersion\":\"99.0.0\",\"notifyDaysDuration\":7}]";
+        int DaysLeft(int blockInDays)
+        {
+            store.UpdateConfig = "[{\"blockDisplayDate\":\"" + DateTime.UtcNow.Date.AddDays(blockInDays).ToString("dd/MM/yyyy") +
+                                 "\",\"minimalRequiredVersion\":\"99.0.0\",\"notifyDaysDuration\":7}]";
+            return StartScene().Resolve<IAppUpdateChecker>().DaysLeftBeforeUpdateRequired();
+        }
         try
         {
-            var checker = StartScene().Resolve<IAppUpdateChecker>();
-            Assert.Equal(3, checker.DaysLeftBeforeUpdateRequired());
-            Assert.Equal("https://downloads.example/display_windows.exe", checker.GetUpdateUrl(RuntimePlatform.WindowsPlayer));
+            Assert.Equal(3, DaysLeft(3));
+            Assert.Equal(0, DaysLeft(-1));
         }
         finally { store.UpdateConfig = config; }
+        Assert.Equal(-1, StartScene().Resolve<IAppUpdateChecker>().DaysLeftBeforeUpdateRequired());   // sample data: up to date
+        Assert.Equal("https://downloads.example/display_windows.exe", StartScene().Resolve<IAppUpdateChecker>().GetUpdateUrl(RuntimePlatform.WindowsPlayer));
     }
 
     // A 401 (here: the sample data's expired token) blocks every later request with the "session expired" notice; the
@@ -313,25 +326,24 @@ public class NetworkJobTests : SceneTest
     [Fact]
     public void WrongPasswordFailsTheLogIn()
     {
-        var v5 = StartSession(Fixture.V5Session());
-        Assert.Equal("Authentication fail", Assert.ThrowsAny<Exception>(() => LogIn(v5, "anna.v5@company.example", "wrong", null)).Message);
-        var v4 = StartSession(Fixture.V4Session());
-        Assert.Equal("Authentication fail", Assert.ThrowsAny<Exception>(() => LogIn(v4, "bruno.v4@company.example", "wrong", null)).Message);
+        var v5 = StartSession(Fixture.V5Session(), startupKey: false);
+        Assert.Equal("Authentication fail", Assert.ThrowsAny<Exception>(() => SignIn(v5, "anna.v5@company.example", "wrong")).Message);
+        var v4 = StartSession(Fixture.V4Session(), startupKey: false);
+        Assert.Equal("Authentication fail", Assert.ThrowsAny<Exception>(() => SignIn(v4, "bruno.v4@company.example", "wrong")).Message);
     }
 
-    // V4: isloggedin answering false (a session ended elsewhere) reports the expired session, at most every 120 s.
+    // V4: once 120 s have passed, isloggedin answering false (a session ended elsewhere) reports the expired session.
     [Fact]
     public void EndedCookieSessionIsReportedByKeepAlive()
     {
-        var container = StartSession(Fixture.V4Session());
+        var container = StartSession(Fixture.V4Session(), startupKey: false);
         var clock = new Clock();
         container.Rebind<ITimeUtils>().FromInstance(clock);
-        var cookie = LogIn(container, "bruno.v4@company.example", "display4", null);
-        container.Resolve<IDelayedDependencyBinder>().InstallAuthKeyInstance(false, container.Resolve<IAuthKeyFactory>().Create(cookie));
+        var cookie = SignIn(container, "bruno.v4@company.example", "display4");
         var refresher = container.Resolve<IAuthRefresher>();
         var expired = false;
         refresher.OnSessionExpired += () => expired = true;
-        lock (Fixture.Api.Store.Sync) Fixture.Api.Store.Sessions.Remove(cookie.Split(';')[0].Split('=')[1]);
+        lock (Fixture.Api.Store.Sync) Fixture.Api.Store.Sessions.Remove(CookieSession(cookie));
         clock.Now = 121;
         refresher.KeepAlive();
         Assert.True(RunUntil(() => expired));

@@ -208,4 +208,84 @@ public class RequesterJobTests : SessionSceneTest
     {
         Assert.Equal(expected, Session(v5).Resolve<IItemSheetUrlProvider>().GetUrl("http://h", "1001"));
     }
+
+    // S17 with autoSaveSourceV5: GuidelineManager.InitAutoSave rebinds the source requester to the migrated one.
+    [Fact]
+    public void S17_MigratedSourceRequesterAfterAutoSaveRebind()
+    {
+        var c = Session(true);
+        c.Rebind<IGuidelineSourceRequester>().To<GuidelineMigratedSourceRequesterV5>().AsSingle();
+        var sources = c.Resolve<IGuidelineSourceRequester>();
+        Assert.IsType<GuidelineMigratedSourceRequesterV5>(sources);
+        Assert.Equal(SourceOf("3939"), Await<string>(cb => sources.Request("3939", cb)));
+    }
+
+    // S32: a backup saved now is newer than the server's last save, so the next load offers it.
+    [Fact]
+    public void S32_BackupIsSavedAndLoadedBack()
+    {
+        var c = Session(true, "GuidelineId=3940");
+        var backup = c.Resolve<IGuidelineBackup>();
+        backup.Setup("3940", () => "<Document>backup</Document>");
+        var setupTime = DateTime.UtcNow;
+        RunUntil(() => DateTime.UtcNow > setupTime.AddSeconds(1.1), 3);   // backup file names have a one-second resolution
+        Assert.True(backup.Save());
+        try
+        {
+            var guideline = Await<IGuideline>(cb => c.Resolve<IGuidelineRequester>().Request("3940", cb));
+            Assert.True(backup.Load(guideline));
+            Assert.Equal("<Document>backup</Document>", backup.GetSource());
+        }
+        finally
+        {
+            Assert.True(backup.DeleteBackupFile());
+        }
+    }
+
+    // The ServicesManager as GuidelineManager instantiates it from Resources/Prefabs/Managers.
+    static ServicesManager Services(DiContainer c) =>
+        c.InstantiatePrefab(Resources.Load("Prefabs/Managers/ServicesManager"), new GameObjectCreationParameters { Name = "ServicesManager" })
+            .GetComponent<ServicesManager>();
+
+    [Fact]
+    public void S36_V5SearchAndFoldersViaServicesManager()
+    {
+        var services = Services(Session(true));
+        var items = Await<List<ICatalogItem>>(cb => services.CatalogGetListFromFullTextSearch("Serum", (l, _) => cb(l)));
+        Assert.Equal(new[] { "Serum 30ml", "Serum tester" }, items.Select(i => i.Name).OrderBy(n => n));
+        var folders = Await<List<IFolderItem>>(cb => services.GetUserGuidelineFolders(cb));
+        Assert.Equal(new[] { "401" }, folders.Select(f => f.Id));
+        var inFolder = Await<List<ICatalogItem>>(cb => services.GetCatalogItemsInFolder("202", (l, _) => cb(l)));
+        Assert.Contains("Wall shelf 120", inFolder.Select(i => i.Name));
+    }
+
+    [Fact]
+    public void S36_V4MarketsAndSearchViaServicesManager()
+    {
+        var services = Services(Session(false));
+        var markets = Await<VO_Market[]>(cb => services.GetAllMarketsList(cb));
+        Assert.Equal(new[] { "France", "United States" }, markets.Select(m => m.name));
+        var datasets = Await<List<IElement>>(cb => services.GetTurnoverDatasets((l, _) => cb(l)));
+        Assert.NotNull(datasets);
+    }
+
+    [Fact]
+    public void S37_V4TurnoverData()
+    {
+        var services = Services(Session(false));
+        Turnover_Data_Filter_VO Filter() => new Turnover_Data_Filter_VO   // as a dataset's filter arrives
+        {
+            dateStart = "1735689600", dateEnd = "1743465600", referenceCode = new SerializableDictionary<int, string>(),
+            granularity = new SerializableDictionary<int, string> { { 0, "month" } },
+            segmentation = new SerializableDictionary<string, SerializableDictionary<int, string>>(),
+        };
+        var zones = new SerializableDictionary<int, List<string>> { { 1, new List<string> { "C1" } }, { 2, new List<string> { "C2" } } };
+        Assert.Equal(new[] { 50f, 50f }, Await<List<float>>(cb => services.GetTurnoverPerZone(zones, Filter(), cb)));
+        var colors = Await<Dictionary<string, Color>>(cb => services.GetItemsTurnoverColors(new List<string> { "C1" }, Filter(), cb));
+        Assert.NotEmpty(colors);
+        var values = Await<SerializableDictionary<string, string>>(cb => services.GetSegmentationValues("zone", Filter(), cb));
+        Assert.Equal(new[] { "low", "medium", "high" }, values.Keys);
+        var periods = Await<SerializableDictionary<int, SerializableDictionary<int, double>>>(cb => services.GetTurnoverFilteredPeriods(Filter(), cb));
+        Assert.NotEmpty(periods);
+    }
 }

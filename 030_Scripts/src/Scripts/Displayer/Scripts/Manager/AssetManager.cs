@@ -988,7 +988,9 @@ public class AssetManager : MonoBehaviour
             Dictionary<ElementFilter.FilterCategory, List<string>> filters = new Dictionary<ElementFilter.FilterCategory, List<string>>
             {
                 {ElementFilter.FilterCategory.ID, libEntriesToProcess},
-                {ElementFilter.FilterCategory.IS_ENABLED, new List<string> {"true"}}
+                {ElementFilter.FilterCategory.IS_ENABLED, new List<string> {"true"}},
+                {ElementFilter.FilterCategory.REQUEST_ASSET, new List<string> {"true"}},
+                {ElementFilter.FilterCategory.REQUEST_COMPOSITE_SOURCE, new List<string> {"true"}}
             };
 
             CatalogItemRequestType requestType = CatalogItemRequestType.SEARCH;

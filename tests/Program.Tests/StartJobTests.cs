@@ -1,0 +1,103 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+// The start (B01 compose the scene, B03 managers from prefabs, B05 standalone start, B07 app version, E01 logging),
+// through the scene root that example/Player builds.
+[Collection("api")]
+public class StartJobTests : SceneTest
+{
+    public StartJobTests(ApiFixture fixture) : base(fixture) { }
+
+    static void ResolveAll(DiContainer container)
+    {
+        foreach (var contract in container.AllContractTypes.ToList())
+        {
+            Assert.NotNull(container.Resolve(contract));
+        }
+    }
+
+    static bool ShowsNotification(string text) =>
+        Object.FindObjectsOfType<UnityEngine.UI.Text>(true).Any(t => t.text != null && t.text.Contains(text));
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void B01_DisplayBindingsResolveOnceTheSessionIsInstalled(bool isV5)
+    {
+        var container = Player.LoadDisplayScene().Container;
+        var session = new SessionInfoDisplay(isV5 ? Fixture.V5Session() : Fixture.V4Session());
+        var binder = container.Resolve<IDelayedDependencyBinder>();
+        binder.InstallSessionInfoInstance(session);
+        binder.InstallDelayedBindings(isV5);
+        binder.InstallAuthKeyInstance(isV5, container.Resolve<IAuthKeyFactory>().Create(session.StartupAuthKeyContent));
+        ResolveAll(container);
+        Assert.Equal(isV5, container.Resolve<IAuthenticationKey>() is IToken);
+    }
+
+    [Fact]
+    public void B01_ScreenshoterBindingsResolve()
+    {
+        ResolveAll(Player.LoadScreenshoterScene().Container);
+    }
+
+    [Fact]
+    public void B03_SessionInstantiatesTheManagersFromTheirPrefabs()
+    {
+        Player.LoadDisplayScene();
+        GuidelineManager.GetInstance().SetClientSessionInfo(Fixture.V5Session());
+        Assert.True(RunUntil(() => CommandManager.GetInstance() != null));
+        var managers = GuidelineManager.GetInstance().transform.Cast<Transform>().Select(t => t.name).ToList();
+        foreach (var name in new[] { "CollisionManager", "NoteV2Manager", "GraphicsManager", "ServicesManager", "SceneManager",
+                     "AssetManager", "DataLoadingManager", "ManipulationsManager", "CommandManager", "GUIManager", "GuidelineUIManager" })
+        {
+            Assert.Contains(name, managers);
+        }
+        Assert.NotNull(Object.FindObjectOfType<InputController>());
+        Assert.NotNull(SceneManager.GetInstance());
+    }
+
+    [Fact]
+    public void B05_StartWithoutSessionWarnsAndABadSessionIsRefused()
+    {
+        var logs = new List<string>();
+        Application.logMessageReceived += (message, stack, type) => logs.Add(message);
+        Player.LoadDisplayScene();
+        Host.Frame();
+        Host.Frame();
+        Assert.Contains("Missing session argument!", logs);
+        Assert.True(ShowsNotification("has to be launched via"));
+
+        GuidelineManager.GetInstance().SetClientSessionInfo("GuidelineId=3939|_|nothing else");
+        Host.Frame();
+        Assert.True(ShowsNotification("Incorrect application parameters"));
+        Assert.Null(CommandManager.GetInstance());
+    }
+
+    [Fact]
+    public void B07_AppVersionComesFromItsResource()
+    {
+        var version = Player.LoadDisplayScene().Container.Resolve<IAppVersion>();
+        Assert.Equal("4.20.0", version.ToString());
+        Assert.True(version.IsReleaseBuild());
+        Assert.Same(AppVersion.Instance, version);
+    }
+
+    [Fact]
+    public void E01_LoggerFiltersByMaskAndPrefixesTheLevel()
+    {
+        var logs = new List<(string message, LogType type)>();
+        Application.logMessageReceived += (message, stack, type) => logs.Add((message, type));
+        Logger.LogWarning("shown", Logger.DebugMask.DEFAULT);
+        Logger.Log("hidden", Logger.DebugMask.HEADERS);
+        Logger.EnableDebug(Logger.DebugMask.HEADERS);
+        Logger.Log("now shown", Logger.DebugMask.HEADERS);
+        Logger.DisableDebug(Logger.DebugMask.HEADERS);
+        Assert.Equal(2, logs.Count);
+        Assert.StartsWith("[WAR] ", logs[0].message);
+        Assert.Equal(LogType.Warning, logs[0].type);
+        Assert.EndsWith("now shown", logs[1].message);
+    }
+}
