@@ -42,7 +42,7 @@ public static class Player
             foreach (var mode in new[] { typeof(OrbitCameraMode), typeof(PanCameraMode), typeof(ZoomCameraMode), typeof(WalkCameraMode),
                          typeof(FreeCameraMode), typeof(FocusItemCameraMode), typeof(Guideline3d.AnimCameraMode), typeof(Guideline3d.BlueprintCameraMode) })
             {
-                camera.AddComponent(mode);
+                ((Behaviour)camera.AddComponent(mode)).enabled = false;
             }
             camera.AddComponent<Guideline3d.GuidelineCameraController>().enabled = false;
             camera.AddComponent<PostProcessingSwitch>();
@@ -63,6 +63,19 @@ public static class Player
             tooltip.AddComponent<LORREDOR.UI.TooltipController>();
             ui.AddComponent<LORREDOR.UI.UIInit>().uiRootTransform = ui.transform;
             ui.AddComponent<LORREDOR.UI.CustomMouseCursor>();
+            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/Library"), ui.transform);
+            var templates = new GameObject("Templates");
+            templates.transform.SetParent(ui.transform);
+            templates.SetActive(false);
+            var wheel = new GameObject("LoadingWheel");
+            wheel.transform.SetParent(templates.transform);
+            var wheels = ui.AddComponent<LORREDOR.UI.LoadingWheelController>();
+            wheels.loadingWheel2D = wheels.loadingWheel3D = wheel.AddComponent<LORREDOR.UI.LoadingWheel>();
+            foreach (var panel in new[] { "Popups", "Inspector", "MeasureLabelController" })
+            {
+                UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/" + panel), ui.transform);
+            }
+            root.AddComponent<CrashDumpCheck>();
         }, "GuidelineManager");
     }
 
@@ -124,7 +137,14 @@ public static class Player
             }
             var lines = commandManager.GetConsoleLines();
             var last = lines.Count > 0 ? lines.Peek() : null;
-            commandManager.SetCommand(line);
+            try
+            {
+                commandManager.SetCommand(line);
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
             Host.Run(() => !commandManager.IsWaitingForSynchronizedCommandEnd, 3600);
             Host.Frame();
             var added = new System.Collections.Generic.List<CommandManager.ConsoleLine>();

@@ -22,7 +22,8 @@ namespace UnityEngine
 
         public static bool isEditor => false;
         public static bool isPlaying => true;
-        public static bool isFocused => true;
+        public static bool isFocused { get; private set; } = true;
+        internal static void SetFocus(bool focused) { isFocused = focused; focusChanged?.Invoke(focused); }
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static string version => "1.0";
         public static string productName => "LORREDOR Display 3D";
@@ -83,7 +84,7 @@ namespace UnityEngine
         internal static void ResetState()
         {
             logMessageReceived = null; logMessageReceivedThreaded = null;
-            quitting = null; wantsToQuit = null; focusChanged = null;
+            quitting = null; wantsToQuit = null; focusChanged = null; isFocused = true;
             s_inQuit = false; s_cancelQuit = false;
         }
     }

@@ -104,7 +104,7 @@ namespace UnityEngine
                     var p = n + u * su + v * sv;
                     vertices.Add(center + Vector3.Scale(p, h)); ns.Add(n); uvs.Add(new Vector2((su + 1) / 2, (sv + 1) / 2));
                 }
-                tris.AddRange(new[] { start, start + 2, start + 1, start, start + 3, start + 2 });
+                tris.AddRange(new[] { start, start + 1, start + 2, start, start + 2, start + 3 });   // clockwise seen from outside (Unity front faces)
             }
             var mesh = new Mesh { name = name, vertices = vertices.ToArray(), normals = ns.ToArray(), uv = uvs.ToArray(), triangles = tris.ToArray() };
             mesh.RecalculateBounds();

@@ -22,6 +22,7 @@ namespace UnityEngine
         public static bool QuitRequested { get; internal set; }
         public static int ExitCode { get; internal set; }
         public static List<string> OpenedURLs { get; } = new List<string>();   // what Application.OpenURL was asked to open
+        public static void SetFocus(bool focused) => Application.SetFocus(focused);   // the window gains or loses the focus
 
         internal static readonly List<GameObject> s_roots = new List<GameObject>();
         internal static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();

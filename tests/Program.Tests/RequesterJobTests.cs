@@ -124,6 +124,36 @@ public class RequesterJobTests : SessionSceneTest
         Assert.True(Await<bool>(cb => c.Resolve<ISceneSourceSaver>().Save("3939", original, cb, SourceSaverRequestType.GUIDELINE, "{}")));
     }
 
+    // S18 for a composite item (ItemId session): the saved composite source is what the composite source requester reads.
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void S18_SavedCompositeSourceIsLoadedBack(bool v5)
+    {
+        var c = Session(v5, "ItemId=1005");
+        string original;
+        lock (Fixture.Api.Store.Sync) original = Fixture.Api.Store.CompositeSources["1005"];
+        var xml = original.Replace("</Document>", "<!-- composite " + v5 + " --></Document>");
+        var saver = c.Resolve<ISceneSourceSaver>();
+        Assert.True(Await<bool>(cb => saver.Save("1005", xml, cb, SourceSaverRequestType.COMPOSITE)));
+        Assert.Equal(xml, Await<string>(cb => c.Resolve<ICompositeSourceRequester>().Request("1005", Fixture.Api.Url + "/files/sources/items/1005.xml", cb)));
+        Assert.True(Await<bool>(cb => saver.Save("1005", original, cb, SourceSaverRequestType.COMPOSITE)));
+    }
+
+    // Faults: a V5 guideline without a source file is an empty scene (""), an unknown one an error (null); saving an
+    // unknown guideline fails.
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void S17_S18_MissingSourcesAndFailedSaves(bool v5)
+    {
+        var c = Session(v5);
+        var sources = c.Resolve<IGuidelineSourceRequester>();
+        if (v5) Assert.Equal("", Await<string>(cb => sources.Request(Await<IGuideline>(g => c.Resolve<IGuidelineRequester>().Request("3940", g)), cb)));
+        Assert.Null(Await<string>(cb => sources.Request("4040", cb)));
+        Assert.False(Await<bool>(cb => c.Resolve<ISceneSourceSaver>().Save("4040", "<Document />", cb, SourceSaverRequestType.GUIDELINE, "{}")));
+    }
+
     static Dictionary<ElementFilter.FilterCategory, List<string>> Filter(params (ElementFilter.FilterCategory, string[])[] parts) =>
         parts.ToDictionary(p => p.Item1, p => p.Item2.ToList());
 
@@ -150,10 +180,13 @@ public class RequesterJobTests : SessionSceneTest
         Assert.Equal(new[] { "9999" }, missing);
     }
 
-    [Fact]
-    public void S20_SearchIsReadPageByPage()
+    // V5 reads the pages of X-Total-Count; V4 searches through /data/search/getlist.
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void S20_SearchIsReadPageByPage(bool v5)
     {
-        var c = Session(true);
+        var c = Session(v5);
         var items = Items(c, Filter((ElementFilter.FilterCategory.IS_ARCHIVED, new[] { "false" }), (ElementFilter.FilterCategory.TYPES, new[] { "product", "tester", "furniture", "accessory" }),
             (ElementFilter.FilterCategory.REQUEST_TYPE, new[] { CatalogItemRequestType.SEARCH.ToString() })), out _, perPage: 3);
         Assert.Equal(new[] { "1001", "1002", "1003", "1004" }, items.Select(i => i.Id).OrderBy(n => n));
@@ -286,6 +319,6 @@ public class RequesterJobTests : SessionSceneTest
         var values = Await<SerializableDictionary<string, string>>(cb => services.GetSegmentationValues("zone", Filter(), cb));
         Assert.Equal(new[] { "low", "medium", "high" }, values.Keys);
         var periods = Await<SerializableDictionary<int, SerializableDictionary<int, double>>>(cb => services.GetTurnoverFilteredPeriods(Filter(), cb));
-        Assert.NotEmpty(periods);
+        Assert.Equal(new[] { 1000d, 2000d, 3000d }, periods[0].Values);
     }
 }

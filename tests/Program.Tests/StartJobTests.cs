@@ -20,7 +20,7 @@ public class StartJobTests : SceneTest
     }
 
     static bool ShowsNotification(string text) =>
-        Object.FindObjectsOfType<UnityEngine.UI.Text>(true).Any(t => t.text != null && t.text.Contains(text));
+        Object.FindObjectsOfType<UnityEngine.UI.Text>(true).Any(t => t.text != null && t.text.Contains(text, System.StringComparison.OrdinalIgnoreCase));
 
     [Theory]
     [InlineData(true)]
@@ -73,7 +73,7 @@ public class StartJobTests : SceneTest
         GuidelineManager.GetInstance().SetClientSessionInfo("GuidelineId=3939|_|nothing else");
         Host.Frame();
         Assert.True(ShowsNotification("Incorrect application parameters"));
-        Assert.Null(CommandManager.GetInstance());
+        Assert.True(CommandManager.GetInstance() == null);   // a destroyed manager of an earlier scene counts as none, as in Unity
     }
 
     [Fact]

@@ -1020,6 +1020,7 @@ public partial class SceneManager : MonoBehaviour
             filters.Add(ElementFilter.FilterCategory.ID, new List<string>() { itemId });
             filters.Add(ElementFilter.FilterCategory.FORCE_UPDATE, new List<string>() { "true" });
             filters.Add(ElementFilter.FilterCategory.REQUEST_TYPE, new List<string>() { CatalogItemRequestType.SEARCH.ToString() });
+            filters.Add(ElementFilter.FilterCategory.REQUEST_COMPOSITE_SOURCE, new List<string>() { "true" });
             var filterContainer = _catalogFilterFactory.Create(filters);
 
             _itemListRequester.Request(

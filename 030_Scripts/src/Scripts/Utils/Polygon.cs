@@ -36,7 +36,9 @@ namespace LORREDOR.Utils.Meshes
             {
                 return new List<int>();
             }
-            return new TriangulatorEC().Triangulate(new List<Vector2>(points));
+            List<int> triangles = new TriangulatorEC().Triangulate(new List<Vector2>(points));
+            triangles.Reverse();
+            return triangles;
         }
     }
 }

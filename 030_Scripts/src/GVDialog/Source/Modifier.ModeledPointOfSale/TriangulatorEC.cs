@@ -6,7 +6,8 @@ namespace LORREDOR.Utils.Meshes
     /// <summary>
     /// Ear clipping triangulation of a simple 2D polygon, optionally with holes.
     /// Holes are bridged to the outer polygon, then ears are clipped one by one.
-    /// The triangles are returned as indices in the given points list, in clockwise order.
+    /// The triangles are returned as indices in the given points list, in counter-clockwise order (as the outer polygon once
+    /// turned counter-clockwise): ControlWall's openings and ControlOutline's ceiling use them as they are, its floor reversed.
     /// </summary>
     public class TriangulatorEC
     {
@@ -73,7 +74,6 @@ namespace LORREDOR.Utils.Meshes
             }
 
             ClipEars(polygon, triangles);
-            triangles.Reverse();
             return triangles;
         }
 

@@ -289,7 +289,7 @@ namespace LORREDOR.Displayer.Modifier.ModeledPointOfSale
             {
                 if (m_measureUnit == "mm")
                 {
-                    return MathUtils.FormatLengthMetric(m_manipulator.WallsHeight, MathUtils.MetricLengthFormat.Millimeters, true, true);
+                    return MathUtils.FormatLengthMetric(m_manipulator.WallsHeight, MathUtils.MetricLengthFormat.Millimeters, false, false);
                 }
                 else
                 {

@@ -111,6 +111,10 @@ namespace LORREDOR.Displayer.Commands.ModeledPointOfSale
 
             for (int i = 0; i < controlOutline.ControlWalls.Count; i++)
             {
+                if (controlOutline.ControlWalls[i].ControlOpenings == null)
+                {
+                    continue;
+                }
                 foreach (ControlOpening opening in controlOutline.ControlWalls[i].ControlOpenings)
                 {
                     if (opening.AttachedNode == attachedNode)

@@ -1,0 +1,256 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// The Displayer scene core (issue 6): the start loads guideline 3939 (a wall shelf 1003 holding products 2 and 3, both
+// catalog item 1001), then typed commands edit it, as the Player's console does.
+[Collection("api")]
+public class DisplayJobTests : SceneTest
+{
+    public DisplayJobTests(ApiFixture fixture) : base(fixture) { }
+
+    // Each load is a new play of the scene; the project keeps input controllers, camera controllers and loaded library
+    // entries in statics that outlive a scene (Unity reloads them when play starts): they are emptied first.
+    void Load(string session)
+    {
+        const BindingFlags statics = BindingFlags.Static | BindingFlags.NonPublic;
+        ((System.Collections.IDictionary)typeof(InputController).GetField("m_inputControllers", statics).GetValue(null)).Clear();
+        typeof(CameraController).GetField("m_cameraControllers", statics).SetValue(null, null);
+        LORREDOR.Displayer.Resources.LibEntry.Library.Clear();
+        Player.LoadDisplayScene();
+        GuidelineManager.GetInstance().SetClientSessionInfo(session);
+        Assert.True(RunUntil(Player.IsSceneReady, 60));
+    }
+
+    static string Console(string lines)
+    {
+        var output = new StringWriter();
+        Player.RunConsole(new StringReader(lines), output);
+        return output.ToString();
+    }
+
+    static Node N(int id) => SceneManager.GetInstance().GetNode(id);
+
+    static string SourceOf(string guidelineId, LorredorApi.Server api)
+    {
+        lock (api.Store.Sync) return api.Store.Sources[guidelineId];
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void B04_D03_TheStartLoadsTheGuidelineWithItsItems(bool isV5)
+    {
+        Load(isV5 ? Fixture.V5Session() : Fixture.V4Session());
+        var shelf = N(1) as Item;
+        Assert.Equal("1003", shelf.Model.GetExternalId());
+        Assert.Same(shelf, N(2).Parent);
+        Assert.Same(shelf, N(3).Parent);
+        Assert.Equal(new Vector3(0.2f, 0.3f, 0f), N(3).transform.localPosition);
+        Assert.Equal(90f, N(3).transform.localEulerAngles.y, 3);
+        Assert.All(new[] { 1, 2, 3 }, id => Assert.NotNull(N(id).GetComponentInChildren<Renderer>()));
+        Assert.True(LORREDOR.UI.Interface.UIMainController.Instance.uiEnabled.Value);
+    }
+
+    [Fact]
+    public void B09_B10_TypedCommandsHelpAndErrors()
+    {
+        Load(Fixture.V5Session());
+        var help = Console("help\nSelect\nFoo()\n");
+        Assert.Contains("CreateItem", help);
+        Assert.Contains("Usage : Select( node : Node )", help);
+        Assert.Contains("[ERROR] Unknown command : \"Foo\"", help);
+        Console("Select(2)\n");
+        Assert.Equal(new[] { N(2) }, ManipulationsManager.GetInstance().SelectedNodes);
+    }
+
+    [Fact]
+    public void D28_B12_DeleteUndoRedo()
+    {
+        Load(Fixture.V5Session());
+        Console("Select(2)\nDelete(false)\n");
+        Assert.True(N(2).IsDeleted);
+        Console("Undo()\n");
+        Assert.False(N(2).IsDeleted);
+        Console("Redo()\n");
+        Assert.True(N(2).IsDeleted);
+    }
+
+    [Fact]
+    public void D25_CreateItemLoadsTheCatalogItemAndUndoDeletesIt()
+    {
+        Load(Fixture.V5Session());
+        var before = SceneManager.GetInstance().GetAllNodes().Count;
+        Console("CreateItem(1001, Vector3(0,0.3,0), Quaternion(0,0,0,1), 1, Default, false, null)\n");
+        var created = SceneManager.GetInstance().GetAllNodes().OfType<Item>().OrderBy(n => n.m_id).Last();
+        Assert.Equal(before + 1, SceneManager.GetInstance().GetAllNodes().Count);
+        Assert.Equal("1001", created.Model.GetExternalId());
+        Assert.Same(N(1), created.Parent);
+        Assert.NotNull(created.GetComponentInChildren<Renderer>());
+        Console("Undo()\n");
+        Assert.True(created.IsDeleted);
+    }
+
+    [Fact]
+    public void D35_DropAtMovesTheSelectionAndUndoRestoresIt()
+    {
+        Load(Fixture.V5Session());
+        var start = N(2).transform.position;
+        Console("Select(2)\nDropAt(1, Vector3(0.4,0.3,0), Vector3(0,0,1), Vector3(1,0,0), 2, Default)\n");
+        Assert.Equal(0.4f, N(2).transform.position.x, 3);
+        Console("Undo()\n");
+        Assert.Equal(start, N(2).transform.position);
+    }
+
+    [Fact]
+    public void D31_D32_D33_HideLockAndSelect()
+    {
+        Load(Fixture.V5Session());
+        Console("Select(2)\nAddToSelection(3)\nRemoveFromSelection(2)\n");
+        Assert.Equal(new[] { N(3) }, ManipulationsManager.GetInstance().SelectedNodes);
+        Console("HideSelection()\n");
+        Assert.False(N(3).IsVisible);
+        Console("UnhideAll()\nSelect(2)\nLock()\n");
+        Assert.True(N(3).IsVisible);
+        Assert.True(((Item)N(2)).Model.IsLocked);
+        Console("UnlockAll()\n");
+        Assert.False(((Item)N(2)).Model.IsLocked);
+    }
+
+    [Fact]
+    public void D30_GroupAndUngroup()
+    {
+        Load(Fixture.V5Session());
+        Console("Select(2)\nAddToSelection(3)\nGroup()\n");
+        Assert.True(N(2).IsInGroup);
+        Assert.Contains(N(3).Reference, N(2).GroupNodeRefs);
+        Console("Ungroup()\n");
+        Assert.False(N(2).IsInGroup);
+        Assert.False(N(3).IsInGroup);
+    }
+
+    [Fact]
+    public void B13_MacroIsOneUndoableCommand()
+    {
+        Load(Fixture.V5Session());
+        Console("BeginMacro()\nSelect(2)\nHideSelection()\nSelect(3)\nHideSelection()\nEndMacro()\n");
+        Assert.False(N(2).IsVisible);
+        Assert.False(N(3).IsVisible);
+        Console("Undo()\n");
+        Assert.True(N(2).IsVisible);
+        Assert.True(N(3).IsVisible);
+    }
+
+    [Fact]
+    public void D39_Import3dGuidelineAddsItsItemsAndUndoRemovesThem()
+    {
+        Load(Fixture.V5Session());
+        Console("Import3dGuideline(3939, Vector3(1,0,0), null)\n");
+        var imported = SceneManager.GetInstance().GetAllNodes().Where(n => n.m_id > 3).OfType<Item>().ToList();
+        Assert.Equal(3, imported.Count);
+        Assert.Equal(new[] { "1001", "1001", "1003" }, imported.Select(i => i.Model.GetExternalId()).OrderBy(x => x));
+        Console("Undo()\n");
+        Assert.All(imported, i => Assert.True(i.IsDeleted));
+    }
+
+    [Fact]
+    public void D06_D07_D09_SaveStoresTheSourceThatTheNextLoadReads()
+    {
+        var original = SourceOf("3939", Fixture.Api);
+        try
+        {
+            Load(Fixture.V5Session());
+            Console("Select(3)\nDelete(false)\n");
+            Assert.True(CommandManager.GetInstance().IsSceneAltered);
+            SceneManager.GetInstance().Save();
+            Assert.True(RunUntil(() => SourceOf("3939", Fixture.Api) != original && !CommandManager.GetInstance().IsSceneAltered));
+            var saved = SourceOf("3939", Fixture.Api);
+            Assert.Contains("externalId=\"1003\"", saved);
+            Host.Reset();
+            Load(Fixture.V5Session());
+            Assert.NotNull(N(2));
+            Assert.True(N(3) == null || N(3).IsDeleted);
+        }
+        finally
+        {
+            lock (Fixture.Api.Store.Sync) Fixture.Api.Store.Sources["3939"] = original;
+        }
+    }
+
+    [Fact]
+    public void B11_B14_ACommandLogReplaysInOrderAndAltersTheScene()
+    {
+        Load(Fixture.V5Session());
+        Assert.False(CommandManager.GetInstance().IsSceneAltered);
+        CommandManager.GetInstance().SetCommandLog("Select(2)\nHideSelection()\nSelect(3)\n");
+        Host.Frame();
+        Assert.False(N(2).IsVisible);
+        Assert.Equal(new[] { N(3) }, ManipulationsManager.GetInstance().SelectedNodes);
+        Assert.True(CommandManager.GetInstance().IsSceneAltered);
+    }
+
+    [Fact]
+    public void B15_TheActionLogIsFlushedToTheServer()
+    {
+        Load(Fixture.V5Session());
+        Console("Select(2)\nHideSelection()\n");
+        CommandManager.GetInstance().FlushCommandLog(true);
+        Assert.True(RunUntil(() =>
+        {
+            lock (Fixture.Api.Store.Sync)
+                return Fixture.Api.Store.ActionLogs.Any(l => l.ElementId == "3939" && l.Actions.Any(a => a.Contains("HideSelection()")));
+        }));
+    }
+
+    [Fact]
+    public void D34_StarifyMarksTheSelectionWithAStar()
+    {
+        Load(Fixture.V5Session());
+        Console("Select(2)\nStarifySelection(true)\n");
+        var star = Assert.Single(HUDStarItemIconsController.Instance.GetAllStarIcons());
+        Assert.False(star.IsDeleted);
+        Console("Undo()\n");
+        Assert.True(star.IsDeleted);
+    }
+
+    [Fact]
+    public void B06_AutoSaveSessionSavesTheLoadedGuidelineAndQuits()
+    {
+        var original = SourceOf("3939", Fixture.Api);
+        int saves;
+        lock (Fixture.Api.Store.Sync) saves = Fixture.Api.Store.Saves.Count;
+        try
+        {
+            Load(Fixture.V5Session() + "|_|autoSaveSourceV5=true");
+            Assert.True(RunUntil(() => Host.QuitRequested, 30));
+            Assert.Equal(0, Host.ExitCode);
+            lock (Fixture.Api.Store.Sync) Assert.Equal("3939", Fixture.Api.Store.Saves.Skip(saves).Single().ElementId);
+        }
+        finally
+        {
+            lock (Fixture.Api.Store.Sync) Fixture.Api.Store.Sources["3939"] = original;
+        }
+    }
+
+    [Fact]
+    public void D04_ACompositeSessionLoadsTheItemsOfItsSource()
+    {
+        Load(Fixture.V5Session("ItemId=1005"));
+        Assert.Equal("1001", ((Item)N(0)).Model.GetExternalId());
+        Assert.Equal("1002", ((Item)N(1)).Model.GetExternalId());
+        Assert.Equal(0.05f, N(1).transform.position.x, 3);
+    }
+
+    [Fact]
+    public void D27_ReplaceSwapsTheSelectedItemAtItsPlace()
+    {
+        Load(Fixture.V5Session());
+        var position = N(2).transform.position;
+        Console("Select(2)\nReplace(1002)\n");
+        var replacement = SceneManager.GetInstance().GetAllNodes().OfType<Item>().Single(i => !i.IsDeleted && i.Model.GetExternalId() == "1002");
+        Assert.Equal(position, replacement.transform.position);
+        Assert.True(N(2) == null || N(2).IsDeleted);
+    }
+}

@@ -1,0 +1,119 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
+using CustomUnityMesh;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+// Issue 9: the geometry and graphics utilities the screenshoter scene binds (ScreenshoterInstaller) or its jobs call.
+public class GeometryJobTests : SceneTest
+{
+    public GeometryJobTests(ApiFixture fixture) : base(fixture) { }
+
+    DiContainer Screenshoter()
+    {
+        var contextObject = new GameObject("SceneContext");
+        contextObject.SetActive(false);
+        var context = contextObject.AddComponent<SceneContext>();
+        contextObject.AddComponent<ScreenshoterInstaller>();
+        context.Run();
+        contextObject.SetActive(true);
+        return context.Container;
+    }
+
+    static Texture2D Image(int width, int height, int x0, int x1)
+    {
+        var texture = new Texture2D(width, height, TextureFormat.RGBA32, false);
+        for (int y = 0; y < height; y++)
+            for (int x = 0; x < width; x++)
+                texture.SetPixel(x, y, x >= x0 && x < x1 ? Color.red : new Color(0, 0, 0, 0));
+        texture.Apply();
+        return texture;
+    }
+
+    // X17: as AssetManager.GenerateVariantFromImageVariantInfo does for a hanging image variant: the image's contour
+    // (ContourExtractor), extruded (ImageToMeshExtruder) to the variant's size, pivot at the bottom centre, up = Y.
+    [Fact]
+    public void X17_ImageContourIsExtrudedToAMesh()
+    {
+        var c = Screenshoter();
+        var texture = Image(64, 64, 16, 48);
+        var contour = c.Resolve<ContourExtractorFactory>().Create().GetContour(texture, 0.5f);
+        Assert.NotEmpty(contour);
+        var size = new Vector3(0.2f, 0.4f, 0.01f);
+        var mesh = c.Resolve<IImageToMeshExtruder>().Extrude(contour, new Vector2(64, 64), size, new Vector3(0.5f, 0.5f, 1f), Axis.Up, 0,
+            new Vector2(1f / 64, 1f / 64), Vector2.zero);
+        Assert.NotEmpty(mesh.triangles);
+        var bounds = mesh.bounds;
+        Assert.Equal(size.x, bounds.size.x, 2);   // the contour fills the variant's size
+        Assert.Equal(size.y, bounds.size.y, 2);
+        Assert.Equal(size.z, bounds.size.z, 3);
+    }
+
+    // X18: ThumbnailsScreenshoterJob thins a hanger's side view: the mesh is squeezed along Z to the thickness, X and Y kept.
+    [Fact]
+    public void X18_MeshDepthIsShrunk()
+    {
+        var box = new Mesh
+        {
+            vertices = new[] { new Vector3(-0.2f, 0, -0.1f), new Vector3(0.2f, 0, -0.1f), new Vector3(0.2f, 0.5f, 0.1f), new Vector3(-0.2f, 0.5f, 0.1f),
+                               new Vector3(0, 0.25f, 0.1f), new Vector3(0, 0.25f, -0.1f) },
+            triangles = new[] { 0, 1, 2, 0, 2, 3, 0, 4, 5 }
+        };
+        var shrunk = MeshDepthShrinker.Shrink(box, 0.06f);
+        Assert.NotSame(box, shrunk);
+        Assert.Equal(0.06f, shrunk.bounds.size.z, 3);
+        Assert.Equal(box.bounds.size.x, shrunk.bounds.size.x, 4);
+        Assert.Equal(box.bounds.size.y, shrunk.bounds.size.y, 4);
+        Assert.Same(shrunk, MeshDepthShrinker.Shrink(shrunk, 0.06f));   // already thin enough: unchanged
+    }
+
+    // X21: the colour strings items and themes carry (GraphicUtils.ParseColorStringToColor), and IGraphicUtils bound in
+    // the screenshoter scene converting a texture's format and size.
+    [Fact]
+    public void X21_ColoursAreParsedAndTexturesConverted()
+    {
+        Assert.Equal(new Color32(0xF2, 0xE6, 0xD0, 0xFF), GraphicUtils.ConvertTo32Bits(GraphicUtils.ParseColorStringToColor("#F2E6D0").Value));
+        Assert.Null(GraphicUtils.ParseColorStringToColor("not a colour"));
+        var converted = Screenshoter().Resolve<IGraphicUtils>().BlitToTexture2D(Image(8, 4, 0, 8), TextureFormat.RGB24);
+        Assert.Equal((8, 4, TextureFormat.RGB24), (converted.width, converted.height, converted.format));
+    }
+
+    // X22: a SmartScale part (in an item's bundle) scaled 2x on X keeps its borders' width: border vertices are pulled back
+    // by the inverse scale, inner vertices stretch.
+    [Fact]
+    public void X22_SmartScaleKeepsBorders()
+    {
+        var go = new GameObject("frame");
+        go.SetActive(false);
+        go.transform.localScale = new Vector3(2, 1, 1);
+        go.AddComponent<MeshFilter>().sharedMesh = new Mesh
+        {
+            vertices = new[] { new Vector3(-0.5f, 0, 0), new Vector3(-0.45f, 0, 0), new Vector3(0, 0, 0), new Vector3(0.45f, 1, 0), new Vector3(0.5f, 1, 0) },
+            triangles = new[] { 0, 1, 2, 2, 3, 4 }
+        };
+        var smart = go.AddComponent<SmartScale>();
+        smart.m_borderMin = smart.m_borderMax = new Vector3(0.1f, 0, 0);
+        go.SetActive(true);
+        RunUntil(() => go.GetComponent<MeshFilter>().sharedMesh.name == "_smartScaleMesh", 1);
+        var xs = go.GetComponent<MeshFilter>().sharedMesh.vertices.Select(v => v.x).ToArray();
+        Assert.Equal(new[] { -0.5f, -0.475f, 0f, 0.475f, 0.5f }, xs.Select(x => (float)System.Math.Round(x, 4)));
+    }
+
+    // X25: the scene source's <cameras> element, written and read back as CamerasWriter / CamerasReader do.
+    [Fact]
+    public void X25_SourceCamerasRoundTrip()
+    {
+        var cameras = new SourceCameras { List = { new SourceCamera("c1", "Front", 60f, 0.2f, new Vector3(0, 1.5f, -4), new Vector3(10, 0, 0)) } };
+        var serializer = new XmlSerializer(typeof(SourceCameras));
+        var writer = new StringWriter();
+        serializer.Serialize(writer, cameras);
+        var read = (SourceCameras)serializer.Deserialize(new StringReader(writer.ToString()));
+        var camera = Assert.Single(read.List);
+        Assert.Equal(("c1", "Front", 60f, 0.2f), (camera.Uid, camera.Name, camera.HFov, camera.NearClipPlane));
+        Assert.Equal(new Vector3(0, 1.5f, -4), camera.Translate);
+        Assert.Equal(new Vector3(10, 0, 0), camera.Rotate);
+    }
+}

@@ -1,0 +1,163 @@
+using System.Linq;
+using LORREDOR.Command;
+using LORREDOR.Displayer.Commands;
+using LORREDOR.Displayer.Items.Model;
+using LORREDOR.Displayer.Modifier;
+using LORREDOR.Displayer.Modifier.ModeledPointOfSale;
+using LORREDOR.UI.Interface;
+using UnityEngine;
+using Xunit;
+
+// The modeled point of sale (P01-P06): a floor plan created from the toolbar, its outline drawn and edited through the typed
+// commands, and the meshes the outline computes (walls facing the room, floor up, ceiling down, openings cut in the walls).
+[Collection("api")]
+public class PointOfSaleJobTests : SceneTest
+{
+    public PointOfSaleJobTests(ApiFixture fixture) : base(fixture) { }
+
+    ModeledPointOfSaleItem pos;
+    ControlOutline outline;
+    int m;
+
+    static void Cmd(string command)
+    {
+        CommandManager.GetInstance().SetCommand(command);
+        Host.Frame();
+    }
+
+    static Mesh MeshOf(ControlOutline o) => o.Transform.GetComponent<MeshFilter>().sharedMesh;
+
+    // The face normals (area-weighted) of a submesh's triangles, one per triangle.
+    static Vector3[] FaceNormals(Mesh mesh, int subMesh)
+    {
+        var v = mesh.vertices;
+        var t = mesh.GetTriangles(subMesh);
+        return Enumerable.Range(0, t.Length / 3).Select(i => Vector3.Cross(v[t[3 * i + 1]] - v[t[3 * i]], v[t[3 * i + 2]] - v[t[3 * i]]) / 2f).ToArray();
+    }
+
+    // P01 then P06/P02: a new floor plan from the toolbar, an outline manipulator added to it, a 4 m x 2 m room drawn and closed.
+    void LoadRoom()
+    {
+        // the program loads its scene once: the camera registry of a previous test's scene would outlive Host.Reset
+        typeof(CameraController).GetField("m_cameraControllers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        Player.LoadDisplayScene();
+        GuidelineManager.GetInstance().SetClientSessionInfo(Fixture.V5Session("GuidelineId=3940"));
+        Assert.True(RunUntil(Player.IsSceneReady, 60));
+    }
+
+    void DrawRoom()
+    {
+        LoadRoom();
+        UIMainController.Instance.TriggerAction(ActionName.CreateFloorPlan);
+        Assert.True(RunUntil(() => (pos = Object.FindObjectOfType<ModeledPointOfSaleItem>()) != null && pos.AssetTransform != null, 5));
+        Assert.Same(pos, SceneManager.GetInstance().GetNode(pos.m_id));
+        var modifier = (ModeledPointOfSaleModifier)((ModifiableItemModel)pos.Model).Modifiers[0];
+        CommandManager.GetInstance().SetCommand<AddManipulatorCommand>(pos, 0, new ControlOutlineManipulator("outline_0"));
+        outline = modifier.ControlOutlines.Single();
+        m = outline.Manipulator.Id;
+        foreach (var p in new[] { "-2, 0, -1", "2, 0, -1", "2, 0, 1", "-2, 0, 1" })
+            Cmd($"AddControlOutlineManipulatorController( {m}, -1, Vector3( {p} ) )");
+        Cmd($"CloseControlOutline( {pos.m_id}, {m}, true )");
+    }
+
+    [Fact]
+    public void P02_DrawnOutlineGivesWallsFacingTheRoomAFloorAndACeiling()
+    {
+        DrawRoom();
+        Assert.True(outline.IsClosed);
+        Assert.Equal(4, outline.ControlWalls.Count);
+        var mesh = MeshOf(outline);
+        var walls = FaceNormals(mesh, 0);
+        Assert.Equal(8, walls.Length);
+        var v = mesh.vertices;
+        var t = mesh.GetTriangles(0);
+        for (int i = 0; i < walls.Length; i++)
+        {
+            // each wall triangle faces the room's centre, as its vertex normals say
+            var toCentre = new Vector3(0, 1.5f, 0) - v[t[3 * i]];
+            Assert.True(Vector3.Dot(walls[i], toCentre) > 0);
+            Assert.True(Vector3.Dot(walls[i].normalized, mesh.normals[t[3 * i]]) > 0.99f);
+        }
+        Assert.Equal(36f, walls.Sum(n => n.magnitude), 3); // 2 x (4 + 2) m long, 3 m high
+        var floor = FaceNormals(mesh, 2);
+        Assert.All(floor, n => Assert.True(n.y > 0));
+        Assert.Equal(8f, floor.Sum(n => n.magnitude), 3);
+        Assert.All(FaceNormals(mesh, 3), n => Assert.True(n.y < 0));
+
+        // P06: removing a controller drops its point, and the walls follow
+        Cmd($"RemoveManipulatorController( {m}, 3 )");
+        Assert.Equal(3, outline.ControlWalls.Count);
+        Assert.Equal(4f, FaceNormals(MeshOf(outline), 2).Sum(n => n.magnitude), 3); // the floor of the 4 m x 2 m right triangle left
+        Cmd($"RemoveManipulator( {pos.m_id}, 0, {m} )");
+        Assert.Empty(((ModeledPointOfSaleModifier)((ModifiableItemModel)pos.Model).Modifiers[0]).ControlOutlines);
+    }
+
+    [Fact]
+    public void P03_AnOpeningCutsItsItemOutOfTheWallFollowsItAndGoesAway()
+    {
+        DrawRoom();
+        Cmd($"CreateItem(1003, Vector3(0,0.9,-1), Quaternion(0,0,0,1), {pos.m_id}, Default, false, null)");
+        Item shelf = null;
+        Assert.True(RunUntil(() => (shelf = SceneManager.GetInstance().GetAllNodes().OfType<Item>().FirstOrDefault(i => i.Model.GetExternalId() == "1003")) != null && shelf.IsLoaded, 10));
+
+        Cmd($"AddModeledPosOpening( {pos.m_id}, {m}, 0, {shelf.m_id} )");
+        var mesh = MeshOf(outline);
+        var cut = FaceNormals(mesh, 1);
+        Assert.Equal(12f - 1.2f * 1.8f, cut.Sum(n => n.magnitude), 3); // the 4 m x 3 m wall minus the 1.2 m x 1.8 m shelf
+        Assert.All(cut, n => Assert.True(n.normalized.z > 0.99f)); // still facing the room
+        Assert.Equal(6, mesh.GetTriangles(0).Length / 3);
+
+        Cmd($"SetModeledPosOpeningPosition( {pos.m_id}, {m}, {shelf.m_id}, Vector3(1,0.9,-1) )");
+        var xs = MeshOf(outline).GetTriangles(1).Select(i => MeshOf(outline).vertices[i].x).Distinct().OrderBy(x => x).ToArray();
+        Assert.Equal(new[] { -2f, 0.4f, 1.6f, 2f }, xs.Select(x => Mathf.Round(x * 10) / 10));
+
+        Cmd($"RemoveModeledPosOpening( {pos.m_id}, {m}, 0, {shelf.m_id} )");
+        Assert.Empty(MeshOf(outline).GetTriangles(1));
+        Assert.Equal(8, MeshOf(outline).GetTriangles(0).Length / 3);
+    }
+
+    [Fact]
+    public void P04_LookCommandsSetHeightColourAndVisibility()
+    {
+        DrawRoom();
+        Cmd($"SetModeledPosWallsHeight( {pos.m_id}, {m}, 2500 )");
+        Assert.Equal(2.5f, MeshOf(outline).vertices.Max(p => p.y), 3);
+        Assert.Equal("2500", outline.WallsHeight); // the inspector shows it as it reads it back
+        Cmd($"SetModeledPosColor( {pos.m_id}, {m}, Floor, Color( 1, 0, 0 ) )");
+        Assert.Equal(Color.red, outline.FloorColor);
+        Cmd($"ToggleControlWallVisibility( {pos.m_id}, {m}, 1, false )");
+        Assert.Equal(6, MeshOf(outline).GetTriangles(0).Length / 3);
+        Cmd($"ToggleControlOutlineMeshVisibility( {pos.m_id}, {m}, false )");
+        Assert.False(outline.ShowMesh);
+        Cmd("Undo()");
+        Assert.True(outline.ShowMesh);
+    }
+
+    [Fact]
+    public void P02_OutlineAndItsWallsAreSavedInTheSceneAndReadBack()
+    {
+        DrawRoom();
+        Cmd($"ToggleControlWallVisibility( {pos.m_id}, {m}, 1, false )");
+        try
+        {
+            SceneManager.GetInstance().Save();
+            Assert.True(RunUntil(() => !SceneManager.GetInstance().IsSaving, 10));
+            string xml;
+            lock (Fixture.Api.Store.Sync) xml = Fixture.Api.Store.Sources["3940"];
+            Assert.Contains("<ControlOutlineManipulatorController lPosition=\"2,0,-1\"><controlWall isVisible=\"false\" />", xml);
+
+            Host.Reset();
+            LoadRoom();
+            var read = Object.FindObjectOfType<ModeledPointOfSaleItem>();
+            var readOutline = ((ModeledPointOfSaleModifier)((ModifiableItemModel)read.Model).Modifiers[0]).ControlOutlines.Single();
+            Assert.True(readOutline.IsClosed);
+            Assert.Equal(new[] { true, false, true, true }, readOutline.ControlWalls.Select(w => w.IsVisible));
+            Assert.Equal(6, MeshOf(readOutline).GetTriangles(0).Length / 3);
+            Assert.Equal(8f, FaceNormals(MeshOf(readOutline), 2).Sum(n => n.magnitude), 3);
+        }
+        finally
+        {
+            lock (Fixture.Api.Store.Sync) Fixture.Api.Store.Sources.Remove("3940");
+        }
+    }
+}

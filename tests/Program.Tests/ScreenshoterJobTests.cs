@@ -1,0 +1,124 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using UnityEngine;
+using Xunit;
+
+// Issue 9: the screenshoter batch (B08) and its jobs, run as the program runs them: `Player screenshoter -job <json>
+// -outputPath <dir>/` in its own process, against the API stand-in; the outputs and exitCode.txt are checked.
+[Collection("api")]
+public class ScreenshoterJobTests
+{
+    readonly ApiFixture _fixture;
+
+    public ScreenshoterJobTests(ApiFixture fixture) => _fixture = fixture;
+
+    // Writes the job (JobModel JSON: the session part for V5 (apiVersion set) or V4 (none), then the job's own part), runs the Player and
+    // answers the output folder and exitCode.txt's text.
+    (string dir, string exitCode) Run(bool v5, string job)
+    {
+        var dir = Path.Combine(Path.GetTempPath(), "scr-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        var session = v5
+            ? $"\"apiUrl\": \"{_fixture.Api.Url}/api\", \"apiVersion\": \"v5\", \"instanceName\": \"local\", \"userEmail\": \"anna.v5@company.example\""
+            : $"\"clientBaseURL\": \"{_fixture.Api.Url}\", \"userEmail\": \"bruno.v4@company.example\"";
+        File.WriteAllText(Path.Combine(dir, "job.json"), "{ " + session + ", " + job + " }");
+        var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+        foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "Player.dll"), "screenshoter", "-job", Path.Combine(dir, "job.json"), "-outputPath", dir + "/" })
+            start.ArgumentList.Add(arg);
+        start.Environment["LORREDOR_DOWNLOADS_URL"] = _fixture.Api.Url + "/update";
+        start.Environment["LORREDOR_ANALYTICS_URL"] = _fixture.Api.Url + "/analytics";
+        using var process = Process.Start(start);
+        process.OutputDataReceived += (_, _) => { };
+        process.ErrorDataReceived += (_, _) => { };
+        process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
+        if (!process.WaitForExit(120_000)) process.Kill(true);
+        var exitFile = Path.Combine(dir, "exitCode.txt");
+        return (dir, File.Exists(exitFile) ? File.ReadAllText(exitFile).Trim() : null);
+    }
+
+    static Texture2D Png(string path)
+    {
+        var texture = new Texture2D(2, 2);
+        Assert.True(texture.LoadImage(File.ReadAllBytes(path)));
+        return texture;
+    }
+
+    // B08 + X08: a thumbnails job for item 1001 logs in (V5), loads the item, shoots a front ortho PNG sized from the
+    // item's dimensions at the job's ppi, with a transparent background, logs out and writes "True".
+    [Fact]
+    public void X08_ItemThumbnailIsShot()
+    {
+        var (dir, exitCode) = Run(true, "\"exportType\": \"Thumbnails\", \"thumbnailSettings\": { \"items\": [ { \"id\": \"1001\", " +
+                                        "\"imageSize\": \"256,256\", \"imagePpi\": \"72\", \"shoots\": [ { \"orientation\": \"Front\", \"fileName\": \"1001_front.png\" } ] } ] }");
+        Assert.Equal("True", exitCode);
+        var png = Png(Path.Combine(dir, "1001_front.png"));
+        Assert.True(png.width > 0 && png.height > png.width);   // the serum box is taller than wide
+        Assert.Equal(0f, png.GetPixel(0, 0).a);
+    }
+
+    // X09: a composite item's thumbnail (CompositeThumbnailsScreenshoterJob) is shot at the job's size on white, no alpha.
+    [Fact]
+    public void X09_CompositeThumbnailIsShot()
+    {
+        var (dir, exitCode) = Run(true, "\"exportType\": \"Thumbnails\", \"thumbnailSettings\": { \"items\": [ { \"id\": \"1005\", " +
+                                        "\"imageSize\": \"256,200\", \"shoots\": [ { \"orientation\": \"Front\", \"fileName\": \"1005.png\" } ] } ] }");
+        Assert.Equal("True", exitCode);
+        var png = Png(Path.Combine(dir, "1005.png"));
+        Assert.Equal((256, 200), (png.width, png.height));
+        Assert.Equal(Color.white, png.GetPixel(0, 0));
+    }
+
+    // X10: a screenshot job (V4 login) loads guideline 3939 and writes one PNG per camera at the job's image size.
+    [Fact]
+    public void X10_GuidelineScreenshotIsShot()
+    {
+        var (dir, exitCode) = Run(false, "\"exportType\": \"Screenshot\", \"screenshotSettings\": { \"guidelineId\": \"3939\", \"imageSize\": \"320,240\", " +
+                                         "\"imagePpi\": \"72\", \"cameras\": [ { \"translate\": \"0,1.5,-4\", \"rotate\": \"10,0,0\", \"hfov\": 60, \"fileName\": \"front.png\" } ] }");
+        Assert.Equal("True", exitCode);
+        var png = Png(Path.Combine(dir, "front.png"));
+        Assert.Equal((320, 240), (png.width, png.height));
+    }
+
+    // X11: a guideline document job shoots the guideline preview from its authoring camera at the job's size, then one
+    // image per fixture (here the wall unit, node 1), under the code's own Windows-style names.
+    [Fact]
+    public void X11_GuidelineDocumentImagesAreShot()
+    {
+        var (dir, exitCode) = Run(true, "\"exportType\": \"GuidelineDocument\", \"guidelineDocumentSettings\": { \"guidelineId\": \"3939\", \"shoots\": [ " +
+                                        "{ \"type\": \"FixturesPreview\", \"imageSize\": \"200,300\", \"imagePpi\": \"72\", \"orientation\": \"Front\" }, " +
+                                        "{ \"type\": \"GuidelinePreview\", \"imageSize\": \"320,240\", \"imagePpi\": \"72\", \"orientation\": \"Front\" } ] }");
+        Assert.Equal("True", exitCode);
+        var preview = Png(Path.Combine(dir, "screenshots\\guidelinePreview.png"));
+        Assert.Equal((320, 240), (preview.width, preview.height));
+        Assert.True(File.Exists(Path.Combine(dir, "screenshots\\fixture_1.png")));
+    }
+
+    // X01: a COLLADA job exports guideline 3939's hierarchy to a .dae that reads back as COLLADA XML with its geometry.
+    [Fact]
+    public void X01_GuidelineIsExportedToCollada()
+    {
+        var (dir, exitCode) = Run(true, "\"exportType\": \"Collada\", \"colladaSettings\": { \"guidelineId\": \"3939\", \"selectedItems\": [], \"fileName\": \"scene.dae\" }");
+        Assert.Equal("True", exitCode);
+        var dae = XDocument.Load(Path.Combine(dir, "scene.dae"));
+        Assert.Equal("COLLADA", dae.Root.Name.LocalName);
+        Assert.Contains(dae.Descendants(), e => e.Name.LocalName == "geometry");
+        Assert.Contains(dae.Descendants(), e => e.Name.LocalName == "visual_scene");
+    }
+
+    // ScreenshoterManager.OnScreenshotDone: an item that cannot be loaded fails a thumbnails job alone, but a thumbnails
+    // job goes on with its next item and succeeds when one item was shot.
+    [Theory]
+    [InlineData("9999", "False")]
+    [InlineData("9999,1001", "True")]
+    public void B08_ThumbnailsJobSkipsAnUnloadableItem(string ids, string expected)
+    {
+        var items = string.Join(", ", ids.Split(',').Select(id => "{ \"id\": \"" + id + "\", \"imageSize\": \"64,64\", \"shoots\": [ { \"orientation\": \"Perspective\", \"fileName\": \"p" + id + ".png\" } ] }"));
+        var (dir, exitCode) = Run(true, "\"exportType\": \"Thumbnails\", \"thumbnailSettings\": { \"items\": [ " + items + " ] }");
+        Assert.Equal(expected, exitCode);
+        Assert.Equal(expected == "True", File.Exists(Path.Combine(dir, "p1001.png")));
+    }
+}
