@@ -62,7 +62,7 @@ public static class Player
             tooltipText.AddComponent<UnityEngine.UI.LayoutElement>();
             tooltip.AddComponent<LORREDOR.UI.TooltipController>();
             ui.AddComponent<LORREDOR.UI.UIInit>().uiRootTransform = ui.transform;
-            ui.AddComponent<LORREDOR.UI.CustomMouseCursor>();
+            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/MouseCursor"), ui.transform);
             UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/Library"), ui.transform);
             var templates = new GameObject("Templates");
             templates.transform.SetParent(ui.transform);
@@ -71,10 +71,18 @@ public static class Player
             wheel.transform.SetParent(templates.transform);
             var wheels = ui.AddComponent<LORREDOR.UI.LoadingWheelController>();
             wheels.loadingWheel2D = wheels.loadingWheel3D = wheel.AddComponent<LORREDOR.UI.LoadingWheel>();
-            foreach (var panel in new[] { "Popups", "Inspector", "MeasureLabelController" })
+            foreach (var panel in new[] { "Popups", "Inspector", "MeasureLabelController", "TopBar" })
             {
                 UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/" + panel), ui.transform);
             }
+            var canvasCamera = new GameObject("CanvasCamera");   // the notes' canvas (NoteWindow)
+            canvasCamera.transform.SetParent(ui.transform);
+            canvasCamera.AddComponent<Camera>();
+            var noteCanvas = new GameObject("NoteCanvas");
+            noteCanvas.transform.SetParent(canvasCamera.transform);
+            noteCanvas.AddComponent<RectTransform>();
+            noteCanvas.AddComponent<Canvas>();
+            canvasCamera.AddComponent<CanvasCameraController>();
             root.AddComponent<CrashDumpCheck>();
         }, "GuidelineManager");
     }

@@ -294,7 +294,10 @@ namespace LorredorApi
                 if (type == "VO_Reference_Object3D_Filter") q.Types = new List<string> { "object3D", "storeComponent", "fixture" };
                 return Envelope(c.Store.FilterItems(q).Select((it, i) => ItemEntry(c.Store, it, i)));
             }
-            return Envelope(Enumerable.Empty<XElement>());   // turnover datasets and other searches: none in the stand-in
+            if (type == "Turnover_Dataset_Filter_VO")   // one sales dataset
+                return Envelope(new[] { Entry(0, "Turnover_Dataset_VO", E("id", "1"), E("type", "turnoverDataset"), E("name", "Sales 2026"), E("isEnabled", "true"),
+                    new XElement("filter", E("info", "sales"), E("referenceCode"), E("granularity"), E("segmentation"))) });
+            return Envelope(Enumerable.Empty<XElement>());   // other searches: none in the stand-in
         }
 
         static Reply Folders(Call c, bool personal)

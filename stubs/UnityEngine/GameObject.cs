@@ -108,14 +108,16 @@ namespace UnityEngine
             CollectChildren(type, includeInactive, r, false);
             return r.ToArray();
         }
-        void CollectChildren(Type type, bool includeInactive, List<Component> r, bool first)
+        // The GameObject it is called on is always searched, active or not (as Unity documents); its children only when active.
+        void CollectChildren(Type type, bool includeInactive, List<Component> r, bool first, bool self = true)
         {
-            if (!includeInactive && !activeInHierarchy) return;
+            if (!includeInactive && !activeInHierarchy && !self) return;
             foreach (var c in m_components)
                 if (type.IsInstanceOfType(c)) { r.Add(c); if (first) return; }
             foreach (var child in m_transform.m_children)
             {
-                child.m_gameObject.CollectChildren(type, includeInactive, r, first);
+                if (!includeInactive && !activeInHierarchy) return;
+                child.m_gameObject.CollectChildren(type, includeInactive, r, first, false);
                 if (first && r.Count > 0) return;
             }
         }

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: Host, the frame loop a start program drives (Unity's player loop without rendering).
 // One frame: Start for behaviours not started yet, Update, coroutines waiting on null/WaitForSeconds/AsyncOperation,
-// LateUpdate, WaitForEndOfFrame coroutines, deferred Destroy; then Time advances.
+// Start for behaviours created meanwhile, LateUpdate, WaitForEndOfFrame coroutines, deferred Destroy; then Time advances.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -53,6 +53,7 @@ namespace UnityEngine
                 else s_poll.Add(c);
             }
 
+            RunStarts();   // behaviours created during Update or coroutines start before the end of the frame, as in Unity
             foreach (var b in s_behaviours.ToArray())
                 if (!b.m_destroyed && b.m_started && b.m_enabledSent) Send(b, "LateUpdate");
 
@@ -64,6 +65,13 @@ namespace UnityEngine
             var wait = FrameSeconds - s_frameClock.Elapsed.TotalSeconds;
             if (wait > 0) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(wait));
             s_frameClock.Restart();
+        }
+
+        // The keys go down together, stay down for one frame, and are released.
+        public static void PressKeys(params KeyCode[] keys)
+        {
+            Input.s_pressed.UnionWith(keys);
+            try { Frame(); } finally { Input.s_pressed.Clear(); }
         }
 
         public static bool Run(Func<bool> until, int maxFrames)

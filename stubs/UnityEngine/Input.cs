@@ -1,10 +1,11 @@
-// Stand-in for the Unity engine: Input (no device: nothing is ever pressed, axes are 0).
+// Stand-in for the Unity engine: Input (no device: nothing is pressed but the keys Host.PressKeys holds for one frame; axes are 0).
 namespace UnityEngine
 {
     public class Input
     {
-        public static bool GetKey(KeyCode key) => false;
-        public static bool GetKeyDown(KeyCode key) => false;
+        internal static readonly System.Collections.Generic.HashSet<KeyCode> s_pressed = new System.Collections.Generic.HashSet<KeyCode>();
+        public static bool GetKey(KeyCode key) => s_pressed.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => s_pressed.Contains(key);
         public static bool GetKeyUp(KeyCode key) => false;
         public static float GetAxis(string axisName) => 0f;
         public static bool GetButton(string buttonName) => false;

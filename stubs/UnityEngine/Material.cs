@@ -39,7 +39,7 @@ namespace UnityEngine
         private static int Id(string name) => Shader.PropertyToID(name);
         private object Get(int id) => _props.TryGetValue(id, out var v) ? v : null;
 
-        public bool HasProperty(string name) => _props.ContainsKey(Id(name));
+        public bool HasProperty(string name) => _props.ContainsKey(Id(name)) || shader?.m_properties != null && System.Array.IndexOf(shader.m_properties, name) >= 0;
 
         public void SetFloat(string name, float value) => _props[Id(name)] = value;
         public void SetInt(string name, int value) => _props[Id(name)] = (float)value;

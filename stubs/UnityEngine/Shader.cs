@@ -11,6 +11,8 @@ namespace UnityEngine
 
         private Shader() { }
 
+        internal string[] m_properties;   // the properties the shader declares (an asset's "fields"), which Material.HasProperty sees
+
         // The same name always gives the same Shader, so code may compare shaders by reference.
         public static Shader Find(string name)
         {

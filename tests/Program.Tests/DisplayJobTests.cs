@@ -11,14 +11,8 @@ public class DisplayJobTests : SceneTest
 {
     public DisplayJobTests(ApiFixture fixture) : base(fixture) { }
 
-    // Each load is a new play of the scene; the project keeps input controllers, camera controllers and loaded library
-    // entries in statics that outlive a scene (Unity reloads them when play starts): they are emptied first.
     void Load(string session)
     {
-        const BindingFlags statics = BindingFlags.Static | BindingFlags.NonPublic;
-        ((System.Collections.IDictionary)typeof(InputController).GetField("m_inputControllers", statics).GetValue(null)).Clear();
-        typeof(CameraController).GetField("m_cameraControllers", statics).SetValue(null, null);
-        LORREDOR.Displayer.Resources.LibEntry.Library.Clear();
         Player.LoadDisplayScene();
         GuidelineManager.GetInstance().SetClientSessionInfo(session);
         Assert.True(RunUntil(Player.IsSceneReady, 60));
@@ -156,7 +150,7 @@ public class DisplayJobTests : SceneTest
     }
 
     [Fact]
-    public void D06_D07_D09_SaveStoresTheSourceThatTheNextLoadReads()
+    public void D06_D07_D09_D24_SaveStoresTheSourceThatTheNextLoadReads()
     {
         var original = SourceOf("3939", Fixture.Api);
         try
@@ -168,7 +162,8 @@ public class DisplayJobTests : SceneTest
             Assert.True(RunUntil(() => SourceOf("3939", Fixture.Api) != original && !CommandManager.GetInstance().IsSceneAltered));
             var saved = SourceOf("3939", Fixture.Api);
             Assert.Contains("externalId=\"1003\"", saved);
-            Host.Reset();
+            Assert.Matches("<Product internalId=\"2\"[^>]* furnitureId=\"1\"", saved);
+            NewPlay();
             Load(Fixture.V5Session());
             Assert.NotNull(N(2));
             Assert.True(N(3) == null || N(3).IsDeleted);
@@ -252,5 +247,57 @@ public class DisplayJobTests : SceneTest
         var replacement = SceneManager.GetInstance().GetAllNodes().OfType<Item>().Single(i => !i.IsDeleted && i.Model.GetExternalId() == "1002");
         Assert.Equal(position, replacement.transform.position);
         Assert.True(N(2) == null || N(2).IsDeleted);
+    }
+
+    [Fact]
+    public void D08_SaveSelectionAsCompositeStoresTheSelectedItems()
+    {
+        Load(Fixture.V5Session());
+        Console("Select(2)\nAddToSelection(3)\n");
+        int before;
+        lock (Fixture.Api.Store.Sync) before = Fixture.Api.Store.CompositeSources.Count;
+        SceneManager.GetInstance().SaveSelectionAsComposite();
+        Assert.True(RunUntil(() => { lock (Fixture.Api.Store.Sync) return Fixture.Api.Store.CompositeSources.Count > before; }));
+        string xml;
+        lock (Fixture.Api.Store.Sync) xml = Fixture.Api.Store.CompositeSources.Values.Last();
+        Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(xml, "<Product [^>]*externalId=\"1001\"").Count);
+    }
+
+    [Fact]
+    public void D17_D36_BreakCompositeMovesItsPartsUp()
+    {
+        Load(Fixture.V5Session());
+        Console("CreateItem(1005, Vector3(0,0,0), Quaternion(0,0,0,1), null, Default, false, null)\n");
+        var composite = SceneManager.GetInstance().GetAllNodes().OfType<Composite3dItem>().Single();
+        Assert.True(RunUntil(() => composite.Children.OfType<GenericItem>().Count() == 2));
+        var parts = composite.Children.OfType<GenericItem>().ToList();
+        Assert.Equal(new[] { "1001", "1002" }, parts.Select(p => ((Item)p).Model.GetExternalId()));
+        Console($"Select({composite.m_id})\nBreakComposite()\n");
+        Assert.True(composite.IsDeleted);
+        Assert.All(parts, p => Assert.False(p.IsDeleted || p.Parent == composite));
+        Console("Undo()\n");
+        Assert.False(composite.IsDeleted);
+        Assert.All(parts, p => Assert.Same(composite, p.Parent));
+    }
+
+    [Fact]
+    public void D23_TheBackgroundToggleShowsAndHidesTheFloor()
+    {
+        Load(Fixture.V5Session());
+        LORREDOR.UI.Interface.UIMainController.Instance.TriggerToggle(LORREDOR.UI.Interface.ToggleName.ShowBackground, false);
+        Assert.False(FloorItem.Instance.Show);
+        LORREDOR.UI.Interface.UIMainController.Instance.TriggerToggle(LORREDOR.UI.Interface.ToggleName.ShowBackground, true);
+        Assert.True(FloorItem.Instance.Show);
+    }
+
+    [Fact]
+    public void D26_ImportItemsLaysTheRequestedQuantitiesOnASlab()
+    {
+        Load(Fixture.V5Session());
+        var before = SceneManager.GetInstance().GetAllNodes().Count;
+        var output = Console("ImportItems(1001-2-1001;1002-1-1002, FlatSurface)\nImportItems(1001, Slab)\n");
+        var slab = SceneManager.GetInstance().GetAllNodes().OfType<InternalItem>().Single();
+        Assert.Equal(new[] { "1001", "1001", "1002" }, slab.Children.OfType<Item>().Select(i => i.Model.GetExternalId()).OrderBy(x => x));
+        Assert.Contains("[ERROR] Error parsing simple type value : Slab", output);
     }
 }

@@ -9,40 +9,12 @@ using Xunit;
 [Collection("api")]
 public class ManipulationJobTests : SceneTest
 {
-    public ManipulationJobTests(ApiFixture fixture) : base(fixture) => ReloadDomain();
+    public ManipulationJobTests(ApiFixture fixture) : base(fixture) { }
 
-    // Each test starts as a new play, as after Unity's domain reload (the project keeps managers, controllers and
-    // registries in statics). .NET cannot re-run a type initializer, so: a static its initializer sets gets a new empty
-    // object of its class (or keeps an immutable/parameterless-less value); any other static goes back to null/zero.
-    static void ReloadDomain()
-    {
-        const System.Reflection.BindingFlags statics = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
-        foreach (var type in typeof(GuidelineManager).Assembly.GetTypes())
-        {
-            if (type.ContainsGenericParameters) continue;
-            var initialized = new HashSet<System.Reflection.FieldInfo>();
-            var il = type.TypeInitializer?.GetMethodBody()?.GetILAsByteArray() ?? new byte[0];
-            for (int i = 0; i + 4 < il.Length; i++)
-            {
-                if (il[i] != 0x80) continue;   // stsfld <token>
-                try { initialized.Add(type.Module.ResolveField(System.BitConverter.ToInt32(il, i + 1))); } catch (System.Exception) { }
-            }
-            foreach (var field in type.GetFields(statics))
-            {
-                if (field.IsLiteral || field.IsInitOnly) continue;
-                var value = field.GetValue(null);
-                if (!initialized.Contains(field)) field.SetValue(null, field.FieldType.IsValueType ? System.Activator.CreateInstance(field.FieldType) : null);
-                else if (value is Object || value is System.Delegate) field.SetValue(null, null);
-                else if (value != null && !(value is string) && !field.FieldType.IsValueType && value.GetType().GetConstructor(System.Type.EmptyTypes) != null)
-                    field.SetValue(null, System.Activator.CreateInstance(value.GetType()));
-            }
-        }
-    }
-
-    CommandManager Load(string element = "GuidelineId=3939")
+    CommandManager Load(string element = "GuidelineId=3939", bool v4 = false)
     {
         Player.LoadDisplayScene();
-        GuidelineManager.GetInstance().SetClientSessionInfo(Fixture.V5Session(element));
+        GuidelineManager.GetInstance().SetClientSessionInfo(v4 ? Fixture.V4Session(element) : Fixture.V5Session(element));
         Assert.True(RunUntil(Player.IsSceneReady, 60));
         return CommandManager.GetInstance();
     }
@@ -67,8 +39,7 @@ public class ManipulationJobTests : SceneTest
         var bottle = N(2);
         var start = bottle.transform.position;
         var pivot = N(1).GetCenter();
-        commands.SetCommand<RotateCommand>(90f, N(1), new List<Node> { bottle });
-        Host.Frame();
+        Run(commands, "Rotate( 90, 1, 2 )");
         Assert.Equal(90f, bottle.transform.eulerAngles.y, 2);
         Near(pivot + Quaternion.AngleAxis(90f, Vector3.up) * (start - pivot), bottle.transform.position);
         Run(commands, "Undo()");
@@ -181,5 +152,100 @@ public class ManipulationJobTests : SceneTest
         Near(new Vector3(0, 90, 0), camera.Transform.rotation.eulerAngles);
         var shelf = camera.Camera.WorldToScreenPoint(N(1).GetCenter());
         Assert.True(Mathf.Abs(shelf.x / Screen.width - 0.5f) < 0.05f && Mathf.Abs(shelf.y / Screen.height - 0.5f) < 0.05f && shelf.z > 0, shelf.ToString());
+    }
+
+    [Fact]
+    public void M08_DistributeSpacePutsOverlappingProductsSideBySideAndUndoRestores()
+    {
+        var commands = Load();
+        // both bottles (extents 0.02 deep) stand at z 0: along the left side's spacing axis (forward) they overlap, so
+        // the second is set right behind the first, 0.02 + 0.02 further
+        Run(commands, "Select( 2 )", "AddToSelection( 3 )", "DistributeSpace( left, false )");
+        Near(new Vector3(0.2f, 0.3f, 0.04f), N(3).transform.position);
+        Near(new Vector3(-0.2f, 0.3f, 0), N(2).transform.position);
+        Run(commands, "Undo()");
+        Near(new Vector3(0.2f, 0.3f, 0), N(3).transform.position);
+    }
+
+    [Fact]
+    public void M18_AddNoteV2PutsALetteredNoteOnTheNodeRemoveNoteV2DeletesItAndUndoRestores()
+    {
+        var commands = Load();
+        Run(commands, "AddNoteV2( 2, Vector3(0,0.3,0) )");
+        var note = HUDNoteV2Manager.Instance.GetAllNotes().Single();
+        Assert.Equal(("note_0", "A"), (note.name, note.Model.Label));
+        Assert.Same(N(2), note.Model.ParentNode);
+        Run(commands, "RemoveNoteV2( note_0 )");
+        Assert.True(note.IsDeleted);
+        Run(commands, "Undo()");
+        Assert.False(note.IsDeleted);
+        Run(commands, "Undo()");
+        Assert.True(note.IsDeleted);
+    }
+
+    [Fact]
+    public void M24_SetTranslateControllerPositionMovesTheControlPointTheOutlineFollowsAndUndoRestores()
+    {
+        var commands = Load("GuidelineId=3940");
+        LORREDOR.UI.Interface.UIMainController.Instance.TriggerAction(LORREDOR.UI.Interface.ActionName.CreateFloorPlan);
+        ModeledPointOfSaleItem pos = null;
+        Assert.True(RunUntil(() => (pos = Object.FindObjectOfType<ModeledPointOfSaleItem>()) != null && pos.AssetTransform != null, 5));
+        var outline = new LORREDOR.Displayer.Modifier.ModeledPointOfSale.ControlOutlineManipulator("outline_0");
+        commands.SetCommand<AddManipulatorCommand>(pos, 0, outline);
+        foreach (var p in new[] { "-2, 0, -1", "2, 0, -1", "2, 0, 1", "-2, 0, 1" })
+            Run(commands, $"AddControlOutlineManipulatorController( {outline.Id}, -1, Vector3( {p} ) )");
+        Run(commands, $"CloseControlOutline( {pos.m_id}, {outline.Id}, true )", $"SetTranslateControllerPosition( {outline.Id}, 1, Vector3( 3, 0, -1 ) )");
+        var corner = (LORREDOR.Manipulation.Controller.BaseTranslateController)outline.Controllers[1];
+        Near(new Vector3(3, 0, -1), corner.ControlledTransformPosition);
+        float RoomRight() => pos.GetComponentsInChildren<MeshFilter>().SelectMany(f => f.sharedMesh?.vertices ?? new Vector3[0]).Max(v => v.x);
+        Assert.Equal(3f, RoomRight(), 3);   // the walls, told by the controller, were rebuilt to the moved corner
+        Run(commands, "Undo()");
+        Near(new Vector3(2, 0, -1), corner.ControlledTransformPosition);
+        Assert.Equal(2f, RoomRight(), 3);
+    }
+
+    // A V4 guideline opened with write access starts the turnover controller, which fetches the datasets; the import
+    // dialog then hands it the chosen dataset and dates.
+    LORREDOR.Displayer.Turnover.TurnoverController LoadTurnover()
+    {
+        Load(v4: true);
+        var turnover = LORREDOR.Displayer.Turnover.TurnoverController.GetInstance();
+        RunUntil(() => false, 1);   // the datasets' answer
+        turnover.FetchData("{\"datasetId\":\"1\",\"dates\":{\"startDate\":\"1767225600\",\"endDate\":\"1798761600\"}}");
+        return turnover;
+    }
+
+    [Fact]
+    public void M20_TurnoverColoursTheSoldProductsByTheirGradientColour()
+    {
+        var turnover = LoadTurnover();
+        turnover.ShowColors.Value = true;
+        var bottle = N(2).NodeObjects.Single().Renderer.materials.Single();
+        Assert.True(RunUntil(() => bottle.HasProperty("_ColorOverlay"), 5));
+        Assert.Equal(new Color(1, 0, 0, 0.5f), bottle.GetColor("_ColorOverlay"));   // SER-30, the first code of the gradient: 0xFF0000
+        var overlay = GraphicsManager.GetInstance().m_diffuseColorOverlayShader;
+        Assert.DoesNotContain(N(1).NodeObjects.SelectMany(o => o.Renderer.materials), m => m.shader == overlay);   // furniture is not sold
+        turnover.ShowColors.Value = false;
+        Assert.NotSame(overlay, bottle.shader);
+    }
+
+    [Fact]
+    public void M22_ADrawnZoneGetsItsProductsFootprintAndShareAndIsRenamedAndRemoved()
+    {
+        var turnover = LoadTurnover();
+        turnover.RegisterNewZone();
+        var zone = turnover.GetZones().Single();
+        turnover.EditZone(zone.id);
+        Assert.Equal(ManipMode.Zone, ManipulationsManager.GetInstance().ManipMode);
+        // the Zone mode's clicks: a floor square round the shelf and its two bottles; the shelf (furniture) has no sales
+        turnover.SetEditedZonePoints(new List<Vector3> { new Vector3(-0.5f, 0, -0.1f), new Vector3(0.5f, 0, -0.1f), new Vector3(0.5f, 0, 0.1f), new Vector3(-0.5f, 0, 0.1f) });
+        Assert.Equal(new[] { N(2), N(3) }, zone.Nodes.OrderBy(n => n.m_id));
+        var footprint = Object.FindObjectsOfType<MeshFilter>().Single(f => f.name == zone.name).sharedMesh;
+        Assert.Equal((4, 2), (footprint.vertexCount, footprint.triangles.Length / 3));
+        Assert.True(RunUntil(() => zone.percent == 100f, 5));   // the only zone holds all the sales
+        turnover.RenameZone(zone.id, "Window");
+        Assert.Equal("Window", zone.name);
+        turnover.RemoveZone(zone.id);
+        Assert.Empty(turnover.GetZones());
     }
 }

@@ -20,7 +20,7 @@ public class NetworkJobTests : SceneTest
     // The Display scene's container (SceneContext + DisplayInstaller), in a new scene.
     static DiContainer StartScene()
     {
-        Host.Reset();
+        NewPlay();
         var root = new GameObject("SceneContext");
         root.SetActive(false);
         var context = root.AddComponent<SceneContext>();

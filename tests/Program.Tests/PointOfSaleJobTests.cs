@@ -4,11 +4,12 @@ using LORREDOR.Displayer.Commands;
 using LORREDOR.Displayer.Items.Model;
 using LORREDOR.Displayer.Modifier;
 using LORREDOR.Displayer.Modifier.ModeledPointOfSale;
+using LORREDOR.UI;
 using LORREDOR.UI.Interface;
 using UnityEngine;
 using Xunit;
 
-// The modeled point of sale (P01-P06): a floor plan created from the toolbar, its outline drawn and edited through the typed
+// The modeled point of sale (P01-P07): a floor plan created from the toolbar, its outline drawn and edited through the typed
 // commands, and the meshes the outline computes (walls facing the room, floor up, ceiling down, openings cut in the walls).
 [Collection("api")]
 public class PointOfSaleJobTests : SceneTest
@@ -38,8 +39,7 @@ public class PointOfSaleJobTests : SceneTest
     // P01 then P06/P02: a new floor plan from the toolbar, an outline manipulator added to it, a 4 m x 2 m room drawn and closed.
     void LoadRoom()
     {
-        // the program loads its scene once: the camera registry of a previous test's scene would outlive Host.Reset
-        typeof(CameraController).GetField("m_cameraControllers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        // each load is a new play: the registries and library entries a previous test's scene left in statics are emptied
         Player.LoadDisplayScene();
         GuidelineManager.GetInstance().SetClientSessionInfo(Fixture.V5Session("GuidelineId=3940"));
         Assert.True(RunUntil(Player.IsSceneReady, 60));
@@ -58,6 +58,31 @@ public class PointOfSaleJobTests : SceneTest
         foreach (var p in new[] { "-2, 0, -1", "2, 0, -1", "2, 0, 1", "-2, 0, 1" })
             Cmd($"AddControlOutlineManipulatorController( {m}, -1, Vector3( {p} ) )");
         Cmd($"CloseControlOutline( {pos.m_id}, {m}, true )");
+    }
+
+    // P01/P05: a floor plan created from the toolbar opens in modify mode; the inspector's apply keeps what was drawn, its
+    // cancel undoes it all and, the plan left without an outline, removes the plan.
+    [Fact]
+    public void P01_P05_NewFloorPlanOpensInModifyModeApplyKeepsItCancelUndoesIt()
+    {
+        LoadRoom();
+        var buttons = Object.FindObjectOfType<LibraryContentDrawer>().inspectorToolbar;
+        foreach (var apply in new[] { true, false })
+        {
+            UIMainController.Instance.TriggerAction(ActionName.CreateFloorPlan);
+            Assert.True(RunUntil(() => (pos = Object.FindObjectsOfType<ModeledPointOfSaleItem>().Last()).IsInModifyMode, 5));
+            Assert.Equal(ManipMode.ModifyItem, ManipulationsManager.GetInstance().ManipMode);
+            Assert.True(buttons.apply.gameObject.activeSelf && buttons.cancel.gameObject.activeSelf);
+            CommandManager.GetInstance().SetCommand<AddManipulatorCommand>(pos, 0, new ControlOutlineManipulator("outline_0"));
+            var modifier = (ModeledPointOfSaleModifier)((ModifiableItemModel)pos.Model).Modifiers[0];
+            Cmd($"AddControlOutlineManipulatorController( {modifier.ControlOutlines[0].Manipulator.Id}, -1, Vector3( 1, 0, 1 ) )");
+            (apply ? buttons.apply : buttons.cancel).onClick.Invoke();
+            Host.Frame();
+            Assert.False(pos.IsInModifyMode);
+            Assert.Equal(ManipMode.Select, ManipulationsManager.GetInstance().ManipMode);
+            Assert.Equal(apply ? 1 : 0, modifier.ControlOutlines.Count);
+        }
+        Assert.Single(Object.FindObjectsOfType<ModeledPointOfSaleItem>());
     }
 
     [Fact]
@@ -146,7 +171,7 @@ public class PointOfSaleJobTests : SceneTest
             lock (Fixture.Api.Store.Sync) xml = Fixture.Api.Store.Sources["3940"];
             Assert.Contains("<ControlOutlineManipulatorController lPosition=\"2,0,-1\"><controlWall isVisible=\"false\" />", xml);
 
-            Host.Reset();
+            NewPlay();
             LoadRoom();
             var read = Object.FindObjectOfType<ModeledPointOfSaleItem>();
             var readOutline = ((ModeledPointOfSaleModifier)((ModifiableItemModel)read.Model).Modifiers[0]).ControlOutlines.Single();
@@ -159,5 +184,23 @@ public class PointOfSaleJobTests : SceneTest
         {
             lock (Fixture.Api.Store.Sync) Fixture.Api.Store.Sources.Remove("3940");
         }
+    }
+
+    // P07: a modular item (its asset's tag_modularobject holds a controller on X) is stretched by offsetting its controller:
+    // the vertices the controller's box holds follow, the others stay.
+    [Fact]
+    public void P07_ModularItemStretchesTheVerticesItsControllerHolds()
+    {
+        LoadRoom();
+        Cmd($"CreateItem(1007, Vector3(0,0,0), Quaternion(0,0,0,1), {SceneManager.GetInstance().GetRootNode().m_id}, Default, false, null)");
+        ModularItem shelf = null;
+        Assert.True(RunUntil(() => (shelf = Object.FindObjectOfType<ModularItem>()) != null && shelf.IsLoaded, 10));
+        var modifier = (ModularItemModifier)((ModifiableItemModel)shelf.Model).Modifiers[0];
+        var mesh = shelf.NodeObjects[0].GetComponent<MeshFilter>().sharedMesh;
+        Assert.Equal(new[] { -0.5f, 0.5f }, mesh.vertices.Select(v => v.x).Distinct().OrderBy(x => x));
+        Cmd($"SetTranslateControllersOffset( {modifier.Controllers.Single().Manipulator.Id}, Vector3( 0.3, 0, 0 ), 0, 1 )");
+        mesh = shelf.NodeObjects[0].GetComponent<MeshFilter>().sharedMesh;
+        Assert.Equal(new[] { -0.5f, 0.8f }, mesh.vertices.Select(v => Mathf.Round(v.x * 100) / 100).Distinct().OrderBy(x => x));
+        Assert.Equal(1.3f, mesh.bounds.size.x, 3);
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 using LorredorApi;
 using UnityEngine;
@@ -12,6 +13,7 @@ public sealed class ApiFixture : IDisposable
     public ApiFixture()
     {
         Environment.SetEnvironmentVariable("LORREDOR_DOWNLOADS_URL", Api.Url + "/update");
+        Environment.SetEnvironmentVariable("LORREDOR_PERSISTENT_PATH", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "lorredor-tests-" + Guid.NewGuid().ToString("N")));
         Environment.SetEnvironmentVariable("LORREDOR_ANALYTICS_URL", Api.Url + "/analytics");
     }
 
@@ -39,8 +41,43 @@ public abstract class SceneTest : IDisposable
     protected SceneTest(ApiFixture fixture)
     {
         Fixture = fixture;
-        Host.Reset();
+        NewPlay();
         Host.FrameSeconds = 0.005f;
+    }
+
+    // Each test starts as a new play, as after Unity's domain reload (the project keeps managers, controllers and
+    // registries in statics). .NET cannot re-run a type initializer, so: a static its initializer sets gets a new empty
+    // object of its class (or keeps an immutable/parameterless-less value); any other static goes back to null/zero.
+    // A new play of the scene: the Unity stand-in's scene emptied, and the project's statics as after a domain reload.
+    protected static void NewPlay()
+    {
+        Host.Reset();
+        ReloadDomain();
+    }
+
+    static void ReloadDomain()
+    {
+        const System.Reflection.BindingFlags statics = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
+        foreach (var type in typeof(GuidelineManager).Assembly.GetTypes())
+        {
+            if (type.ContainsGenericParameters) continue;
+            var initialized = new HashSet<System.Reflection.FieldInfo>();
+            var il = type.TypeInitializer?.GetMethodBody()?.GetILAsByteArray() ?? new byte[0];
+            for (int i = 0; i + 4 < il.Length; i++)
+            {
+                if (il[i] != 0x80) continue;   // stsfld <token>
+                try { initialized.Add(type.Module.ResolveField(System.BitConverter.ToInt32(il, i + 1))); } catch (System.Exception) { }
+            }
+            foreach (var field in type.GetFields(statics))
+            {
+                if (field.IsLiteral || field.IsInitOnly) continue;
+                var value = field.GetValue(null);
+                if (!initialized.Contains(field)) field.SetValue(null, field.FieldType.IsValueType ? System.Activator.CreateInstance(field.FieldType) : null);
+                else if (value is UnityEngine.Object || value is System.Delegate) field.SetValue(null, null);
+                else if (value != null && !(value is string) && !field.FieldType.IsValueType && value.GetType().GetConstructor(System.Type.EmptyTypes) != null)
+                    field.SetValue(null, System.Activator.CreateInstance(value.GetType()));
+            }
+        }
     }
 
     // Runs frames until the condition holds (at most the given seconds of real time).

@@ -8,8 +8,9 @@ using UnityEngine.UI;
 using Xunit;
 using Zenject;
 
-// The user interface (U06 inspector, U07 binding, U08 popups, U09 notifications, U15 settings, U16 help), driven in the
-// Display scene the way a click drives it.
+// The user interface (U01 actions, U02/U20 shortcuts, U03 modes, U04 camera UI, U05 library, U06 inspector, U07 binding,
+// U08 popups, U09 notifications, U10 tooltips, U11 action buttons, U12 loading wheel, U13 rights, U14 warnings, U15 settings,
+// U16 help, U17 styles, U18 cursor), driven in the Display scene the way a click (or a key) drives it.
 [Collection("api")]
 public class UiJobTests : SceneTest
 {
@@ -67,7 +68,7 @@ public class UiJobTests : SceneTest
         Assert.Contains("\"useAO\": 0", File.ReadAllText(Path.Combine(Application.persistentDataPath, "PlayerPrefs.json")));
         try
         {
-            Host.Reset();
+            NewPlay();
             LoadDisplay();
             Assert.False(Shown<PostProcessingSwitch>().imageFxActivated);
         }
@@ -121,5 +122,128 @@ public class UiJobTests : SceneTest
         Assert.False(camera.enabled);
         Host.SetFocus(true);
         Assert.True(camera.enabled);
+    }
+
+    [Fact]
+    public void U01_U04_ViewButtonsAndCameraModeRadiosFrameAndSwitchTheCamera()
+    {
+        LoadDisplay();
+        var camera = (Guideline3d.GuidelineCameraController)CameraController.Main;
+        UIMainController.Instance.TriggerAction(ActionName.ViewTop);
+        Assert.True(RunUntil(() => Vector3.Dot(camera.transform.forward, Vector3.down) > 0.99f, 10));
+        UIMainController.Instance.editMode.Value = EditMode.Walk;
+        Assert.True(camera.WalkCameraEnabled);
+        Assert.Equal("cameraWalk", ((CustomMouseCursor)UIMainController.Instance.Cursor).MainCursor.name);
+    }
+
+    [Fact]
+    public void U03_GridToggleShowsTheGridAndUndoButtonFollowsTheStack()
+    {
+        LoadDisplay();
+        Assert.False(UIMainController.Instance.CheckActivation(ActionName.Undo));
+        UIMainController.Instance.TriggerToggle(ToggleName.ShowGrid, true);
+        Assert.True(GraphicsManager.GetInstance().ShowGrid);
+        CommandManager.GetInstance().SetCommand("Select( 1 )");
+        Host.Frame();
+        Assert.True(UIMainController.Instance.CheckActivation(ActionName.Undo));
+    }
+
+    [Fact]
+    public void U14_WarningsPanelCountsTheArchivedItemAndSelectsIt()
+    {
+        LoadDisplay();
+        var state = Fixture.Api.Store.Item("1006")["state"].AsObject();
+        lock (Fixture.Api.Store.Sync) state["enabled"] = "true";   // an archived item still enabled: the scene loads it
+        try
+        {
+            CommandManager.GetInstance().SetCommand("CreateItem(1006, Vector3(0,0.3,0), Quaternion(0,0,0,1), 1, Default, false, null)");
+            Assert.True(RunUntil(() => SceneManager.GetInstance().GetNode(4)?.GetComponentInChildren<Renderer>() != null, 20));
+        }
+        finally
+        {
+            lock (Fixture.Api.Store.Sync) state["enabled"] = "false";
+        }
+        UIMainController.Instance.TriggerAction(ActionName.Warnings);
+        Host.Frame();
+        var panel = Shown<WarningPanel>();
+        Assert.True(Shows("1 archived items"));
+        panel.transform.Find("Archived/Select").GetComponent<Button>().onClick.Invoke();
+        Host.Frame();
+        Assert.Equal("1006", ((Item)ManipulationsManager.GetInstance().SelectedNodes.Single()).Model.GetExternalId());
+    }
+
+    [Fact]
+    public void U13_U17_StyledTopBarShowsTheGuidelineAndHidesWidgetsTheRightsDoNotAllow()
+    {
+        LoadDisplay();
+        var topBar = Shown<TopBar>();
+        Assert.Equal("Spring window", topBar.sceneName.text);
+        Assert.Equal(new Color(0.2f, 0.4f, 0.6f, 1f), topBar.GetComponent<Image>().color);   // U17: its style
+        Assert.True(topBar.transform.Find("Save").gameObject.activeSelf);
+        Assert.False(topBar.transform.Find("V4Turnover").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void U12_ImportingAGuidelineShowsALoadingWheelUntilItIsPlaced()
+    {
+        LoadDisplay();
+        CommandManager.GetInstance().SetCommand("Import3dGuideline(3939, Vector3(1,0,0), null)");
+        Assert.NotNull(Shown<LoadingWheel>());
+        Assert.True(RunUntil(() => Shown<LoadingWheel>() == null, 20));
+    }
+
+    [Fact]
+    public void U02_U20_ShortcutKeysToggleTheGridAndUndoButAModifierChangesTheShortcut()
+    {
+        LoadDisplay();
+        var graphics = GraphicsManager.GetInstance();
+        bool grid = graphics.ShowGrid;
+        Host.PressKeys(KeyCode.G);
+        Assert.Equal(!grid, graphics.ShowGrid);
+        Host.PressKeys(KeyCode.LeftShift, KeyCode.G);   // another combo: not "toggleGrid"
+        Assert.Equal(!grid, graphics.ShowGrid);
+        CommandManager.GetInstance().SetCommand("Select( 1 )");
+        Host.Frame();
+        Host.PressKeys(KeyCode.LeftControl, KeyCode.Z);
+        Assert.Empty(CommandManager.GetInstance().GetUndoStack());
+    }
+
+    [Fact]
+    public void U05_LibraryFoldersOpenOnClickAndListTheirItems()
+    {
+        LoadDisplay();
+        TreeViewFolderDrawer Folder(string name) => UnityEngine.Object.FindObjectsOfType<TreeViewFolderDrawer>().FirstOrDefault(f => f.entry?.name == name);
+        Assert.True(RunUntil(() => Folder("Acme Beauty") != null, 10));
+        Folder("Acme Beauty").GetComponent<Toggle>().isOn = true;
+        Assert.True(RunUntil(() => Folder("Skincare") != null, 10));
+        Folder("Skincare").GetComponent<Toggle>().isOn = true;
+        Assert.True(RunUntil(() => Shows("Serum 30ml"), 10));
+        var item = UnityEngine.Object.FindObjectsOfType<TreeViewItemDrawer>().Single(i => i.label.text == "Serum 30ml");
+        Assert.Equal("2", item.count.text);   // two of them in the scene
+        item.select.onClick.Invoke();
+        Assert.Equal("itemCreation", InputController.Main.GetActiveInputModeName());
+        Assert.Equal("createItem", ((CustomMouseCursor)UIMainController.Instance.Cursor).MainCursor.name);
+    }
+
+    [Fact]
+    public void U10_HoveringAButtonShowsItsTooltipUntilThePointerLeaves()
+    {
+        LoadDisplay();
+        var save = Shown<TopBar>().transform.Find("Save").GetComponent<Tooltip>();
+        var tooltip = (TooltipController)UIMainController.Instance.TooltipController;
+        var pointer = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current);
+        save.OnPointerEnter(pointer);
+        Assert.True(tooltip.Visible);
+        Assert.Equal("Save the guideline", tooltip.GetComponentInChildren<Text>().text);
+        save.OnPointerExit(pointer);
+        Assert.False(tooltip.Visible);
+    }
+
+    [Fact]
+    public void U11_AnActionButtonClickTriggersItsAction()
+    {
+        LoadDisplay();
+        Shown<TopBar>().transform.Find("Help").GetComponent<Button>().onClick.Invoke();
+        Assert.NotNull(Shown<UIHelp>());
     }
 }

@@ -819,7 +819,7 @@ public class CommandManager : MonoBehaviour
 						object realValue;
 						if(ParseArgument(s, argType, out realValue, out tmp))
 						{
-							ilist.Add(Convert.ChangeType(realValue, argType));
+							ilist.Add(argType.IsInstanceOfType(realValue) ? realValue : Convert.ChangeType(realValue, argType));
 						}
 					}
 					if(ilist.Count == 0)
