@@ -39,6 +39,7 @@ public static class Player
             camera.tag = "MainCamera";
             camera.transform.SetParent(root.transform);
             camera.AddComponent<Camera>();
+            camera.AddComponent<CustomCharacterController>();   // the walk mode's capsule
             foreach (var mode in new[] { typeof(OrbitCameraMode), typeof(PanCameraMode), typeof(ZoomCameraMode), typeof(WalkCameraMode),
                          typeof(FreeCameraMode), typeof(FocusItemCameraMode), typeof(Guideline3d.AnimCameraMode), typeof(Guideline3d.BlueprintCameraMode) })
             {
@@ -83,6 +84,10 @@ public static class Player
             noteCanvas.AddComponent<RectTransform>();
             noteCanvas.AddComponent<Canvas>();
             canvasCamera.AddComponent<CanvasCameraController>();
+            ui.AddComponent<DUISnapShot>();
+            var notifications = new GameObject("NotificationPanel");   // the notifications list (NotificationFactory)
+            notifications.transform.SetParent(ui.transform);
+            notifications.AddComponent<NotificationPanelController>();
             root.AddComponent<CrashDumpCheck>();
         }, "GuidelineManager");
     }
@@ -98,6 +103,18 @@ public static class Player
             camera.transform.SetParent(root.transform);
             camera.AddComponent<Camera>();
             camera.AddComponent<ScreenshoterCameraController>().m_downSample4xShader = Shader.Find("Hidden/DownSample4x");
+            camera.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessLayer>();
+            var blueprint = camera.AddComponent<Guideline3d.BlueprintCameraMode>();   // the blueprint job's render settings
+            blueprint.enabled = false;
+            blueprint.m_blueprintEffectShader = Shader.Find("Hidden/BlueprintEffect");
+            blueprint.m_indexBufferShader = Shader.Find("Hidden/IndexBuffer");
+            blueprint.m_erosionDilatationShader = Shader.Find("Hidden/ErosionDilatation");
+            blueprint.m_renderConfigs = new System.Collections.Generic.List<Guideline3d.BlueprintCameraMode.RenderConfig>
+            {
+                new() { renderQuality = BluePrintEffect.RenderQuality.Low, exportDpiResolution = 10 },
+                new() { renderQuality = BluePrintEffect.RenderQuality.Average, exportDpiResolution = 20 },
+                new() { renderQuality = BluePrintEffect.RenderQuality.High, exportDpiResolution = 40 },
+            };
         }, "ScreenshoterManager");
     }
 

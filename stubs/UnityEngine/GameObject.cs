@@ -108,15 +108,15 @@ namespace UnityEngine
             CollectChildren(type, includeInactive, r, false);
             return r.ToArray();
         }
-        // The GameObject it is called on is always searched, active or not (as Unity documents); its children only when active.
+        // The GameObject it is called on is always searched, active or not (as Unity documents); below it, only the
+        // children set active (an inactive root does not hide its active children: NoteWindow reads its hidden bubble's Text).
         void CollectChildren(Type type, bool includeInactive, List<Component> r, bool first, bool self = true)
         {
-            if (!includeInactive && !activeInHierarchy && !self) return;
+            if (!includeInactive && !m_activeSelf && !self) return;
             foreach (var c in m_components)
                 if (type.IsInstanceOfType(c)) { r.Add(c); if (first) return; }
             foreach (var child in m_transform.m_children)
             {
-                if (!includeInactive && !activeInHierarchy) return;
                 child.m_gameObject.CollectChildren(type, includeInactive, r, first, false);
                 if (first && r.Count > 0) return;
             }

@@ -300,4 +300,33 @@ public class DisplayJobTests : SceneTest
         Assert.Equal(new[] { "1001", "1001", "1002" }, slab.Children.OfType<Item>().Select(i => i.Model.GetExternalId()).OrderBy(x => x));
         Assert.Contains("[ERROR] Error parsing simple type value : Slab", output);
     }
+
+    // Catalog item 1008's model is "all in one": two laid meshes and one hanging mesh (shape_f, shape_h) → three variants.
+    [Fact]
+    public void D18_D37_AMultiShapeItemStepsThroughItsVariantsAndUndoStepsBack()
+    {
+        Load(Fixture.V5Session());
+        Console($"CreateItem(1008, Vector3(0,0,0), Quaternion(0,0,0,1), {SceneManager.GetInstance().GetRootNode().m_id}, Default, false, null)\n");
+        MultiShapeItem scarf = null;
+        Assert.True(RunUntil(() => (scarf = Object.FindObjectOfType<MultiShapeItem>()) != null && scarf.IsLoaded, 10));
+        var first = scarf.VisualRepresentation.CurrentVariant;
+        Console($"SetNextVariant({scarf.m_id})\n");
+        Assert.NotSame(first, scarf.VisualRepresentation.CurrentVariant);
+        Console("Undo()\n");
+        Assert.Same(first, scarf.VisualRepresentation.CurrentVariant);
+    }
+
+    // Catalog item 1009's model has a tag_blister child and one mesh named *_bl: a billboard.
+    [Fact]
+    public void D21_ABlisterTurnsToFaceTheCamera()
+    {
+        Load(Fixture.V5Session());
+        Console($"CreateItem(1009, Vector3(0,0,0), Quaternion(0,0.7071068,0,0.7071068), {SceneManager.GetInstance().GetRootNode().m_id}, Default, false, null)\n");
+        BlisterItem card = null;
+        Assert.True(RunUntil(() => (card = Object.FindObjectOfType<BlisterItem>()) != null && card.IsLoaded, 10));
+        Host.Frame();
+        var camera = CameraController.Main.Transform.forward;
+        camera = (camera - Vector3.Dot(camera, card.Transform.up) * card.Transform.up).normalized;
+        Assert.True(Vector3.Angle(card.Transform.forward, camera) < 1f);
+    }
 }

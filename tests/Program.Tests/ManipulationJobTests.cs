@@ -184,6 +184,42 @@ public class ManipulationJobTests : SceneTest
     }
 
     [Fact]
+    public void M14_TheWalkModeWalksAndStrafesTheCameraOnTheArrowKeys()
+    {
+        Load();
+        GuidelineUIManager.GetInstance().SetWalkCameraMode();
+        var camera = Camera.main.transform;
+        Vector3 Walk(KeyCode key) { for (int i = 0; i < 10; i++) Host.PressKeys(key); return camera.position; }
+        var start = Walk(KeyCode.None);   // the mode takes its place first
+        var forward = Walk(KeyCode.UpArrow);   // the camera looks along +z
+        Assert.True(forward.z - start.z > 0.2f && Mathf.Abs(forward.x - start.x) < 1e-3f, $"{start} → {forward}");
+        var left = Walk(KeyCode.LeftArrow);
+        Assert.True(forward.x - left.x > 0.1f && Mathf.Abs(forward.z - left.z) < 1e-3f, $"{forward} → {left}");
+        Assert.True(Walk(KeyCode.DownArrow).z < left.z - 0.2f);
+    }
+
+    [Fact]
+    public void M19_TheNoteWindowShowsTheEditedCommentColoursAndSizeAndMinimizesToItsBubble()
+    {
+        Run(Load(), "AddNoteV2( 2, Vector3(0,0.3,0) )");
+        var note = (LORREDOR.UI.NoteWindow)HUDNoteV2Manager.Instance.GetAllNotes().Single();
+        Host.Frame();   // Start
+        var edits = note.Controller;   // what the edit panel calls
+        edits.ShowComment(true);
+        edits.SetComment("Restock on Monday");
+        edits.SetBackgroundColor(Color.yellow);
+        edits.SetFontColor(Color.blue);
+        edits.SetTextSize(LORREDOR.Displayer.Note.Size.Large);
+        Assert.True(note.comment.gameObject.activeSelf);
+        Assert.Equal(("Restock on Monday", Color.blue, 18), (note.comment.text, note.comment.color, note.comment.fontSize));
+        Assert.Equal(Color.yellow, note.minimized.GetComponent<UnityEngine.UI.Image>().color);   // the hidden bubble too
+        note.minimize.onClick.Invoke();
+        Assert.Equal((true, false, true), (note.minimized.gameObject.activeSelf, note.enlarged.activeSelf, note.Model.IsMinimized));
+        note.minimized.onClick.Invoke();
+        Assert.True(note.enlarged.activeSelf);
+    }
+
+    [Fact]
     public void M24_SetTranslateControllerPositionMovesTheControlPointTheOutlineFollowsAndUndoRestores()
     {
         var commands = Load("GuidelineId=3940");

@@ -189,7 +189,7 @@ public class RequesterJobTests : SessionSceneTest
         var c = Session(v5);
         var items = Items(c, Filter((ElementFilter.FilterCategory.IS_ARCHIVED, new[] { "false" }), (ElementFilter.FilterCategory.TYPES, new[] { "product", "tester", "furniture", "accessory" }),
             (ElementFilter.FilterCategory.REQUEST_TYPE, new[] { CatalogItemRequestType.SEARCH.ToString() })), out _, perPage: 3);
-        Assert.Equal(new[] { "1001", "1002", "1003", "1004", "1007" }, items.Select(i => i.Id).OrderBy(n => n));
+        Assert.Equal(new[] { "1001", "1002", "1003", "1004", "1007", "1008", "1009" }, items.Select(i => i.Id).OrderBy(n => n));
     }
 
     // S21 (with S22 and S23 V5): a guideline load asks for the items' asset bundles and composite sources.

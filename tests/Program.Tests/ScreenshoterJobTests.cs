@@ -97,6 +97,21 @@ public class ScreenshoterJobTests
         Assert.True(File.Exists(Path.Combine(dir, "screenshots\\fixture_1.png")));
     }
 
+    // X07: a blueprint job for the wall unit (node 1) of guideline 3939 at the Low render config's 10 dpi renders the
+    // blueprint pass, then the textured shot, both sized from the scene's ortho size.
+    [Fact]
+    public void X07_BlueprintIsRendered()
+    {
+        var (dir, exitCode) = Run(true, "\"exportType\": \"Blueprint\", \"blueprintSettings\": { \"guidelineId\": \"3939\", \"rotation\": \"0,0,0\", " +
+                                        "\"resolution\": \"10\", \"exportedItems\": \"productAndTesters\", \"selectedItems\": [\"1\"], \"useShadeIndexedCaption\": true, " +
+                                        "\"fileNameMask\": \"bp_$blueprintTarget$.png\" }");
+        Assert.Equal("True", exitCode);
+        var blueprint = Png(Path.Combine(dir, "bp_blueprint.png"));
+        var textured = Png(Path.Combine(dir, "bp_textured.png"));
+        Assert.Equal((472, 708), (blueprint.width, blueprint.height));
+        Assert.Equal((472, 708), (textured.width, textured.height));
+    }
+
     // X01: a COLLADA job exports guideline 3939's hierarchy to a .dae that reads back as COLLADA XML with its geometry.
     [Fact]
     public void X01_GuidelineIsExportedToCollada()

@@ -120,7 +120,7 @@ namespace LORREDOR.UI
                 useBatches ? ExportType.PNG_BATCHES : ExportType.PNG;
 
             var notify = (NotificationManagerLoading) NotificationFactory.NotificationController
-                .DisplayNotification(new NotificationDataLoading("guideline.3d.notification.generatingZip"));
+                .DisplayNotification(new NotificationDataLoading("guideline.3d.notification.generatingZip"), NotificationSkin.Loading, true);
 
             IExportHandler exportHandler = _exportHandlerFactory.Create(_sessionInfo.ElementId, exportType);
             notify.OnDestroyEvent += exportHandler.CancelExport;
