@@ -12,17 +12,6 @@ public class GeometryJobTests : SceneTest
 {
     public GeometryJobTests(ApiFixture fixture) : base(fixture) { }
 
-    DiContainer Screenshoter()
-    {
-        var contextObject = new GameObject("SceneContext");
-        contextObject.SetActive(false);
-        var context = contextObject.AddComponent<SceneContext>();
-        contextObject.AddComponent<ScreenshoterInstaller>();
-        context.Run();
-        contextObject.SetActive(true);
-        return context.Container;
-    }
-
     static Texture2D Image(int width, int height, int x0, int x1)
     {
         var texture = new Texture2D(width, height, TextureFormat.RGBA32, false);
@@ -38,7 +27,7 @@ public class GeometryJobTests : SceneTest
     [Fact]
     public void X17_ImageContourIsExtrudedToAMesh()
     {
-        var c = Screenshoter();
+        var c = Installed<ScreenshoterInstaller>();
         var texture = Image(64, 64, 16, 48);
         var contour = c.Resolve<ContourExtractorFactory>().Create().GetContour(texture, 0.5f);
         Assert.NotEmpty(contour);
@@ -77,7 +66,7 @@ public class GeometryJobTests : SceneTest
     {
         Assert.Equal(new Color32(0xF2, 0xE6, 0xD0, 0xFF), GraphicUtils.ConvertTo32Bits(GraphicUtils.ParseColorStringToColor("#F2E6D0").Value));
         Assert.Null(GraphicUtils.ParseColorStringToColor("not a colour"));
-        var converted = Screenshoter().Resolve<IGraphicUtils>().BlitToTexture2D(Image(8, 4, 0, 8), TextureFormat.RGB24);
+        var converted = Installed<ScreenshoterInstaller>().Resolve<IGraphicUtils>().BlitToTexture2D(Image(8, 4, 0, 8), TextureFormat.RGB24);
         Assert.Equal((8, 4, TextureFormat.RGB24), (converted.width, converted.height, converted.format));
     }
 

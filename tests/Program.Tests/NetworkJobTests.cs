@@ -21,13 +21,7 @@ public class NetworkJobTests : SceneTest
     static DiContainer StartScene()
     {
         NewPlay();
-        var root = new GameObject("SceneContext");
-        root.SetActive(false);
-        var context = root.AddComponent<SceneContext>();
-        root.AddComponent<DisplayInstaller>();
-        context.Run();
-        root.SetActive(true);
-        return context.Container;
+        return Installed<DisplayInstaller>();
     }
 
     // Then the session as GuidelineManager.SetClientSessionInfo installs it: session info, delayed bindings, auth key,

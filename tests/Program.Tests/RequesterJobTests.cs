@@ -15,13 +15,7 @@ public abstract class SessionSceneTest : SceneTest
     // common headers (the part of GuidelineManager.SetClientSessionInfo before the config request).
     protected DiContainer Session(bool v5, string element = "GuidelineId=3939")
     {
-        var contextObject = new GameObject("SceneContext");
-        contextObject.SetActive(false);
-        var context = contextObject.AddComponent<SceneContext>();
-        contextObject.AddComponent<DisplayInstaller>();
-        context.Run();
-        contextObject.SetActive(true);
-        var container = context.Container;
+        var container = Installed<DisplayInstaller>();
         var info = new SessionInfoDisplay(v5 ? Fixture.V5Session(element) : Fixture.V4Session(element));
         var binder = container.Resolve<IDelayedDependencyBinder>();
         binder.InstallSessionInfoInstance(info);

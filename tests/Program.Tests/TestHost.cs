@@ -48,6 +48,18 @@ public abstract class SceneTest : IDisposable
     // Each test starts as a new play, as after Unity's domain reload (the project keeps managers, controllers and
     // registries in statics). .NET cannot re-run a type initializer, so: a static its initializer sets gets a new empty
     // object of its class (or keeps an immutable/parameterless-less value); any other static goes back to null/zero.
+    // A scene context with the given installer, run as the scene starts it (no managers).
+    protected static DiContainer Installed<TInstaller>() where TInstaller : MonoInstaller
+    {
+        var contextObject = new GameObject("SceneContext");
+        contextObject.SetActive(false);
+        var context = contextObject.AddComponent<SceneContext>();
+        contextObject.AddComponent<TInstaller>();
+        context.Run();
+        contextObject.SetActive(true);
+        return context.Container;
+    }
+
     // A new play of the scene: the Unity stand-in's scene emptied, and the project's statics as after a domain reload.
     protected static void NewPlay()
     {
