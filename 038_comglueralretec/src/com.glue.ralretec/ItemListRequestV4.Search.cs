@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Xml;
-using System.Xml.Serialization;
-using IO = System.IO;
 
 public partial class ItemListRequesterV4
 {
@@ -15,35 +12,8 @@ public partial class ItemListRequesterV4
         {
             try
             {
-                XmlDocument doc = new XmlDocument();
-                doc.XmlResolver = null;
-                doc.LoadXml(response.Text);
-
-                string innerXml = doc.ChildNodes[1].InnerXml;
-
-                if (!string.IsNullOrEmpty(innerXml))
-                {
-                    using (IO::StringWriter strWriter = new IO::StringWriter())
-                    using (XmlTextWriter xtreader = new XmlTextWriter(strWriter))
-                    {
-                        xtreader.WriteStartElement("VO_Element_Array");
-                        xtreader.WriteStartElement("array");
-                        xtreader.WriteRaw(innerXml);
-                        xtreader.WriteEndElement();
-                        xtreader.WriteEndElement();
-                        xtreader.Flush();
-
-                        IO::StringReader strReader = new IO::StringReader(strWriter.ToString());
-                        XmlSerializer serializer = new XmlSerializer(typeof(VO_Element_Array));
-                        VO_Element_Array cpi = (VO_Element_Array)serializer.Deserialize(strReader);
-
-                        itemList = cpi?.array != null ? cpi.array.Values.Cast<ICatalogItem>().ToList() : new List<ICatalogItem>();
-                    }
-                }
-                else
-                {
-                    itemList = new List<ICatalogItem>();
-                }
+                VO_Element_Array elements = VO_Element_Array.FromListAnswer(response.Text);
+                itemList = elements?.array != null ? elements.array.Values.Cast<ICatalogItem>().ToList() : new List<ICatalogItem>();
             }
             catch (System.Exception e)
             {

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Xml;
-using System.Xml.Serialization;
 
 public partial class ServicesManager
 {
@@ -20,33 +17,13 @@ public partial class ServicesManager
         {
             try
             {
-                XmlDocument searchXmlDocument = new XmlDocument { XmlResolver = null };
-                searchXmlDocument.LoadXml(response.Text);
-
-                string dataToDeserialize = searchXmlDocument.ChildNodes[1].InnerXml;
-
                 voElements = new List<IElement>();
                 unavailableElementIds = new List<string>();
 
-                if (!string.IsNullOrEmpty(dataToDeserialize))
+                VO_Element_Array elementsArray = VO_Element_Array.FromListAnswer(response.Text);
+                if (elementsArray?.array != null)
                 {
-                    // Remark: Hack
-                    StringWriter stringWriter = new StringWriter();
-                    XmlTextWriter xmlTextWriter = new XmlTextWriter(stringWriter);
-                    xmlTextWriter.WriteStartElement("VO_Element_Array");
-                    xmlTextWriter.WriteStartElement("array");
-                    xmlTextWriter.WriteRaw(dataToDeserialize);
-                    xmlTextWriter.WriteEndElement();
-                    xmlTextWriter.WriteEndElement();
-                    xmlTextWriter.Flush();
-                    StringReader stringReader = new StringReader(stringWriter.ToString());
-
-                    XmlSerializer serializer = new XmlSerializer(typeof(VO_Element_Array));
-                    VO_Element_Array elementsArray = (VO_Element_Array)serializer.Deserialize(stringReader);
-                    if (elementsArray?.array != null)
-                    {
-                        voElements = elementsArray.array.Values.Cast<IElement>().ToList();
-                    }
+                    voElements = elementsArray.array.Values.Cast<IElement>().ToList();
                 }
             }
             catch (Exception e)

@@ -76,47 +76,22 @@ public class GuidelineListRequesterV4 : ElementListRequester<IGuideline, IGuidel
 	{
 		try
 		{
-			var parsedDoc = new XmlDocument();
-			parsedDoc.XmlResolver = null;
-			parsedDoc.LoadXml(xmlString);
-
-			var inner = parsedDoc.ChildNodes[1].InnerXml;
-
-			if (!string.IsNullOrEmpty(inner))
+			var deserializedObject = VO_Element_Array.FromListAnswer(xmlString);
+			if (deserializedObject == null)
 			{
-				var sw = new StringWriter();
-				var xw = new XmlTextWriter(sw);
-				xw.WriteStartElement(typeof(VO_Element_Array).Name);
-				xw.WriteStartElement("array");
-				xw.WriteRaw(inner);
-				xw.WriteEndElement();
-				xw.WriteEndElement();
-				xw.Flush();
-
-				var reader = new StringReader(sw.ToString());
-				var deserializer = new XmlSerializer(typeof(VO_Element_Array));
-				try
-				{
-					var deserializedObject = (VO_Element_Array)deserializer.Deserialize(reader);
-
-					if (deserializedObject?.array != null && deserializedObject.array.Count > 0)
-					{
-						var array = new VO_Element[deserializedObject.array.Count];
-						deserializedObject.array.Values.CopyTo(array, 0);
-						return array.Cast<IGuideline>().ToList();
-					}
-
-					Logger.LogError("Element array is empty\n");
-				}
-				catch (Exception ex)
-				{
-					Logger.LogError("Error while deserializing VO_Element_Array. Exception : " + ex + "\n");
-				}
+				return null;
 			}
+
+			if (deserializedObject.array != null && deserializedObject.array.Count > 0)
+			{
+				return deserializedObject.array.Values.Cast<IGuideline>().ToList();
+			}
+
+			Logger.LogError("Element array is empty\n");
 		}
 		catch (Exception ex)
 		{
-			Logger.LogError("ParseVoElementArray exception : " + ex + "\n");
+			Logger.LogError("Error while deserializing VO_Element_Array. Exception : " + ex + "\n");
 		}
 
 		return null;
