@@ -61,6 +61,7 @@ namespace UnityEngine
             foreach (var c in eof) if (!c.m_done) c.Step();
 
             ProcessDestroys(false);
+            Input.EndFrame();
             Time.Advance();
             var wait = FrameSeconds - s_frameClock.Elapsed.TotalSeconds;
             if (wait > 0) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(wait));
@@ -72,6 +73,39 @@ namespace UnityEngine
         {
             Input.s_pressed.UnionWith(keys);
             try { Frame(); } finally { Input.s_pressed.Clear(); }
+        }
+
+        // The keys stay down (GetKey) until ReleaseKeys, e.g. a modifier held through a mouse drag.
+        public static void HoldKeys(params KeyCode[] keys) => Input.s_held.UnionWith(keys);
+        public static void ReleaseKeys() => Input.s_held.Clear();
+
+        // The pointer moves to a screen position (pixels, origin bottom left) over one frame.
+        public static void MoveMouse(Vector3 position)
+        {
+            Input.s_mouseDelta = new Vector2(position.x - Input.s_mousePosition.x, position.y - Input.s_mousePosition.y);
+            Input.s_mousePosition = position;
+            Frame();
+        }
+
+        // A mouse button goes down at `from` (one frame), the pointer moves to `to` in `steps` frames with it held, and it is released there.
+        public static void DragMouse(int button, Vector3 from, Vector3 to, int steps = 10)
+        {
+            Input.s_mousePosition = from;
+            Input.s_button[button] = Input.s_buttonDown[button] = true;
+            Frame();
+            for (int i = 1; i <= steps; i++) MoveMouse(Vector3.Lerp(from, to, (float)i / steps));
+            Input.s_button[button] = false; Input.s_buttonUp[button] = true;
+            Frame();
+        }
+
+        public static void ClickMouse(int button, Vector3 position) => DragMouse(button, position, position, 0);
+
+        // The wheel turns by `delta` ("Mouse ScrollWheel") for one frame with the pointer at `position`.
+        public static void ScrollMouse(Vector3 position, float delta)
+        {
+            Input.s_mousePosition = position;
+            Input.s_scroll = delta;
+            Frame();
         }
 
         public static bool Run(Func<bool> until, int maxFrames)
@@ -96,6 +130,7 @@ namespace UnityEngine
             QuitRequested = false;
             ExitCode = 0;
             OpenedURLs.Clear();
+            Input.ResetState();
             Application.ResetState();
             Time.ResetState();
         }
