@@ -31,6 +31,7 @@ public static class Player
     // The Display 3D scene: SceneContext + DisplayInstaller, and GuidelineManager with StandaloneManager.
     public static SceneContext LoadDisplayScene()
     {
+        Host.ExecutionOrder[typeof(InputController)] = -100;   // the input modes switch before their listeners read them
         return LoadScene<DisplayInstaller>(root =>
         {
             root.AddComponent<GuidelineManager>();
@@ -72,7 +73,7 @@ public static class Player
             wheel.transform.SetParent(templates.transform);
             var wheels = ui.AddComponent<LORREDOR.UI.LoadingWheelController>();
             wheels.loadingWheel2D = wheels.loadingWheel3D = wheel.AddComponent<LORREDOR.UI.LoadingWheel>();
-            foreach (var panel in new[] { "Popups", "Inspector", "MeasureLabelController", "TopBar" })
+            foreach (var panel in new[] { "Popups", "Inspector", "MeasureLabelController", "TopBar", "Windows" })
             {
                 UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/" + panel), ui.transform);
             }

@@ -116,7 +116,7 @@ namespace LorredorApi
             lock (Store.Sync)
                 Store.Requests.Add(new RequestRecord
                 {
-                    Method = ctx.Request.Method, Path = ctx.Request.Path, Query = ctx.Request.QueryString.Value, Status = reply.Code,
+                    Method = ctx.Request.Method, Path = ctx.Request.Path, Query = ctx.Request.QueryString.Value, Body = call.Body, Status = reply.Code,
                     Headers = LoggedHeaders.Where(h => ctx.Request.Headers.ContainsKey(h)).ToDictionary(h => h, h => ctx.Request.Headers[h].ToString())
                 });
             if (Verbose) Console.Error.WriteLine("[LorredorApi] " + reply.Code + " " + ctx.Request.Method + " " + ctx.Request.Path + ctx.Request.QueryString);

@@ -34,7 +34,7 @@ namespace LorredorApi
     public sealed class TechLog { public string Api, ElementId, Type, Level, Message, StackTrace; public DateTime At; }
     public sealed class Posted { public string Path, Body; public DateTime At; }
     public sealed class SaveRecord { public string ElementId, Kind, Endpoint, UserId; public DateTime At; }
-    public sealed class RequestRecord { public string Method, Path, Query; public int Status; public Dictionary<string, string> Headers; }
+    public sealed class RequestRecord { public string Method, Path, Query, Body; public int Status; public Dictionary<string, string> Headers; }
 
     public sealed class ExportJob
     {

@@ -296,7 +296,8 @@ namespace LorredorApi
             }
             if (type == "Turnover_Dataset_Filter_VO")   // one sales dataset
                 return Envelope(new[] { Entry(0, "Turnover_Dataset_VO", E("id", "1"), E("type", "turnoverDataset"), E("name", "Sales 2026"), E("isEnabled", "true"),
-                    new XElement("filter", E("info", "sales"), E("referenceCode"), E("granularity"), E("segmentation"))) });
+                    new XElement("filter", E("info", "sales"), E("referenceCode"),
+                        new XElement("granularity", Entry(0, null, "market"), Entry(1, null, "pos_name")), E("segmentation"))) });   // segmented by market and store
             return Envelope(Enumerable.Empty<XElement>());   // other searches: none in the stand-in
         }
 
@@ -397,9 +398,11 @@ namespace LorredorApi
 
         static Reply TurnoverPeriods(Call c)
         {
-            // the client reads SerializableDictionary<int, SerializableDictionary<int, double>>: granularity id -> period (unix s) -> turnover
-            var months = Enumerable.Range(1, 3).Select(m => new XElement("item", new XAttribute("key", new DateTimeOffset(2025, m, 1, 0, 0, 0, TimeSpan.Zero).ToUnixTimeSeconds()), 1000 * m));
-            return Envelope(new[] { new XElement("item", new XAttribute("key", 0), months) });
+            // the client reads SerializableDictionary<int, SerializableDictionary<int, double>>: period index -> { 0: start, 1: end } (unix s),
+            // as its three readers (TurnoverImportBuilder, ExcelExportModelBuilder, TurnoverController.Form) take it: the months of 2025 Q1
+            long Month(int m) => new DateTimeOffset(2025, m, 1, 0, 0, 0, TimeSpan.Zero).ToUnixTimeSeconds();
+            return Envelope(Enumerable.Range(0, 3).Select(i => new XElement("item", new XAttribute("key", i),
+                new XElement("item", new XAttribute("key", 0), Month(i + 1)), new XElement("item", new XAttribute("key", 1), Month(i + 2)))));
         }
 
         static Reply WhatsNew(Call c)

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Application (a Linux player build; Quit ends Host's frame loop) and RuntimePlatform.
+// Stand-in for the Unity engine: Application (a Linux player build, or the editor when Host.RunAsEditor; Quit ends Host's frame loop) and RuntimePlatform.
 using System;
 using System.IO;
 
@@ -20,11 +20,11 @@ namespace UnityEngine
         public static event Func<bool> wantsToQuit;
         public static event Action<bool> focusChanged;
 
-        public static bool isEditor => false;
+        public static bool isEditor => Host.RunAsEditor;
         public static bool isPlaying => true;
         public static bool isFocused { get; private set; } = true;
         internal static void SetFocus(bool focused) { isFocused = focused; focusChanged?.Invoke(focused); }
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        public static RuntimePlatform platform => Host.RunAsEditor ? RuntimePlatform.LinuxEditor : RuntimePlatform.LinuxPlayer;
         public static string version => "1.0";
         public static string productName => "LORREDOR Display 3D";
         public static string companyName => "LORREDOR";

@@ -36,7 +36,8 @@ namespace UnityEngine
         }
 
         // The API stand-in's bundle: {"assets":[{"name","type":"GameObject","gameObject":{...prefab...}}, {"name","type":"TextAsset","text"}]};
-        // in a prefab, a MeshFilter's "mesh": {"primitive":"Cube","center","size"} is a placeholder box and a MeshRenderer's
+        // {"name","type":"AnimationClip","length","isLooping"} is a clip (no curves);
+        // in a prefab, a MeshFilter's or SkinnedMeshRenderer's "mesh": {"primitive":"Cube","center","size"} is a placeholder box and a MeshRenderer's
         // "materials": [{"name","shader","color"}] its materials.
         static AssetBundle FromAssetList(Newtonsoft.Json.Linq.JArray assets)
         {
@@ -45,6 +46,7 @@ namespace UnityEngine
             {
                 Object asset;
                 if ((string)a["type"] == "TextAsset") asset = new TextAsset((string)a["text"]);
+                else if ((string)a["type"] == "AnimationClip") asset = new AnimationClip { length = (float?)a["length"] ?? 1f, isLooping = (bool?)a["isLooping"] ?? false };
                 else if ((string)a["type"] == "GameObject")
                 {
                     var go = (Newtonsoft.Json.Linq.JObject)a["gameObject"].DeepClone();
@@ -68,6 +70,8 @@ namespace UnityEngine
                 {
                     if (c["mesh"] is Newtonsoft.Json.Linq.JObject m && go.GetComponent<MeshFilter>() is MeshFilter filter)
                         filter.sharedMesh = Box(ReadVector(m["center"], Vector3.zero), ReadVector(m["size"], Vector3.one), (string)m["name"] ?? go.name);
+                    if (c["mesh"] is Newtonsoft.Json.Linq.JObject sm && go.GetComponent<SkinnedMeshRenderer>() is SkinnedMeshRenderer skinned)
+                        skinned.sharedMesh = Box(ReadVector(sm["center"], Vector3.zero), ReadVector(sm["size"], Vector3.one), (string)sm["name"] ?? go.name);
                     if (c["materials"] is Newtonsoft.Json.Linq.JArray mats && go.GetComponent<Renderer>() is Renderer renderer)
                     {
                         var list = new List<Material>();

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: Host, the frame loop a start program drives (Unity's player loop without rendering).
 // One frame: Start for behaviours not started yet, Update, coroutines waiting on null/WaitForSeconds/AsyncOperation,
-// Start for behaviours created meanwhile, LateUpdate, WaitForEndOfFrame coroutines, deferred Destroy; then Time advances.
+// Start for behaviours created meanwhile, LateUpdate, OnGUI, WaitForEndOfFrame coroutines, deferred Destroy; then Time advances.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -42,7 +42,7 @@ namespace UnityEngine
             s_tick++;
             s_behaviours.RemoveAll(b => b.m_destroyed);
             RunStarts();
-            foreach (var b in s_behaviours.ToArray())
+            foreach (var b in System.Linq.Enumerable.OrderBy(s_behaviours.ToArray(), b => ExecutionOrder.TryGetValue(b.GetType(), out var order) ? order : 0))
                 if (!b.m_destroyed && b.m_started && b.m_enabledSent) Send(b, "Update");
 
             var poll = s_poll; s_poll = new List<Coroutine>();
@@ -57,6 +57,11 @@ namespace UnityEngine
             foreach (var b in s_behaviours.ToArray())
                 if (!b.m_destroyed && b.m_started && b.m_enabledSent) Send(b, "LateUpdate");
 
+            GUI.BeginPass();   // the immediate-mode GUI: OnGUI once a frame on the enabled behaviours
+            foreach (var b in s_behaviours.ToArray())
+                if (!b.m_destroyed && b.m_started && b.m_enabledSent) Send(b, "OnGUI");
+            GUI.EndPass();
+
             var eof = s_endOfFrame; s_endOfFrame = new List<Coroutine>();
             foreach (var c in eof) if (!c.m_done) c.Step();
 
@@ -68,12 +73,35 @@ namespace UnityEngine
             s_frameClock.Restart();
         }
 
+        // The project settings' Script Execution Order: the Update of a behaviour type of a lower order runs first (default 0;
+        // equal orders keep the order the behaviours were created in).
+        public static Dictionary<Type, int> ExecutionOrder { get; } = new Dictionary<Type, int>();
+
         // The keys go down together, stay down for one frame, and are released.
         public static void PressKeys(params KeyCode[] keys)
         {
             Input.s_pressed.UnionWith(keys);
             try { Frame(); } finally { Input.s_pressed.Clear(); }
         }
+
+        // A click on the immediate-mode GUI button (or toggle) showing this text, answered during the next frame's OnGUI.
+        public static void ClickGUI(string text)
+        {
+            GUI.s_click = text;
+            Frame();
+        }
+
+        // Text typed (over one frame) into the text field named `controlName` (GUI.SetNextControlName), or else the
+        // focused text field, or else the first one drawn; the field then has the keyboard focus.
+        public static void TypeGUI(string text, string controlName = null)
+        {
+            GUI.s_typed = text;
+            GUI.s_typedControl = controlName;
+            Frame();
+        }
+
+        // The program runs inside the Unity editor (Application.isEditor), not as a built player.
+        public static bool RunAsEditor { get; set; }
 
         // The keys stay down (GetKey) until ReleaseKeys, e.g. a modifier held through a mouse drag.
         public static void HoldKeys(params KeyCode[] keys) => Input.s_held.UnionWith(keys);
@@ -131,6 +159,8 @@ namespace UnityEngine
             ExitCode = 0;
             OpenedURLs.Clear();
             Input.ResetState();
+            GUI.ResetState();
+            RunAsEditor = false;
             Application.ResetState();
             Time.ResetState();
         }

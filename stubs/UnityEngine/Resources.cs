@@ -14,7 +14,8 @@
 //         "fields": { "someField": 3, "target": "@child/path", "logo": "res:Textures/Logo", "names": ["a", "b"] } } ],
 //     "children": [ { "name": "child", ...same shape... } ] }
 //   "fields" set instance fields by name (any access level, base classes too) through Newtonsoft conversion; nested plain
-//   objects follow the same rule. In a field (or array/list element) of a UnityEngine.Object type or an interface type:
+//   objects follow the same rule; a LayerMask field may be given as its layers' names, ["Pickable", "ManipGizmo"].
+//   In a field (or array/list element) of a UnityEngine.Object type or an interface type:
 //   "@a/b" is the GameObject at path a/b under the prefab root ("@" alone is the root), or the component of the field's type
 //   on it; "res:Some/Path" is another resource; an object { "type": ..., "fields": ... } is an inline asset (as a .asset file).
 //   A component entry of type UnityEngine.Transform or UnityEngine.RectTransform sets the GameObject's own transform.
@@ -193,7 +194,8 @@ namespace UnityEngine
                 var f = Object.AllFields(target.GetType()).FirstOrDefault(x => x.Name == prop.Name)
                         ?? Object.AllFields(target.GetType()).FirstOrDefault(x => x.Name == "<" + prop.Name + ">k__BackingField");
                 if (f == null) { Debug.LogWarning("Resources: no field '" + prop.Name + "' on " + target.GetType().FullName); continue; }
-                f.SetValue(target, prop.Value.ToObject(f.FieldType, ser));
+                f.SetValue(target, f.FieldType == typeof(LayerMask) && prop.Value is JArray layers   // a LayerMask: its layers' names
+                    ? (LayerMask)LayerMask.GetMask(layers.Select(n => (string)n).ToArray()) : prop.Value.ToObject(f.FieldType, ser));
             }
         }
 

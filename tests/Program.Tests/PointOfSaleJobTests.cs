@@ -60,6 +60,22 @@ public class PointOfSaleJobTests : SceneTest
         Cmd($"CloseControlOutline( {pos.m_id}, {m}, true )");
     }
 
+    // The scene camera set to look at a point from a given position; a left drag between two world points, aimed with it.
+    static void Look(Vector3 from, Vector3 euler)
+    {
+        CameraController.Main.Transform.position = from;
+        CameraController.Main.Transform.rotation = Quaternion.Euler(euler);
+        Host.Frame();
+    }
+
+    static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 1e-3f, $"{expected} != {actual}");
+
+    static void Drag(Vector3 from, Vector3 to, int steps = 10)
+    {
+        var camera = CameraController.Main.Camera;
+        Host.DragMouse(0, camera.WorldToScreenPoint(from), camera.WorldToScreenPoint(to), steps);
+    }
+
     // P01/P05: a floor plan created from the toolbar opens in modify mode; the inspector's apply keeps what was drawn, its
     // cancel undoes it all and, the plan left without an outline, removes the plan.
     [Fact]
@@ -158,6 +174,29 @@ public class PointOfSaleJobTests : SceneTest
         Assert.True(outline.ShowMesh);
     }
 
+    // P02 with the mouse, seen from above: a double click opens the outline for edition; dragging a corner moves it, dragging
+    // a wall moves both its ends, and the walls and the floor follow. A drag counts from where it began, one step (5 px or
+    // more) past the press: 11 steps of 0.1 m move by 1 m.
+    [Fact]
+    public void P02_DraggingACornerAndAWallWithTheMouseReshapesTheRoom()
+    {
+        DrawRoom();
+        Look(new Vector3(0, 8, 0), new Vector3(90, 0, 0));
+        var inside = CameraController.Main.Camera.WorldToScreenPoint(new Vector3(0.5f, 0, 0.3f));
+        Host.ClickMouse(0, inside);
+        Host.ClickMouse(0, inside);
+        Drag(new Vector3(2, 0, -1), new Vector3(3.1f, 0, -1), 11);
+        Near(new Vector3(3, 0, -1), outline.ControlPoints[1].WorldPosition);
+        Drag(new Vector3(0, 0, 1), new Vector3(0, 0, 2.1f), 11);
+        Near(new Vector3(2, 0, 2), outline.ControlPoints[2].WorldPosition);
+        Near(new Vector3(-2, 0, 2), outline.ControlPoints[3].WorldPosition);
+        var mesh = MeshOf(outline);
+        Assert.Equal(13.5f, FaceNormals(mesh, 2).Sum(n => n.magnitude), 3); // the floor: sides 5 m and 4 m, 3 m apart
+        Assert.Equal(3 * (5 + Mathf.Sqrt(10) + 4 + 3), FaceNormals(mesh, 0).Sum(n => n.magnitude), 3); // the walls, 3 m high
+        Cmd("Undo()");
+        Assert.Equal(1f, outline.ControlPoints[3].WorldPosition.z, 3);
+    }
+
     [Fact]
     public void P02_OutlineAndItsWallsAreSavedInTheSceneAndReadBack()
     {
@@ -186,21 +225,52 @@ public class PointOfSaleJobTests : SceneTest
         }
     }
 
-    // P07: a modular item (its asset's tag_modularobject holds a controller on X) is stretched by offsetting its controller:
-    // the vertices the controller's box holds follow, the others stay.
-    [Fact]
-    public void P07_ModularItemStretchesTheVerticesItsControllerHolds()
+    // The modular shelf (1 m wide, 1 m high) created at (0, 0, z) under a node.
+    ModularItem LoadShelf(Node parent, int z)
     {
-        LoadRoom();
-        Cmd($"CreateItem(1007, Vector3(0,0,0), Quaternion(0,0,0,1), {SceneManager.GetInstance().GetRootNode().m_id}, Default, false, null)");
+        Cmd($"CreateItem(1007, Vector3(0,0,{z}), Quaternion(0,0,0,1), {parent.m_id}, Default, false, null)");
         ModularItem shelf = null;
         Assert.True(RunUntil(() => (shelf = Object.FindObjectOfType<ModularItem>()) != null && shelf.IsLoaded, 10));
-        var modifier = (ModularItemModifier)((ModifiableItemModel)shelf.Model).Modifiers[0];
-        var mesh = shelf.NodeObjects[0].GetComponent<MeshFilter>().sharedMesh;
-        Assert.Equal(new[] { -0.5f, 0.5f }, mesh.vertices.Select(v => v.x).Distinct().OrderBy(x => x));
-        Cmd($"SetTranslateControllersOffset( {modifier.Controllers.Single().Manipulator.Id}, Vector3( 0.3, 0, 0 ), 0, 1 )");
-        mesh = shelf.NodeObjects[0].GetComponent<MeshFilter>().sharedMesh;
-        Assert.Equal(new[] { -0.5f, 0.8f }, mesh.vertices.Select(v => Mathf.Round(v.x * 100) / 100).Distinct().OrderBy(x => x));
-        Assert.Equal(1.3f, mesh.bounds.size.x, 3);
+        return shelf;
+    }
+
+    static Mesh MeshOf(Item item) => item.NodeObjects[0].GetComponent<MeshFilter>().sharedMesh;
+
+    // D20: a modular item set in a wall as an opening is switched to the anchor mode (its controller sits in the middle of the
+    // side it moves), and stretching it calls its change callbacks back: the opening's hole in the wall widens.
+    [Fact]
+    public void D20_AModularOpeningInAnchorModeWidensItsHoleWhenStretched()
+    {
+        DrawRoom();
+        var shelf = LoadShelf(pos, -1);
+        var right = ((ModularItemModifier)((ModifiableItemModel)shelf.Model).Modifiers[0]).Controllers.Single(c => c.Transform.name == "right");
+        Cmd($"AddModeledPosOpening( {pos.m_id}, {m}, 0, {shelf.m_id} )");
+        shelf.ControlMode = ControlMode.Anchor;
+        Near(new Vector3(0.5f, 0.5f, -1), right.WorldPosition);
+        Assert.Equal(11f, FaceNormals(MeshOf(outline), 1).Sum(n => n.magnitude), 3); // the 4 m x 3 m wall minus the 1 m x 1 m item
+        Cmd($"SetTranslateControllersOffset( {right.Manipulator.Id}, Vector3( 0.3, 0, 0 ), 0, 1 )");
+        Assert.Equal(10.7f, FaceNormals(MeshOf(outline), 1).Sum(n => n.magnitude), 3);
+    }
+
+    // P07/M23: a modular item (its asset's tag_modularobject holds a left and a right controller on X) in modify mode, seen
+    // from the front: dragging the right controller's sphere stretches the vertices its box holds, and the measure between
+    // the two controllers reads the new width; dragged past the left one, it stops there.
+    [Fact]
+    public void P07_M23_DraggingAModularItemsControllerStretchesItAndItsMeasureFollows()
+    {
+        LoadRoom();
+        var shelf = LoadShelf(SceneManager.GetInstance().GetRootNode(), 0);
+        var right = ((ModularItemModifier)((ModifiableItemModel)shelf.Model).Modifiers[0]).Controllers.Single(c => c.Transform.name == "right");
+        shelf.EnterModifyMode();
+        Look(new Vector3(0, 0.5f, 4), new Vector3(0, 180, 0));
+        var label = (MeasureLabel)Object.FindObjectsOfType<MeasureLabel>().Single();
+        Assert.Equal("1 000 mm", label.label.text);
+        Drag(new Vector3(0.5f, 0, 0), new Vector3(0.8f, 0, 0));
+        Assert.Equal(new[] { -0.5f, 0.8f }, MeshOf(shelf).vertices.Select(v => Mathf.Round(v.x * 100) / 100).Distinct().OrderBy(x => x));
+        Assert.Equal(1.3f, shelf.HierarchyAABB.Size.x, 3);
+        Assert.Equal("1 300 mm", label.label.text);
+        Drag(new Vector3(0.8f, 0, 0), new Vector3(-0.8f, 0, 0));
+        Near(new Vector3(-0.5f, 0, 0), right.WorldPosition);
+        Assert.Equal("0 mm", label.label.text);
     }
 }

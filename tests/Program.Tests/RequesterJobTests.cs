@@ -183,7 +183,7 @@ public class RequesterJobTests : SessionSceneTest
         var c = Session(v5);
         var items = Items(c, Filter((ElementFilter.FilterCategory.IS_ARCHIVED, new[] { "false" }), (ElementFilter.FilterCategory.TYPES, new[] { "product", "tester", "furniture", "accessory" }),
             (ElementFilter.FilterCategory.REQUEST_TYPE, new[] { CatalogItemRequestType.SEARCH.ToString() })), out _, perPage: 3);
-        Assert.Equal(new[] { "1001", "1002", "1003", "1004", "1007", "1008", "1009" }, items.Select(i => i.Id).OrderBy(n => n));
+        Assert.Equal(new[] { "1001", "1002", "1003", "1004", "1007", "1008", "1009", "1030" }, items.Select(i => i.Id).OrderBy(n => n));
     }
 
     // S21 (with S22 and S23 V5): a guideline load asks for the items' asset bundles and composite sources.
@@ -313,6 +313,6 @@ public class RequesterJobTests : SessionSceneTest
         var values = Await<SerializableDictionary<string, string>>(cb => services.GetSegmentationValues("zone", Filter(), cb));
         Assert.Equal(new[] { "low", "medium", "high" }, values.Keys);
         var periods = Await<SerializableDictionary<int, SerializableDictionary<int, double>>>(cb => services.GetTurnoverFilteredPeriods(Filter(), cb));
-        Assert.Equal(new[] { 1000d, 2000d, 3000d }, periods[0].Values);
+        Assert.Equal(new[] { 1735689600d, 1738368000d }, periods[0].Values);   // the first period: January 2025
     }
 }

@@ -244,7 +244,7 @@ public class GUIManager : UnityEngine.MonoBehaviour
             m_itemToCreateId = UnityEngine.GUI.TextField(new UnityEngine.Rect(0, 200, 100, 25), m_itemToCreateId);
             if (UnityEngine.GUI.Button(new UnityEngine.Rect(100, 200, 100, 25), "Create item!"))
             {
-                m_inputController.SetActiveInputMode("itemCreation");
+                GuidelineUIManager.GetInstance().LibraryItemHandler(m_itemToCreateId, string.Empty);
 
                 // remove textfield focus
                 UnityEngine.GUIUtility.keyboardControl = 0;
@@ -257,7 +257,7 @@ public class GUIManager : UnityEngine.MonoBehaviour
             m_g2dToCreateId = UnityEngine.GUI.TextField(new UnityEngine.Rect(0, 230, 100, 25), m_g2dToCreateId);
             if (UnityEngine.GUI.Button(new UnityEngine.Rect(100, 230, 100, 25), "Import g2d!"))
             {
-                m_inputController.SetActiveInputMode("guidelineImport");
+                GuidelineUIManager.GetInstance().LibraryGuidelineHandler(m_g2dToCreateId, Guideline_Type.guideline2D);
 
                 // remove textfield focus
                 UnityEngine.GUIUtility.keyboardControl = 0;
