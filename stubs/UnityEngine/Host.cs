@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: Host, the frame loop a start program drives (Unity's player loop without rendering).
 // One frame: Start for behaviours not started yet, Update, coroutines waiting on null/WaitForSeconds/AsyncOperation,
-// Start for behaviours created meanwhile, LateUpdate, OnGUI, WaitForEndOfFrame coroutines, deferred Destroy; then Time advances.
+// Start for behaviours created meanwhile, LateUpdate, screen cameras' OnPostRender, OnGUI, WaitForEndOfFrame coroutines, deferred Destroy; then Time advances.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -57,6 +57,9 @@ namespace UnityEngine
             foreach (var b in s_behaviours.ToArray())
                 if (!b.m_destroyed && b.m_started && b.m_enabledSent) Send(b, "LateUpdate");
 
+            foreach (var camera in Object.FindObjectsOfType<Camera>())   // the screen cameras render (nothing is drawn): their scripts' OnPostRender
+                if (camera.enabled && camera.targetTexture == null) camera.PostRender();
+
             GUI.BeginPass();   // the immediate-mode GUI: OnGUI once a frame on the enabled behaviours
             foreach (var b in s_behaviours.ToArray())
                 if (!b.m_destroyed && b.m_started && b.m_enabledSent) Send(b, "OnGUI");
@@ -77,11 +80,11 @@ namespace UnityEngine
         // equal orders keep the order the behaviours were created in).
         public static Dictionary<Type, int> ExecutionOrder { get; } = new Dictionary<Type, int>();
 
-        // The keys go down together, stay down for one frame, and are released.
+        // The keys go down together, stay down for one frame, and are released (GetKeyUp in the next frame).
         public static void PressKeys(params KeyCode[] keys)
         {
             Input.s_pressed.UnionWith(keys);
-            try { Frame(); } finally { Input.s_pressed.Clear(); }
+            try { Frame(); } finally { Input.s_pressed.Clear(); Input.s_released.UnionWith(keys); }
         }
 
         // A click on the immediate-mode GUI button (or toggle) showing this text, answered during the next frame's OnGUI.
@@ -105,7 +108,7 @@ namespace UnityEngine
 
         // The keys stay down (GetKey) until ReleaseKeys, e.g. a modifier held through a mouse drag.
         public static void HoldKeys(params KeyCode[] keys) => Input.s_held.UnionWith(keys);
-        public static void ReleaseKeys() => Input.s_held.Clear();
+        public static void ReleaseKeys() { Input.s_released.UnionWith(Input.s_held); Input.s_held.Clear(); }
 
         // The pointer moves to a screen position (pixels, origin bottom left) over one frame.
         public static void MoveMouse(Vector3 position)

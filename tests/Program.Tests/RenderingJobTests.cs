@@ -72,14 +72,17 @@ public class RenderingJobTests : SceneTest
         Assert.Equal(("StandardLORREDOR", 0f, 1f), (material.shader.name, material.GetFloat("_Mode"), material.GetFloat("_ZWrite")));
 
         var graphics = GraphicsManager.GetInstance();
+        var camera = Camera.main;
+        camera.enabled = false;   // no screen render this frame: the queued lines stay
         graphics.ShowGrid = true;
         Host.Frame();
         var lines = Lines();
         Assert.Equal(42, lines.Count);
         Assert.Contains(lines, l => l.start == new Vector3(-11, -0.001f, 0) && l.end == new Vector3(11, -0.001f, 0) && l.color == Color.black);
         Assert.Contains(lines, l => l.start == new Vector3(3, -0.001f, -10) && l.end == new Vector3(3, -0.001f, 10) && l.color == Color.gray);
-        Camera.main.Render();
+        camera.Render();
         Assert.Empty(Lines());
+        camera.enabled = true;
 
         var postProcessing = Object.FindObjectOfType<PostProcessingSwitch>();
         var volume = postProcessing.GetComponent<PostProcessVolume>();
