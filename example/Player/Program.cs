@@ -46,6 +46,7 @@ public static class Player
             {
                 ((Behaviour)camera.AddComponent(mode)).enabled = false;
             }
+            camera.GetComponent<Guideline3d.BlueprintCameraMode>().m_renderConfigs = BlueprintRenderConfigs();   // the blueprint export's dpi presets
             camera.AddComponent<Guideline3d.GuidelineCameraController>().enabled = false;
             camera.AddComponent<PostProcessingSwitch>();
             var ui = new GameObject("UI");
@@ -99,6 +100,7 @@ public static class Player
         return LoadScene<ScreenshoterInstaller>(root =>
         {
             root.AddComponent<ScreenshoterManager>();
+            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Rove/RoveScreenshoter"), root.transform);   // HD jobs (useHDRaycaster)
             var camera = new GameObject("Main Camera");
             camera.tag = "MainCamera";
             camera.transform.SetParent(root.transform);
@@ -110,14 +112,18 @@ public static class Player
             blueprint.m_blueprintEffectShader = Shader.Find("Hidden/BlueprintEffect");
             blueprint.m_indexBufferShader = Shader.Find("Hidden/IndexBuffer");
             blueprint.m_erosionDilatationShader = Shader.Find("Hidden/ErosionDilatation");
-            blueprint.m_renderConfigs = new System.Collections.Generic.List<Guideline3d.BlueprintCameraMode.RenderConfig>
-            {
-                new() { renderQuality = BluePrintEffect.RenderQuality.Low, exportDpiResolution = 10 },
-                new() { renderQuality = BluePrintEffect.RenderQuality.Average, exportDpiResolution = 20 },
-                new() { renderQuality = BluePrintEffect.RenderQuality.High, exportDpiResolution = 40 },
-            };
+            blueprint.m_renderConfigs = BlueprintRenderConfigs();
         }, "ScreenshoterManager");
     }
+
+    // The blueprint render presets of the scenes' camera (BlueprintCameraMode.m_renderConfigs): the export dialog's dpi
+    // choices, matched back by the blueprint job.
+    static System.Collections.Generic.List<Guideline3d.BlueprintCameraMode.RenderConfig> BlueprintRenderConfigs() => new()
+    {
+        new() { renderQuality = BluePrintEffect.RenderQuality.Low, exportDpiResolution = 10 },
+        new() { renderQuality = BluePrintEffect.RenderQuality.Average, exportDpiResolution = 20 },
+        new() { renderQuality = BluePrintEffect.RenderQuality.High, exportDpiResolution = 40 },
+    };
 
     static SceneContext LoadScene<TInstaller>(Action<GameObject> addManagers, string managerName) where TInstaller : MonoInstaller
     {

@@ -94,8 +94,15 @@ namespace UnityEngine
             for (int i = 0; i < r.Length; i++) r[i] = (T)list[i];
             return r;
         }
-        public static Object[] FindObjectsOfType(Type type) => Find(type, false, false).ToArray();
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive) => Find(type, includeInactive, false).ToArray();
+        public static Object[] FindObjectsOfType(Type type) => FindObjectsOfType(type, false);
+        public static Object[] FindObjectsOfType(Type type, bool includeInactive)
+        {
+            // an array of the asked type, as Unity gives (callers cast it: `FindObjectsOfType(typeof(T)) as T[]`)
+            var list = Find(type, includeInactive, false);
+            var r = (Object[])Array.CreateInstance(type, list.Count);
+            for (int i = 0; i < r.Length; i++) r[i] = list[i];
+            return r;
+        }
 
         static List<Object> Find(Type type, bool includeInactive, bool first)
         {

@@ -92,16 +92,8 @@ public class CameraJobTests : SceneTest
         Player.LoadDisplayScene();
         GuidelineManager.GetInstance().SetClientSessionInfo(Fixture.V5Session("GuidelineId=3940"));
         Assert.True(RunUntil(Player.IsSceneReady, 60));
-        var commands = CommandManager.GetInstance();
-        LORREDOR.UI.Interface.UIMainController.Instance.TriggerAction(LORREDOR.UI.Interface.ActionName.CreateFloorPlan);
-        ModeledPointOfSaleItem pos = null;
-        Assert.True(RunUntil(() => (pos = Object.FindObjectOfType<ModeledPointOfSaleItem>()) != null && pos.AssetTransform != null, 5));
-        var outline = new LORREDOR.Displayer.Modifier.ModeledPointOfSale.ControlOutlineManipulator("outline_0");
-        commands.SetCommand<LORREDOR.Displayer.Commands.AddManipulatorCommand>(pos, 0, outline);
+        var (pos, outline) = DrawFloorPlan();
         var corners = new[] { new Vector3(-2, 0, -1), new Vector3(2, 0, -1), new Vector3(2, 0, 1), new Vector3(-2, 0, 1) };
-        foreach (var p in corners) commands.SetCommand($"AddControlOutlineManipulatorController( {outline.Id}, -1, Vector3( {p.x}, {p.y}, {p.z} ) )");
-        commands.SetCommand($"CloseControlOutline( {pos.m_id}, {outline.Id}, true )");
-        Host.Frame();
         var line = pos.GetComponentInChildren<HUDLineRenderer>();
         var mesh = line.Mesh;   // per side: 8 vertices at its start, their normals at its end (the shader widens them on screen)
         Assert.Equal((32, 4 * 18), (mesh.vertexCount, mesh.triangles.Length));

@@ -33,52 +33,64 @@ public class DevToolJobTests : SessionSceneTest
 
     static GameObject Scene(string name) => Host.SceneObjects().FirstOrDefault(g => g != null && g.name.StartsWith(name));
 
+    // E05: each loader loads its file:// URL; a missing file or a policy that is not XML takes the loader's error branch
+    // (logged as an error, nothing loaded).
     [Fact]
-    public void E05_LegacyLoadersLoadFileUrls()
+    public void E05_LegacyLoadersLoadFileUrlsAndLogTheirErrors()
     {
         Directory.CreateDirectory(_dir);
-        // LoadAssetBundleUtility: one bundle from a file:// URL, instantiated.
-        Add<LoadAssetBundleUtility>(u => u.m_assetBundleLocalPath = new Uri(Bundle("Crate", 1)).AbsoluteUri);
-        Assert.True(RunUntil(() => Scene("Crate") != null, 5));
-
-        // LoadAssetBundleFolderUtility: every *.assetbundle of a folder, laid out along X one metre apart.
-        var folder = Directory.CreateDirectory(Path.Combine(_dir, "folder")).FullName;
-        Bundle("Shelf", 2, folder);
-        Bundle("Table", 2, Directory.CreateDirectory(Path.Combine(folder, "sub")).FullName);
-        Add<LoadAssetBundleFolderUtility>(u => u.m_folderPath = folder);
-        Assert.True(RunUntil(() => Scene("Shelf") != null && Scene("Table") != null, 5));
-        var xs = new[] { Scene("Shelf"), Scene("Table") }.Select(g => g.transform.position.x).OrderBy(x => x).ToArray();
-        Assert.Equal(new[] { 0f, 3f }, xs);
-
-        // JDownloader: text, texture and bundle (the bundle cached per URL).
-        var downloader = Add<JDownloader>(d => { });
-        File.WriteAllText(Path.Combine(_dir, "a.txt"), "hello");
-        var tex = new Texture2D(2, 3);
-        File.WriteAllBytes(Path.Combine(_dir, "a.png"), tex.EncodeToPNG());
-        string text = null; Texture2D loaded = null; var bundles = new List<AssetBundle>();
-        downloader.RequestTxt(new Uri(Path.Combine(_dir, "a.txt")).AbsoluteUri, (t, u) => text = t);
-        downloader.RequestTexture(new Uri(Path.Combine(_dir, "a.png")).AbsoluteUri, t => loaded = t);
-        var bundleUrl = new Uri(Bundle("Lamp", 1)).AbsoluteUri;
-        downloader.RequestBundle(bundleUrl, bundles.Add);
-        Assert.True(RunUntil(() => text != null && loaded != null && bundles.Count == 1, 5));
-        downloader.RequestBundle(bundleUrl, bundles.Add);
-        Assert.Equal("hello", text);
-        Assert.Equal((2, 3), (loaded.width, loaded.height));
-        Assert.Same(bundles[0], bundles[1]);
-        Assert.Equal("Lamp", bundles[0].mainAsset.name);
-
-        // LoadCrossDomain: the policy file parsed and logged.
-        var logs = new List<string>();
-        Application.LogCallback log = (c, s, t) => logs.Add(c);
+        var missing = new Uri(Path.Combine(_dir, "missing.assetbundle")).AbsoluteUri;
+        var logs = new List<(string text, LogType type)>();
+        Application.LogCallback log = (c, s, t) => logs.Add((c, t));
         Application.logMessageReceived += log;
         try
         {
+            // LoadAssetBundleUtility: one bundle from a file:// URL, instantiated; a missing one disables the loader.
+            Add<LoadAssetBundleUtility>(u => u.m_assetBundleLocalPath = new Uri(Bundle("Crate", 1)).AbsoluteUri);
+            Assert.True(RunUntil(() => Scene("Crate") != null, 5));
+            var failing = Add<LoadAssetBundleUtility>(u => u.m_assetBundleLocalPath = missing);
+            Assert.True(RunUntil(() => !failing.enabled, 5));
+
+            // LoadAssetBundleFolderUtility: every *.assetbundle of a folder, laid out along X one metre apart.
+            var folder = Directory.CreateDirectory(Path.Combine(_dir, "folder")).FullName;
+            Bundle("Shelf", 2, folder);
+            Bundle("Table", 2, Directory.CreateDirectory(Path.Combine(folder, "sub")).FullName);
+            Add<LoadAssetBundleFolderUtility>(u => u.m_folderPath = folder);
+            Assert.True(RunUntil(() => Scene("Shelf") != null && Scene("Table") != null, 5));
+            var xs = new[] { Scene("Shelf"), Scene("Table") }.Select(g => g.transform.position.x).OrderBy(x => x).ToArray();
+            Assert.Equal(new[] { 0f, 3f }, xs);
+
+            // JDownloader: text, texture and bundle (the bundle cached per URL); a missing text never answers.
+            var downloader = Add<JDownloader>(d => { });
+            File.WriteAllText(Path.Combine(_dir, "a.txt"), "hello");
+            var tex = new Texture2D(2, 3);
+            File.WriteAllBytes(Path.Combine(_dir, "a.png"), tex.EncodeToPNG());
+            string text = null; Texture2D loaded = null; var bundles = new List<AssetBundle>(); bool handled = false;
+            downloader.RequestTxt(new Uri(Path.Combine(_dir, "a.txt")).AbsoluteUri, (t, u) => text = t);
+            downloader.RequestTxt(missing, (t, u) => handled = true);
+            downloader.RequestTexture(new Uri(Path.Combine(_dir, "a.png")).AbsoluteUri, t => loaded = t);
+            var bundleUrl = new Uri(Bundle("Lamp", 1)).AbsoluteUri;
+            downloader.RequestBundle(bundleUrl, bundles.Add);
+            Assert.True(RunUntil(() => text != null && loaded != null && bundles.Count == 1 && logs.Any(l => l.text.StartsWith("txt www error on url=")), 5));
+            downloader.RequestBundle(bundleUrl, bundles.Add);
+            Assert.Equal("hello", text);
+            Assert.Equal((2, 3), (loaded.width, loaded.height));
+            Assert.Same(bundles[0], bundles[1]);
+            Assert.Equal("Lamp", bundles[0].mainAsset.name);
+            Assert.False(handled);
+
+            // LoadCrossDomain: the policy file parsed and logged.
             var xml = Path.Combine(_dir, "crossdomain.xml");
             File.WriteAllText(xml, "<cross-domain-policy><allow-access-from domain=\"*.example\" to-ports=\"80\"/></cross-domain-policy>");
             Add<LoadCrossDomain>(l => l.m_xmlFilePath = xml);
+            Add<LoadCrossDomain>(l => l.m_xmlFilePath = typeof(DevToolJobTests).Assembly.Location);
         }
         finally { Application.logMessageReceived -= log; }
-        Assert.Contains(logs, l => l.Contains("allow-access-from domain : *.example to-ports : 80"));
+        Assert.Contains(logs, l => l.text.Contains("allow-access-from domain : *.example to-ports : 80"));
+        var errors = logs.Where(l => l.type == LogType.Error).Select(l => l.text).ToList();
+        Assert.Contains(errors, e => e.Contains("Error while downloading assetbundle at : " + missing));
+        Assert.Contains(errors, e => e.StartsWith("txt www error on url="));
+        Assert.Contains(errors, e => e.Contains("Error opening xml file"));
 
         // JTools: a Virtools matrix gives the scale and the placement.
         Assert.Equal(new Vector3(2, 3, 4), JTools.GetMatrixScale("[2,0,0,0][0,3,0,0][0,0,4,0][1,2,3,1]"));
@@ -149,30 +161,6 @@ public class DevToolJobTests : SessionSceneTest
         Assert.Equal("  Nodes ids=", last[4]);
         Assert.EndsWith("/5/asset/shelf_low", last[5]);
         Assert.Equal("  Nodes ids=7,", last[6]);
-    }
-
-    // The loaders' error paths: a missing file or a policy that is not XML is logged as an error, nothing is loaded.
-    [Fact]
-    public void E05_LoaderErrorsAreLogged()
-    {
-        var errors = new List<string>();
-        Application.LogCallback log = (c, s, t) => { if (t == LogType.Error) errors.Add(c); };
-        Application.logMessageReceived += log;
-        var missing = new Uri(Path.Combine(_dir, "missing.assetbundle")).AbsoluteUri;
-        try
-        {
-            var loader = Add<LoadAssetBundleUtility>(u => u.m_assetBundleLocalPath = missing);
-            var downloader = Add<JDownloader>(d => { });
-            bool handled = false;
-            downloader.RequestTxt(missing, (t, u) => handled = true);
-            Assert.True(RunUntil(() => !loader.enabled && errors.Count >= 2, 5));
-            Assert.False(handled);
-            Add<LoadCrossDomain>(l => l.m_xmlFilePath = typeof(DevToolJobTests).Assembly.Location);
-        }
-        finally { Application.logMessageReceived -= log; }
-        Assert.Contains(errors, e => e.Contains("Error while downloading assetbundle at : " + missing));
-        Assert.Contains(errors, e => e.StartsWith("txt www error on url="));
-        Assert.Contains(errors, e => e.Contains("Error opening xml file"));
     }
 
     static List<GraphicsManager.LineInfo> Lines(bool overlay) =>

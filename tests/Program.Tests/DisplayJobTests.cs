@@ -329,4 +329,51 @@ public class DisplayJobTests : SceneTest
         camera = (camera - Vector3.Dot(camera, card.Transform.up) * card.Transform.up).normalized;
         Assert.True(Vector3.Angle(card.Transform.forward, camera) < 1f);
     }
+
+    // Guideline 3942 (sources/3942.xml, in the writers' format): globals of every kind, product 2 hidden, and a root
+    // product 1002 whose id 3 repeats product 3's.
+    [Fact]
+    public void D02_ADuplicateIdIsRegisteredUnderANewIdAndTheCountsFollow()
+    {
+        Load(Fixture.V5Session("GuidelineId=3942"));
+        var sceneManager = SceneManager.GetInstance();
+        Assert.Equal("1001", ((Item)N(3)).Model.GetExternalId());
+        Assert.Equal("1002", ((Item)N(4)).Model.GetExternalId());
+        Assert.True(sceneManager.TryGetDuplicatedNodeIdNewId(3, out var newId) && newId == 4);
+        Assert.Equal(-1, sceneManager.GetRootNode().m_id);
+        Assert.Equal((4, 1f, true), (sceneManager.SceneNodesCount, sceneManager.LoadingProgress, sceneManager.AnyHiddenNodes()));
+    }
+
+    [Fact]
+    public void D05_TheSceneGlobalsAreReadIntoTheScene()
+    {
+        Load(Fixture.V4Session("GuidelineId=3942"));
+        var cameras = (AnimatedCameraController)CameraController.Main;
+        Assert.Equal(new Vector3(0, 1.5f, -4), ((SourceCamera)cameras.SourceAuthoringCamera).Translate);
+        var front = Assert.Single(cameras.GetAnimWaypoints());
+        Assert.Equal(("Front", new Vector3(1, 2, 3)), (front.name, front.position));
+        Assert.Equal((false, false), (GraphicsManager.GetInstance().ShowGrid, GraphicsManager.GetInstance().ShowBackground));
+        Assert.Contains(new SceneManager.G2dExternalIdInfo("3941", "0"), SceneManager.GetInstance().GetAllGuideline2dDocuments().Keys);
+        Assert.Contains(N(3).Reference, N(2).GroupNodeRefs);
+        Assert.Same(N(2), Assert.Single(HUDStarItemIconsController.Instance.GetAllStarIcons()).ParentNode);
+        var turnover = LORREDOR.Displayer.Turnover.TurnoverController.GetInstance();
+        Assert.True(RunUntil(() => turnover.GetZones().Count == 1, 5));
+        Assert.Equal(("Entrance", 3, true), (turnover.GetZones()[0].name, turnover.GetZones()[0].ShapePoints.Count, turnover.ShowZones.Value));
+    }
+
+    // Shelf talker 1004 (V4: accessory in the shelftalker zone) is a visual: dropped on a wall (up = -z) with a vertical tangent, it turns in its plane to stand
+    // upright (forward = world up, right = x), where a plain item would keep right = the tangent.
+    [Fact]
+    public void D16_AVisualDroppedOnAWallTurnsUpright()
+    {
+        Load(Fixture.V4Session());
+        var root = SceneManager.GetInstance().GetRootNode().m_id;
+        Console($"CreateItem(1004, Vector3(0,0,0), Quaternion(0,0,0,1), {root}, Default, false, null)\n");
+        VisualItem talker = null;
+        Assert.True(RunUntil(() => (talker = Object.FindObjectOfType<VisualItem>()) != null && talker.IsLoaded, 10));
+        Console($"Select({talker.m_id})\nDropAt({root}, Vector3(0,0.5,-0.2), Vector3(0,0,-1), Vector3(0,1,0), {talker.m_id}, Default)\n");
+        Assert.True((talker.transform.up - Vector3.back).magnitude < 1e-4f);
+        Assert.True((talker.transform.forward - Vector3.up).magnitude < 1e-4f);
+        Assert.True((talker.transform.right - Vector3.right).magnitude < 1e-4f);
+    }
 }

@@ -21,13 +21,13 @@ public class DragJobTests : SceneTest
         return item;
     }
 
-    Item LoadWithBottle()
+    Item LoadWithBottle(CameraController.ViewOrientation view = CameraController.ViewOrientation.Front)
     {
         Player.LoadDisplayScene();
         GuidelineManager.GetInstance().SetClientSessionInfo(Fixture.V5Session());
         Assert.True(RunUntil(Player.IsSceneReady, 60));
         var bottle = Create("1001", new Vector3(0.3f, 0, -0.6f));
-        CameraController.Main.FocusOnScene(CameraController.ViewOrientation.Front, false);
+        CameraController.Main.FocusOnScene(view, false);
         GuidelineUIManager.GetInstance().SetManipMode(ManipMode.Move);
         Host.ClickMouse(0, Screen(bottle.GetAnchor()));
         Assert.Equal(new Node[] { bottle }, ManipulationsManager.GetInstance().SelectedNodes);
@@ -93,5 +93,18 @@ public class DragJobTests : SceneTest
         Near(Vector3.up, bottle.transform.up);
         Assert.Same(talker, bottle.Parent);
         Assert.Equal(DropSnapType.Pivot, bottle.Model.DropSnapType);
+    }
+
+    [Fact]
+    public void M01_ABottleDraggedFromTheShelfTopOntoTheShownFloorLandsOnItUnderTheRoot()
+    {
+        var bottle = LoadWithBottle(CameraController.ViewOrientation.Top);   // seen from above
+        Host.PressKeys(KeyCode.B);   // 3939's <background /> hides the floor (the root, -1): B shows it again
+        DragAnchorTo(bottle, new Vector3(0.3f, 0.9f, 0));
+        Assert.Same(N(1), bottle.Parent);
+        DragAnchorTo(bottle, new Vector3(0.3f, 0, -1f));
+        Near(new Vector3(0.3f, 0.001f, -1f), bottle.transform.position);   // dropped on the root: lifted 1 mm
+        Near(Vector3.up, bottle.transform.up);
+        Assert.Same(N(-1), bottle.Parent);
     }
 }

@@ -1,70 +1,119 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Xml.Linq;
+using LORREDOR.UI.Interface;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
-// Issue 9: the V4 export models (058) as their builders fill them (PDFExportModelBuilder, ExcelExportModelBuilder,
-// SceneEditionUIMode.PPTExport, BlueprintExportModelBuilder), sent through the export handler bound for the session
-// (062) to the API stand-in, which runs the export job to a file.
-public class ExportModelJobTests : SessionSceneTest
+// Issue 9: the V4 exports (X02 PDF, X03 Excel, X05 PPT, X06 blueprint) as the user runs them on the loaded guideline 3939
+// (a wall shelf 1003 holding products 2 and 3): the toolbar action, its dialog's Generate (the builders fill the model
+// from the scene), the export handler to the API stand-in, then the download notification's button fetching the file
+// and saving it where the save panel answers.
+[Collection("api")]
+public class ExportModelJobTests : SceneTest
 {
     public ExportModelJobTests(ApiFixture fixture) : base(fixture) { }
 
-    static ExportModelV4.guidelineIdItem GuidelineItem() => new ExportModelV4.guidelineIdItem { type = "int", key = "0", val = "3939" };
-
-    static IExportModel Model(ExportType type)
+    // Loads 3939 (V4: these exports are V4 only), runs `before`, the action and `dialog`; the job the stand-in stored, its
+    // export config (the model's item key 1) and the saved file.
+    (LorredorApi.ExportJob job, XElement config, byte[] file) Export(ActionName action, Action dialog = null, Action before = null)
     {
-        switch (type)
-        {
-            case ExportType.PDF:
-                var pdf = new PDFExportModelV4();
-                var pdfItem = new PDFExportModelV4.exportPDFItem { type = "Guideline_Export_Config_PDF3D", key = "1" };
-                pdfItem.layout.layout.Val = PDFExportModelBuilder.LAYOUT_LISTINGTEXT;
-                pdfItem.layout.orientation.Val = PDFExportModelBuilder.ORIENTATION_LANDSCAPE;
-                pdf.items.Add(GuidelineItem());
-                pdf.items.Add(pdfItem);
-                return pdf;
-            case ExportType.EXCEL:
-                var excel = new ExcelExportModelV4();
-                excel.items.Add(GuidelineItem());
-                excel.items.Add(new ExcelExportModelV4.exportExcelItem { type = "Guideline_Export_Config_Excel3D", key = "1" });
-                return excel;
-            case ExportType.PPT:
-                var ppt = new PPTExportModelV4();
-                ppt.items.Add(GuidelineItem());
-                ppt.items.Add(new PPTExportModelV4.exportPPTItem { type = "Guideline_Export_Config_PPT3D", key = "1" });
-                return ppt;
-            default:
-                var blueprint = new BlueprintExportModelV4();
-                blueprint.items.Add(GuidelineItem());
-                blueprint.items.Add(new BlueprintExportModelV4.blueprintExportItem { type = "Guideline_Export_Config_Blueprint", key = "1" });
-                return blueprint;
-        }
-    }
-
-    // X02, X03, X05, X06: each model reaches its V4 endpoint with its config type; the job runs to a file of its format.
-    [Theory]
-    [InlineData(ExportType.PDF, "/data/guideline/exportpdf3dpreview", "pdf", "Guideline_Export_Config_PDF3D")]
-    [InlineData(ExportType.EXCEL, "/data/guideline/export", "xlsx", "Guideline_Export_Config_Excel3D")]
-    [InlineData(ExportType.PPT, "/data/guideline/export", "pptx", "Guideline_Export_Config_PPT3D")]
-    [InlineData(ExportType.BLUEPRINT, "/data/guideline/exportblueprint", "pdf", "Guideline_Export_Config_Blueprint")]
-    public void X02_X06_ExportModelIsSentAndRun(ExportType type, string endpoint, string format, string configType)
-    {
-        var c = Session(false);
+        Player.LoadDisplayScene();
+        GuidelineManager.GetInstance().SetClientSessionInfo(Fixture.V4Session());
+        Assert.True(RunUntil(Player.IsSceneReady, 60));
+        before?.Invoke();
         Fixture.Api.Store.ExportPollsBeforeDone = 0;
         try
         {
-            var handler = c.Resolve<ExportHandlerFactory>().Create("3939", type);
-            var (success, url) = Await<(bool, string)>(cb => handler.CreateExport(Model(type), (ok, u, _) => cb((ok, u))));
-            Assert.True(success);
+            int count;
+            lock (Fixture.Api.Store.Sync) count = Fixture.Api.Store.Exports.Count;
+            UIMainController.Instance.TriggerAction(action);
+            Host.Frame();
+            dialog?.Invoke();
+            NotificationManagerDownload download = null;
+            Assert.True(RunUntil(() => (download = UnityEngine.Object.FindObjectOfType<NotificationManagerDownload>()) != null, 30));
+            LorredorApi.ExportJob job;
             lock (Fixture.Api.Store.Sync)
             {
-                var job = Fixture.Api.Store.Exports.Values.Single(j => url.EndsWith("/" + j.FileName));
-                Assert.Equal((endpoint, format, "3939"), (job.Endpoint, job.Format, job.GuidelineId));
-                Assert.Contains(configType, job.Request);
+                Assert.Equal(count + 1, Fixture.Api.Store.Exports.Count);
+                job = Fixture.Api.Store.Exports.Values.OrderBy(e => e.Created).Last();
             }
+            var desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+            var path = Path.Combine(Directory.Exists(desktop) ? desktop : Directory.GetCurrentDirectory(), job.FileName);
+            download.GetComponentInChildren<Toggle>().isOn = true;
+            Assert.True(RunUntil(() => File.Exists(path), 10));
+            var file = File.ReadAllBytes(path);
+            File.Delete(path);
+            Assert.Equal(job.Bytes, file);
+            Assert.Equal("3939", job.GuidelineId);
+            return (job, XElement.Parse(job.Request).Elements("item").Single(i => (string)i.Attribute("key") == "1"), file);
         }
         finally
         {
             Fixture.Api.Store.ExportPollsBeforeDone = 1;
         }
+    }
+
+    static T Dialog<T>() where T : Component => UnityEngine.Object.FindObjectOfType<T>();
+    static XElement GlobalStates(XElement config) => XElement.Parse(WebUtility.HtmlDecode(config.Element("globalStates").Value));
+    static string Magic(byte[] file, int n) => System.Text.Encoding.ASCII.GetString(file, 0, n);
+
+    // X02: the PDF dialog's defaults, and the item types found in the scene (the shelf and the bottles) as the visible types.
+    [Fact]
+    public void X02_PdfExportListsTheScenesItemTypes()
+    {
+        var (job, config, file) = Export(ActionName.ExportPDF, () => Dialog<PDFExportModelBuilder>().generate.onClick.Invoke());
+        Assert.Equal(("/data/guideline/exportpdf3dpreview", "%PDF"), (job.Endpoint, Magic(file, 4)));
+        Assert.Equal(("Guideline_Export_Config_PDF3D", "en_US"), ((string)config.Attribute("type"), config.Element("localeCode").Value));
+        Assert.Equal(new[] { "furniture", "product" }, config.Element("visibleType").Elements().Select(e => e.Value));
+        Assert.Equal("LAYOUT_LISTINGTEXT A4 landscape medium", string.Join(" ", config.Element("layout").Elements().Take(4).Select(e => e.Value)));
+    }
+
+    // X03: the dataset, market and store chosen in the Excel dialog, and the period from the first start to the third
+    // period's end (2025-01-01 to 2025-04-01, the stand-in's months of 2025 Q1), go in the turnover filter.
+    [Fact]
+    public void X03_ExcelExportCarriesTheChosenTurnoverPeriod()
+    {
+        var (job, config, file) = Export(ActionName.ExportXLS, () =>
+        {
+            var dialog = Dialog<ExcelExportModelBuilder>();
+            Assert.True(RunUntil(() => dialog.dataFieldDD.options.Count == 2, 10));
+            dialog.dataFieldDD.value = 1;   // "Sales 2026", segmented by market and store
+            Assert.True(RunUntil(() => dialog.market2FieldDD.interactable && dialog.storeFieldDD.interactable, 10));
+            dialog.market2FieldDD.value = 2;   // "medium"
+            dialog.storeFieldDD.value = 3;     // "high"
+            Assert.True(RunUntil(() => dialog.toDayMonthDD.options.Count == 3, 10));   // the filtered periods arrived
+            dialog.toDayMonthDD.value = 2;
+            dialog.generate.onClick.Invoke();
+        });
+        Assert.Equal(("/data/guideline/export", "xlsx", "PK"), (job.Endpoint, job.Format, Magic(file, 2)));
+        var filter = config.Element("turnoverDataFilter");
+        Assert.Equal(("1735689600", "1743465600"), (filter.Element("dateStart").Value, filter.Element("dateEnd").Value));
+        Assert.Equal(("medium", "high"), (filter.Element("segmentation").Element("market").Value, filter.Element("segmentation").Element("pos_name").Value));
+    }
+
+    // X05: the PPT action exports at once (no dialog) with the scene's global states: the rulers hidden from the toolbar.
+    [Fact]
+    public void X05_PptExportCarriesTheScenesStates()
+    {
+        var (job, config, file) = Export(ActionName.ExportPPT, before: () => UIMainController.Instance.TriggerToggle(ToggleName.ShowRulers, false));
+        Assert.Equal(("/data/guideline/export", "pptx", "PK"), (job.Endpoint, job.Format, Magic(file, 2)));
+        Assert.Equal("Guideline_Export_Config_PPT3D", (string)config.Attribute("type"));
+        var states = GlobalStates(config);
+        Assert.Equal(("false", "true"), (states.Element("showRulers").Value, states.Element("showNotes").Value));
+    }
+
+    // X06: the blueprint of the selected bottle, front view, at the camera's average dpi preset.
+    [Fact]
+    public void X06_BlueprintExportCarriesTheSelection()
+    {
+        var (job, config, file) = Export(ActionName.BluePrintExport, () => Dialog<LORREDOR.UI.BlueprintExportModelBuilder>().generate.onClick.Invoke(),
+            () => CommandManager.GetInstance().SetCommand("Select( 2 )"));
+        Assert.Equal(("/data/guideline/exportblueprint", "%PDF"), (job.Endpoint, Magic(file, 4)));
+        Assert.Equal(("0,0,0", "20", "pdf"), (config.Element("rotation").Value, config.Element("resolution").Value, config.Element("type").Value));
+        Assert.Equal("2", GlobalStates(config).Element("selectedItems").Value);
     }
 }

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Xml.Serialization;
 using CustomUnityMesh;
 using UnityEngine;
 using Xunit;
@@ -91,18 +89,35 @@ public class GeometryJobTests : SceneTest
         Assert.Equal(new[] { -0.5f, -0.475f, 0f, 0.475f, 0.5f }, xs.Select(x => (float)System.Math.Round(x, 4)));
     }
 
-    // X25: the scene source's <cameras> element, written and read back as CamerasWriter / CamerasReader do.
+    // X25: a camera view added with the typed command is written in the saved source's <cameras> (CamerasWriter) and read
+    // back into the camera's waypoints by the next load (CamerasReader).
     [Fact]
-    public void X25_SourceCamerasRoundTrip()
+    public void X25_CameraViewsAreSavedInTheSourceAndReadBack()
     {
-        var cameras = new SourceCameras { List = { new SourceCamera("c1", "Front", 60f, 0.2f, new Vector3(0, 1.5f, -4), new Vector3(10, 0, 0)) } };
-        var serializer = new XmlSerializer(typeof(SourceCameras));
-        var writer = new StringWriter();
-        serializer.Serialize(writer, cameras);
-        var read = (SourceCameras)serializer.Deserialize(new StringReader(writer.ToString()));
-        var camera = Assert.Single(read.List);
-        Assert.Equal(("c1", "Front", 60f, 0.2f), (camera.Uid, camera.Name, camera.HFov, camera.NearClipPlane));
-        Assert.Equal(new Vector3(0, 1.5f, -4), camera.Translate);
-        Assert.Equal(new Vector3(10, 0, 0), camera.Rotate);
+        string Source() { lock (Fixture.Api.Store.Sync) return Fixture.Api.Store.Sources["3939"]; }
+        void Load()
+        {
+            Player.LoadDisplayScene();
+            GuidelineManager.GetInstance().SetClientSessionInfo(Fixture.V5Session());
+            Assert.True(RunUntil(Player.IsSceneReady, 60));
+        }
+        var original = Source();
+        try
+        {
+            Load();
+            CommandManager.GetInstance().SetCommand("AddCameraWayPoint( 0, front, Vector3(0,1,-3), Vector3(10,20,0), 50, 0.2 )");
+            SceneManager.GetInstance().Save();
+            Assert.True(RunUntil(() => Source() != original));
+            Assert.Matches("<cameras><list><Camera uid=\"Camera_Authoring_View\"[^>]*/><Camera uid=\"0\" name=\"front\" fov=\"50\" nearClipPlane=\"0.2\" translate=\"0,1,-3\" rotate=\"[^\"]+\" /></list></cameras>", Source());
+            NewPlay();
+            Load();
+            var view = Assert.Single(((Guideline3d.GuidelineCameraController)CameraController.Main).GetAnimWaypoints());
+            Assert.Equal(("front", 50f, 0.2f, new Vector3(0, 1, -3)), (view.name, view.fov, view.nearClipPlane, view.position));
+            Assert.True(Quaternion.Angle(Quaternion.Euler(10, 20, 0), view.rotation) < 0.01f);
+        }
+        finally
+        {
+            lock (Fixture.Api.Store.Sync) Fixture.Api.Store.Sources["3939"] = original;
+        }
     }
 }

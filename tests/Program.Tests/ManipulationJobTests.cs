@@ -187,8 +187,9 @@ public class ManipulationJobTests : SceneTest
     public void M14_TheWalkModeWalksAndStrafesTheCameraOnTheArrowKeys()
     {
         Load();
-        GuidelineUIManager.GetInstance().SetWalkCameraMode();
         var camera = Camera.main.transform;
+        camera.position = new Vector3(0, 1.5f, -4);   // 3939's authoring view: above the floor (y 0), off the shelf
+        GuidelineUIManager.GetInstance().SetWalkCameraMode();
         Vector3 Walk(KeyCode key) { for (int i = 0; i < 10; i++) Host.PressKeys(key); return camera.position; }
         var start = Walk(KeyCode.None);   // the mode takes its place first
         var forward = Walk(KeyCode.UpArrow);   // the camera looks along +z
@@ -223,14 +224,8 @@ public class ManipulationJobTests : SceneTest
     public void M24_SetTranslateControllerPositionMovesTheControlPointTheOutlineFollowsAndUndoRestores()
     {
         var commands = Load("GuidelineId=3940");
-        LORREDOR.UI.Interface.UIMainController.Instance.TriggerAction(LORREDOR.UI.Interface.ActionName.CreateFloorPlan);
-        ModeledPointOfSaleItem pos = null;
-        Assert.True(RunUntil(() => (pos = Object.FindObjectOfType<ModeledPointOfSaleItem>()) != null && pos.AssetTransform != null, 5));
-        var outline = new LORREDOR.Displayer.Modifier.ModeledPointOfSale.ControlOutlineManipulator("outline_0");
-        commands.SetCommand<AddManipulatorCommand>(pos, 0, outline);
-        foreach (var p in new[] { "-2, 0, -1", "2, 0, -1", "2, 0, 1", "-2, 0, 1" })
-            Run(commands, $"AddControlOutlineManipulatorController( {outline.Id}, -1, Vector3( {p} ) )");
-        Run(commands, $"CloseControlOutline( {pos.m_id}, {outline.Id}, true )", $"SetTranslateControllerPosition( {outline.Id}, 1, Vector3( 3, 0, -1 ) )");
+        var (pos, outline) = DrawFloorPlan();
+        Run(commands, $"SetTranslateControllerPosition( {outline.Id}, 1, Vector3( 3, 0, -1 ) )");
         var corner = (LORREDOR.Manipulation.Controller.BaseTranslateController)outline.Controllers[1];
         Near(new Vector3(3, 0, -1), corner.ControlledTransformPosition);
         float RoomRight() => pos.GetComponentsInChildren<MeshFilter>().SelectMany(f => f.sharedMesh?.vertices ?? new Vector3[0]).Max(v => v.x);

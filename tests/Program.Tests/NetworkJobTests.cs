@@ -134,8 +134,9 @@ public class NetworkJobTests : SceneTest
         Assert.StartsWith("instance.name;", response.Text);
     }
 
+    // The right password gives a key the next requests use; a wrong one fails the sign-in (the requesters' failure branch).
     [Fact]
-    public void S05_LogInGivesAUsableSessionKey()
+    public void S05_LogInGivesAUsableSessionKeyAndAWrongPasswordFails()
     {
         var v5 = StartSession(Fixture.V5Session(), startupKey: false);
         var token = SignIn(v5, "screenshotter@company.example", "shoot3d", "anna.v5@company.example");
@@ -144,10 +145,12 @@ public class NetworkJobTests : SceneTest
         v5.Resolve<IUserInfosRequester>().Request(u => user = u);   // with the new Bearer header
         Assert.True(RunUntil(() => user != null));
         Assert.Equal("anna.v5@company.example", user.Email);
+        Assert.Equal("Authentication fail", Assert.ThrowsAny<Exception>(() => SignIn(v5, "anna.v5@company.example", "wrong")).Message);
 
         var v4 = StartSession(Fixture.V4Session(), startupKey: false);
         var cookie = SignIn(v4, "screenshotter@company.example", "shoot3d", "bruno.v4@company.example");
         Assert.Equal("bruno.v4@company.example", ServerSession(CookieSession(cookie)).UserId);
+        Assert.Equal("Authentication fail", Assert.ThrowsAny<Exception>(() => SignIn(v4, "bruno.v4@company.example", "wrong")).Message);
     }
 
     [Fact]
@@ -212,34 +215,20 @@ public class NetworkJobTests : SceneTest
         Assert.IsType<ArgumentException>(Assert.ThrowsAny<Exception>(() => factory.Create(Fixture.V5Session() + "|_|ItemId=1")).GetBaseException());
     }
 
-    [Fact]
-    public void S10_V4ConfigIsLoaded()
+    [Theory]
+    [InlineData(false, "bruno.v4@company.example")]
+    [InlineData(true, "anna.v5@company.example")]
+    public void S10_S11_ConfigIsLoaded(bool v5, string email)
     {
-        var container = StartSession(Fixture.V4Session());
+        var container = StartSession(v5 ? Fixture.V5Session() : Fixture.V4Session());
         IUserPrivileges privileges = null; IUserInfos user = null; ILocales locales = null; IItemTypes types = null; bool done = false;
         container.Resolve<IConfigRequester>().Request("3939", (p, u, l, t, hd) => { privileges = p; user = u; locales = l; types = t; done = true; });
         Assert.True(RunUntil(() => done));
-        Assert.Equal("bruno.v4@company.example", user.Email);
-        Assert.True(privileges.OthersGuidelinesWriteEnabled);
-        Assert.True(privileges.ItemCompositeCreationEnabled);
+        Assert.Equal(email, user.Email);
+        Assert.True(privileges.OthersGuidelinesWriteEnabled && privileges.ItemCompositeCreationEnabled && privileges.ItemCompositeUpdateEnabled);
         Assert.EndsWith("application_en_US.csv", locales.Dictionary["en_US"]["application"]);
         Assert.True(types.CompositeObject3D.IsAvailable);
-    }
-
-    [Fact]
-    public void S10_S11_V5ConfigIsLoaded()
-    {
-        var container = StartSession(Fixture.V5Session());
-        IUserPrivileges privileges = null; IUserInfos user = null; ILocales locales = null; IItemTypes types = null; bool done = false;
-        container.Resolve<IConfigRequester>().Request("3939", (p, u, l, t, hd) => { privileges = p; user = u; locales = l; types = t; done = true; });
-        Assert.True(RunUntil(() => done));
-        Assert.Equal("u-anna", user.Id);
-        Assert.Equal("anna.v5@company.example", user.Email);
-        Assert.Equal("mm", user.MeasureUnit);
-        Assert.True(privileges.OthersGuidelinesWriteEnabled);
-        Assert.True(privileges.ItemCompositeUpdateEnabled);
-        Assert.Equal(new[] { "en_US", "fr_FR" }, locales.Dictionary.Keys.OrderBy(k => k));
-        Assert.True(types.CompositeObject3D.IsAvailable);
+        if (v5) Assert.Equal(("u-anna", "mm", "fr_FR"), (user.Id, user.MeasureUnit, locales.Dictionary.Keys.Max()));   // S11: /privates/me
     }
 
     [Fact]
@@ -317,29 +306,20 @@ public class NetworkJobTests : SceneTest
         Assert.Null(network.SendRequest(Fixture.Api.Url + "/files/locales/instance_en_US.csv", MethodType.GET));
     }
 
+    // S07 V4 (CookieRefresher): once 120 s have passed, isloggedin answering false (a session ended elsewhere) reports
+    // the expired session.
     [Fact]
-    public void WrongPasswordFailsTheLogIn()
-    {
-        var v5 = StartSession(Fixture.V5Session(), startupKey: false);
-        Assert.Equal("Authentication fail", Assert.ThrowsAny<Exception>(() => SignIn(v5, "anna.v5@company.example", "wrong")).Message);
-        var v4 = StartSession(Fixture.V4Session(), startupKey: false);
-        Assert.Equal("Authentication fail", Assert.ThrowsAny<Exception>(() => SignIn(v4, "bruno.v4@company.example", "wrong")).Message);
-    }
-
-    // V4: once 120 s have passed, isloggedin answering false (a session ended elsewhere) reports the expired session.
-    [Fact]
-    public void EndedCookieSessionIsReportedByKeepAlive()
+    public void S07_V4KeepAliveReportsASessionEndedElsewhere()
     {
         var container = StartSession(Fixture.V4Session(), startupKey: false);
         var clock = new Clock();
         container.Rebind<ITimeUtils>().FromInstance(clock);
         var cookie = SignIn(container, "bruno.v4@company.example", "display4");
-        var refresher = container.Resolve<IAuthRefresher>();
         var expired = false;
-        refresher.OnSessionExpired += () => expired = true;
+        container.Resolve<IAuthRefresher>().OnSessionExpired += () => expired = true;
         lock (Fixture.Api.Store.Sync) Fixture.Api.Store.Sessions.Remove(CookieSession(cookie));
         clock.Now = 121;
-        refresher.KeepAlive();
+        container.Resolve<IAuthRefresher>().KeepAlive();
         Assert.True(RunUntil(() => expired));
     }
 

@@ -48,16 +48,10 @@ public class PointOfSaleJobTests : SceneTest
     void DrawRoom()
     {
         LoadRoom();
-        UIMainController.Instance.TriggerAction(ActionName.CreateFloorPlan);
-        Assert.True(RunUntil(() => (pos = Object.FindObjectOfType<ModeledPointOfSaleItem>()) != null && pos.AssetTransform != null, 5));
+        (pos, _) = DrawFloorPlan();
         Assert.Same(pos, SceneManager.GetInstance().GetNode(pos.m_id));
-        var modifier = (ModeledPointOfSaleModifier)((ModifiableItemModel)pos.Model).Modifiers[0];
-        CommandManager.GetInstance().SetCommand<AddManipulatorCommand>(pos, 0, new ControlOutlineManipulator("outline_0"));
-        outline = modifier.ControlOutlines.Single();
+        outline = ((ModeledPointOfSaleModifier)((ModifiableItemModel)pos.Model).Modifiers[0]).ControlOutlines.Single();
         m = outline.Manipulator.Id;
-        foreach (var p in new[] { "-2, 0, -1", "2, 0, -1", "2, 0, 1", "-2, 0, 1" })
-            Cmd($"AddControlOutlineManipulatorController( {m}, -1, Vector3( {p} ) )");
-        Cmd($"CloseControlOutline( {pos.m_id}, {m}, true )");
     }
 
     // The scene camera set to look at a point from a given position; a left drag between two world points, aimed with it.

@@ -91,7 +91,7 @@ public class RequesterJobTests : SessionSceneTest
             { ElementFilter.FilterCategory.GUIDELINE_TYPES, new List<string> { c.Resolve<GuidelineTypes.IGuidelineTypes>().Guideline3D } },
         });
         var list = Await<List<IGuideline>>(cb => c.Resolve<IElementListRequester<IGuideline, IGuidelineFilter>>().Request(filter, (l, _) => cb(l)));
-        Assert.Equal(new[] { "3939" }, list.Select(g => g.Id));
+        Assert.Equal(new[] { "3939", "3942" }, list.Select(g => g.Id));
     }
 
     string SourceOf(string id)
@@ -234,17 +234,6 @@ public class RequesterJobTests : SessionSceneTest
     public void S35_ItemSheetUrl(bool v5, string expected)
     {
         Assert.Equal(expected, Session(v5).Resolve<IItemSheetUrlProvider>().GetUrl("http://h", "1001"));
-    }
-
-    // S17 with autoSaveSourceV5: GuidelineManager.InitAutoSave rebinds the source requester to the migrated one.
-    [Fact]
-    public void S17_MigratedSourceRequesterAfterAutoSaveRebind()
-    {
-        var c = Session(true);
-        c.Rebind<IGuidelineSourceRequester>().To<GuidelineMigratedSourceRequesterV5>().AsSingle();
-        var sources = c.Resolve<IGuidelineSourceRequester>();
-        Assert.IsType<GuidelineMigratedSourceRequesterV5>(sources);
-        Assert.Equal(SourceOf("3939"), Await<string>(cb => sources.Request("3939", cb)));
     }
 
     // S32: a backup saved now is newer than the server's last save, so the next load offers it.

@@ -17,7 +17,7 @@ public class ScreenshoterJobTests
 
     // Writes the job (JobModel JSON: the session part for V5 (apiVersion set) or V4 (none), then the job's own part), runs the Player and
     // answers the output folder and exitCode.txt's text.
-    (string dir, string exitCode) Run(bool v5, string job)
+    internal (string dir, string exitCode) Run(bool v5, string job)
     {
         var dir = Path.Combine(Path.GetTempPath(), "scr-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
@@ -47,14 +47,16 @@ public class ScreenshoterJobTests
         return texture;
     }
 
-    // B08 + X08: a thumbnails job for item 1001 logs in (V5), loads the item, shoots a front ortho PNG sized from the
-    // item's dimensions at the job's ppi, with a transparent background, logs out and writes "True".
+    // B08 + X08: a thumbnails job logs in (V5), skips an item that cannot be loaded (9999), loads item 1001, shoots a front
+    // ortho PNG sized from the item's dimensions at the job's ppi, with a transparent background, logs out and writes "True".
     [Fact]
-    public void X08_ItemThumbnailIsShot()
+    public void X08_B08_ItemThumbnailIsShotAfterAnUnloadableItem()
     {
-        var (dir, exitCode) = Run(true, "\"exportType\": \"Thumbnails\", \"thumbnailSettings\": { \"items\": [ { \"id\": \"1001\", " +
+        var (dir, exitCode) = Run(true, "\"exportType\": \"Thumbnails\", \"thumbnailSettings\": { \"items\": [ { \"id\": \"9999\", \"imageSize\": \"64,64\", " +
+                                        "\"shoots\": [ { \"orientation\": \"Front\", \"fileName\": \"9999.png\" } ] }, { \"id\": \"1001\", " +
                                         "\"imageSize\": \"256,256\", \"imagePpi\": \"72\", \"shoots\": [ { \"orientation\": \"Front\", \"fileName\": \"1001_front.png\" } ] } ] }");
         Assert.Equal("True", exitCode);
+        Assert.False(File.Exists(Path.Combine(dir, "9999.png")));
         var png = Png(Path.Combine(dir, "1001_front.png"));
         Assert.True(png.width > 0 && png.height > png.width);   // the serum box is taller than wide
         Assert.Equal(0f, png.GetPixel(0, 0).a);
@@ -124,16 +126,12 @@ public class ScreenshoterJobTests
         Assert.Contains(dae.Descendants(), e => e.Name.LocalName == "visual_scene");
     }
 
-    // ScreenshoterManager.OnScreenshotDone: an item that cannot be loaded fails a thumbnails job alone, but a thumbnails
-    // job goes on with its next item and succeeds when one item was shot.
-    [Theory]
-    [InlineData("9999", "False")]
-    [InlineData("9999,1001", "True")]
-    public void B08_ThumbnailsJobSkipsAnUnloadableItem(string ids, string expected)
+    // ScreenshoterManager.OnScreenshotDone: a thumbnails job whose only item cannot be loaded fails.
+    [Fact]
+    public void B08_AThumbnailsJobOfOnlyAnUnloadableItemFails()
     {
-        var items = string.Join(", ", ids.Split(',').Select(id => "{ \"id\": \"" + id + "\", \"imageSize\": \"64,64\", \"shoots\": [ { \"orientation\": \"Perspective\", \"fileName\": \"p" + id + ".png\" } ] }"));
-        var (dir, exitCode) = Run(true, "\"exportType\": \"Thumbnails\", \"thumbnailSettings\": { \"items\": [ " + items + " ] }");
-        Assert.Equal(expected, exitCode);
-        Assert.Equal(expected == "True", File.Exists(Path.Combine(dir, "p1001.png")));
+        var (_, exitCode) = Run(true, "\"exportType\": \"Thumbnails\", \"thumbnailSettings\": { \"items\": [ { \"id\": \"9999\", \"imageSize\": \"64,64\", " +
+                                      "\"shoots\": [ { \"orientation\": \"Perspective\", \"fileName\": \"p9999.png\" } ] } ] }");
+        Assert.Equal("False", exitCode);
     }
 }

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using Zenject;
 
-// The start (B01 compose the scene, B03 managers from prefabs, B05 standalone start, B07 app version, E01 logging),
+// The start (B01 compose the scene, B02 editor session, B03 managers from prefabs, B05 standalone start, B07 app version, E01 logging),
 // through the scene root that example/Player builds.
 [Collection("api")]
 public class StartJobTests : SceneTest
@@ -57,6 +57,35 @@ public class StartJobTests : SceneTest
         }
         Assert.NotNull(Object.FindObjectOfType<InputController>());
         Assert.NotNull(SceneManager.GetInstance());
+    }
+
+    // A V5 session whose token ends within the hour: the requests carry the session headers, the keep-alive refreshes
+    // the token, the HD setting is set from the config (V5: off) and the activity logger posts the opening.
+    [Fact]
+    public void B02_AV5SessionSetsTheHeadersKeepsAliveAndLogsTheOpening()
+    {
+        var store = Fixture.Api.Store;
+        string token;
+        int from, posts;
+        lock (store.Sync)
+        {
+            var lifetime = store.TokenLifetime;
+            store.TokenLifetime = System.TimeSpan.FromMinutes(30);
+            token = store.IssueToken(store.FindUser("u-anna"), "local");
+            store.TokenLifetime = lifetime;
+            (from, posts) = (store.Requests.Count, store.Analytics.Count);
+        }
+        PlayerPrefs.DeleteKey("useHDImages_local");
+        Player.LoadDisplayScene();
+        GuidelineManager.GetInstance().SetClientSessionInfo(Fixture.V5Session().Replace(ApiFixture.V5Token, token));
+        Assert.True(RunUntil(() => { lock (store.Sync) return store.Analytics.Skip(posts).Any(a => a.Body.Contains("u-anna") && a.Body.Contains("3Deditor_guideline_opened")); }));
+        List<LorredorApi.RequestRecord> requests;
+        lock (store.Sync) requests = store.Requests.Skip(from).ToList();
+        var me = requests.First(r => r.Path == "/api/privates/me").Headers;
+        Assert.Equal(("1", "DISPLAY EDITOR 3D", "4.20.0", "local"), (me["unity"], me["x-lorredor-application"], me["x-lorredor-application-version"], me["x-lorredor-instance"]));
+        Assert.Contains(requests, r => r.Path == "/api/auth/token/refresh" && r.Status == 200);
+        Assert.True(PlayerPrefs.HasKey("useHDImages_local"));
+        Assert.Equal(0, PlayerPrefs.GetInt("useHDImages_local"));
     }
 
     [Fact]

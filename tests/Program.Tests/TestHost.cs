@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System;
+using System.Linq;
 using LorredorApi;
 using UnityEngine;
 using Xunit;
@@ -95,6 +96,25 @@ public abstract class SceneTest : IDisposable
     // Runs frames until the condition holds (at most the given seconds of real time).
     protected static bool RunUntil(Func<bool> condition, float seconds = 20f) =>
         Host.Run(condition, (int)(seconds / Host.FrameSeconds));
+
+    // A floor plan drawn in the loaded Display scene as a user draws it: created from the toolbar (in modify mode), an outline
+    // manipulator added, a 4 m x 2 m room's corners laid by the typed commands and the outline closed.
+    protected static (ModeledPointOfSaleItem pos, LORREDOR.Displayer.Modifier.ModeledPointOfSale.ControlOutlineManipulator outline) DrawFloorPlan()
+    {
+        var commands = CommandManager.GetInstance();
+        LORREDOR.UI.Interface.UIMainController.Instance.TriggerAction(LORREDOR.UI.Interface.ActionName.CreateFloorPlan);
+        ModeledPointOfSaleItem pos = null;
+        Assert.True(RunUntil(() => (pos = UnityEngine.Object.FindObjectOfType<ModeledPointOfSaleItem>()) != null && pos.AssetTransform != null, 5));
+        var outline = new LORREDOR.Displayer.Modifier.ModeledPointOfSale.ControlOutlineManipulator("outline_0");
+        commands.SetCommand<LORREDOR.Displayer.Commands.AddManipulatorCommand>(pos, 0, outline);
+        foreach (var p in new[] { "-2, 0, -1", "2, 0, -1", "2, 0, 1", "-2, 0, 1" }.Select(p => $"AddControlOutlineManipulatorController( {outline.Id}, -1, Vector3( {p} ) )")
+                     .Append($"CloseControlOutline( {pos.m_id}, {outline.Id}, true )"))
+        {
+            commands.SetCommand(p);
+            Host.Frame();
+        }
+        return (pos, outline);
+    }
 
     public void Dispose() => Host.Reset();
 }

@@ -9,8 +9,8 @@ using Xunit;
 using Zenject;
 
 // The user interface (U01 actions, U02/U20 shortcuts, U03 modes, U04 camera UI, U05 library, U06 inspector, U07 binding,
-// U08 popups, U09 notifications, U10 tooltips, U11 action buttons, U12 loading wheel, U13 rights, U14 warnings, U15 settings,
-// U16 help, U17 styles, U18 cursor), driven in the Display scene the way a click (or a key) drives it.
+// U08 popups, U09 notifications, U10 tooltips, U11 action buttons and text-field focus, U12 loading wheel, U13 rights,
+// U14 warnings, U15 settings, U16 help, U17 styles, U18 cursor), driven in the Display scene the way a click (or a key) drives it.
 [Collection("api")]
 public class UiJobTests : SceneTest
 {
@@ -137,18 +137,6 @@ public class UiJobTests : SceneTest
     }
 
     [Fact]
-    public void U03_GridToggleShowsTheGridAndUndoButtonFollowsTheStack()
-    {
-        LoadDisplay();
-        Assert.False(UIMainController.Instance.CheckActivation(ActionName.Undo));
-        UIMainController.Instance.TriggerToggle(ToggleName.ShowGrid, true);
-        Assert.True(GraphicsManager.GetInstance().ShowGrid);
-        CommandManager.GetInstance().SetCommand("Select( 1 )");
-        Host.Frame();
-        Assert.True(UIMainController.Instance.CheckActivation(ActionName.Undo));
-    }
-
-    [Fact]
     public void U14_WarningsPanelCountsTheArchivedItemAndSelectsIt()
     {
         LoadDisplay();
@@ -192,20 +180,39 @@ public class UiJobTests : SceneTest
         Assert.True(RunUntil(() => Shown<LoadingWheel>() == null, 20));
     }
 
+    // The toolbar's grid toggle (U03) and the "toggleGrid"/undo shortcuts (U02, U20: another combo is another event) drive
+    // the grid and the undo stack, which the undo button follows; keys typed into a text field (the new note's comment) are
+    // no shortcuts until it is deselected (U11).
     [Fact]
-    public void U02_U20_ShortcutKeysToggleTheGridAndUndoButAModifierChangesTheShortcut()
+    public void U02_U03_U11_U20_ToggleAndShortcutsDriveTheGridAndUndoButNotWhileTyping()
     {
         LoadDisplay();
+        var ui = UIMainController.Instance;
         var graphics = GraphicsManager.GetInstance();
         bool grid = graphics.ShowGrid;
+        ui.TriggerToggle(ToggleName.ShowGrid, !grid);
+        Assert.Equal(!grid, graphics.ShowGrid);
         Host.PressKeys(KeyCode.G);
-        Assert.Equal(!grid, graphics.ShowGrid);
-        Host.PressKeys(KeyCode.LeftShift, KeyCode.G);   // another combo: not "toggleGrid"
-        Assert.Equal(!grid, graphics.ShowGrid);
+        Assert.Equal(grid, graphics.ShowGrid);
+        Host.PressKeys(KeyCode.LeftShift, KeyCode.G);
+        Assert.Equal(grid, graphics.ShowGrid);
+        Assert.False(ui.CheckActivation(ActionName.Undo));
         CommandManager.GetInstance().SetCommand("Select( 1 )");
         Host.Frame();
+        Assert.True(ui.CheckActivation(ActionName.Undo));
         Host.PressKeys(KeyCode.LeftControl, KeyCode.Z);
         Assert.Empty(CommandManager.GetInstance().GetUndoStack());
+        CommandManager.GetInstance().SetCommand("AddNoteV2( 2, Vector3(0,0.3,0) )");
+        Host.Frame();
+        var events = UnityEngine.EventSystems.EventSystem.current;
+        events.SetSelectedGameObject(UnityEngine.Object.FindObjectOfType<PanelNoteController>().inputComment.gameObject);
+        Host.Frame();
+        Host.PressKeys(KeyCode.G);
+        Assert.Equal(grid, graphics.ShowGrid);
+        events.SetSelectedGameObject(null);
+        Host.Frame();
+        Host.PressKeys(KeyCode.G);
+        Assert.Equal(!grid, graphics.ShowGrid);
     }
 
     [Fact]

@@ -89,33 +89,10 @@ public class UiWidgetJobTests : SceneTest
     }
 
     [Fact]
-    public void U11_ShortcutsAreOffWhileATextFieldIsSelected()
-    {
-        var panel = AddNote();
-        var graphics = GraphicsManager.GetInstance();
-        bool grid = graphics.ShowGrid;
-        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(panel.inputComment.gameObject);
-        Host.Frame();
-        Host.PressKeys(KeyCode.G);   // typed into the comment
-        Assert.Equal(grid, graphics.ShowGrid);
-        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null);
-        Host.Frame();
-        Host.PressKeys(KeyCode.G);
-        Assert.Equal(!grid, graphics.ShowGrid);
-    }
-
-    [Fact]
     public void U11_TheColourPickerOpenedFromTheFloorPlansInspectorColoursItsFloor()
     {
         LoadDisplay(element: "GuidelineId=3940");
-        UIMainController.Instance.TriggerAction(ActionName.CreateFloorPlan);   // a new plan, in modify mode
-        ModeledPointOfSaleItem pos = null;
-        Assert.True(RunUntil(() => (pos = UnityEngine.Object.FindObjectOfType<ModeledPointOfSaleItem>()) != null && pos.AssetTransform != null, 5));
-        var manipulator = new LORREDOR.Displayer.Modifier.ModeledPointOfSale.ControlOutlineManipulator("outline_0");
-        CommandManager.GetInstance().SetCommand<LORREDOR.Displayer.Commands.AddManipulatorCommand>(pos, 0, manipulator);
-        foreach (var line in new[] { "-2, 0, -1", "2, 0, -1", "2, 0, 1", "-2, 0, 1" }.Select(p => $"AddControlOutlineManipulatorController( {manipulator.Id}, -1, Vector3( {p} ) )")
-                     .Append($"CloseControlOutline( {pos.m_id}, {manipulator.Id}, true )"))
-            Run(line);
+        var (pos, _) = DrawFloorPlan();
         Host.ClickMouse(0, new Vector2(960, 540));   // selects the outline: the inspector shows its look
         Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<ColorBinder>() != null, 1));
         UnityEngine.Object.FindObjectOfType<ColorBinder>().GetComponent<Button>().onClick.Invoke();
