@@ -47,6 +47,7 @@ public static class Player
                 ((Behaviour)camera.AddComponent(mode)).enabled = false;
             }
             camera.GetComponent<Guideline3d.BlueprintCameraMode>().m_renderConfigs = BlueprintRenderConfigs();   // the blueprint export's dpi presets
+            camera.GetComponent<WalkCameraMode>().m_collisionLayers = LORREDOR.Displayer.Layers.LayerDefines.allPickablesMask;   // the walk's floor probe: items and floor, shown or hidden
             camera.AddComponent<Guideline3d.GuidelineCameraController>().enabled = false;
             camera.AddComponent<PostProcessingSwitch>();
             var ui = new GameObject("UI");

@@ -106,8 +106,10 @@ public class DisplayJobTests : SceneTest
         Assert.Equal(new[] { N(3) }, ManipulationsManager.GetInstance().SelectedNodes);
         Console("HideSelection()\n");
         Assert.False(N(3).IsVisible);
-        Console("UnhideAll()\nSelect(2)\nLock()\n");
-        Assert.True(N(3).IsVisible);
+        Console("UnhideAll()\nSelect(2)\nHideOthers()\n");
+        Assert.Equal(new[] { false, true, false }, new[] { 1, 2, 3 }.Select(id => N(id).IsVisible));
+        Console("UnhideAll()\nLock()\n");
+        Assert.True(N(1).IsVisible && N(3).IsVisible);
         Assert.True(((Item)N(2)).Model.IsLocked);
         Console("UnlockAll()\n");
         Assert.False(((Item)N(2)).Model.IsLocked);
@@ -186,6 +188,20 @@ public class DisplayJobTests : SceneTest
         Assert.True(CommandManager.GetInstance().IsSceneAltered);
     }
 
+    // B14: a read-only session never unblocks the commands altering the scene; the selection commands still run.
+    [Fact]
+    public void B14_AReadOnlySessionRefusesCommandsAlteringTheScene()
+    {
+        var logs = new System.Collections.Generic.List<string>();
+        Application.logMessageReceived += (message, stack, type) => logs.Add(message);
+        Load(Fixture.V5Session() + "|_|ReadOnly=true");
+        Console("Select(2)\nHideSelection()\nAddToSelection(3)\n");
+        Assert.True(N(2).IsVisible);
+        Assert.Contains(logs, l => l.EndsWith("] Block command altering scene : HideSelection. \n"));
+        Assert.Equal(new[] { N(2), N(3) }, ManipulationsManager.GetInstance().SelectedNodes);
+        Assert.False(CommandManager.GetInstance().IsSceneAltered);
+    }
+
     [Fact]
     public void B15_TheActionLogIsFlushedToTheServer()
     {
@@ -242,11 +258,18 @@ public class DisplayJobTests : SceneTest
     public void D27_ReplaceSwapsTheSelectedItemAtItsPlace()
     {
         Load(Fixture.V5Session());
-        var position = N(2).transform.position;
-        Console("Select(2)\nReplace(1002)\n");
+        Console("Select(1)\nDropAt(-1, Vector3(1,0,0.5), Vector3(0,1,0), Vector3(0,0,1), 1, Default)\n");
+        var poses = new[] { 1, 2, 3 }.Select(id => (N(id).transform.position, N(id).transform.rotation)).ToList();
+        Console("Replace(1002)\n");
         var replacement = SceneManager.GetInstance().GetAllNodes().OfType<Item>().Single(i => !i.IsDeleted && i.Model.GetExternalId() == "1002");
-        Assert.Equal(position, replacement.transform.position);
-        Assert.True(N(2) == null || N(2).IsDeleted);
+        Assert.Equal(poses[0], (replacement.transform.position, replacement.transform.rotation));
+        Assert.True(N(1).IsDeleted);
+        Assert.All(new[] { 2, 3 }, id => Assert.Same(replacement, N(id).Parent));
+        Console("Undo()\n");
+        Assert.True(replacement.IsDeleted);
+        Assert.False(N(1).IsDeleted);
+        Assert.All(new[] { 2, 3 }, id => Assert.Same(N(1), N(id).Parent));
+        Assert.All(new[] { 1, 2, 3 }, id => Assert.True((N(id).transform.position - poses[id - 1].position).magnitude < 1e-4f && Quaternion.Angle(N(id).transform.rotation, poses[id - 1].rotation) < 0.01f));
     }
 
     [Fact]

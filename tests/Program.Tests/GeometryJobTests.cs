@@ -69,9 +69,9 @@ public class GeometryJobTests : SceneTest
     }
 
     // X22: a SmartScale part (in an item's bundle) scaled 2x on X keeps its borders' width: border vertices are pulled back
-    // by the inverse scale, inner vertices stretch.
+    // by the inverse scale, inner vertices stretch. A SmartUvMapping part re-tiles its UVs when its item is scaled.
     [Fact]
-    public void X22_SmartScaleKeepsBorders()
+    public void X22_SmartScaleKeepsBordersAndSmartUvMappingRetiles()
     {
         var go = new GameObject("frame");
         go.SetActive(false);
@@ -87,6 +87,21 @@ public class GeometryJobTests : SceneTest
         RunUntil(() => go.GetComponent<MeshFilter>().sharedMesh.name == "_smartScaleMesh", 1);
         var xs = go.GetComponent<MeshFilter>().sharedMesh.vertices.Select(v => v.x).ToArray();
         Assert.Equal(new[] { -0.5f, -0.475f, 0f, 0.475f, 0.5f }, xs.Select(x => (float)System.Math.Round(x, 4)));
+
+        // SmartUvMapping on a part of the loaded wall unit (node 1), uv size 0.5: the typed Scale(2,1,1) gives s = (4,2,2), and
+        // each vertex is box-mapped by its normal: right -> (s.z z, s.y y), up -> (s.x x, s.z z), back -> (s.x x, s.y y).
+        Player.LoadDisplayScene();
+        GuidelineManager.GetInstance().SetClientSessionInfo(Fixture.V5Session());
+        Assert.True(RunUntil(Player.IsSceneReady, 60));
+        var part = new GameObject("tiles");
+        part.transform.SetParent(SceneManager.GetInstance().GetNode(1).AssetTransform, false);
+        part.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { new Vector3(0.5f, 0.25f, 0.1f), new Vector3(0.3f, 1, 0.2f), new Vector3(0.25f, 0.5f, 0) },
+            normals = new[] { Vector3.right, Vector3.up, Vector3.back }, triangles = new[] { 0, 1, 2 } };
+        part.AddComponent<SmartUvMapping>().m_uvSize = 0.5f * Vector3.one;
+        Host.Frame();
+        foreach (var line in new[] { "Select( 1 )", "Scale( Vector3(2, 1, 1) )" }) { CommandManager.GetInstance().SetCommand(line); Host.Frame(); }
+        Assert.Equal(new[] { new Vector2(0.2f, 0.5f), new Vector2(1.2f, 0.4f), new Vector2(1, 1) },
+            part.GetComponent<MeshFilter>().sharedMesh.uv.Select(uv => new Vector2((float)System.Math.Round(uv.x, 4), (float)System.Math.Round(uv.y, 4))));
     }
 
     // X25: a camera view added with the typed command is written in the saved source's <cameras> (CamerasWriter) and read

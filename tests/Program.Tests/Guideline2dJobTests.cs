@@ -79,4 +79,31 @@ public class Guideline2dJobTests : SceneTest
         Assert.False(gondola.IsDeleted);
         Assert.All(gondola.GetComponentsInChildren<Item>().Where(i => i != gondola), i => Assert.True(i.IsDeleted));
     }
+
+    // D36 on a G2dItem: one G2dItem per bay at ref + (bay x + width/2 - bays centre x 1.0, 0, bay z + depth/2 - centre z 0.2),
+    // each building only its bay (shelf where it was); the stock goes to the bay whose bounds hold it. Undo restores the one.
+    [Fact]
+    public void D36_BreakCompositeSplitsA2dGuidelineIntoOneItemPerBay()
+    {
+        Load();
+        Command("Import2dGuideline(3941, Vector3(2,0,0), -1)");
+        var g2d = Object.FindObjectsOfType<G2dItem>().Single();
+        Command($"Select({g2d.m_id})");
+        Command("BreakComposite()");
+        var split = Object.FindObjectsOfType<G2dItem>().Where(g => !g.IsDeleted).OrderBy(g => g.transform.position.x).ToList();
+        Assert.True(g2d.IsDeleted);
+        Assert.Equal(2, split.Count);
+        for (int k = 0; k < 2; k++)
+        {
+            AssertNear(new Vector3(1.5f + k, 0f, 0f), split[k].transform.position);
+            AssertNear(new Vector3(1.5f + k, 0.49f, 0f), split[k].transform.Find("baysRoot").Cast<Transform>().Single().Find("shelf").position);
+        }
+        AssertStock(split[0], 1.12f, 0.5f);
+        Assert.Empty(split[1].Children);
+
+        Command("Undo()");
+        Assert.False(g2d.IsDeleted);
+        Assert.All(split, g => Assert.True(g.IsDeleted));
+        AssertStock(g2d, 1.12f, 0.5f);
+    }
 }

@@ -190,13 +190,15 @@ public class ManipulationJobTests : SceneTest
         var camera = Camera.main.transform;
         camera.position = new Vector3(0, 1.5f, -4);   // 3939's authoring view: above the floor (y 0), off the shelf
         GuidelineUIManager.GetInstance().SetWalkCameraMode();
-        Vector3 Walk(KeyCode key) { for (int i = 0; i < 10; i++) Host.PressKeys(key); return camera.position; }
+        Vector3 Walk(KeyCode key, int frames = 10) { for (int i = 0; i < frames; i++) Host.PressKeys(key); return camera.position; }
         var start = Walk(KeyCode.None);   // the mode takes its place first
-        var forward = Walk(KeyCode.UpArrow);   // the camera looks along +z
-        Assert.True(forward.z - start.z > 0.2f && Mathf.Abs(forward.x - start.x) < 1e-3f, $"{start} → {forward}");
-        var left = Walk(KeyCode.LeftArrow);
-        Assert.True(forward.x - left.x > 0.1f && Mathf.Abs(forward.z - left.z) < 1e-3f, $"{forward} → {left}");
-        Assert.True(Walk(KeyCode.DownArrow).z < left.z - 0.2f);
+        var forward = Walk(KeyCode.UpArrow);   // the camera looks along +z: 10 frames of 1/60 s at 2 m/s walk 1/3 m
+        Assert.True(Mathf.Abs(forward.z - start.z - 1f / 3) < 1e-3f && Mathf.Abs(forward.x - start.x) < 1e-3f, $"{start} → {forward}");
+        var left = Walk(KeyCode.LeftArrow);   // and at 1.5 m/s strafe 0.25 m
+        Assert.True(Mathf.Abs(forward.x - left.x - 0.25f) < 1e-3f && Mathf.Abs(forward.z - left.z) < 1e-3f, $"{forward} → {left}");
+        Assert.True(Mathf.Abs(left.z - Walk(KeyCode.DownArrow).z - 1f / 3) < 1e-3f);
+        camera.position = new Vector3(0, -2, -4);   // under the floor: the floor probe climbs to it and stands the walker on it,
+        Assert.True(Mathf.Abs(Walk(KeyCode.None, 30).y - 1) < 0.05f, camera.position.ToString());   // its 2 m capsule's centre 1 m up
     }
 
     [Fact]

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
+using LORREDOR.Displayer.Layers;
 using Xunit;
 
 // Issue 9: graphics utilities and rendering services in the Display scene as the Player builds it (guideline 3939: wall
@@ -99,7 +100,7 @@ public class RenderingJobTests : SceneTest
     // of its size: a serum (0.12 m high) seen at the camera's 36 deg: 0.06 / tan(18 deg) / 1% = 18.5 m -> layer 30; the
     // wall unit (1.8 m): 277 m, beyond the last -> the default layer.
     [Fact]
-    public void X27_PickablesGetTheirContributionCullLayer()
+    public void X27_PickablesGetTheirContributionCullLayerAndHiddenOnesTheInvisibleLayer()
     {
         Player.LoadDisplayScene();
         var managerObject = new GameObject("ContributionCullingManager");
@@ -115,6 +116,13 @@ public class RenderingJobTests : SceneTest
         Assert.Equal(new[] { 12.5f, 25f, 50f }, camera.layerCullDistances.Skip(29));
         Assert.Equal(36f, camera.fieldOfView, 0);
         Assert.Equal(30, SceneManager.GetInstance().GetNode(2).NodeObjects.First().gameObject.layer);
-        Assert.Equal(0, SceneManager.GetInstance().GetNode(1).NodeObjects.First().gameObject.layer);
+        var unit = SceneManager.GetInstance().GetNode(1).NodeObjects.First().gameObject;
+        Assert.Equal(0, unit.layer);
+
+        // LayerVisibility: the hidden wall unit goes to the Invisible layer, out of the visible layers' mask; unhidden, back to its own.
+        foreach (var line in new[] { "Select( 1 )", "HideSelection()" }) { CommandManager.GetInstance().SetCommand(line); Host.Frame(); }
+        Assert.Equal((LayerDefines.invisible, 0), (unit.layer, LayerDefines.allVisibleMask & (1 << unit.layer)));
+        CommandManager.GetInstance().SetCommand("UnhideAll()");
+        Assert.Equal(0, unit.layer);
     }
 }

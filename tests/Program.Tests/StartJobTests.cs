@@ -105,6 +105,29 @@ public class StartJobTests : SceneTest
         Assert.True(CommandManager.GetInstance() == null);   // a destroyed manager of an earlier scene counts as none, as in Unity
     }
 
+    // B05 as the player starts: `Player display -session <s> -proxy <mode> -url <host:port>` in its own process (StandaloneManager
+    // reads the process's command line). The session's API host has no DNS entry: the guideline loads only through a proxy,
+    // the -url one when manual, the system's (HTTP_PROXY) when system, which then ignores a dead -url.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void B05_TheCommandLineSessionLoadsThroughTheCommandLineProxy(bool system)
+    {
+        var start = new System.Diagnostics.ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+        foreach (var arg in new[] { System.IO.Path.Combine(System.AppContext.BaseDirectory, "Player.dll"), "display", "-session", Fixture.V5Session().Replace(Fixture.Api.Url,
+                     "http://proxied-host.invalid"), "-proxy", system ? "system" : "manual", "-url", system ? "127.0.0.1:1" : new System.Uri(Fixture.Api.Url).Authority })
+            start.ArgumentList.Add(arg);
+        if (system) start.Environment["HTTP_PROXY"] = Fixture.Api.Url;
+        using var process = System.Diagnostics.Process.Start(start);
+        process.ErrorDataReceived += (_, _) => { };
+        process.BeginErrorReadLine();
+        process.StandardInput.WriteLine("Select(2)");   // node 2 exists only once guideline 3939 is loaded
+        process.StandardInput.Close();
+        var output = process.StandardOutput.ReadToEnd();
+        Assert.True(process.WaitForExit(120_000));
+        Assert.Equal("[COMMAND] Select( 2 )", output.Trim());
+    }
+
     [Fact]
     public void B07_AppVersionComesFromItsResource()
     {
