@@ -16,9 +16,7 @@ public class AnimatedJobTests : SceneTest
     [Fact]
     public void D19_D37_NextVariantPlaysTheNextClipAndUndoGoesBack()
     {
-        Player.LoadDisplayScene();
-        GuidelineManager.GetInstance().SetClientSessionInfo(Fixture.V5Session());
-        Assert.True(RunUntil(Player.IsSceneReady, 60));
+        OpenGuideline(Fixture.V5Session());
         Console($"CreateItem(1020, Vector3(0,0,0), Quaternion(0,0,0,1), {SceneManager.GetInstance().GetRootNode().m_id}, Default, false, null)\n");
         AnimatedItem mannequin = null;
         Assert.True(RunUntil(() => (mannequin = Object.FindObjectOfType<AnimatedItem>()) != null && mannequin.IsLoaded, 10));

@@ -14,9 +14,7 @@ public class AssetJobTests : SceneTest
 
     void Load()
     {
-        Player.LoadDisplayScene();
-        GuidelineManager.GetInstance().SetClientSessionInfo(Fixture.V5Session());
-        Assert.True(RunUntil(Player.IsSceneReady, 60));
+        OpenGuideline(Fixture.V5Session());
     }
 
     List<LorredorApi.RequestRecord> Requests(string path)

@@ -12,9 +12,7 @@ public class CameraJobTests : SceneTest
 
     Transform LoadFramed()
     {
-        Player.LoadDisplayScene();
-        GuidelineManager.GetInstance().SetClientSessionInfo(Fixture.V5Session());
-        Assert.True(RunUntil(Player.IsSceneReady, 60));
+        OpenGuideline(Fixture.V5Session());
         CameraController.Main.FocusOnScene(CameraController.ViewOrientation.Front, false);   // looks along +z at the shelf
         Host.MoveMouse(Center);   // the pointer hovers the shelf: the pick the modes start from
         return Camera.main.transform;
@@ -89,9 +87,7 @@ public class CameraJobTests : SceneTest
     [Fact]
     public void M25_TheFloorPlanOutlineIsDrawnAsAQuadStripPerSideAndAScreenSizedSpherePerCorner()
     {
-        Player.LoadDisplayScene();
-        GuidelineManager.GetInstance().SetClientSessionInfo(Fixture.V5Session("GuidelineId=3940"));
-        Assert.True(RunUntil(Player.IsSceneReady, 60));
+        OpenGuideline(Fixture.V5Session("GuidelineId=3940"));
         var (pos, outline) = DrawFloorPlan();
         var corners = new[] { new Vector3(-2, 0, -1), new Vector3(2, 0, -1), new Vector3(2, 0, 1), new Vector3(-2, 0, 1) };
         var line = pos.GetComponentInChildren<HUDLineRenderer>();

@@ -17,9 +17,7 @@ public class ConsoleJobTests : SceneTest
     void LoadDisplay(string label)
     {
         AppVersion.Instance.Label = label;
-        Player.LoadDisplayScene();
-        GuidelineManager.GetInstance().SetClientSessionInfo(Fixture.V4Session());   // V4: the 2D import asks a V4 theme list
-        Assert.True(RunUntil(Player.IsSceneReady, 60));
+        OpenGuideline(Fixture.V4Session());   // V4: the 2D import asks a V4 theme list
     }
 
     static void Submit(string text)

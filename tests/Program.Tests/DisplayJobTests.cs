@@ -13,9 +13,7 @@ public class DisplayJobTests : SceneTest
 
     void Load(string session)
     {
-        Player.LoadDisplayScene();
-        GuidelineManager.GetInstance().SetClientSessionInfo(session);
-        Assert.True(RunUntil(Player.IsSceneReady, 60));
+        OpenGuideline(session);
     }
 
     static string Console(string lines)

@@ -23,9 +23,7 @@ public class DragJobTests : SceneTest
 
     Item LoadWithBottle(CameraController.ViewOrientation view = CameraController.ViewOrientation.Front)
     {
-        Player.LoadDisplayScene();
-        GuidelineManager.GetInstance().SetClientSessionInfo(Fixture.V5Session());
-        Assert.True(RunUntil(Player.IsSceneReady, 60));
+        OpenGuideline(Fixture.V5Session());
         var bottle = Create("1001", new Vector3(0.3f, 0, -0.6f));
         CameraController.Main.FocusOnScene(view, false);
         GuidelineUIManager.GetInstance().SetManipMode(ManipMode.Move);

@@ -21,9 +21,7 @@ public class ExportModelJobTests : SceneTest
     // export config (the model's item key 1) and the saved file.
     (LorredorApi.ExportJob job, XElement config, byte[] file) Export(ActionName action, Action dialog = null, Action before = null)
     {
-        Player.LoadDisplayScene();
-        GuidelineManager.GetInstance().SetClientSessionInfo(Fixture.V4Session());
-        Assert.True(RunUntil(Player.IsSceneReady, 60));
+        OpenGuideline(Fixture.V4Session());
         before?.Invoke();
         Fixture.Api.Store.ExportPollsBeforeDone = 0;
         try

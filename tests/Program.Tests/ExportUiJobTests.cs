@@ -14,9 +14,7 @@ public class ExportUiJobTests : SceneTest
 
     void LoadDisplay()
     {
-        Player.LoadDisplayScene();
-        GuidelineManager.GetInstance().SetClientSessionInfo(Fixture.V5Session("GuidelineId=3939"));
-        Assert.True(RunUntil(Player.IsSceneReady, 60));
+        OpenGuideline(Fixture.V5Session("GuidelineId=3939"));
     }
 
     // X04: the ExportPNG action opens the PNG export dialog; Generate sends guideline 3939's export with the main

@@ -90,9 +90,7 @@ public class GeometryJobTests : SceneTest
 
         // SmartUvMapping on a part of the loaded wall unit (node 1), uv size 0.5: the typed Scale(2,1,1) gives s = (4,2,2), and
         // each vertex is box-mapped by its normal: right -> (s.z z, s.y y), up -> (s.x x, s.z z), back -> (s.x x, s.y y).
-        Player.LoadDisplayScene();
-        GuidelineManager.GetInstance().SetClientSessionInfo(Fixture.V5Session());
-        Assert.True(RunUntil(Player.IsSceneReady, 60));
+        OpenGuideline(Fixture.V5Session());
         var part = new GameObject("tiles");
         part.transform.SetParent(SceneManager.GetInstance().GetNode(1).AssetTransform, false);
         part.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { new Vector3(0.5f, 0.25f, 0.1f), new Vector3(0.3f, 1, 0.2f), new Vector3(0.25f, 0.5f, 0) },
@@ -112,9 +110,7 @@ public class GeometryJobTests : SceneTest
         string Source() { lock (Fixture.Api.Store.Sync) return Fixture.Api.Store.Sources["3939"]; }
         void Load()
         {
-            Player.LoadDisplayScene();
-            GuidelineManager.GetInstance().SetClientSessionInfo(Fixture.V5Session());
-            Assert.True(RunUntil(Player.IsSceneReady, 60));
+            OpenGuideline(Fixture.V5Session());
         }
         var original = Source();
         try

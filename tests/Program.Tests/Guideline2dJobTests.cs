@@ -21,9 +21,7 @@ public class Guideline2dJobTests : SceneTest
 
     void Load()
     {
-        Player.LoadDisplayScene();
-        GuidelineManager.GetInstance().SetClientSessionInfo(Fixture.V4Session());
-        Assert.True(RunUntil(Player.IsSceneReady, 60));
+        OpenGuideline(Fixture.V4Session());
     }
 
     // Items are placed on the shelf's top-left-front corner + their doc position, pushed half their depth (0.04 m) forward,

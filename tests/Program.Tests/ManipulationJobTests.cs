@@ -13,9 +13,7 @@ public class ManipulationJobTests : SceneTest
 
     CommandManager Load(string element = "GuidelineId=3939", bool v4 = false)
     {
-        Player.LoadDisplayScene();
-        GuidelineManager.GetInstance().SetClientSessionInfo(v4 ? Fixture.V4Session(element) : Fixture.V5Session(element));
-        Assert.True(RunUntil(Player.IsSceneReady, 60));
+        OpenGuideline(v4 ? Fixture.V4Session(element) : Fixture.V5Session(element));
         return CommandManager.GetInstance();
     }
 

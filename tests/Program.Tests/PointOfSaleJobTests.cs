@@ -40,9 +40,7 @@ public class PointOfSaleJobTests : SceneTest
     void LoadRoom()
     {
         // each load is a new play: the registries and library entries a previous test's scene left in statics are emptied
-        Player.LoadDisplayScene();
-        GuidelineManager.GetInstance().SetClientSessionInfo(Fixture.V5Session("GuidelineId=3940"));
-        Assert.True(RunUntil(Player.IsSceneReady, 60));
+        OpenGuideline(Fixture.V5Session("GuidelineId=3940"));
     }
 
     void DrawRoom()

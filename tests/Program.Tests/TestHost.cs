@@ -93,6 +93,14 @@ public abstract class SceneTest : IDisposable
         }
     }
 
+    // The Display scene as Player builds it, opened with a session string, run until its guideline is loaded.
+    protected static void OpenGuideline(string session)
+    {
+        Player.LoadDisplayScene();
+        GuidelineManager.GetInstance().SetClientSessionInfo(session);
+        Assert.True(RunUntil(Player.IsSceneReady, 60));
+    }
+
     // Runs frames until the condition holds (at most the given seconds of real time).
     protected static bool RunUntil(Func<bool> condition, float seconds = 20f) =>
         Host.Run(condition, (int)(seconds / Host.FrameSeconds));

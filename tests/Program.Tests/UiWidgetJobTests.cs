@@ -15,9 +15,7 @@ public class UiWidgetJobTests : SceneTest
 
     void LoadDisplay(bool v4 = false, string element = "GuidelineId=3939")
     {
-        Player.LoadDisplayScene();
-        GuidelineManager.GetInstance().SetClientSessionInfo(v4 ? Fixture.V4Session(element) : Fixture.V5Session(element));
-        Assert.True(RunUntil(Player.IsSceneReady, 60));
+        OpenGuideline(v4 ? Fixture.V4Session(element) : Fixture.V5Session(element));
     }
 
     [Fact]
