@@ -37,6 +37,6 @@ namespace UnityEngine
         public static void Color(UnityEngine.Color c) { }
         public static void PushMatrix() { }
         public static void PopMatrix() { }
-        public static void IssuePluginEvent(System.IntPtr callback, int eventID) { }
+        public static void IssuePluginEvent(System.IntPtr callback, int eventID) { }   // calls nothing: no render thread
     }
 }

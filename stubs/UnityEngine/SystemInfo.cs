@@ -1,5 +1,7 @@
-// Stand-in for the Unity engine: SystemInfo (a machine without a graphics device, as Unity's -nographics mode reports;
-// image effects and render textures of any format are supported: the stand-in blits and reads them back).
+// Stand-in for the Unity engine: SystemInfo (no real graphics device; image effects and render textures of any format are
+// supported: the stand-in blits and reads them back). graphicsDeviceType says OpenGLCore so that RoveAPI accepts the
+// device and calls its native library (the stand-in libRoveD3D11.so, stubs/Rove/native); nothing else in the code
+// changes behaviour on it (GraphicsManager only treats Direct3D11/12 apart, as it did Null).
 using System.Runtime.InteropServices;
 using UnityEngine.Rendering;
 
@@ -7,7 +9,7 @@ namespace UnityEngine
 {
     public class SystemInfo
     {
-        public static GraphicsDeviceType graphicsDeviceType => (GraphicsDeviceType)4;   // GraphicsDeviceType.Null in Unity
+        public static GraphicsDeviceType graphicsDeviceType => GraphicsDeviceType.OpenGLCore;
         public static bool supportsComputeShaders => false;
         public static bool supportsImageEffects => true;
         public static int graphicsMemorySize => 0;
