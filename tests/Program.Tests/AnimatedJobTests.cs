@@ -9,7 +9,6 @@ public class AnimatedJobTests : SceneTest
 {
     public AnimatedJobTests(ApiFixture fixture) : base(fixture) { }
 
-    static void Console(string lines) => Player.RunConsole(new StringReader(lines), new StringWriter());
 
     static string Clip(AnimatedItem item) => ((IAnimatedVariant)item.VisualRepresentation.CurrentVariant).AnimationClip.name;
 

@@ -22,7 +22,6 @@ public class AssetJobTests : SceneTest
         lock (Fixture.Api.Store.Sync) return Fixture.Api.Store.Requests.Where(r => r.Path == path).ToList();
     }
 
-    static Node N(int id) => SceneManager.GetInstance().GetNode(id);
 
     [Fact]
     public void D10_LibEntriesAskedTogetherComeFromOneSearchAndAreReferenceCounted()

@@ -18,7 +18,6 @@ public class CameraJobTests : SceneTest
         return Camera.main.transform;
     }
 
-    static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 1e-3f, $"expected {expected}, got {actual}");
 
     [Fact]
     public void M14_TheWheelZoomsToThePickTheMiddleButtonPansTheRightButtonOrbitsAndTheZoomModeDragZooms()

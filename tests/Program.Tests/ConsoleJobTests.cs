@@ -11,7 +11,6 @@ public class ConsoleJobTests : SceneTest
 {
     public ConsoleJobTests(ApiFixture fixture) : base(fixture) { }
 
-    static Node N(int id) => SceneManager.GetInstance().GetNode(id);
 
     // The Display scene of a build labelled `label` (AppVersion.asset's _label: empty = a release player).
     void LoadDisplay(string label)

@@ -16,14 +16,7 @@ public class DisplayJobTests : SceneTest
         OpenGuideline(session);
     }
 
-    static string Console(string lines)
-    {
-        var output = new StringWriter();
-        Player.RunConsole(new StringReader(lines), output);
-        return output.ToString();
-    }
 
-    static Node N(int id) => SceneManager.GetInstance().GetNode(id);
 
     static string SourceOf(string guidelineId, LorredorApi.Server api)
     {

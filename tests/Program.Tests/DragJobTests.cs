@@ -10,8 +10,6 @@ public class DragJobTests : SceneTest
 {
     public DragJobTests(ApiFixture fixture) : base(fixture) { }
 
-    static Node N(int id) => SceneManager.GetInstance().GetNode(id);
-    static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 1e-3f, $"expected {expected}, got {actual}");
     static Vector3 Screen(Vector3 world) => CameraController.Main.Camera.WorldToScreenPoint(world);
     static Item Create(string id, Vector3 at)
     {

@@ -17,7 +17,6 @@ public class ManipulationJobTests : SceneTest
         return CommandManager.GetInstance();
     }
 
-    static Node N(int id) => SceneManager.GetInstance().GetNode(id);
 
     static void Run(CommandManager commands, params string[] lines)
     {
@@ -28,7 +27,6 @@ public class ManipulationJobTests : SceneTest
         }
     }
 
-    static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 1e-3f, $"expected {expected}, got {actual}");
 
     [Fact]
     public void M02_RotateTurnsTheNodesAboutTheReferenceUpAxisAndUndoRestores()

@@ -60,7 +60,6 @@ public class PointOfSaleJobTests : SceneTest
         Host.Frame();
     }
 
-    static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 1e-3f, $"{expected} != {actual}");
 
     static void Drag(Vector3 from, Vector3 to, int steps = 10)
     {

@@ -49,7 +49,7 @@ public class RenderingJobTests : SceneTest
         LightmapSettings.lightmaps = new[] { sceneLightmap };
         try
         {
-            Player.RunConsole(new StringReader($"CreateItem(1004, Vector3(0,0,0), Quaternion(0,0,0,1), {SceneManager.GetInstance().GetRootNode().m_id}, Default, false, null)\n"), new StringWriter());
+            Console($"CreateItem(1004, Vector3(0,0,0), Quaternion(0,0,0,1), {SceneManager.GetInstance().GetRootNode().m_id}, Default, false, null)\n");
             Assert.True(RunUntil(() => LightmapSettings.lightmaps.Length == 2, 5));
             Assert.Same(sceneLightmap, LightmapSettings.lightmaps[0]);
             Assert.Equal(("Lightmap-0_comp_dir", "Lightmap-0_comp_light"), (LightmapSettings.lightmaps[1].lightmapDir.name, LightmapSettings.lightmaps[1].lightmapColor.name));

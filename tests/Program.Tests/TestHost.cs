@@ -101,6 +101,18 @@ public abstract class SceneTest : IDisposable
         Assert.True(RunUntil(Player.IsSceneReady, 60));
     }
 
+    // Lines typed into the Player's command console; what it printed.
+    protected static string Console(string lines)
+    {
+        var output = new System.IO.StringWriter();
+        Player.RunConsole(new System.IO.StringReader(lines), output);
+        return output.ToString();
+    }
+
+    protected static Node N(int id) => SceneManager.GetInstance().GetNode(id);
+
+    protected static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 1e-3f, $"expected {expected}, got {actual}");
+
     // Runs frames until the condition holds (at most the given seconds of real time).
     protected static bool RunUntil(Func<bool> condition, float seconds = 20f) =>
         Host.Run(condition, (int)(seconds / Host.FrameSeconds));
