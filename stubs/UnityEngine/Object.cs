@@ -87,13 +87,7 @@ namespace UnityEngine
             return list.Count > 0 ? list[0] : null;
         }
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
-        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
-        {
-            var list = Find(typeof(T), includeInactive, false);
-            var r = new T[list.Count];
-            for (int i = 0; i < r.Length; i++) r[i] = (T)list[i];
-            return r;
-        }
+        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => (T[])FindObjectsOfType(typeof(T), includeInactive);
         public static Object[] FindObjectsOfType(Type type) => FindObjectsOfType(type, false);
         public static Object[] FindObjectsOfType(Type type, bool includeInactive)
         {
