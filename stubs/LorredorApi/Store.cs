@@ -61,7 +61,7 @@ namespace LorredorApi
         public string DataFolder;
         public List<User> Users = new List<User>();
         public Dictionary<string, Session> Sessions = new Dictionary<string, Session>(StringComparer.Ordinal);
-        public List<JsonObject> Guidelines, Items, Folders, Campaigns, Markets, Themes, Variants, WhatsNew;
+        public List<JsonObject> Guidelines, Items, Folders, Campaigns, Markets, Themes, Variants, WhatsNew, Turnover;
         public JsonObject ItemTypes, Config3d;
         public string UpdateConfig;
         public Dictionary<string, string> Sources = new Dictionary<string, string>();            // guideline id -> scene XML
@@ -106,6 +106,7 @@ namespace LorredorApi
             s.Themes = s.List("themes.json");
             s.Variants = s.List("variants.json");
             s.WhatsNew = s.List("whatsnew.json");
+            s.Turnover = s.List("turnover.json");
             s.ItemTypes = s.Read("itemtypes.json") as JsonObject ?? new JsonObject();
             s.Config3d = s.Read("config3d.json") as JsonObject ?? new JsonObject();
             var update = Path.Combine(folder, "update", "configFile.json");

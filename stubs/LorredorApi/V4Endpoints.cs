@@ -41,10 +41,11 @@ namespace LorredorApi
             s.Route("GET", "/data/market/getall", Auth.Cookie, c => Envelope(c.Store.Markets.Select((m, i) => Entry(i, "VO_Market", E("id", Str(m, "id")), E("type", "market"), E("name", Str(m, "name")), E("groupName", Str(m, "groupName"))))));
             s.Route("POST", "/data/turnover/getpercentagebyzone", Auth.Cookie, TurnoverByZone);
             s.Route("POST", "/data/turnover/getgradient", Auth.Cookie, TurnoverGradient);
-            s.Route("GET", "/data/turnover/getsegmentationvalues", Auth.Cookie, c => Envelope(new[] { "low", "medium", "high" }.Select(v => new XElement("item", new XAttribute("key", v), v))));
+            s.Route("GET", "/data/turnover/getsegmentationvalues", Auth.Cookie, TurnoverSegmentationValues);
             s.Route("POST", "/data/turnover/getfilteredperiods", Auth.Cookie, TurnoverPeriods);
             s.Route("GET", "/data/turnover/getfilteredperiods", Auth.Cookie, TurnoverPeriods);
-            s.Route("GET", "/data/turnover/getgranularities", Auth.Cookie, c => Envelope(new[] { "month", "year" }.Select((v, i) => new XElement("item", new XAttribute("key", i), v))));
+            s.Route("GET", "/data/turnover/getgranularities", Auth.Cookie, c => Envelope(c.Store.Turnover.SelectMany(d => Strings(d["granularity"]) ?? new List<string>()).Distinct()
+                .Select((v, i) => new XElement("item", new XAttribute("key", i), v))));
             s.Route("GET", "/data/whatsnew/getdisplay3dposts", Auth.Cookie, WhatsNew);
         }
 
@@ -294,10 +295,15 @@ namespace LorredorApi
                 if (type == "VO_Reference_Object3D_Filter") q.Types = new List<string> { "object3D", "storeComponent", "fixture" };
                 return Envelope(c.Store.FilterItems(q).Select((it, i) => ItemEntry(c.Store, it, i)));
             }
-            if (type == "Turnover_Dataset_Filter_VO")   // one sales dataset
-                return Envelope(new[] { Entry(0, "Turnover_Dataset_VO", E("id", "1"), E("type", "turnoverDataset"), E("name", "Sales 2026"), E("isEnabled", "true"),
-                    new XElement("filter", E("info", "sales"), E("referenceCode"),
-                        new XElement("granularity", Entry(0, null, "market"), Entry(1, null, "pos_name")), E("segmentation"))) });   // segmented by market and store
+            if (type == "Turnover_Dataset_Filter_VO")   // the sales datasets (turnover.json) of the asked state, ids, markets
+            {
+                var (enabled, archived, ids, markets) = (Flag(f, "isEnabled"), Flag(f, "isArchived"), List(f, "id"), List(f, "marketId"));
+                return Envelope(c.Store.Turnover.Where(d => (enabled == null || enabled == (Str(d, "enabled") == "true")) && (archived == null || archived == (Str(d, "archived") == "true"))
+                        && (ids == null || ids.Contains(Str(d, "id"))) && (markets == null || markets.Intersect(Strings(d["markets"]) ?? new List<string>()).Any()))
+                    .Select((d, i) => Entry(i, "Turnover_Dataset_VO", E("id", Str(d, "id")), E("type", "turnoverDataset"), E("name", Str(d, "name")), E("isEnabled", B(Str(d, "enabled"))),
+                        E("isArchived", B(Str(d, "archived"))), new XElement("filter", E("info", Str(d, "info")), E("referenceCode"),
+                            new XElement("granularity", (Strings(d["granularity"]) ?? new List<string>()).Select((g, j) => Entry(j, null, g))), E("segmentation")))));
+            }
             return Envelope(Enumerable.Empty<XElement>());   // other searches: none in the stand-in
         }
 
@@ -379,30 +385,73 @@ namespace LorredorApi
             return Reply.Xml(new XElement("item", c.Store.Poll(job) ? "true" : "false"));
         }
 
-        // ---- turnover (simple, deterministic figures) ----
+        // ---- turnover: computed from the datasets of turnover.json (periods; sales rows of a code and segment values, one amount a period) ----
 
-        static Reply TurnoverByZone(Call c)
+        /// <summary>A Turnover_Data_Filter_VO (`<filter>`, `<Turnover_Data_Filter_VO>` or a zone's `<item>`): its dataset (by `info`) and the
+        /// sales rows' amounts that it selects (codes, segment values, periods within dateStart..dateEnd); `free` leaves that segment
+        /// unchosen, `allCodes` ignores the codes.</summary>
+        static IEnumerable<(JsonNode Row, int Period, double Amount)> Sales(Store s, XElement f, string free = null, bool allCodes = false)
         {
-            var zones = c.V4Xml().Elements("item").Select(e => (string)e.Attribute("key")).Where(k => k != null).ToList();
-            var share = zones.Count == 0 ? 0 : 100f / zones.Count;
-            return Envelope(zones.Select(z => new XElement("item", new XAttribute("key", z), share.ToString("0.##", CultureInfo.InvariantCulture))));
+            var set = Dataset(s, f);
+            if (set == null) return Enumerable.Empty<(JsonNode, int, double)>();
+            var codes = allCodes ? null : List(f, "referenceCode");
+            var chosen = (f.Element("segmentation")?.Elements() ?? Enumerable.Empty<XElement>())
+                .Select(e => (Name: (string)e.Attribute("key") ?? e.Name.LocalName, Values: e.Elements("item").Select(i => i.Value.Trim()).ToList()))
+                .Where(x => x.Name != free && x.Values.Count > 0).ToList();
+            double Date(string name, double otherwise) => double.TryParse((string)f.Element(name), NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : otherwise;
+            var periods = Periods(set);
+            var (from, to) = (Date("dateStart", double.MinValue), Date("dateEnd", double.MaxValue));
+            return (set["sales"] as JsonArray ?? new JsonArray()).Where(r => (codes == null || codes.Contains(Str(r, "code"))) && chosen.All(x => x.Values.Contains(Str(r, x.Name))))
+                .SelectMany(r => periods.Select((p, i) => (Row: r, Period: i, Amount: r["amounts"]?[i] is JsonValue v && p.Start >= from && p.End <= to ? v.GetValue<double>() : (double?)null)))
+                .Where(x => x.Amount != null).Select(x => (x.Row, x.Period, x.Amount.Value)).ToList();
         }
 
+        static List<(long Start, long End)> Periods(JsonNode set) =>
+            (set["periods"] as JsonArray ?? new JsonArray()).Select(p => (Unix(Str(p[0])), Unix(Str(p[1])))).ToList();
+
+        static JsonObject Dataset(Store s, XElement f) => s.Turnover.FirstOrDefault(d => Str(d, "info") == ((string)f?.Element("info"))?.Trim());
+
+        /// <summary>The filter inside `<data>` (next to `<segmentation>S</segmentation>` or `<field>G</field>`), or the root itself.</summary>
+        static XElement DataFilter(XElement p) => p.Name == "data" ? p.Elements().FirstOrDefault(e => e.Name != "segmentation" && e.Name != "field") : p;
+
+        // each zone's share (%) of the sales under its filter: its codes' sales over all the codes' sales
+        static Reply TurnoverByZone(Call c) => Envelope(c.V4Xml().Elements("item").Where(z => z.Attribute("key") != null).Select(z =>
+        {
+            var total = Sales(c.Store, z, allCodes: true).Sum(x => x.Amount);
+            var share = total == 0 ? 0 : 100 * Sales(c.Store, z).Sum(x => x.Amount) / total;
+            return new XElement("item", new XAttribute("key", (string)z.Attribute("key")), share.ToString("0.##", CultureInfo.InvariantCulture));
+        }));
+
+        // each requested code's colour, green (no sales) to red (the best seller among the codes): its sales over the best seller's
         static Reply TurnoverGradient(Call c)
         {
-            var codes = c.Store.Items.Select(i => Str(i, "code")).Where(x => !string.IsNullOrEmpty(x)).ToList();
-            var map = codes.Select((code, i) => new XElement("item", new XAttribute("key", code),
-                new XElement("item", new XAttribute("key", "value"), (uint)(0xFF0000 - i * 0x110000 + i * 0x0011))));
-            return Reply.Xml(new XElement("root", E("size", codes.Count), E("map", map)));
+            var sums = Sales(c.Store, c.V4Xml()).GroupBy(x => Str(x.Row, "code")).Select(g => (Code: g.Key, Sum: g.Sum(x => x.Amount))).ToList();
+            var max = sums.Count == 0 ? 0 : sums.Max(x => x.Sum);
+            var map = sums.Select(x => (x.Code, Red: max <= 0 ? 0 : (uint)Math.Round(255 * x.Sum / max))).Select(x => new XElement("item", new XAttribute("key", x.Code),
+                new XElement("item", new XAttribute("key", "value"), x.Red << 16 | (255 - x.Red) << 8)));
+            return Reply.Xml(new XElement("root", E("size", sums.Count), E("map", map)));
+        }
+
+        // the dataset's values of segment S that have sales under the rest of the filter
+        static Reply TurnoverSegmentationValues(Call c)
+        {
+            var p = c.V4Xml();
+            var name = ((string)p.Element("segmentation") ?? (string)p.Element("field"))?.Trim();
+            var f = DataFilter(p);
+            var sold = Sales(c.Store, f, free: name).Select(x => Str(x.Row, name)).ToHashSet();
+            var set = Dataset(c.Store, f);
+            return Envelope((Strings(set?["segmentation"]?[name ?? ""]) ?? new List<string>()).Where(sold.Contains).Select(v => new XElement("item", new XAttribute("key", v), v)));
         }
 
         static Reply TurnoverPeriods(Call c)
         {
-            // the client reads SerializableDictionary<int, SerializableDictionary<int, double>>: period index -> { 0: start, 1: end } (unix s),
-            // as its three readers (TurnoverImportBuilder, ExcelExportModelBuilder, TurnoverController.Form) take it: the months of 2025 Q1
-            long Month(int m) => new DateTimeOffset(2025, m, 1, 0, 0, 0, TimeSpan.Zero).ToUnixTimeSeconds();
-            return Envelope(Enumerable.Range(0, 3).Select(i => new XElement("item", new XAttribute("key", i),
-                new XElement("item", new XAttribute("key", 0), Month(i + 1)), new XElement("item", new XAttribute("key", 1), Month(i + 2)))));
+            // the client reads SerializableDictionary<int, SerializableDictionary<int, double>>: n -> { 0: start, 1: end } (unix s),
+            // as its three readers (TurnoverImportBuilder, ExcelExportModelBuilder, TurnoverController.Form) take it: the dataset's periods with sales under the filter
+            var f = DataFilter(c.V4Xml());
+            var set = Dataset(c.Store, f);
+            var periods = set == null ? new List<(long Start, long End)>() : Periods(set);
+            return Envelope(Sales(c.Store, f).Select(x => x.Period).Distinct().OrderBy(i => i).Select((i, n) => new XElement("item", new XAttribute("key", n),
+                new XElement("item", new XAttribute("key", 0), periods[i].Start), new XElement("item", new XAttribute("key", 1), periods[i].End))));
         }
 
         static Reply WhatsNew(Call c)
