@@ -70,8 +70,8 @@ public class ExportModelJobTests : SceneTest
         Assert.Equal("LAYOUT_LISTINGTEXT A4 landscape medium", string.Join(" ", config.Element("layout").Elements().Take(4).Select(e => e.Value)));
     }
 
-    // X03: the dataset, market and store chosen in the Excel dialog, and the period from the first start to the third
-    // period's end (2025-01-01 to 2025-04-01, the stand-in's months of 2025 Q1), go in the turnover filter.
+    // X03: the dataset, market and store chosen in the Excel dialog, and the period from the first start to the second
+    // period's end (2026-02-01 to 2026-04-01: the months the store sold in, computed by the stand-in), go in the turnover filter.
     [Fact]
     public void X03_ExcelExportCarriesTheChosenTurnoverPeriod()
     {
@@ -81,16 +81,16 @@ public class ExportModelJobTests : SceneTest
             Assert.True(RunUntil(() => dialog.dataFieldDD.options.Count == 2, 10));
             dialog.dataFieldDD.value = 1;   // "Sales 2026", segmented by market and store
             Assert.True(RunUntil(() => dialog.market2FieldDD.interactable && dialog.storeFieldDD.interactable, 10));
-            dialog.market2FieldDD.value = 2;   // "medium"
-            dialog.storeFieldDD.value = 3;     // "high"
-            Assert.True(RunUntil(() => dialog.toDayMonthDD.options.Count == 3, 10));   // the filtered periods arrived
-            dialog.toDayMonthDD.value = 2;
+            dialog.market2FieldDD.value = 1;   // "France"
+            dialog.storeFieldDD.value = 2;     // "Lyon Part-Dieu"
+            Assert.True(RunUntil(() => dialog.toDayMonthDD.options.Count == 2, 10));   // the filtered periods arrived
+            dialog.toDayMonthDD.value = 1;
             dialog.generate.onClick.Invoke();
         });
         Assert.Equal(("/data/guideline/export", "xlsx", "PK"), (job.Endpoint, job.Format, Magic(file, 2)));
         var filter = config.Element("turnoverDataFilter");
-        Assert.Equal(("1735689600", "1743465600"), (filter.Element("dateStart").Value, filter.Element("dateEnd").Value));
-        Assert.Equal(("medium", "high"), (filter.Element("segmentation").Element("market").Value, filter.Element("segmentation").Element("pos_name").Value));
+        Assert.Equal(("1769904000", "1775001600"), (filter.Element("dateStart").Value, filter.Element("dateEnd").Value));
+        Assert.Equal(("France", "Lyon Part-Dieu"), (filter.Element("segmentation").Element("market").Value, filter.Element("segmentation").Element("pos_name").Value));
     }
 
     // X05: the PPT action exports at once (no dialog) with the scene's global states: the rulers hidden from the toolbar.

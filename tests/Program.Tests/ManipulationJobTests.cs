@@ -234,10 +234,11 @@ public class ManipulationJobTests : SceneTest
     }
 
     // A V4 guideline opened with write access starts the turnover controller, which fetches the datasets; the import
-    // dialog then hands it the chosen dataset and dates.
-    LORREDOR.Displayer.Turnover.TurnoverController LoadTurnover()
+    // dialog then hands it the chosen dataset and dates (2026) once the typed commands ran.
+    LORREDOR.Displayer.Turnover.TurnoverController LoadTurnover(string commands = "")
     {
         Load(v4: true);
+        Console(commands);
         var turnover = LORREDOR.Displayer.Turnover.TurnoverController.GetInstance();
         RunUntil(() => false, 1);   // the datasets' answer
         turnover.FetchData("{\"datasetId\":\"1\",\"dates\":{\"startDate\":\"1767225600\",\"endDate\":\"1798761600\"}}");
@@ -247,11 +248,13 @@ public class ManipulationJobTests : SceneTest
     [Fact]
     public void M20_TurnoverColoursTheSoldProductsByTheirGradientColour()
     {
-        var turnover = LoadTurnover();
+        var turnover = LoadTurnover("CreateItem(1008, Vector3(0.4,0.3,0), Quaternion(0,0,0,1), 1, Default, false, null)\n");   // a scarf on the shelf
         turnover.ShowColors.Value = true;
         var bottle = N(2).NodeObjects.Single().Renderer.materials.Single();
-        Assert.True(RunUntil(() => bottle.HasProperty("_ColorOverlay"), 5));
-        Assert.Equal(new Color(1, 0, 0, 0.5f), bottle.GetColor("_ColorOverlay"));   // SER-30, the first code of the gradient: 0xFF0000
+        var scarf = N(4).NodeObjects.First(o => o.Renderer != null).Renderer.materials[0];
+        Assert.True(RunUntil(() => bottle.HasProperty("_ColorOverlay") && scarf.HasProperty("_ColorOverlay"), 5));
+        Assert.Equal(new Color(1, 0, 0, 0.5f), bottle.GetColor("_ColorOverlay"));   // SER-30, the best seller (7800): red
+        Assert.Equal(new Color(118 / 255f, 137 / 255f, 0, 0.5f), scarf.GetColor("_ColorOverlay"));   // SCA-01: 3600 / 7800 of the way to red
         var overlay = GraphicsManager.GetInstance().m_diffuseColorOverlayShader;
         Assert.DoesNotContain(N(1).NodeObjects.SelectMany(o => o.Renderer.materials), m => m.shader == overlay);   // furniture is not sold
         turnover.ShowColors.Value = false;
@@ -271,7 +274,7 @@ public class ManipulationJobTests : SceneTest
         Assert.Equal(new[] { N(2), N(3) }, zone.Nodes.OrderBy(n => n.m_id));
         var footprint = Object.FindObjectsOfType<MeshFilter>().Single(f => f.name == zone.name).sharedMesh;
         Assert.Equal((4, 2), (footprint.vertexCount, footprint.triangles.Length / 3));
-        Assert.True(RunUntil(() => zone.percent == 100f, 5));   // the only zone holds all the sales
+        Assert.True(RunUntil(() => zone.percent == 65f, 5));   // SER-30's 7800 of the 12000 sold in 2026
         turnover.RenameZone(zone.id, "Window");
         Assert.Equal("Window", zone.name);
         turnover.RemoveZone(zone.id);

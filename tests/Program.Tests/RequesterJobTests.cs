@@ -285,23 +285,28 @@ public class RequesterJobTests : SessionSceneTest
         Assert.NotNull(datasets);
     }
 
+    // S37: the figures the stand-in computes from its sales data (turnover.json) for the filter of the one dataset found
+    // (the other is archived), over Q1 2026.
     [Fact]
     public void S37_V4TurnoverData()
     {
         var services = Services(Session(false));
-        Turnover_Data_Filter_VO Filter() => new Turnover_Data_Filter_VO   // as a dataset's filter arrives
+        var dataset = (Turnover_Dataset_VO)Assert.Single(Await<List<IElement>>(cb => services.GetTurnoverDatasets((l, _) => cb(l))));
+        Turnover_Data_Filter_VO Filter(string segment, string value)   // the dataset's filter with one segment value chosen
         {
-            dateStart = "1735689600", dateEnd = "1743465600", referenceCode = new SerializableDictionary<int, string>(),
-            granularity = new SerializableDictionary<int, string> { { 0, "month" } },
-            segmentation = new SerializableDictionary<string, SerializableDictionary<int, string>>(),
-        };
-        var zones = new SerializableDictionary<int, List<string>> { { 1, new List<string> { "C1" } }, { 2, new List<string> { "C2" } } };
-        Assert.Equal(new[] { 50f, 50f }, Await<List<float>>(cb => services.GetTurnoverPerZone(zones, Filter(), cb)));
-        var colors = Await<Dictionary<string, Color>>(cb => services.GetItemsTurnoverColors(new List<string> { "C1" }, Filter(), cb));
-        Assert.NotEmpty(colors);
-        var values = Await<SerializableDictionary<string, string>>(cb => services.GetSegmentationValues("zone", Filter(), cb));
-        Assert.Equal(new[] { "low", "medium", "high" }, values.Keys);
-        var periods = Await<SerializableDictionary<int, SerializableDictionary<int, double>>>(cb => services.GetTurnoverFilteredPeriods(Filter(), cb));
-        Assert.Equal(new[] { 1735689600d, 1738368000d }, periods[0].Values);   // the first period: January 2025
+            var f = new Turnover_Data_Filter_VO(dataset.filter) { dateStart = "1767225600", dateEnd = "1775001600" };
+            f.segmentation[segment] = new SerializableDictionary<int, string> { { 0, value } };
+            return f;
+        }
+        var zones = new SerializableDictionary<int, List<string>> { { 1, new List<string> { "SER-30" } }, { 2, new List<string> { "SCA-01", "LOT-OLD" } } };
+        Assert.Equal(new[] { 80f, 20f }, Await<List<float>>(cb => services.GetTurnoverPerZone(zones, Filter("market", "France"), cb)));   // 4800 and 1200 of France's 6000
+        var colors = Await<Dictionary<string, Color>>(cb => services.GetItemsTurnoverColors(new List<string> { "SER-30", "SCA-01", "LOT-OLD" }, Filter("market", "France"), cb));
+        Assert.Equal(new[] { "SER-30", "SCA-01" }, colors.Keys);   // LOT-OLD is not sold in France
+        Assert.Equal((new Color(1, 0, 0), new Color(64 / 255f, 191 / 255f, 0)), (colors["SER-30"], colors["SCA-01"]));   // the best seller red; 1200 / 4800 of the way
+        var values = Await<SerializableDictionary<string, string>>(cb => services.GetSegmentationValues("pos_name", Filter("market", "France"), cb));
+        Assert.Equal(new[] { "Paris Opera", "Lyon Part-Dieu" }, values.Keys);
+        var periods = Await<SerializableDictionary<int, SerializableDictionary<int, double>>>(cb => services.GetTurnoverFilteredPeriods(Filter("pos_name", "Lyon Part-Dieu"), cb));
+        Assert.Equal(new[] { 1769904000d, 1772323200d }, periods[0].Values);   // Lyon's first sales: February 2026
+        Assert.Equal(2, periods.Count);
     }
 }

@@ -27,19 +27,20 @@ public class UiWidgetJobTests : SceneTest
         Assert.True(RunUntil(() => dialog.dataFieldDD.options.Count == 2, 10));
         dialog.dataFieldDD.value = 1;   // "Sales 2026", segmented by market and store
         Assert.True(RunUntil(() => dialog.marketFieldDD.interactable && dialog.storeFieldDD.interactable, 10));
-        dialog.marketFieldDD.value = 2;   // "medium"
-        dialog.storeFieldDD.value = 3;    // "high"
-        Assert.Equal(("medium", "high"), (dialog.marketListContent.GetComponentInChildren<ItemController>().name.text,
+        dialog.marketFieldDD.value = 1;   // "France"
+        dialog.storeFieldDD.value = 2;    // "Lyon Part-Dieu"
+        Assert.Equal(("France", "Lyon Part-Dieu"), (dialog.marketListContent.GetComponentInChildren<ItemController>().name.text,
             dialog.storeListContent.GetComponentInChildren<ItemController>().name.text));
-        Assert.True(RunUntil(() => dialog.generate.gameObject.activeSelf, 10));   // the filtered periods arrived
-        dialog.toDayMonthDD.value = 2;   // to the third period's end
+        Assert.True(RunUntil(() => dialog.generate.gameObject.activeSelf, 10));   // the filtered periods arrived: Lyon sold in February and March
+        Assert.Equal(2, dialog.toDayMonthDD.options.Count);
+        dialog.toDayMonthDD.value = 1;   // to the second period's end
         int before;
         lock (Fixture.Api.Store.Sync) before = Fixture.Api.Store.Requests.Count;
         dialog.generate.onClick.Invoke();
         Assert.True(RunUntil(() => GradientRequest(before) != null, 10));
         var filter = Uri.UnescapeDataString(GradientRequest(before).Body.Replace('+', ' '));
-        Assert.Contains("<dateStart>1735689600</dateStart><dateEnd>1743465600</dateEnd>", filter);   // 2025-01-01 to the third period's end, 2025-04-01
-        Assert.Contains("<segmentation><item key=\"market\"><item type=\"string\" key=\"0\">medium</item></item><item key=\"pos_name\"><item type=\"string\" key=\"0\">high</item></item></segmentation>", filter);
+        Assert.Contains("<dateStart>1769904000</dateStart><dateEnd>1775001600</dateEnd>", filter);   // 2026-02-01 to the second period's end, 2026-04-01
+        Assert.Contains("<segmentation><item key=\"market\"><item type=\"string\" key=\"0\">France</item></item><item key=\"pos_name\"><item type=\"string\" key=\"0\">Lyon Part-Dieu</item></item></segmentation>", filter);
     }
 
     // AddNoteV2 opens the note edit panel (ToggleWindowController, on the note's EditNote) on the new note.
