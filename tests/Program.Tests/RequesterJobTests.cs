@@ -236,25 +236,45 @@ public class RequesterJobTests : SessionSceneTest
         Assert.Equal(expected, Session(v5).Resolve<IItemSheetUrlProvider>().GetUrl("http://h", "1001"));
     }
 
-    // S32: a backup saved now is newer than the server's last save, so the next load offers it.
+    // S32 from the start: the session's instance at a production-style (dotted) host with no DNS entry, reached through the
+    // code's proxy setting (`-proxy manual -url <stand-in>`, as StandaloneManager sets it), so the release build keeps a local
+    // backup. The session ends on the server: the save is refused (401), every request is blocked and the scene is backed up;
+    // the next start offers the backup, and its OK loads it.
     [Fact]
-    public void S32_BackupIsSavedAndLoadedBack()
+    public void S32_TheSceneBackedUpWhenRequestsAreBlockedIsOfferedAtTheNextStart()
     {
-        var c = Session(true, "GuidelineId=3940");
-        var backup = c.Resolve<IGuidelineBackup>();
-        backup.Setup("3940", () => "<Document>backup</Document>");
-        var setupTime = DateTime.UtcNow;
-        RunUntil(() => DateTime.UtcNow > setupTime.AddSeconds(1.1), 3);   // backup file names have a one-second resolution
-        Assert.True(backup.Save());
+        var store = Fixture.Api.Store;
+        string token = null;
+        void Start()
+        {
+            lock (store.Sync) token = store.IssueToken(store.FindUser("anna.v5@company.example"), "local");
+            var proxy = Player.LoadDisplayScene().Container.Resolve<IHttpProxy>();
+            (proxy.Mode, proxy.Url) = (ProxyMode.MANUAL, Fixture.Api.Url);
+            GuidelineManager.GetInstance().SetClientSessionInfo(Fixture.V5Session().Replace(Fixture.Api.Url, "http://local.lorredor.invalid").Replace(ApiFixture.V5Token, token));
+        }
+        var backups = System.IO.Path.Combine(Application.persistentDataPath, "backup", "local");
         try
         {
-            var guideline = Await<IGuideline>(cb => c.Resolve<IGuidelineRequester>().Request("3940", cb));
-            Assert.True(backup.Load(guideline));
-            Assert.Equal("<Document>backup</Document>", backup.GetSource());
+            Start();
+            Assert.True(RunUntil(Player.IsSceneReady, 60));
+            Console("Select(3)\nDelete(false)\n");
+            lock (store.Sync) store.EndSession(store.CheckToken(token));
+            SceneManager.GetInstance().Save();   // the toolbar's Save
+            Assert.True(RunUntil(() => System.IO.Directory.Exists(backups) && System.IO.Directory.GetFiles(backups, "3939_*.sceneBak").Length == 1, 10));
+            NewPlay();
+            Start();
+            LORREDOR.UI.PopupWindow popup = null;
+            Assert.True(RunUntil(() => (popup = UnityEngine.Object.FindObjectOfType<LORREDOR.UI.PopupWindow>()) != null, 60));
+            Assert.StartsWith("A local backup (", popup.content.text);
+            popup.okButton.onClick.Invoke();
+            Assert.True(RunUntil(Player.IsSceneReady, 30));
+            Assert.True(N(3) == null || N(3).IsDeleted);
+            Assert.True(CommandManager.GetInstance().IsSceneAltered);
         }
         finally
         {
-            Assert.True(backup.DeleteBackupFile());
+            if (System.IO.Directory.Exists(backups)) System.IO.Directory.Delete(backups, true);
+            lock (store.Sync) store.EndSession(store.CheckToken(token));
         }
     }
 
