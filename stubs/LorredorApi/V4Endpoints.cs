@@ -422,7 +422,7 @@ namespace LorredorApi
             return new XElement("item", new XAttribute("key", (string)z.Attribute("key")), share.ToString("0.##", CultureInfo.InvariantCulture));
         }));
 
-        // each requested code's colour, green (no sales) to red (the best seller among the codes): its sales over the best seller's
+        // each sold requested code's colour, from green (0) to red (the best seller among the codes) by its sales over the best seller's
         static Reply TurnoverGradient(Call c)
         {
             var sums = Sales(c.Store, c.V4Xml()).GroupBy(x => Str(x.Row, "code")).Select(g => (Code: g.Key, Sum: g.Sum(x => x.Amount))).ToList();
