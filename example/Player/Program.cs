@@ -102,6 +102,7 @@ public static class Player
         {
             root.AddComponent<ScreenshoterManager>();
             UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Rove/RoveScreenshoter"), root.transform);   // HD jobs (useHDRaycaster)
+            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/MeasureLabelController"), root.transform);   // a modular item's measure labels (as the Display scene's UI)
             var camera = new GameObject("Main Camera");
             camera.tag = "MainCamera";
             camera.transform.SetParent(root.transform);

@@ -74,11 +74,12 @@ public class ScreenshoterJobTests
         Assert.Equal(Color.white, png.GetPixel(0, 0));
     }
 
-    // X10: a screenshot job (V4 login) loads guideline 3939 and writes one PNG per camera at the job's image size.
+    // B08 + X10: a screenshot job (V4 login) loads guideline 3943 (a modular shelf: its measures need the scene's measure
+    // label controller) and writes one PNG per camera at the job's image size.
     [Fact]
     public void X10_GuidelineScreenshotIsShot()
     {
-        var (dir, exitCode) = Run(false, "\"exportType\": \"Screenshot\", \"screenshotSettings\": { \"guidelineId\": \"3939\", \"imageSize\": \"320,240\", " +
+        var (dir, exitCode) = Run(false, "\"exportType\": \"Screenshot\", \"screenshotSettings\": { \"guidelineId\": \"3943\", \"imageSize\": \"320,240\", " +
                                          "\"imagePpi\": \"72\", \"cameras\": [ { \"translate\": \"0,1.5,-4\", \"rotate\": \"10,0,0\", \"hfov\": 60, \"fileName\": \"front.png\" } ] }");
         Assert.Equal("True", exitCode);
         var png = Png(Path.Combine(dir, "front.png"));
