@@ -92,6 +92,9 @@ public static class Player
             notifications.transform.SetParent(ui.transform);
             notifications.AddComponent<NotificationPanelController>();
             root.AddComponent<CrashDumpCheck>();
+            var culling = root.AddComponent<ContributionCullingManager>();   // X27: one cull layer, the items' own (Pickable), so they stay pickable
+            culling.m_defaultLayer = culling.m_firstCullLayer = 1 << LORREDOR.Displayer.Layers.LayerDefines.pickable;
+            culling.m_cullLayersCount = 1;
         }, "GuidelineManager");
     }
 

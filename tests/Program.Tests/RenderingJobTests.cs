@@ -95,34 +95,27 @@ public class RenderingJobTests : SceneTest
         Assert.Equal((RenderingPath.DeferredShading, true), (Camera.main.renderingPath, volume.enabled));
     }
 
-    // X27: the contribution culling manager (a scene object, absent from the Player's scene: added with plain values, cull
-    // layers 29-31) sets the camera's spherical cull distances 12.5 / 25 / 50 m, and each loaded pickable goes to the layer
-    // of its size: a serum (0.12 m high) seen at the camera's 36 deg: 0.06 / tan(18 deg) / 1% = 18.5 m -> layer 30; the
-    // wall unit (1.8 m): 277 m, beyond the last -> the default layer.
+    // X27: the Display scene's contribution culling manager (one cull layer: the items' own, Pickable) turns the camera's
+    // spherical culling on with its 50 m on that layer; the loaded items stay on it and a click still selects the wall unit.
+    // LayerVisibility: the hidden wall unit goes to PickableInvisible, out of the visible layers' mask; unhidden, back.
     [Fact]
-    public void X27_PickablesGetTheirContributionCullLayerAndHiddenOnesTheInvisibleLayer()
+    public void X27_TheScenesCullingKeepsItemsPickableAndHiddenOnesInvisible()
     {
-        Player.LoadDisplayScene();
-        var managerObject = new GameObject("ContributionCullingManager");
-        managerObject.SetActive(false);
-        var manager = managerObject.AddComponent<ContributionCullingManager>();
-        manager.m_defaultLayer = 1 << 0;
-        manager.m_firstCullLayer = 1 << 29;
-        managerObject.SetActive(true);
-        LoadDisplay();
+        OpenGuideline(Fixture.V5Session());
         Host.Frame();
         var camera = Camera.main;
         Assert.True(camera.layerCullSpherical);
-        Assert.Equal(new[] { 12.5f, 25f, 50f }, camera.layerCullDistances.Skip(29));
-        Assert.Equal(36f, camera.fieldOfView, 0);
-        Assert.Equal(30, SceneManager.GetInstance().GetNode(2).NodeObjects.First().gameObject.layer);
-        var unit = SceneManager.GetInstance().GetNode(1).NodeObjects.First().gameObject;
-        Assert.Equal(0, unit.layer);
+        Assert.Equal(50f, camera.layerCullDistances[LayerDefines.pickable]);
+        var unit = N(1).NodeObjects.First().gameObject;
+        Assert.Equal((LayerDefines.pickable, LayerDefines.pickable), (N(2).NodeObjects.First().gameObject.layer, unit.layer));
+        CameraController.Main.FocusOnScene(CameraController.ViewOrientation.Front, false);
+        GuidelineUIManager.GetInstance().SetManipMode(ManipMode.Move);
+        Host.ClickMouse(0, camera.WorldToScreenPoint(N(1).GetCenter()));
+        Assert.Equal(new[] { N(1) }, ManipulationsManager.GetInstance().SelectedNodes);
 
-        // LayerVisibility: the hidden wall unit goes to the Invisible layer, out of the visible layers' mask; unhidden, back to its own.
         foreach (var line in new[] { "Select( 1 )", "HideSelection()" }) { CommandManager.GetInstance().SetCommand(line); Host.Frame(); }
-        Assert.Equal((LayerDefines.invisible, 0), (unit.layer, LayerDefines.allVisibleMask & (1 << unit.layer)));
+        Assert.Equal((LayerDefines.pickableInvisible, 0), (unit.layer, LayerDefines.allVisibleMask & (1 << unit.layer)));
         CommandManager.GetInstance().SetCommand("UnhideAll()");
-        Assert.Equal(0, unit.layer);
+        Assert.Equal(LayerDefines.pickable, unit.layer);
     }
 }
