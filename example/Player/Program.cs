@@ -92,6 +92,9 @@ public static class Player
             notifications.transform.SetParent(ui.transform);
             notifications.AddComponent<NotificationPanelController>();
             root.AddComponent<CrashDumpCheck>();
+            var culling = root.AddComponent<ContributionCullingManager>();   // X27: one cull layer, the items' own (Pickable), so they stay pickable
+            culling.m_defaultLayer = culling.m_firstCullLayer = 1 << LORREDOR.Displayer.Layers.LayerDefines.pickable;
+            culling.m_cullLayersCount = 1;
         }, "GuidelineManager");
     }
 
@@ -102,6 +105,7 @@ public static class Player
         {
             root.AddComponent<ScreenshoterManager>();
             UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Rove/RoveScreenshoter"), root.transform);   // HD jobs (useHDRaycaster)
+            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/MeasureLabelController"), root.transform);   // a modular item's measure labels (as the Display scene's UI)
             var camera = new GameObject("Main Camera");
             camera.tag = "MainCamera";
             camera.transform.SetParent(root.transform);
