@@ -215,10 +215,12 @@ public class UiJobTests : SceneTest
         Assert.Equal(!grid, graphics.ShowGrid);
     }
 
+    // U05: a library item's Select, then a left click on the floor (3939's scene hides it: B shows it) creates the item there.
     [Fact]
-    public void U05_LibraryFoldersOpenOnClickAndListTheirItems()
+    public void U05_LibraryFoldersOpenOnClickAndListTheirItemsAndAClickDropsOne()
     {
         LoadDisplay();
+        Host.PressKeys(KeyCode.B);
         TreeViewFolderDrawer Folder(string name) => UnityEngine.Object.FindObjectsOfType<TreeViewFolderDrawer>().FirstOrDefault(f => f.entry?.name == name);
         Assert.True(RunUntil(() => Folder("Acme Beauty") != null, 10));
         Folder("Acme Beauty").GetComponent<Toggle>().isOn = true;
@@ -230,6 +232,16 @@ public class UiJobTests : SceneTest
         item.select.onClick.Invoke();
         Assert.Equal("itemCreation", InputController.Main.GetActiveInputModeName());
         Assert.Equal("createItem", ((CustomMouseCursor)UIMainController.Instance.Cursor).MainCursor.name);
+        var camera = Camera.main;
+        camera.transform.position = new Vector3(0, 1.5f, -4);
+        camera.transform.rotation = Quaternion.Euler(20, 0, 0);
+        var floor = camera.WorldToScreenPoint(new Vector3(1.5f, 0, -1.5f));
+        Host.MoveMouse(floor);
+        Host.ClickMouse(0, floor);
+        Item dropped = null;
+        Assert.True(RunUntil(() => (dropped = SceneManager.GetInstance().GetNode(4) as Item) != null, 12));
+        Assert.Equal("1001", dropped.Model.GetExternalId());
+        Near(new Vector3(1.5f, 0.001f, -1.5f), dropped.Transform.position);   // lifted 1 mm off the floor
     }
 
     [Fact]

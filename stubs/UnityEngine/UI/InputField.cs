@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: InputField (text with validation and limit, onValueChanged, onEndEdit, focus state; no typing).
+// Stand-in for the Unity engine: InputField (text with validation and limit, onValueChanged, onEndEdit, focus state, Return ends editing; no typing).
 using System;
 using System.Text;
 using UnityEngine.Events;
@@ -74,6 +74,12 @@ namespace UnityEngine.UI
             if (!isFocused) return;
             isFocused = false;
             m_OnEndEdit.Invoke(m_Text);
+        }
+
+        // Return (or the keypad's Enter) in a focused field ends editing, as Unity's single-line field does on that key.
+        void Update()
+        {
+            if (isFocused && (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter))) DeactivateInputField();
         }
 
         public override void OnSelect(BaseEventData eventData)
