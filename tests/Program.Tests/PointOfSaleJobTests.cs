@@ -92,10 +92,26 @@ public class PointOfSaleJobTests : SceneTest
         Assert.Single(Object.FindObjectsOfType<ModeledPointOfSaleItem>());
     }
 
+    // P02/M23 with the mouse, seen from above: in the draw-outline edit mode each click lays a corner (each side drawn shows its
+    // measure) and a right click ends the drawing and closes the outline.
     [Fact]
     public void P02_DrawnOutlineGivesWallsFacingTheRoomAFloorAndACeiling()
     {
-        DrawRoom();
+        LoadRoom();
+        UIMainController.Instance.TriggerAction(ActionName.CreateFloorPlan);
+        Assert.True(RunUntil(() => (pos = Object.FindObjectOfType<ModeledPointOfSaleItem>()) != null && pos.IsInModifyMode, 5));
+        Look(new Vector3(0, 8, 0), new Vector3(90, 0, 0));
+        UIMainController.Instance.editMode.Value = EditMode.DrawOutline;
+        var camera = CameraController.Main.Camera;
+        foreach (var corner in new[] { new Vector3(-2, 0, -1), new Vector3(2, 0, -1), new Vector3(2, 0, 1), new Vector3(-2, 0, 1) })
+        {
+            Host.MoveMouse(camera.WorldToScreenPoint(corner));
+            Host.ClickMouse(0, camera.WorldToScreenPoint(corner));
+        }
+        Assert.Equal(new[] { "0 mm", "2 000 mm", "4 000 mm", "4 000 mm" }, Object.FindObjectsOfType<MeasureLabel>().Select(l => l.label.text).OrderBy(t => t));
+        Host.ClickMouse(1, camera.WorldToScreenPoint(Vector3.zero));
+        outline = ((ModeledPointOfSaleModifier)((ModifiableItemModel)pos.Model).Modifiers[0]).ControlOutlines.Single();
+        m = outline.Manipulator.Id;
         Assert.True(outline.IsClosed);
         Assert.Equal(4, outline.ControlWalls.Count);
         var mesh = MeshOf(outline);
@@ -106,7 +122,7 @@ public class PointOfSaleJobTests : SceneTest
         for (int i = 0; i < walls.Length; i++)
         {
             // each wall triangle faces the room's centre, as its vertex normals say
-            var toCentre = new Vector3(0, 1.5f, 0) - v[t[3 * i]];
+            var toCentre = new Vector3(0, 1.5f, 0) - outline.Transform.TransformPoint(v[t[3 * i]]);
             Assert.True(Vector3.Dot(walls[i], toCentre) > 0);
             Assert.True(Vector3.Dot(walls[i].normalized, mesh.normals[t[3 * i]]) > 0.99f);
         }
@@ -243,25 +259,36 @@ public class PointOfSaleJobTests : SceneTest
         Assert.Equal(10.7f, FaceNormals(MeshOf(outline), 1).Sum(n => n.magnitude), 3);
     }
 
-    // P07/M23: a modular item (its asset's tag_modularobject holds a left and a right controller on X) in modify mode, seen
-    // from the front: dragging the right controller's sphere stretches the vertices its box holds, and the measure between
-    // the two controllers reads the new width; dragged past the left one, it stops there.
+    // P07: a modular window (its asset's tag_modularobject holds a left and a right controller on X) picked in the library's
+    // store components while the floor plan is in modify mode and dropped on a wall becomes an opening; a double click on it
+    // opens it for modification (a modular item has no Edit button of its own); dragging its right controller's sphere, seen
+    // from inside the room, stretches the vertices its box holds.
     [Fact]
-    public void P07_M23_DraggingAModularItemsControllerStretchesItAndItsMeasureFollows()
+    public void P07_AModularOpeningFromTheLibraryStretchesWhenItsControllerIsDragged()
     {
-        LoadRoom();
-        var shelf = LoadShelf(SceneManager.GetInstance().GetRootNode(), 0);
-        var right = ((ModularItemModifier)((ModifiableItemModel)shelf.Model).Modifiers[0]).Controllers.Single(c => c.Transform.name == "right");
-        shelf.EnterModifyMode();
-        Look(new Vector3(0, 0.5f, 4), new Vector3(0, 180, 0));
-        var label = (MeasureLabel)Object.FindObjectsOfType<MeasureLabel>().Single();
-        Assert.Equal("1 000 mm", label.label.text);
-        Drag(new Vector3(0.5f, 0, 0), new Vector3(0.8f, 0, 0));
-        Assert.Equal(new[] { -0.5f, 0.8f }, MeshOf(shelf).vertices.Select(v => Mathf.Round(v.x * 100) / 100).Distinct().OrderBy(x => x));
+        DrawRoom();
+        TreeViewFolderDrawer Folder(string name) => Object.FindObjectsOfType<TreeViewFolderDrawer>()
+            .FirstOrDefault(f => f.entry?.name == name && f.GetComponentInParent<TreeViewDrawer>().name == "StoreComponents");
+        foreach (var name in new[] { "Acme Beauty", "Store fixtures" })
+        {
+            Assert.True(RunUntil(() => Folder(name) != null, 10));
+            Folder(name).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+        }
+        TreeViewItemDrawer window = null;
+        Assert.True(RunUntil(() => (window = Object.FindObjectsOfType<TreeViewItemDrawer>().FirstOrDefault(i => i.label.text == "Modular window")) != null, 10));
+        window.select.onClick.Invoke();
+        Look(new Vector3(0, 1, 0.9f), new Vector3(0, 180, 0));
+        var wall = CameraController.Main.Camera.WorldToScreenPoint(new Vector3(0, 0.5f, -1));
+        Host.MoveMouse(wall);
+        Host.ClickMouse(0, wall);
+        ModularItem shelf = null;
+        Assert.True(RunUntil(() => (shelf = Object.FindObjectOfType<ModularItem>()) != null && shelf.IsLoaded && shelf.ControlMode == ControlMode.Anchor, 10));
+        Host.ClickMouse(0, wall);
+        Host.ClickMouse(0, wall);
+        Assert.True(shelf.IsInModifyMode);
+        Host.MoveMouse(CameraController.Main.Camera.WorldToScreenPoint(new Vector3(0.5f, 0.5f, -1)));   // over the right controller
+        Drag(new Vector3(0.5f, 0.5f, -1), new Vector3(0.8f, 0.5f, -1));
+        Assert.Equal(new[] { -0.5f, 0.8f }, MeshOf(shelf).vertices.Select(v => Mathf.Round(shelf.NodeObjects[0].transform.TransformPoint(v).x * 100) / 100).Distinct().OrderBy(x => x));
         Assert.Equal(1.3f, shelf.HierarchyAABB.Size.x, 3);
-        Assert.Equal("1 300 mm", label.label.text);
-        Drag(new Vector3(0.8f, 0, 0), new Vector3(-0.8f, 0, 0));
-        Near(new Vector3(-0.5f, 0, 0), right.WorldPosition);
-        Assert.Equal("0 mm", label.label.text);
     }
 }

@@ -263,16 +263,31 @@ public class RequesterJobTests : SessionSceneTest
         c.InstantiatePrefab(Resources.Load("Prefabs/Managers/ServicesManager"), new GameObjectCreationParameters { Name = "ServicesManager" })
             .GetComponent<ServicesManager>();
 
+    // S36 (and S16's folder list) from the Display scene's library panel: "Serum" typed into its search field and Return
+    // list the catalog search's items; the personal folder lists its guidelines; the store components tree its components.
     [Fact]
-    public void S36_V5SearchAndFoldersViaServicesManager()
+    public void S36_V5LibrarySearchAndFolderTreesListWhatTheServicesFind()
     {
-        var services = Services(Session(true));
-        var items = Await<List<ICatalogItem>>(cb => services.CatalogGetListFromFullTextSearch("Serum", (l, _) => cb(l)));
-        Assert.Equal(new[] { "Serum 30ml", "Serum tester" }, items.Select(i => i.Name).OrderBy(n => n));
-        var folders = Await<List<IFolderItem>>(cb => services.GetUserGuidelineFolders(cb));
-        Assert.Equal(new[] { "401" }, folders.Select(f => f.Id));
-        var inFolder = Await<List<ICatalogItem>>(cb => services.GetCatalogItemsInFolder("202", (l, _) => cb(l)));
-        Assert.Contains("Wall shelf 120", inFolder.Select(i => i.Name));
+        OpenGuideline(Fixture.V5Session());
+        LORREDOR.UI.TreeViewFolderDrawer Folder(string tree, string name) => UnityEngine.Object.FindObjectsOfType<LORREDOR.UI.TreeViewFolderDrawer>()
+            .FirstOrDefault(f => f.entry?.name == name && f.GetComponentInParent<LORREDOR.UI.TreeViewDrawer>().name == tree);
+        string Listed(string tree) => string.Join(", ", UnityEngine.Object.FindObjectsOfType<LORREDOR.UI.TreeViewItemDrawer>()
+            .Where(i => i.GetComponentInParent<LORREDOR.UI.TreeViewDrawer>().name == tree).Select(i => i.label.text).OrderBy(n => n));
+        void Open(string tree, string name)
+        {
+            Assert.True(RunUntil(() => Folder(tree, name) != null, 10), name);
+            Folder(tree, name).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+        }
+        var search = UnityEngine.Object.FindObjectOfType<LORREDOR.UI.SearchController>();
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(search.searchField.gameObject);
+        search.searchField.text = "Serum";
+        Host.PressKeys(KeyCode.Return);
+        Assert.True(RunUntil(() => Listed("Catalog") == "Serum 30ml, Serum tester", 10), Listed("Catalog"));
+        Open("UserGuidelines", "Anna's guidelines");
+        Assert.True(RunUntil(() => Listed("UserGuidelines") == "Scene globals, Spring window", 10), Listed("UserGuidelines"));
+        Open("StoreComponents", "Acme Beauty");
+        Open("StoreComponents", "Store fixtures");
+        Assert.True(RunUntil(() => Listed("StoreComponents") == "Modular window", 10), Listed("StoreComponents"));
     }
 
     [Fact]

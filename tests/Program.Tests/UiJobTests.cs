@@ -136,8 +136,9 @@ public class UiJobTests : SceneTest
         Assert.Equal("cameraWalk", ((CustomMouseCursor)UIMainController.Instance.Cursor).MainCursor.name);
     }
 
+    // U14: the panel opened as the Warnings action opens it (the toolbar's Warnings button triggers that action).
     [Fact]
-    public void U14_WarningsPanelCountsTheArchivedItemAndSelectsIt()
+    public void U14_WarningsPanelCountsTheArchivedItemsAndSelectsThem()
     {
         LoadDisplay();
         var state = Fixture.Api.Store.Item("1006")["state"].AsObject();
@@ -145,7 +146,8 @@ public class UiJobTests : SceneTest
         try
         {
             CommandManager.GetInstance().SetCommand("CreateItem(1006, Vector3(0,0.3,0), Quaternion(0,0,0,1), 1, Default, false, null)");
-            Assert.True(RunUntil(() => SceneManager.GetInstance().GetNode(4)?.GetComponentInChildren<Renderer>() != null, 20));
+            CommandManager.GetInstance().SetCommand("CreateItem(1006, Vector3(0.3,0.3,0), Quaternion(0,0,0,1), 1, Default, false, null)");
+            Assert.True(RunUntil(() => new[] { 4, 5 }.All(n => SceneManager.GetInstance().GetNode(n)?.GetComponentInChildren<Renderer>() != null), 20));
         }
         finally
         {
@@ -154,10 +156,10 @@ public class UiJobTests : SceneTest
         UIMainController.Instance.TriggerAction(ActionName.Warnings);
         Host.Frame();
         var panel = Shown<WarningPanel>();
-        Assert.True(Shows("1 archived items"));
+        Assert.True(Shows("2 archived items"));
         panel.transform.Find("Archived/Select").GetComponent<Button>().onClick.Invoke();
         Host.Frame();
-        Assert.Equal("1006", ((Item)ManipulationsManager.GetInstance().SelectedNodes.Single()).Model.GetExternalId());
+        Assert.Equal(new[] { "1006", "1006" }, ManipulationsManager.GetInstance().SelectedNodes.Select(n => ((Item)n).Model.GetExternalId()));
     }
 
     [Fact]
