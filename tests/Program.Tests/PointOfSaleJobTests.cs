@@ -262,7 +262,7 @@ public class PointOfSaleJobTests : SceneTest
     // P07: a modular window (its asset's tag_modularobject holds a left and a right controller on X) picked in the library's
     // store components while the floor plan is in modify mode and dropped on a wall becomes an opening; a double click on it
     // opens it for modification (a modular item has no Edit button of its own); dragging its right controller's sphere, seen
-    // from inside the room, stretches the vertices its box holds.
+    // from inside the room, stretches the vertices its box holds; dragged past the left one, it stops there.
     [Fact]
     public void P07_AModularOpeningFromTheLibraryStretchesWhenItsControllerIsDragged()
     {
@@ -290,5 +290,7 @@ public class PointOfSaleJobTests : SceneTest
         Drag(new Vector3(0.5f, 0.5f, -1), new Vector3(0.8f, 0.5f, -1));
         Assert.Equal(new[] { -0.5f, 0.8f }, MeshOf(shelf).vertices.Select(v => Mathf.Round(shelf.NodeObjects[0].transform.TransformPoint(v).x * 100) / 100).Distinct().OrderBy(x => x));
         Assert.Equal(1.3f, shelf.HierarchyAABB.Size.x, 3);
+        Drag(new Vector3(0.8f, 0.5f, -1), new Vector3(-0.8f, 0.5f, -1));   // past the left controller, it stops there
+        Near(new Vector3(-0.5f, 0.5f, -1), ((ModularItemModifier)((ModifiableItemModel)shelf.Model).Modifiers[0]).Controllers.Single(c => c.Transform.name == "right").WorldPosition);
     }
 }
