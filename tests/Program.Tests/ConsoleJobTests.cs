@@ -62,7 +62,7 @@ public class ConsoleJobTests : SceneTest
     }
 
     // B16: F4 (F5) shows the item creation (2D guideline import) field; the id typed there and its button arm the
-    // creation as a library pick does; Return with the pointer over the shelf creates that item (guideline) under it.
+    // creation as a library pick does; a left click on the shelf creates that item (guideline) under it.
     [Theory]
     [InlineData(KeyCode.F4, "1001", "Create item!")]
     [InlineData(KeyCode.F5, "3941", "Import g2d!")]
@@ -79,7 +79,7 @@ public class ConsoleJobTests : SceneTest
             var at = Camera.main.WorldToScreenPoint(N(1).GetCenter());
             Host.MoveMouse(new Vector3(at.x, at.y, 0));   // the GUI keeps the focus (no picking) for this frame
             Host.Frame();
-            Host.PressKeys(KeyCode.Return);
+            Host.ClickMouse(0, new Vector3(at.x, at.y, 0));
             Assert.True(RunUntil(() => !CommandManager.GetInstance().IsWaitingForSynchronizedCommandEnd && N(last + 1) != null, 20));
             Assert.Equal(id, ((Item)N(last + 1)).Model.GetExternalId());
             Assert.Same(N(1), N(last + 1).Parent);
