@@ -136,8 +136,9 @@ public class UiJobTests : SceneTest
         Assert.Equal("cameraWalk", ((CustomMouseCursor)UIMainController.Instance.Cursor).MainCursor.name);
     }
 
+    // U14: the panel opened as the Warnings action opens it (the toolbar's Warnings button triggers that action).
     [Fact]
-    public void U14_WarningsPanelCountsTheArchivedItemAndSelectsIt()
+    public void U14_WarningsPanelCountsTheArchivedItemsAndSelectsThem()
     {
         LoadDisplay();
         var state = Fixture.Api.Store.Item("1006")["state"].AsObject();
@@ -145,7 +146,8 @@ public class UiJobTests : SceneTest
         try
         {
             CommandManager.GetInstance().SetCommand("CreateItem(1006, Vector3(0,0.3,0), Quaternion(0,0,0,1), 1, Default, false, null)");
-            Assert.True(RunUntil(() => SceneManager.GetInstance().GetNode(4)?.GetComponentInChildren<Renderer>() != null, 20));
+            CommandManager.GetInstance().SetCommand("CreateItem(1006, Vector3(0.3,0.3,0), Quaternion(0,0,0,1), 1, Default, false, null)");
+            Assert.True(RunUntil(() => new[] { 4, 5 }.All(n => SceneManager.GetInstance().GetNode(n)?.GetComponentInChildren<Renderer>() != null), 20));
         }
         finally
         {
@@ -154,10 +156,10 @@ public class UiJobTests : SceneTest
         UIMainController.Instance.TriggerAction(ActionName.Warnings);
         Host.Frame();
         var panel = Shown<WarningPanel>();
-        Assert.True(Shows("1 archived items"));
+        Assert.True(Shows("2 archived items"));
         panel.transform.Find("Archived/Select").GetComponent<Button>().onClick.Invoke();
         Host.Frame();
-        Assert.Equal("1006", ((Item)ManipulationsManager.GetInstance().SelectedNodes.Single()).Model.GetExternalId());
+        Assert.Equal(new[] { "1006", "1006" }, ManipulationsManager.GetInstance().SelectedNodes.Select(n => ((Item)n).Model.GetExternalId()));
     }
 
     [Fact]
@@ -215,10 +217,12 @@ public class UiJobTests : SceneTest
         Assert.Equal(!grid, graphics.ShowGrid);
     }
 
+    // U05: a library item's Select, then a left click on the floor (3939's scene hides it: B shows it) creates the item there.
     [Fact]
-    public void U05_LibraryFoldersOpenOnClickAndListTheirItems()
+    public void U05_LibraryFoldersOpenOnClickAndListTheirItemsAndAClickDropsOne()
     {
         LoadDisplay();
+        Host.PressKeys(KeyCode.B);
         TreeViewFolderDrawer Folder(string name) => UnityEngine.Object.FindObjectsOfType<TreeViewFolderDrawer>().FirstOrDefault(f => f.entry?.name == name);
         Assert.True(RunUntil(() => Folder("Acme Beauty") != null, 10));
         Folder("Acme Beauty").GetComponent<Toggle>().isOn = true;
@@ -230,6 +234,16 @@ public class UiJobTests : SceneTest
         item.select.onClick.Invoke();
         Assert.Equal("itemCreation", InputController.Main.GetActiveInputModeName());
         Assert.Equal("createItem", ((CustomMouseCursor)UIMainController.Instance.Cursor).MainCursor.name);
+        var camera = Camera.main;
+        camera.transform.position = new Vector3(0, 1.5f, -4);
+        camera.transform.rotation = Quaternion.Euler(20, 0, 0);
+        var floor = camera.WorldToScreenPoint(new Vector3(1.5f, 0, -1.5f));
+        Host.MoveMouse(floor);
+        Host.ClickMouse(0, floor);
+        Item dropped = null;
+        Assert.True(RunUntil(() => (dropped = SceneManager.GetInstance().GetNode(4) as Item) != null, 12));
+        Assert.Equal("1001", dropped.Model.GetExternalId());
+        Near(new Vector3(1.5f, 0.001f, -1.5f), dropped.Transform.position);   // lifted 1 mm off the floor
     }
 
     [Fact]
