@@ -56,6 +56,7 @@ public class Localizer : ILocalizer
 	{
 		if (_localizedTexts == null || key == null) return key;
 		if (key.Contains(_requireUnit)) key = ReplaceRequireUnit(key);
+		var text = key;
 
 		key = key.ToLower();
 		var keyMacOS = key + ".macos";
@@ -70,7 +71,7 @@ public class Localizer : ILocalizer
 			return value;
 		}
 
-		return key;
+		return text;
 	}
 
 	public string Localize(DateTime date, bool includeTime = false)

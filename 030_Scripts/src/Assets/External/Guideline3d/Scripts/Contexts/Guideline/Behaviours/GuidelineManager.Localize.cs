@@ -9,6 +9,7 @@ public partial class GuidelineManager
     private void InitLocalize()
     {
         _localizer.AddLocalizedTextsAvailableListener(OnLocalizedTextsAvailable);
+        LORREDOR.UI.Interface.UIMainController.Instance.RegisterLocalizeDelegate(_localizer.Localize);
         _localizer.LoadLocalize(_sessionInfo.UserLanguageString, _locales.Dictionary, GetUserMeasureUnit());
     }
 
