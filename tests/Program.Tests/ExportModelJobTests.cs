@@ -28,7 +28,7 @@ public class ExportModelJobTests : SceneTest
         {
             int count;
             lock (Fixture.Api.Store.Sync) count = Fixture.Api.Store.Exports.Count;
-            UIMainController.Instance.TriggerAction(action);
+            Press(action.ToString());
             Host.Frame();
             dialog?.Invoke();
             NotificationManagerDownload download = null;

@@ -25,7 +25,7 @@ public class ExportUiJobTests : SceneTest
         LoadDisplay();
         int before;
         lock (Fixture.Api.Store.Sync) before = Fixture.Api.Store.Exports.Count;
-        UIMainController.Instance.TriggerAction(ActionName.ExportPNG);
+        Press("ExportPNG");
         Host.Frame();
         var builder = UnityEngine.Object.FindObjectOfType<LORREDOR.UI.PNGExportModelBuilder>();
         builder.generate.onClick.Invoke();
@@ -45,7 +45,7 @@ public class ExportUiJobTests : SceneTest
     public void X16_SnapshotIsSavedFromItsNotification()
     {
         LoadDisplay();
-        UIMainController.Instance.TriggerAction(ActionName.SnapShot);
+        Press("SnapShot");
         Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<NotificationManagerDownload>() != null, 10));
         var desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
         var path = Path.Combine(Directory.Exists(desktop) ? desktop : Directory.GetCurrentDirectory(), "display_snapshot_1.png");

@@ -76,7 +76,7 @@ public class PointOfSaleJobTests : SceneTest
         var buttons = Object.FindObjectOfType<LibraryContentDrawer>().inspectorToolbar;
         foreach (var apply in new[] { true, false })
         {
-            UIMainController.Instance.TriggerAction(ActionName.CreateFloorPlan);
+            Press("CreateFloorPlan");
             Assert.True(RunUntil(() => (pos = Object.FindObjectsOfType<ModeledPointOfSaleItem>().Last()).IsInModifyMode, 5));
             Assert.Equal(ManipMode.ModifyItem, ManipulationsManager.GetInstance().ManipMode);
             Assert.True(buttons.apply.gameObject.activeSelf && buttons.cancel.gameObject.activeSelf);

@@ -109,6 +109,10 @@ public abstract class SceneTest : IDisposable
         return output.ToString();
     }
 
+    // A toolbar button (TopBar) clicked: its Button's onClick.
+    protected static void Press(string button) =>
+        UnityEngine.Object.FindObjectOfType<LORREDOR.UI.TopBar>().transform.Find(button).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+
     protected static Node N(int id) => SceneManager.GetInstance().GetNode(id);
 
     protected static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 1e-3f, $"expected {expected}, got {actual}");
@@ -122,7 +126,7 @@ public abstract class SceneTest : IDisposable
     protected static (ModeledPointOfSaleItem pos, LORREDOR.Displayer.Modifier.ModeledPointOfSale.ControlOutlineManipulator outline) DrawFloorPlan()
     {
         var commands = CommandManager.GetInstance();
-        LORREDOR.UI.Interface.UIMainController.Instance.TriggerAction(LORREDOR.UI.Interface.ActionName.CreateFloorPlan);
+        Press("CreateFloorPlan");
         ModeledPointOfSaleItem pos = null;
         Assert.True(RunUntil(() => (pos = UnityEngine.Object.FindObjectOfType<ModeledPointOfSaleItem>()) != null && pos.AssetTransform != null, 5));
         var outline = new LORREDOR.Displayer.Modifier.ModeledPointOfSale.ControlOutlineManipulator("outline_0");

@@ -59,7 +59,7 @@ public class UiJobTests : SceneTest
     {
         LoadDisplay();
         Assert.True(Shown<PostProcessingSwitch>().imageFxActivated);
-        UIMainController.Instance.TriggerAction(ActionName.Settings);
+        Press("Settings");
         var settings = Shown<UserUISettings>();
         Host.Frame();
         settings.GetComponentsInChildren<Toggle>().First(t => t.name == "PostFx").isOn = false;
@@ -83,7 +83,7 @@ public class UiJobTests : SceneTest
     public void U16_HelpDialogToggleBindsTheCaptionLabelsProperty()
     {
         LoadDisplay();
-        UIMainController.Instance.TriggerAction(ActionName.Help);
+        Press("Help");
         var help = Shown<UIHelp>();
         Host.Frame();
         Assert.StartsWith("LORREDOR Display 3D v. ", help.version.text);
@@ -124,16 +124,29 @@ public class UiJobTests : SceneTest
         Assert.True(camera.enabled);
     }
 
+    // The view buttons frame the scene (a view pressed while the last one's 0.5 s transition runs is ignored, by
+    // CameraController.FocusOnScene); the walk radio switches the camera and shows the field-of-view slider, which sets the
+    // camera's fov as the nearby-objects slider (shown by its toggle) sets its near plane.
     [Fact]
     public void U01_U04_ViewButtonsAndCameraModeRadiosFrameAndSwitchTheCamera()
     {
         LoadDisplay();
         var camera = (Guideline3d.GuidelineCameraController)CameraController.Main;
-        UIMainController.Instance.TriggerAction(ActionName.ViewTop);
-        Assert.True(RunUntil(() => Vector3.Dot(camera.transform.forward, Vector3.down) > 0.99f, 10));
-        UIMainController.Instance.editMode.Value = EditMode.Walk;
+        var topBar = Shown<TopBar>().transform;
+        Press("ViewTop");
+        RunUntil(() => false, 1);
+        Near(Vector3.down, camera.transform.forward);
+        Press("ViewFront");
+        RunUntil(() => false, 1);
+        Near(Vector3.forward, camera.transform.forward);
+        topBar.Find("Walk").GetComponent<Toggle>().isOn = true;
         Assert.True(camera.WalkCameraEnabled);
         Assert.Equal("cameraWalk", ((CustomMouseCursor)UIMainController.Instance.Cursor).MainCursor.name);
+        Shown<CameraFov>().GetComponent<Slider>().value = 0.5f;
+        Assert.Equal(90f, camera.HorizontalFov, 3);
+        topBar.Find("HideNearbyObjects").GetComponent<Toggle>().isOn = true;
+        Shown<NearbyObjects>().GetComponent<Slider>().value = 0.3f;
+        Assert.Equal(0.3f, camera.Camera.nearClipPlane, 3);
     }
 
     [Fact]
@@ -244,13 +257,5 @@ public class UiJobTests : SceneTest
         Assert.Equal("Save the guideline", tooltip.GetComponentInChildren<Text>().text);
         save.OnPointerExit(pointer);
         Assert.False(tooltip.Visible);
-    }
-
-    [Fact]
-    public void U11_AnActionButtonClickTriggersItsAction()
-    {
-        LoadDisplay();
-        Shown<TopBar>().transform.Find("Help").GetComponent<Button>().onClick.Invoke();
-        Assert.NotNull(Shown<UIHelp>());
     }
 }
