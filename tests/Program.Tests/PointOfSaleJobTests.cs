@@ -98,10 +98,11 @@ public class PointOfSaleJobTests : SceneTest
     public void P02_DrawnOutlineGivesWallsFacingTheRoomAFloorAndACeiling()
     {
         LoadRoom();
-        UIMainController.Instance.TriggerAction(ActionName.CreateFloorPlan);
+        Press("CreateFloorPlan");
         Assert.True(RunUntil(() => (pos = Object.FindObjectOfType<ModeledPointOfSaleItem>()) != null && pos.IsInModifyMode, 5));
         Look(new Vector3(0, 8, 0), new Vector3(90, 0, 0));
-        UIMainController.Instance.editMode.Value = EditMode.DrawOutline;
+        Object.FindObjectOfType<LORREDOR.UI.TopBar>().transform.Find("DrawOutline").GetComponent<UnityEngine.UI.Toggle>().isOn = true;   // the draw-outline edit-mode button
+        Assert.Equal(EditMode.DrawOutline, UIMainController.Instance.editMode.Value);
         var camera = CameraController.Main.Camera;
         foreach (var corner in new[] { new Vector3(-2, 0, -1), new Vector3(2, 0, -1), new Vector3(2, 0, 1), new Vector3(-2, 0, 1) })
         {

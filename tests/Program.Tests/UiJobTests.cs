@@ -166,7 +166,7 @@ public class UiJobTests : SceneTest
         {
             lock (Fixture.Api.Store.Sync) state["enabled"] = "false";
         }
-        UIMainController.Instance.TriggerAction(ActionName.Warnings);
+        Press("Warnings");
         Host.Frame();
         var panel = Shown<WarningPanel>();
         Assert.True(Shows("2 archived items"));
