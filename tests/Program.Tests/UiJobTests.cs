@@ -98,12 +98,10 @@ public class UiJobTests : SceneTest
     {
         LoadDisplay();
         var commandManager = CommandManager.GetInstance();
-        commandManager.SetCommand("Select( 1 )");
-        Host.Frame();
-        var selected = ManipulationsManager.GetInstance().SelectedNodesCopy;
-        UIMainController.Instance.LibraryController.SynchronizeInspector(new InspectableObject(
-            new NextVariantInspectorPanelDisplayer.MultiVariantItemsInspectable(selected, commandManager)));
-        Host.Frame();
+        Console($"CreateItem(1008, Vector3(0,0,0), Quaternion(0,0,0,1), {SceneManager.GetInstance().GetRootNode().m_id}, Default, false, null)\n");
+        MultiShapeItem scarf = null;   // several variants: selecting it shows the next-variant inspector
+        Assert.True(RunUntil(() => (scarf = UnityEngine.Object.FindObjectOfType<MultiShapeItem>()) != null && scarf.IsLoaded, 10));
+        Console($"Select({scarf.m_id})\n");
         var binder = Shown<ButtonBinder>();
         Assert.Equal("NextVariant", binder.fieldName);
         int before = commandManager.GetUndoStack().Count;
