@@ -236,13 +236,20 @@ public class DisplayJobTests : SceneTest
         }
     }
 
+    // A composite holding 1001 at (-1,0,0) and the composite 1005 at (1,0,0): 1005's source is loaded too, its parts at its place.
     [Fact]
     public void D04_ACompositeSessionLoadsTheItemsOfItsSource()
     {
-        Load(Fixture.V5Session("ItemId=1005"));
-        Assert.Equal("1001", ((Item)N(0)).Model.GetExternalId());
-        Assert.Equal("1002", ((Item)N(1)).Model.GetExternalId());
-        Assert.Equal(0.05f, N(1).transform.position.x, 3);
+        string id;
+        lock (Fixture.Api.Store.Sync) id = (string)Fixture.Api.Store.CreateComposite("<Document><children><Product internalId=\"0\" externalId=\"1001\" translate=\"-1,0,0\" />" +
+            "<CompositeObject3D internalId=\"1\" externalId=\"1005\" translate=\"1,0,0\" /></children></Document>", null, "3939")["id"];
+        Load(Fixture.V5Session("ItemId=" + id));
+        Near(new Vector3(-1, 0, 0), N(0).transform.position);
+        Assert.True(RunUntil(() => N(1).Children.OfType<GenericItem>().Count() == 2));
+        var parts = N(1).Children.OfType<Item>().ToList();
+        Assert.Equal(new[] { "1001", "1002" }, parts.Select(p => p.Model.GetExternalId()));
+        Near(new Vector3(0.95f, 0, 0), parts[0].transform.position);
+        Near(new Vector3(1.05f, 0, 0), parts[1].transform.position);
     }
 
     [Fact]
@@ -281,11 +288,13 @@ public class DisplayJobTests : SceneTest
     public void D17_D36_BreakCompositeMovesItsPartsUp()
     {
         Load(Fixture.V5Session());
-        Console("CreateItem(1005, Vector3(0,0,0), Quaternion(0,0,0,1), null, Default, false, null)\n");
+        Console("CreateItem(1005, Vector3(-2,0,1), Quaternion(0,0,0,1), null, Default, false, null)\n");
         var composite = SceneManager.GetInstance().GetAllNodes().OfType<Composite3dItem>().Single();
         Assert.True(RunUntil(() => composite.Children.OfType<GenericItem>().Count() == 2));
         var parts = composite.Children.OfType<GenericItem>().ToList();
         Assert.Equal(new[] { "1001", "1002" }, parts.Select(p => ((Item)p).Model.GetExternalId()));
+        Near(new Vector3(-2.05f, 0, 1), parts[0].transform.position);
+        Near(new Vector3(-1.95f, 0, 1), parts[1].transform.position);
         Console($"Select({composite.m_id})\nBreakComposite()\n");
         Assert.True(composite.IsDeleted);
         Assert.All(parts, p => Assert.False(p.IsDeleted || p.Parent == composite));

@@ -106,6 +106,7 @@ public class Composite3dItem : Item
             return;
         }
         m_childrenLoaded = true;
+        SceneManager.GetInstance().NodesToLoadCount--;   // counted by DummyLibItem when it loaded the composite's source
         RecalculateBounds();
         Action<ItemLoadInfo> callback = m_onChildrenLoadedCallback;
         callback?.Invoke(new ItemLoadInfo(this));

@@ -129,7 +129,7 @@ namespace LORREDOR.Displayer.Scene.Reader.Unity
             GameObject itemObject = new GameObject(internalId.ToString());
             Transform itemTransform = itemObject.transform;
             itemTransform.SetParent(parentTransform, false);
-            itemTransform.localPosition = isRootChild ? translate + m_localPosition : translate;
+            itemTransform.localPosition = isRootChild && !(m_rootItem is Composite3dItem) ? translate + m_localPosition : translate;   // a composite's parts: in the composite's own frame
             itemTransform.localRotation = Quaternion.Euler(rotate);
 
             ItemModel model;
@@ -172,7 +172,7 @@ namespace LORREDOR.Displayer.Scene.Reader.Unity
                 dummyModel.AssetScale = scale;
                 if (isComposite)
                 {
-                    dummyModel.IsKnownComposite3DItem = true;
+                    dummyModel.IsKnownComposite3DItem = childrenElement != null;   // without its parts here, its source is loaded
                     dummyModel.IsPOSWithOpening = dummyModel.ExternalId == "-1";
                 }
                 model = dummyModel;
