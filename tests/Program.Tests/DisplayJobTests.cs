@@ -320,8 +320,20 @@ public class DisplayJobTests : SceneTest
         var before = SceneManager.GetInstance().GetAllNodes().Count;
         var output = Console("ImportItems(1001-2-1001;1002-1-1002, FlatSurface)\nImportItems(1001, Slab)\n");
         var slab = SceneManager.GetInstance().GetAllNodes().OfType<InternalItem>().Single();
-        Assert.Equal(new[] { "1001", "1001", "1002" }, slab.Children.OfType<Item>().Select(i => i.Model.GetExternalId()).OrderBy(x => x));
+        var items = slab.Children.OfType<Item>().ToList();
+        Assert.Equal(new[] { "1001", "1001", "1002" }, items.Select(i => i.Model.GetExternalId()).OrderBy(x => x));
+        Assert.True(slab.transform.position.z < -0.4f);   // in front of the shelf (z -0.2 .. 0.2)
+        Assert.All(items, i => Assert.True(Mathf.Abs(i.transform.position.x - slab.transform.position.x) <= 0.6f && Mathf.Abs(i.transform.position.z - slab.transform.position.z) <= 0.1f));
+        Assert.Equal(3, items.Select(i => Mathf.Round(i.transform.position.z * 100)).Distinct().Count());   // one row, 4 cm apart
         Assert.Contains("[ERROR] Error parsing simple type value : Slab", output);
+        // Wall: the scarf (hanging variant) and the blisters hang on the holders of a new wall
+        Console("ImportItems(1008-1-1008;1009-2-1009, Wall)\n");
+        var wall = SceneManager.GetInstance().GetAllNodes().OfType<InternalItem>().Single(n => n != slab && n.Parent == SceneManager.GetInstance().GetRootNode());
+        var hung = SceneManager.GetInstance().GetAllNodes().OfType<Item>().Where(i => i.Parent is InternalItem holder && holder.Parent == wall).ToList();
+        Assert.Equal(new[] { "1008", "1009", "1009" }, hung.Select(i => i.Model.GetExternalId()).OrderBy(x => x));
+        Console("Undo()\nCreateItem(1001, Vector3(3,0,0), Quaternion(0,0,0,1), null, Default, false, null)\n");
+        Assert.True(wall.IsDeleted);
+        Assert.Contains(SceneManager.GetInstance().GetAllNodes().OfType<Item>(), i => i.Model.GetExternalId() == "1001" && (i.transform.position - new Vector3(3, 0, 0)).magnitude < 1e-3f);   // later commands still run
     }
 
     // Catalog item 1008's model is "all in one": two laid meshes and one hanging mesh (shape_f, shape_h) → three variants.
