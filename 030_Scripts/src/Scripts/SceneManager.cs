@@ -2010,7 +2010,7 @@ public partial class SceneManager : MonoBehaviour
             }
             else
             {
-                System.Diagnostics.Process.Start(url);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true });   // handed to the desktop, as under Mono
             }
         }
         catch (Exception e)

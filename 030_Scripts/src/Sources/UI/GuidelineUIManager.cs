@@ -541,7 +541,7 @@ public class GuidelineUIManager : UIModeManager
         {
             try
             {
-                System.Diagnostics.Process.Start(url);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true });   // handed to the desktop, as under Mono
             }
             catch (System.Exception e)
             {
