@@ -13,9 +13,13 @@ public static class Player
         {
             case "display":
                 Host.FrameSeconds = 1f / 60f;
-                LoadDisplayScene();
+                var display = LoadDisplayScene();
                 Host.Run(IsSceneReady, 60 * 120);
                 RunConsole(Console.In, Console.Out);
+                if (IsSceneReady() && display.Container.Resolve<ISessionInfo>().AutoSaveSourceV5)
+                {
+                    Host.Run(() => false, int.MaxValue);   // the auto-save migration (SceneAutoSaver) saves and quits by itself
+                }
                 return Host.ExitCode;
             case "screenshoter":
                 Host.FrameSeconds = 1f / 60f;
