@@ -2,7 +2,8 @@
 // Host calls OnGUI once a frame (after LateUpdate). Buttons and text fields get control ids in drawing order (1, 2, ...);
 // Host.ClickGUI(text) makes the next frame's button (or toggle) of that text answer a click; Host.TypeGUI(text, name)
 // types into the text field of that control name (GUI.SetNextControlName), else the focused one, else the first drawn,
-// which then holds the keyboard focus (GUIUtility.keyboardControl, GUI.GetNameOfFocusedControl).
+// which then holds the keyboard focus (GUIUtility.keyboardControl, GUI.GetNameOfFocusedControl); a click (Host.ClickMouse)
+// inside a text field's rect focuses it, named or not.
 namespace UnityEngine
 {
     public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8 }
@@ -57,7 +58,7 @@ namespace UnityEngine
         public static void Label(Rect position, string text, GUIStyle style) { }
         public static void Box(Rect position, string text) { }
         public static bool Button(Rect position, string text) => NextControl() > 0 && Clicked(text);
-        public static string TextField(Rect position, string text) => Typed(NextControl(), text);
+        public static string TextField(Rect position, string text) => Typed(Focus(NextControl(), position), text);
         public static void DrawTexture(Rect position, Texture image) { }
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) => scrollPosition;
         public static void EndScrollView() { }
@@ -79,6 +80,14 @@ namespace UnityEngine
             s_names[++s_lastId] = s_nextName;
             s_nextName = null;
             return s_lastId;
+        }
+
+        // A mouse button going down inside the field's rect (GUI space: origin top left) gives it the keyboard focus.
+        static int Focus(int id, Rect position)
+        {
+            if (Input.GetMouseButtonDown(0) && position.Contains(new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y)))
+                GUIUtility.keyboardControl = id;
+            return id;
         }
 
         internal static bool Clicked(string text)

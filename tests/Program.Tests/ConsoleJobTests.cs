@@ -61,18 +61,21 @@ public class ConsoleJobTests : SceneTest
         Assert.Empty(ManipulationsManager.GetInstance().SelectedNodes);
     }
 
-    // B16: F4 (F5) shows the item creation (2D guideline import) field; the id typed there and its button arm the
-    // creation as a library pick does; Return with the pointer over the shelf creates that item (guideline) under it.
+    // B16: with the console open, F4 (F5) shows the item creation (2D guideline import) field; the id typed there once it
+    // is clicked and its button arm the creation as a library pick does; Return with the pointer over the shelf creates
+    // that item (guideline) under it.
     [Theory]
-    [InlineData(KeyCode.F4, "1001", "Create item!")]
-    [InlineData(KeyCode.F5, "3941", "Import g2d!")]
-    public void B16_CreationFieldsCreateTheTypedId(KeyCode show, string id, string button)
+    [InlineData(KeyCode.F4, "1001", "Create item!", 200)]
+    [InlineData(KeyCode.F5, "3941", "Import g2d!", 230)]
+    public void B16_CreationFieldsCreateTheTypedId(KeyCode show, string id, string button, int fieldTop)
     {
         try
         {
             LoadDisplay("beta");
             var last = SceneManager.GetInstance().GetAllNodes().Max(n => n.m_id);
+            Host.PressKeys(KeyCode.F1);
             Host.PressKeys(show);
+            Host.ClickMouse(0, new Vector3(50, Screen.height - fieldTop - 12, 0));   // into the field (GUI rect: top left origin)
             Host.TypeGUI(id);
             Host.ClickGUI(button);
             CameraController.Main.FocusOnScene(CameraController.ViewOrientation.Front, false);
