@@ -236,13 +236,20 @@ public class DisplayJobTests : SceneTest
         }
     }
 
+    // A composite holding 1001 at (-1,0,0) and the composite 1005 at (1,0,0): 1005's source is loaded too, its parts at its place.
     [Fact]
     public void D04_ACompositeSessionLoadsTheItemsOfItsSource()
     {
-        Load(Fixture.V5Session("ItemId=1005"));
-        Assert.Equal("1001", ((Item)N(0)).Model.GetExternalId());
-        Assert.Equal("1002", ((Item)N(1)).Model.GetExternalId());
-        Assert.Equal(0.05f, N(1).transform.position.x, 3);
+        string id;
+        lock (Fixture.Api.Store.Sync) id = (string)Fixture.Api.Store.CreateComposite("<Document><children><Product internalId=\"0\" externalId=\"1001\" translate=\"-1,0,0\" />" +
+            "<CompositeObject3D internalId=\"1\" externalId=\"1005\" translate=\"1,0,0\" /></children></Document>", null, "3939")["id"];
+        Load(Fixture.V5Session("ItemId=" + id));
+        Near(new Vector3(-1, 0, 0), N(0).transform.position);
+        Assert.True(RunUntil(() => N(1).Children.OfType<GenericItem>().Count() == 2));
+        var parts = N(1).Children.OfType<Item>().ToList();
+        Assert.Equal(new[] { "1001", "1002" }, parts.Select(p => p.Model.GetExternalId()));
+        Near(new Vector3(0.95f, 0, 0), parts[0].transform.position);
+        Near(new Vector3(1.05f, 0, 0), parts[1].transform.position);
     }
 
     [Fact]
@@ -281,11 +288,13 @@ public class DisplayJobTests : SceneTest
     public void D17_D36_BreakCompositeMovesItsPartsUp()
     {
         Load(Fixture.V5Session());
-        Console("CreateItem(1005, Vector3(0,0,0), Quaternion(0,0,0,1), null, Default, false, null)\n");
+        Console("CreateItem(1005, Vector3(-2,0,1), Quaternion(0,0,0,1), null, Default, false, null)\n");
         var composite = SceneManager.GetInstance().GetAllNodes().OfType<Composite3dItem>().Single();
         Assert.True(RunUntil(() => composite.Children.OfType<GenericItem>().Count() == 2));
         var parts = composite.Children.OfType<GenericItem>().ToList();
         Assert.Equal(new[] { "1001", "1002" }, parts.Select(p => ((Item)p).Model.GetExternalId()));
+        Near(new Vector3(-2.05f, 0, 1), parts[0].transform.position);
+        Near(new Vector3(-1.95f, 0, 1), parts[1].transform.position);
         Console($"Select({composite.m_id})\nBreakComposite()\n");
         Assert.True(composite.IsDeleted);
         Assert.All(parts, p => Assert.False(p.IsDeleted || p.Parent == composite));
@@ -311,8 +320,20 @@ public class DisplayJobTests : SceneTest
         var before = SceneManager.GetInstance().GetAllNodes().Count;
         var output = Console("ImportItems(1001-2-1001;1002-1-1002, FlatSurface)\nImportItems(1001, Slab)\n");
         var slab = SceneManager.GetInstance().GetAllNodes().OfType<InternalItem>().Single();
-        Assert.Equal(new[] { "1001", "1001", "1002" }, slab.Children.OfType<Item>().Select(i => i.Model.GetExternalId()).OrderBy(x => x));
+        var items = slab.Children.OfType<Item>().ToList();
+        Assert.Equal(new[] { "1001", "1001", "1002" }, items.Select(i => i.Model.GetExternalId()).OrderBy(x => x));
+        Assert.True(slab.transform.position.z < -0.4f);   // in front of the shelf (z -0.2 .. 0.2)
+        Assert.All(items, i => Assert.True(Mathf.Abs(i.transform.position.x - slab.transform.position.x) <= 0.6f && Mathf.Abs(i.transform.position.z - slab.transform.position.z) <= 0.1f));
+        Assert.Equal(3, items.Select(i => Mathf.Round(i.transform.position.z * 100)).Distinct().Count());   // one row, 4 cm apart
         Assert.Contains("[ERROR] Error parsing simple type value : Slab", output);
+        // Wall: the scarf (hanging variant) and the blisters hang on the holders of a new wall
+        Console("ImportItems(1008-1-1008;1009-2-1009, Wall)\n");
+        var wall = SceneManager.GetInstance().GetAllNodes().OfType<InternalItem>().Single(n => n != slab && n.Parent == SceneManager.GetInstance().GetRootNode());
+        var hung = SceneManager.GetInstance().GetAllNodes().OfType<Item>().Where(i => i.Parent is InternalItem holder && holder.Parent == wall).ToList();
+        Assert.Equal(new[] { "1008", "1009", "1009" }, hung.Select(i => i.Model.GetExternalId()).OrderBy(x => x));
+        Console("Undo()\nCreateItem(1001, Vector3(3,0,0), Quaternion(0,0,0,1), null, Default, false, null)\n");
+        Assert.True(wall.IsDeleted);
+        Assert.Contains(SceneManager.GetInstance().GetAllNodes().OfType<Item>(), i => i.Model.GetExternalId() == "1001" && (i.transform.position - new Vector3(3, 0, 0)).magnitude < 1e-3f);   // later commands still run
     }
 
     // Catalog item 1008's model is "all in one": two laid meshes and one hanging mesh (shape_f, shape_h) → three variants.
