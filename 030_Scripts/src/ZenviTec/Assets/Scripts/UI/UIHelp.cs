@@ -43,7 +43,7 @@ namespace LORREDOR.UI
         {
             try
             {
-                Process.Start(url);
+                Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });   // handed to the desktop, as under Mono
             }
             catch (Exception ex)
             {
