@@ -448,6 +448,7 @@ namespace LorredorApi
             // the client reads SerializableDictionary<int, SerializableDictionary<int, double>>: n -> { 0: start, 1: end } (unix s),
             // as its three readers (TurnoverImportBuilder, ExcelExportModelBuilder, TurnoverController.Form) take it: the dataset's periods with sales under the filter
             var f = DataFilter(c.V4Xml());
+            f.Elements().Where(e => e.Name == "dateStart" || e.Name == "dateEnd").Remove();   // the periods to pick from: the dates already picked don't narrow them
             var set = Dataset(c.Store, f);
             var periods = set == null ? new List<(long Start, long End)>() : Periods(set);
             return Envelope(Sales(c.Store, f).Select(x => x.Period).Distinct().OrderBy(i => i).Select((i, n) => new XElement("item", new XAttribute("key", n),

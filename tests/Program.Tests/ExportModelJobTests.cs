@@ -82,6 +82,7 @@ public class ExportModelJobTests : SceneTest
             dialog.dataFieldDD.value = 1;   // "Sales 2026", segmented by market and store
             Assert.True(RunUntil(() => dialog.market2FieldDD.interactable && dialog.storeFieldDD.interactable, 10));
             dialog.market2FieldDD.value = 1;   // "France"
+            Assert.True(RunUntil(() => dialog.toDayMonthDD.options.Count == 3, 10));   // France's periods shown before the store is chosen (a late answer would replace Lyon's)
             dialog.storeFieldDD.value = 2;     // "Lyon Part-Dieu"
             Assert.True(RunUntil(() => dialog.toDayMonthDD.options.Count == 2, 10));   // the filtered periods arrived
             dialog.toDayMonthDD.value = 1;

@@ -258,6 +258,7 @@ public class RequesterJobTests : SessionSceneTest
             Start();
             Assert.True(RunUntil(Player.IsSceneReady, 60));
             Console("Select(3)\nDelete(false)\n");
+            System.Threading.Thread.Sleep(1000);   // a backup file is named by the second: a save in the second of the backup's setup writes none
             lock (store.Sync) store.EndSession(store.CheckToken(token));
             SceneManager.GetInstance().Save();   // the toolbar's Save
             Assert.True(RunUntil(() => System.IO.Directory.Exists(backups) && System.IO.Directory.GetFiles(backups, "3939_*.sceneBak").Length == 1, 10));
