@@ -184,10 +184,18 @@ public class UiJobTests : SceneTest
         Assert.False(topBar.transform.Find("V4Turnover").gameObject.activeSelf);
     }
 
+    // U12: a library folder's wheel stands in its content's grid and goes with the content's arrival; the import's wheel
+    // shows until the guideline is placed.
     [Fact]
     public void U12_ImportingAGuidelineShowsALoadingWheelUntilItIsPlaced()
     {
         LoadDisplay();
+        TreeViewFolderDrawer Folder(string name) => UnityEngine.Object.FindObjectsOfType<TreeViewFolderDrawer>().FirstOrDefault(f => f.entry?.name == name);
+        Folder("Acme Beauty").GetComponent<Toggle>().isOn = true;
+        Assert.True(RunUntil(() => Folder("Skincare") != null, 10));
+        Folder("Skincare").GetComponent<Toggle>().isOn = true;
+        Assert.True(RunUntil(() => Shows("Serum 30ml"), 10));
+        Assert.Null(Shown<LoadingWheel>());
         CommandManager.GetInstance().SetCommand("Import3dGuideline(3939, Vector3(1,0,0), null)");
         Assert.NotNull(Shown<LoadingWheel>());
         Assert.True(RunUntil(() => Shown<LoadingWheel>() == null, 20));
