@@ -268,13 +268,8 @@ public class PointOfSaleJobTests : SceneTest
     public void P07_AModularOpeningFromTheLibraryStretchesWhenItsControllerIsDragged()
     {
         DrawRoom();
-        TreeViewFolderDrawer Folder(string name) => Object.FindObjectsOfType<TreeViewFolderDrawer>()
-            .FirstOrDefault(f => f.entry?.name == name && f.GetComponentInParent<TreeViewDrawer>().name == "StoreComponents");
-        foreach (var name in new[] { "Acme Beauty", "Store fixtures" })
-        {
-            Assert.True(RunUntil(() => Folder(name) != null, 10));
-            Folder(name).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
-        }
+        OpenFolder("Acme Beauty", "StoreComponents");
+        OpenFolder("Store fixtures", "StoreComponents");
         TreeViewItemDrawer window = null;
         Assert.True(RunUntil(() => (window = Object.FindObjectsOfType<TreeViewItemDrawer>().FirstOrDefault(i => i.label.text == "Modular window")) != null, 10));
         window.select.onClick.Invoke();

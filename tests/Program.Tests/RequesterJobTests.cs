@@ -290,24 +290,17 @@ public class RequesterJobTests : SessionSceneTest
     public void S36_V5LibrarySearchAndFolderTreesListWhatTheServicesFind()
     {
         OpenGuideline(Fixture.V5Session());
-        LORREDOR.UI.TreeViewFolderDrawer Folder(string tree, string name) => UnityEngine.Object.FindObjectsOfType<LORREDOR.UI.TreeViewFolderDrawer>()
-            .FirstOrDefault(f => f.entry?.name == name && f.GetComponentInParent<LORREDOR.UI.TreeViewDrawer>().name == tree);
         string Listed(string tree) => string.Join(", ", UnityEngine.Object.FindObjectsOfType<LORREDOR.UI.TreeViewItemDrawer>()
             .Where(i => i.GetComponentInParent<LORREDOR.UI.TreeViewDrawer>().name == tree).Select(i => i.label.text).OrderBy(n => n));
-        void Open(string tree, string name)
-        {
-            Assert.True(RunUntil(() => Folder(tree, name) != null, 10), name);
-            Folder(tree, name).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
-        }
         var search = UnityEngine.Object.FindObjectOfType<LORREDOR.UI.SearchController>();
         UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(search.searchField.gameObject);
         search.searchField.text = "Serum";
         Host.PressKeys(KeyCode.Return);
         Assert.True(RunUntil(() => Listed("Catalog") == "Serum 30ml, Serum tester", 10), Listed("Catalog"));
-        Open("UserGuidelines", "Anna's guidelines");
+        OpenFolder("Anna's guidelines", "UserGuidelines");
         Assert.True(RunUntil(() => Listed("UserGuidelines") == "Scene globals, Spring window", 10), Listed("UserGuidelines"));
-        Open("StoreComponents", "Acme Beauty");
-        Open("StoreComponents", "Store fixtures");
+        OpenFolder("Acme Beauty", "StoreComponents");
+        OpenFolder("Store fixtures", "StoreComponents");
         Assert.True(RunUntil(() => Listed("StoreComponents") == "Modular window", 10), Listed("StoreComponents"));
     }
 

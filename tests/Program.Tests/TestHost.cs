@@ -113,6 +113,15 @@ public abstract class SceneTest : IDisposable
     protected static void Press(string button) =>
         UnityEngine.Object.FindObjectOfType<LORREDOR.UI.TopBar>().transform.Find(button).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 
+    // A library folder clicked open: waited for in that tree of Library.prefab (Catalog, UserGuidelines, StoreComponents), then its toggle.
+    protected static void OpenFolder(string name, string tree = "Catalog")
+    {
+        LORREDOR.UI.TreeViewFolderDrawer folder = null;
+        Assert.True(RunUntil(() => (folder = UnityEngine.Object.FindObjectsOfType<LORREDOR.UI.TreeViewFolderDrawer>()
+            .FirstOrDefault(f => f.entry?.name == name && f.GetComponentInParent<LORREDOR.UI.TreeViewDrawer>().name == tree)) != null, 10), name);
+        folder.GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+    }
+
     protected static Node N(int id) => SceneManager.GetInstance().GetNode(id);
 
     protected static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 1e-3f, $"expected {expected}, got {actual}");

@@ -190,10 +190,8 @@ public class UiJobTests : SceneTest
     public void U12_ImportingAGuidelineShowsALoadingWheelUntilItIsPlaced()
     {
         LoadDisplay();
-        TreeViewFolderDrawer Folder(string name) => UnityEngine.Object.FindObjectsOfType<TreeViewFolderDrawer>().FirstOrDefault(f => f.entry?.name == name);
-        Folder("Acme Beauty").GetComponent<Toggle>().isOn = true;
-        Assert.True(RunUntil(() => Folder("Skincare") != null, 10));
-        Folder("Skincare").GetComponent<Toggle>().isOn = true;
+        OpenFolder("Acme Beauty");
+        OpenFolder("Skincare");
         Assert.True(RunUntil(() => Shows("Serum 30ml"), 10));
         Assert.Null(Shown<LoadingWheel>());
         CommandManager.GetInstance().SetCommand("Import3dGuideline(3939, Vector3(1,0,0), null)");
@@ -242,11 +240,8 @@ public class UiJobTests : SceneTest
     {
         LoadDisplay();
         Host.PressKeys(KeyCode.B);
-        TreeViewFolderDrawer Folder(string name) => UnityEngine.Object.FindObjectsOfType<TreeViewFolderDrawer>().FirstOrDefault(f => f.entry?.name == name);
-        Assert.True(RunUntil(() => Folder("Acme Beauty") != null, 10));
-        Folder("Acme Beauty").GetComponent<Toggle>().isOn = true;
-        Assert.True(RunUntil(() => Folder("Skincare") != null, 10));
-        Folder("Skincare").GetComponent<Toggle>().isOn = true;
+        OpenFolder("Acme Beauty");
+        OpenFolder("Skincare");
         Assert.True(RunUntil(() => Shows("Serum 30ml"), 10));
         var item = UnityEngine.Object.FindObjectsOfType<TreeViewItemDrawer>().Single(i => i.label.text == "Serum 30ml");
         Assert.Equal("2", item.count.text);   // two of them in the scene
