@@ -38,7 +38,7 @@ public class LayerVisibility : MonoBehaviour
             Logger.LogError("Unhandled layer : " + LayerMask.LayerToName(currentLayer) + "\n");
         }
 
-        if (currentLayer != gameObject.layer)
+        if (currentLayer != gameObject.layer && !IsInvisibleLayer(currentLayer))
         {
             previousGOLayer = currentLayer;
         }

@@ -69,6 +69,18 @@ public class DragJobTests : SceneTest
         Assert.False(bottle.IsDeleted);
     }
 
+    // A multi-shape item (the scarf 1008: its hidden variants are culled as invisible) is picked by a click once loaded
+    // (so Shift+drag can clone it).
+    [Fact]
+    public void D29_AClickSelectsALoadedMultiShapeItem()
+    {
+        LoadWithBottle();
+        var scarf = Create("1008", new Vector3(-0.3f, 0, -0.6f));
+        Assert.True(RunUntil(() => scarf.IsLoaded, 5));
+        Host.ClickMouse(0, Screen(scarf.GetCenter()));
+        Assert.Equal(new Node[] { scarf }, ManipulationsManager.GetInstance().SelectedNodes);
+    }
+
     [Fact]
     public void M11_ABottleDroppedNearTheShelfFaceEdgeSnapsItsSideOntoTheEdge()
     {
