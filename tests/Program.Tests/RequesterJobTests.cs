@@ -262,7 +262,7 @@ public class RequesterJobTests : SessionSceneTest
             lock (store.Sync) store.EndSession(store.CheckToken(token));
             SceneManager.GetInstance().Save();   // the toolbar's Save
             Assert.True(RunUntil(() => System.IO.Directory.Exists(backups) && System.IO.Directory.GetFiles(backups, "3939_*.sceneBak").Length == 1, 10));
-            Assert.Contains(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>(), t => t.text.StartsWith("Your session has ended."));   // the notice in the locale's words
+            Assert.True(Shows("Your session has ended."));   // the notice in the locale's words
             NewPlay();
             Start();
             LORREDOR.UI.PopupWindow popup = null;

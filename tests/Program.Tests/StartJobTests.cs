@@ -19,9 +19,6 @@ public class StartJobTests : SceneTest
         }
     }
 
-    static bool ShowsNotification(string text) =>
-        Object.FindObjectsOfType<UnityEngine.UI.Text>(true).Any(t => t.text != null && t.text.Contains(text, System.StringComparison.OrdinalIgnoreCase));
-
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
@@ -97,11 +94,11 @@ public class StartJobTests : SceneTest
         Host.Frame();
         Host.Frame();
         Assert.Contains("Missing session argument!", logs);
-        Assert.True(ShowsNotification("has to be launched via"));
+        Assert.True(Shows("has to be launched via"));
 
         GuidelineManager.GetInstance().SetClientSessionInfo("GuidelineId=3939|_|nothing else");
         Host.Frame();
-        Assert.True(ShowsNotification("Incorrect application parameters"));
+        Assert.True(Shows("Incorrect application parameters"));
         Assert.True(CommandManager.GetInstance() == null);   // a destroyed manager of an earlier scene counts as none, as in Unity
     }
 

@@ -122,6 +122,9 @@ public abstract class SceneTest : IDisposable
         folder.GetComponent<UnityEngine.UI.Toggle>().isOn = true;
     }
 
+    // A UI text (shown or not) holding that text.
+    protected static bool Shows(string text) => UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>(true).Any(t => t.text != null && t.text.Contains(text));
+
     protected static Node N(int id) => SceneManager.GetInstance().GetNode(id);
 
     protected static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 1e-3f, $"expected {expected}, got {actual}");

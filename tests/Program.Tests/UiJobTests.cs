@@ -25,8 +25,6 @@ public class UiJobTests : SceneTest
         return context;
     }
 
-    static bool Shows(string text) => UnityEngine.Object.FindObjectsOfType<Text>(true).Any(t => t.text != null && t.text.Contains(text));
-
     static T Shown<T>() where T : Component => UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault();
 
     [Fact]
