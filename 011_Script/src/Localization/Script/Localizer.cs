@@ -111,13 +111,13 @@ public class Localizer : ILocalizer
 
 		var reader = new StringReader(localeString);
 		var line = reader.ReadLine();
-		while (!string.IsNullOrEmpty(line))
+		while (line != null)
 		{
 			var splitedLine = line.Split(new[] {';'}, 2);
 			if (splitedLine.Length > 1 && !string.IsNullOrEmpty(splitedLine[0]) &&
 			    !string.IsNullOrEmpty(splitedLine[1]))
 				AddLocaleEntry(splitedLine[0], splitedLine[1]);
-			else
+			else if (line.Length > 0)
 				Logger.LogWarning("Invalid locale line : " + line);
 			line = reader.ReadLine();
 		}
