@@ -111,7 +111,7 @@ public class VO_Reference_Filter : VO_Content_Filter, ICatalogItemFilter, IFolde
     [XmlIgnore]
     public bool GroupByCodeFamily
     {
-        get => bool.Parse(groupByCodeFamily);
+        get => bool.TryParse(groupByCodeFamily, out bool group) && group;
         set => groupByCodeFamily = value.ToString().ToLower();
     }
     
