@@ -20,28 +20,28 @@ public class VO_Search_Filter
 	[XmlIgnore]
 	public int CreatedAfter
 	{
-		get => int.Parse(createdAfter);
+		get => string.IsNullOrEmpty(createdAfter) ? 0 : int.Parse(createdAfter);
 		set => createdAfter = value.ToString();
 	}
 	
 	[XmlIgnore]
 	public int CreatedBefore
 	{
-		get => int.Parse(createdBefore);
+		get => string.IsNullOrEmpty(createdBefore) ? 0 : int.Parse(createdBefore);
 		set => createdBefore = value.ToString();
 	}
 
 	[XmlIgnore]
 	public int ModifiedAfter
 	{
-		get => int.Parse(modifiedAfter);
+		get => string.IsNullOrEmpty(modifiedAfter) ? 0 : int.Parse(modifiedAfter);
 		set => modifiedAfter = value.ToString();
 	}
 
 	[XmlIgnore]
 	public int ModifiedBefore
 	{
-		get => int.Parse(modifiedBefore);
+		get => string.IsNullOrEmpty(modifiedBefore) ? 0 : int.Parse(modifiedBefore);
 		set => modifiedBefore = value.ToString();
 	}
 }
