@@ -145,7 +145,7 @@ public class CatalogItem : Element, ICatalogItem
     {
         get
         {
-            var fileDetails = _files.FirstOrDefault((f) => f.Type == "facing");
+            var fileDetails = _files?.FirstOrDefault((f) => f.Type == "facing");
             if (fileDetails?.Dimensions?.Width != null)
             {
                 return fileDetails.Dimensions.Width.MM / 1000f;
@@ -159,7 +159,7 @@ public class CatalogItem : Element, ICatalogItem
     {
         get
         {
-            var fileDetails = _files.FirstOrDefault((f) => f.Type == "facing");
+            var fileDetails = _files?.FirstOrDefault((f) => f.Type == "facing");
             if (fileDetails?.Dimensions?.Height != null)
             {
                 return fileDetails.Dimensions.Height.MM / 1000f;
@@ -173,7 +173,7 @@ public class CatalogItem : Element, ICatalogItem
     {
         get
         {
-            var fileDetails = _files.FirstOrDefault((f) => f.Type == "facing");
+            var fileDetails = _files?.FirstOrDefault((f) => f.Type == "facing");
             if (fileDetails?.Dimensions?.Depth != null)
             {
                 return fileDetails.Dimensions.Depth.MM / 1000f;
