@@ -228,7 +228,12 @@ public class SerializableDictionary<TKey, TValue> : Dictionary<TKey, TValue>, IX
 
             if ( type == typeof ( double ) )
             {
-                return double.Parse ( valueString );
+                return double.Parse ( valueString, NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.InvariantCulture );
+            }
+
+            if ( type == typeof ( bool ) )
+            {
+                return bool.Parse ( valueString );
             }
         }
         catch ( Exception e )
