@@ -253,7 +253,7 @@ public class TriangleVisibilityProcessor
             triVerts[i] = verts[triIdxs[i]];
             indecies[i] = i;
             triUVs[i] = new Vector2(1 + i / 3, 0);
-            triUVs4[i] = uv1s[triIdxs[i]];
+            triUVs4[i] = uv1s.Length > 0 ? uv1s[triIdxs[i]] : Vector2.zero;
         }
 
         newMesh.indexFormat = triVerts.Length > 65536 ? IndexFormat.UInt32 : IndexFormat.UInt16;
@@ -346,6 +346,7 @@ public class TriangleVisibilityProcessor
             }
         }
 
+        mats.Clear();
         if (_triangleIndexMaterial.GetTexture(_MainTexId) != null)
         {
             mats.SetInt(_DiscardTransparentId, 1);
