@@ -33,6 +33,10 @@ public class GuidelineRequesterV4 : IGuidelineRequester
         }
 
         _onGuidelineReceivedCallback = onGuidelineReceived ?? throw new ArgumentNullException("onGuidelineReceived");
+        _guidelineReceived = false;
+        _sourceDateReceived = false;
+        _voGuideline = null;
+        _sourceDate = null;
         if (_sessionInfo.Environment == LORREDORUrlParser.EnvironmentType.ENVIRONMENT_PUBLIC && _sessionInfo.Project == Project.IW)
         {
             _guidelineSourceDateRequester.Request(id, OnRequestDone);
