@@ -23,6 +23,7 @@ public class GuidelineRequesterV5 : IGuidelineRequester
 
         private void OnGuidelineAvailable(IHttpResponse response)
         {
+            IGuideline guideline = _guideline;
             if (response.StatusDone)
             {
                 try
@@ -32,15 +33,15 @@ public class GuidelineRequesterV5 : IGuidelineRequester
                 catch (Exception e)
                 {
                     Logger.LogError("Guideline deserialization failed: " + e.Message + "\nSerialized content: " + response.Text);
-                    _guideline = null;
+                    guideline = null;
                 }
             }
             else
             {
                 Logger.LogError("Error requesting : " + response.RequestURI + "\n");
-                _guideline = null;
+                guideline = null;
             }
 
-            _onGuidelineReceivedCallback?.Invoke(_guideline);
+            _onGuidelineReceivedCallback?.Invoke(guideline);
         }
     }
