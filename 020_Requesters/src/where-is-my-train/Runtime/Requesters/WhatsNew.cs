@@ -34,6 +34,9 @@ public class NewFeaturesRequesterV4 : INewFeaturesRequester
     private Action<List<Post>> _onNewFeaturesRequestCallback;
     private readonly INetwork _network;
     private readonly API _api;
+    private static readonly object ImagePlaceholder = new object();
+    private int _pendingImages;
+    private List<Post> _posts;
 
     private NewFeaturesRequesterV4(INetwork network, API api)
     {
@@ -63,7 +66,10 @@ public class NewFeaturesRequesterV4 : INewFeaturesRequester
                 var infos = (TumblrInfos) xml.Deserialize(reader);
                 if (infos?.rawPosts != null && infos.rawPosts.Count > 0)
                 {
-                    _onNewFeaturesRequestCallback(ConvertRawInfosToPosts(infos));
+                    _posts = null;
+                    _posts = ConvertRawInfosToPosts(infos);
+                    if (_pendingImages == 0)
+                        DeliverPosts();
                     return;
                 }
             }
@@ -74,6 +80,13 @@ public class NewFeaturesRequesterV4 : INewFeaturesRequester
         }
         
         _onNewFeaturesRequestCallback(null);
+    }
+
+    private void DeliverPosts()
+    {
+        foreach (var post in _posts)
+            post.content?.Items.RemoveAll(item => item == ImagePlaceholder);
+        _onNewFeaturesRequestCallback(_posts);
     }
 
     private List<Post> ConvertRawInfosToPosts(TumblrInfos rawInfos)
@@ -142,7 +155,15 @@ public class NewFeaturesRequesterV4 : INewFeaturesRequester
                         break;
                     case "img":
                         var currentIndex = content.Items.Count;
-                        _network.SendRequestAsync(innerChild.Text, response => { content.Items.Insert(currentIndex, response.Texture); });
+                        content.Items.Add(ImagePlaceholder);
+                        _pendingImages++;
+                        _network.SendRequestAsync(innerChild.Text, response =>
+                        {
+                            if (response.Texture != null)
+                                content.Items[currentIndex] = response.Texture;
+                            if (--_pendingImages == 0 && _posts != null)
+                                DeliverPosts();
+                        });
                         break;
                 }
             }
