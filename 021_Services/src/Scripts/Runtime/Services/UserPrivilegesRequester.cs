@@ -26,6 +26,7 @@ public class UserPrivilegesRequester : IUserPrivilegesRequester
 
   private void OnUserPrivilegesRequestAnswered(IHttpResponse response)
   {
+    IUserPrivileges userPrivileges = _userPrivileges;
     if (response.StatusDone)
     {
       try
@@ -35,20 +36,20 @@ public class UserPrivilegesRequester : IUserPrivilegesRequester
       catch (Exception e)
       {
         Logger.LogError($"User privileges deserialization failed: {e.Message}\nSerialized content: {response.Text}");
-        _userPrivileges = null;
+        userPrivileges = null;
       }
     }
     else
     {
       Logger.LogError($"Error requesting : {response.RequestURI}\n");
-      _userPrivileges = null;
+      userPrivileges = null;
     }
 
-    if (_userPrivileges != null)
+    if (userPrivileges != null)
     {
       Logger.Log("User Privileges successfully retrieved!");
     }
 
-    _onUserPrivilegesAvailable(_userPrivileges);
+    _onUserPrivilegesAvailable(userPrivileges);
   }
 }
