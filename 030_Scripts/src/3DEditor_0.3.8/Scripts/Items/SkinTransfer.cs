@@ -31,7 +31,7 @@ public class SkinTransfer : MonoBehaviour
     {
         if (m_skinnedClothRenderer != null)
         {
-            Reset(false);
+            Reset(true);
         }
         if (mannequin == null || cloth == null || mannequin.AssetTransform == null)
         {
