@@ -306,6 +306,8 @@ public class ScreenshoterCameraController : AnimatedCameraController
         RenderTexture.active = downSampledRenderTexture;
         m_tileTexture.ReadPixels(new Rect(0, 0, m_screenshotMaxRTsize, m_screenshotMaxRTsize), 0, 0, false);
         m_tileTexture.Apply();
+        RenderTexture.active = null;
+        RenderTexture.ReleaseTemporary(downSampledRenderTexture);
 
         string fileName = m_renderingTileX.ToString() + "-" + m_renderingTileY.ToString() + ".png";
         string fullPath = m_screenshotDirectory + fileName;
