@@ -122,6 +122,10 @@ public class AlignGizmo : AlignSpacingGizmoBase
             {
                 translation -= cumulatedTranslation;
             }
+            else
+            {
+                cumulatedTranslation = Vector3.zero;
+            }
             previouslyProcessedNode = node; // Keep relative position of nodes inside families;
             cumulatedTranslation += translation;
 
@@ -221,6 +225,10 @@ public class AlignGizmo : AlignSpacingGizmoBase
                 if(previouslyProcessedNode != null && node.Parent == previouslyProcessedNode)
                 {
                     translation -= cumulatedTranslation;
+                }
+                else
+                {
+                    cumulatedTranslation = Vector3.zero;
                 }
                 previouslyProcessedNode = node; // Keep relative position of nodes inside families;
                 cumulatedTranslation += translation;
