@@ -426,7 +426,7 @@ public abstract class AlignSpacingGizmoBase : ManipGizmo
 
         if(m_currentSideName.Equals("front"))
         {
-            return -m_referenceNodeTransform.forward;
+            return m_referenceNodeTransform.forward;
         }
         else if(m_currentSideName.Equals("back"))
         {
@@ -446,7 +446,7 @@ public abstract class AlignSpacingGizmoBase : ManipGizmo
         }
         else if(m_currentSideName.Equals("bottom"))
         {
-            return m_referenceNodeTransform.up;
+            return -m_referenceNodeTransform.up;
         }
 
         Debug.LogError("Invalid side name : " + sideName + "\n");
