@@ -142,7 +142,7 @@ public class PropertyControl
 	static public Color ParseColor(string s)
 	{
 
-		string[] cols = s.Replace("(", "").Replace(")", "").Split(',');
+		string[] cols = s.Substring(s.IndexOf('(') + 1).Replace(")", "").Split(',');
 		if (cols.Length != 4)
 		{
 			return Color.white;
