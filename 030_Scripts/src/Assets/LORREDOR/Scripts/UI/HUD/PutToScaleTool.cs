@@ -369,7 +369,7 @@ public class PutToScaleTool : MonoBehaviour
     {
         float factor = measure / (m_endPoint - m_startPoint).magnitude;
 
-        if (float.IsNaN(factor) == false)
+        if (float.IsNaN(factor) == false && float.IsInfinity(factor) == false)
         {
             float applyFactor = factor / m_previouslyAppliedScale;
             
@@ -392,7 +392,7 @@ public class PutToScaleTool : MonoBehaviour
         //Revert scale edition changes not to see live adaption
         m_node.AssetLocalScale *= (1.0f / m_previouslyAppliedScale);
 
-        if (float.IsNaN(factor) == false)
+        if (float.IsNaN(factor) == false && float.IsInfinity(factor) == false)
         {     
             CommandManager.GetInstance().SetCommand<LORREDOR.Displayer.Commands.PutToScaleCommand>(m_node, factor);
             m_hasConfirmedChange = true;
