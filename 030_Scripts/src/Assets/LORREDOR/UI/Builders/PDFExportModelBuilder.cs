@@ -351,15 +351,17 @@ public class PDFExportModelBuilder : MonoBehaviour
     {
         List<string> marketIdsNames = new List<string>();
         
-        currentMarketIds = new List<string>(SceneManager.GetInstance().DocumentMarketIdList);
+        List<string> documentMarketIds = new List<string>(SceneManager.GetInstance().DocumentMarketIdList);
+        currentMarketIds = new List<string>();
         foreach (VO_Market market in allMarkets)
         {
-            if (currentMarketIds.Contains(market.id))
+            if (documentMarketIds.Contains(market.id))
             {
                 marketIdsNames.Add(market.name);
+                currentMarketIds.Add(market.id);
             }
 
-            if (marketIdsNames.Count == currentMarketIds.Count)
+            if (marketIdsNames.Count == documentMarketIds.Count)
                 break;
         }
 
