@@ -544,7 +544,7 @@ public class GraphicsManager : MonoBehaviour
 
             if (initMesh)
             {
-                _mesh.SetIndices(ind, MeshTopology.LineStrip, 0);
+                _mesh.SetIndices(ind, MeshTopology.Lines, 0);
             }
             _mesh.colors = colors;
             _mesh.RecalculateBounds();
