@@ -220,6 +220,8 @@ public class ExportCOLLADA : Asset3dExport
                 for (var i = 0; i < sharedMesh.subMeshCount; i++)
                 {
                     var mIndex = Mathf.Min(i, mRenderer.sharedMaterials.Length - 1);
+                    if (mIndex < 0 || mRenderer.sharedMaterials[mIndex] == null)
+                        continue;
                     var matURL = "_" + mRenderer.sharedMaterials[mIndex].GetInstanceID().ToString();
 
                     if (!_savedMaterials.Contains(mRenderer.sharedMaterials[mIndex]))
@@ -535,7 +537,7 @@ public class ExportCOLLADA : Asset3dExport
         fxCom.technique.Item = phong;
         phong.diffuse = new common_color_or_texture_type();
 
-        if (umat.HasProperty("_MainTex") && umat.GetTexture("_MainTex") != null)
+        if (umat.HasProperty("_MainTex") && umat.GetTexture("_MainTex") is Texture2D)
         {
             var tex = umat.GetTexture("_MainTex") as Texture2D;
             phong.diffuse.Item = ExportTexture(tex, li);
