@@ -270,9 +270,9 @@ public class CameraController : MonoBehaviour
             }
         }
 
-        if (!m_cameraControllers.ContainsKey(m_name))
+        if (!m_cameraControllers.ContainsKey(m_name) || m_cameraControllers[m_name] == null)
         {
-            m_cameraControllers.Add(m_name, this);
+            m_cameraControllers[m_name] = this;
         }
         else
         {
