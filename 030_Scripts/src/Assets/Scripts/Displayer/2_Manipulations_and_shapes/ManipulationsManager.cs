@@ -2216,7 +2216,7 @@ public class ManipulationsManager
             if (item != null && item.Model != null && item.Model.IsCompositePart)
                 continue;
 
-            if (!item.IsVisible)
+            if (!node.IsVisible)
                 continue;
             if (MathUtils.IsBoxInsideScreenSquare(node.GetExtents(), node.GetCenter(), node.Transform, m_onMouseLeftButtonDownPos, mousePosition, m_camera))
             {
@@ -2418,7 +2418,7 @@ public class ManipulationsManager
                 //Event Segmentation logging:
                 _activityLogger.Log("ruler_added", true);
             }
-            else
+            else if (m_currentRulerStartParentNode != null)
             {
                 HUDLaser.Create(m_currentRulerStartParentNode.transform, m_currentRulerStart, m_currentRulerStartNormal);
                 //Event Segmentation logging:
