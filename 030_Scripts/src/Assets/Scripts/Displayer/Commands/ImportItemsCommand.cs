@@ -115,7 +115,24 @@ namespace LORREDOR.Displayer.Commands
             { 
                 var command = new CreateItemCommand(reqItem.voElementId, position, Quaternion.identity, 
                     m_currentParent, dropSnapType);
-                command.OnDone += OnSingleItemCreated;
+                var voElementId = reqItem.voElementId;
+                command.OnDone += info =>
+                {
+                    int rest;
+                    if ((info == null || info.loadedItem == null) &&
+                        m_loadedItemsQuantities.TryGetValue(voElementId, out rest))
+                    {
+                        m_loadedItemsQuantities.Remove(voElementId);
+                        for (int i = 0; i < rest; i++)
+                        {
+                            var copyCommand = new CreateItemCommand(voElementId, position, Quaternion.identity,
+                                m_currentParent, dropSnapType);
+                            copyCommand.OnDone += OnSingleItemCreated;
+                            copyCommand.Do();
+                        }
+                    }
+                    OnSingleItemCreated(info);
+                };
                 
                 if (reqItem.quantity > 1)
                 {
