@@ -83,6 +83,8 @@ namespace LORREDOR.Displayer.Commands
                 }
             }
 
+            int positionIndex = 0;
+
             for (int i = m_startControllerIndex; i < (m_startControllerIndex + m_modifiedControllersCount); ++i)
             {
                 int controllerIndex = i;
@@ -94,7 +96,7 @@ namespace LORREDOR.Displayer.Commands
                 BaseTranslateController baseTranslateController = controllers[controllerIndex] as BaseTranslateController;
                 if (baseTranslateController != null)
                 {
-                    baseTranslateController.ControlledTransformPosition = m_previousPositions[i - m_startControllerIndex] + m_offset;
+                    baseTranslateController.ControlledTransformPosition = m_previousPositions[positionIndex++] + m_offset;
                 }
             }
 
@@ -125,6 +127,7 @@ namespace LORREDOR.Displayer.Commands
         public void Undo()
         {
             List<ManipulatorController> controllers = m_manipulator.Controllers;
+            int positionIndex = 0;
             int controllersCount = controllers.Count;
 
             for (int i = m_startControllerIndex; i < (m_startControllerIndex + m_modifiedControllersCount); ++i)
@@ -138,7 +141,7 @@ namespace LORREDOR.Displayer.Commands
                 BaseTranslateController baseTranslateController = controllers[controllerIndex] as BaseTranslateController;
                 if (baseTranslateController != null)
                 {
-                    baseTranslateController.ControlledTransformPosition = m_previousPositions[i - m_startControllerIndex];
+                    baseTranslateController.ControlledTransformPosition = m_previousPositions[positionIndex++];
                 }
             }
 
