@@ -11,6 +11,7 @@ namespace LORREDOR.Displayer.Commands
 
         private float m_scaleFactor;
         private Vector3[] m_previousLocalScales;
+        private List<Node> m_scaledNodes;
 
         public UniformScaleCommand()
         {
@@ -36,6 +37,7 @@ namespace LORREDOR.Displayer.Commands
             }
 
             m_previousLocalScales = new Vector3[selectedNodes.Count];
+            m_scaledNodes = new List<Node>(selectedNodes);
 
             Vector3 scaleMutliplier = m_scaleFactor * Vector3.one;
 
@@ -54,7 +56,7 @@ namespace LORREDOR.Displayer.Commands
 
         public void Undo()
         {
-            List<Node> selectedNodes = ManipulationsManager.GetInstance().SelectedNodes;
+            List<Node> selectedNodes = m_scaledNodes;
 
             for (int i = 0; i < selectedNodes.Count; ++i)
             {
