@@ -55,6 +55,7 @@ public class ExcelExportModelBuilder : MonoBehaviour
 
     private Queue<SegmentationValue> segmentationValueRequests;
     private bool isRequestingSegmentationValue;
+    private int segmentationRequestGeneration;
 
     public GameObject dataGO;
     public GameObject market2GO;
@@ -122,6 +123,8 @@ public class ExcelExportModelBuilder : MonoBehaviour
             storeCountGO.SetActive(true);
             UndisplayAllGO();
             segmentationValueRequests.Clear();
+            segmentationRequestGeneration++;
+            isRequestingSegmentationValue = false;
             UndisplayDates();
             if (turnoverDataFilters != null && turnoverDataFilters[index].granularity != null &&
                 turnoverDataFilters[index].granularity.Count > 0)
@@ -434,6 +437,7 @@ public class ExcelExportModelBuilder : MonoBehaviour
                     destinationDropdown = storeFieldDD;
                     currentStoreSegmentationType = completedSegmentationRequest.name;
                     stringValues = new List<string>();
+                    _posCodesByDisplayName.Clear();
                     foreach (var kvp in dic)
                     {
                         var displayValue = kvp.Value + " ( " + kvp.Key + " )";
@@ -561,6 +565,7 @@ public class ExcelExportModelBuilder : MonoBehaviour
 
     private void SetAvailableDates(double[] startDates, double[] endDates)
     {
+        unixTimestampDictionary = new Dictionary<CustomDate, double>();
         SetDates(startDates, monthDayPerStartYear, fromYearDD);
         SetDates(endDates, monthDayPerEndYear, toYearDD);
     }
@@ -573,7 +578,8 @@ public class ExcelExportModelBuilder : MonoBehaviour
             dateList.Sort((timestamp1, timestamp2) => timestamp1 > timestamp2 ? 1 : timestamp1 < timestamp2 ? -1 : 0);
             dayMonthPerYear.Clear();
             var yearList = new List<string>();
-            unixTimestampDictionary = new Dictionary<CustomDate, double>();
+            if (unixTimestampDictionary == null)
+                unixTimestampDictionary = new Dictionary<CustomDate, double>();
 
             for (var i = 0; i < dateList.Count; ++i)
             {
@@ -620,12 +626,17 @@ public class ExcelExportModelBuilder : MonoBehaviour
         }
 
         var marketNames = new List<string>();
-        currentMarketIds = new List<string>(SceneManager.GetInstance().DocumentMarketIdList);
+        var documentMarketIds = new List<string>(SceneManager.GetInstance().DocumentMarketIdList);
+        currentMarketIds = new List<string>();
 
         foreach (var market in allMarkets)
         {
-            if (currentMarketIds.Contains(market.id)) marketNames.Add(market.name);
-            if (marketNames.Count == currentMarketIds.Count) break;
+            if (documentMarketIds.Contains(market.id))
+            {
+                marketNames.Add(market.name);
+                currentMarketIds.Add(market.id);
+            }
+            if (marketNames.Count == documentMarketIds.Count) break;
         }
 
         FillDD(marketNames, marketFieldDD, true);
@@ -726,6 +737,7 @@ public class ExcelExportModelBuilder : MonoBehaviour
     private void AddZonesToExport()
     {
         var zonePerDestinationId = TurnoverController.GetInstance().GenerateZonesXml();
+        excelExportModelItem2.zones.Clear();
 
         foreach (var zoneElement in zonePerDestinationId)
         {
@@ -800,8 +812,13 @@ public class ExcelExportModelBuilder : MonoBehaviour
         {
             isRequestingSegmentationValue = true;
             var segmentationValueRequest = segmentationValueRequests.Peek();
+            var generation = segmentationRequestGeneration;
             ServicesManager.GetInstance().GetSegmentationValuesTurnoverImport(currentDataFilterXmlDocument,
-                segmentationValueRequest.name, segmentationValueRequest.onReceived);
+                segmentationValueRequest.name, dic =>
+                {
+                    if (generation == segmentationRequestGeneration)
+                        segmentationValueRequest.onReceived(dic);
+                });
         }
     }
 
