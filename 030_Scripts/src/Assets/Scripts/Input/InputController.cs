@@ -61,8 +61,17 @@ public class InputController : MonoBehaviour
     private void Awake()
     {
         m_inputModesStack = new Stack<string>();
-        m_inputControllers.Add(m_name, this);
+        m_inputControllers[m_name] = this;
         Configure();
+    }
+
+    private void OnDestroy()
+    {
+        InputController registered;
+        if (m_inputControllers.TryGetValue(m_name, out registered) && registered == this)
+        {
+            m_inputControllers.Remove(m_name);
+        }
     }
 
 	/**
