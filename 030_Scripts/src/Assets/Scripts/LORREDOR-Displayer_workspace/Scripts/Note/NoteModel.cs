@@ -105,7 +105,7 @@ namespace LORREDOR.Displayer.Note
                 {
                     m_nodeRef = listItem.m_nodeRef;
                     m_isSelected = listItem.m_isSelected;
-                    m_children = new List<ListItem>(listItem.m_children);
+                    m_children = listItem.m_children.ConvertAll(child => new ListItem(child));
                 }
             }
 
@@ -894,6 +894,7 @@ namespace LORREDOR.Displayer.Note
             m_id = noteModel.m_id;
             m_label = noteModel.m_label;
             m_parentNodeRef = noteModel.m_parentNodeRef;
+            m_worldPosition = noteModel.m_worldPosition;
             m_screenPositionOffset = noteModel.m_screenPositionOffset;
 
             m_textSize = noteModel.m_textSize;
