@@ -65,7 +65,10 @@ namespace LORREDOR.Manipulation
             set
             {
                 ClearControllers();
-                AddController(value);
+                if (value != null)
+                {
+                    AddController(value);
+                }
             }
         }
 
