@@ -27,7 +27,7 @@ public class ShadeIndexBuilder
         }
 
         List<ShadeInfo> shadeInfoSorted = new List<ShadeInfo>(m_shadeInfoList);
-        shadeInfoSorted.Sort(delegate (ShadeInfo a, ShadeInfo b) { return (int)(a.position.y - b.position.y); });
+        shadeInfoSorted.Sort(delegate (ShadeInfo a, ShadeInfo b) { return a.position.y.CompareTo(b.position.y); });
 
         float totalLength = shadeInfoSorted[shadeInfoSorted.Count - 1].position.y - shadeInfoSorted[0].position.y;
 
@@ -45,7 +45,7 @@ public class ShadeIndexBuilder
 
         m_shadeInfoList.Sort(delegate (ShadeInfo a, ShadeInfo b)
         {
-            return a.line == b.line ? (int)(a.position.x - b.position.x) : b.line - a.line;
+            return a.line == b.line ? a.position.x.CompareTo(b.position.x) : b.line - a.line;
         });
 
         Dictionary<string, int> shadeIndexDictionnary = new Dictionary<string, int>();
