@@ -280,6 +280,8 @@ public class DUISnapShot : MonoBehaviour
                 canvasCamera.targetTexture = null;
                 _texture.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0, false);
                 _texture.Apply();
+                RenderTexture.active = null;
+                RenderTexture.ReleaseTemporary(renderTexture);
             }
 
             Destroy(silhouetteTexture);
