@@ -459,7 +459,7 @@ namespace LORREDOR.Collision
 
                     MathUtils.Triangle3InterInfo info = trianglesInfo[0];
 
-                    if (info.distance < hitInfo.distance)
+                    if ((info.distance < hitInfo.distance) && (info.distance <= distance))
                     {
                         hitInfo = info;
 
@@ -545,7 +545,7 @@ namespace LORREDOR.Collision
 
                     MathUtils.Triangle3InterInfo info = trianglesInfo[0];
 
-                    if (info.distance < hitInfo.distance)
+                    if ((info.distance < hitInfo.distance) && (info.distance <= distance))
                     {
                         hitInfo = info;
 
