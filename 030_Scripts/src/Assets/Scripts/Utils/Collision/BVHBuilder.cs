@@ -190,6 +190,7 @@ namespace LORREDOR.Collision
             public void Die()
             {
                 m_isAlive = false;
+                m_runEvent.Set();
                 m_thread.Join();
             }
 
@@ -204,6 +205,11 @@ namespace LORREDOR.Collision
                 {
                     m_runEvent.WaitOne();
                     m_runEvent.Reset();
+
+                    if (!m_isAlive)
+                    {
+                        break;
+                    }
 
                     m_state = State.WORKING;
 
