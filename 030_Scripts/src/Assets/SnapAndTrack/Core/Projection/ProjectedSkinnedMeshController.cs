@@ -193,7 +193,7 @@ public class ProjectedSkinnedMeshController : MonoBehaviour
         MeshRenderer renderer = GetComponent<MeshRenderer>();
         Material[] materials = renderer.sharedMaterials;
 
-        Destroy(renderer);
+        DestroyImmediate(renderer);
 
         m_skinnedMeshRenderer = gameObject.AddComponent<SkinnedMeshRenderer>();
         m_skinnedMeshRenderer.sharedMaterials = materials;
