@@ -152,7 +152,7 @@ namespace LORREDOR.UI
 		// from HD QUALITY, extract number from "LEVEL: (#x RES)"
 		string num = quality.options [quality.value].text;
 		num = num.Substring(num.IndexOf('(') + 1);
-		num = num.Substring (0, num.IndexOf (' ')).Trim ();
+		num = num.Substring (0, num.IndexOf (' ')).Trim ().TrimEnd ('x', 'X');
 		int count = int.Parse(num);
 		
 		RDisplayer.Capture(count, false); // from HD QUALITY
