@@ -14,6 +14,7 @@ namespace LORREDOR.UI
        public RectTransform rovePanel;
        public Toggle    settings;
        GameObject _sceneRoot;
+       Coroutine _delayedParse;
        
        RoveAPI _rove;
        RectTransform _rovePanel;
@@ -60,8 +61,9 @@ namespace LORREDOR.UI
                {
                    AssetManager.GetInstance().OnResourceLoaded += delegate ()
                    {                    
-                       StopAllCoroutines();
-                       StartCoroutine(DelayedParse());
+                       if (_delayedParse != null)
+                           StopCoroutine(_delayedParse);
+                       _delayedParse = StartCoroutine(DelayedParse());
                    };
                }
            }
