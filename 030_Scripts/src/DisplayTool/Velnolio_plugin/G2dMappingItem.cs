@@ -44,7 +44,11 @@ public class G2dMappingItem : Item
             this.index[0] = horizontalIndex;
             this.index[1] = verticalIndex;
             this.m_meshFilter = shelfTransform.GetComponent<MeshFilter>();
-            shelfTransform.GetComponent<MeshRenderer>().enabled = false;            
+            MeshRenderer meshRenderer = shelfTransform.GetComponent<MeshRenderer>();
+            if (meshRenderer != null)
+            {
+                meshRenderer.enabled = false;
+            }
         }
         #endregion
     }
