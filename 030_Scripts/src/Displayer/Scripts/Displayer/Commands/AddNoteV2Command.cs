@@ -32,7 +32,7 @@ namespace LORREDOR.Displayer.Commands
             if (m_createdNodeRef == null)
             {
                 // create it
-                m_createdNodeRef = HUDNoteV2Manager.Instance.CreateNote(m_parentNodeRef.Node, m_position, true).Reference;
+                m_createdNodeRef = HUDNoteV2Manager.Instance.CreateNote(m_parentNodeRef != null ? m_parentNodeRef.Node : null, m_position, true).Reference;
             }
             // the note already exists
             else
