@@ -148,7 +148,7 @@ namespace LORREDOR.Displayer.Items.Model
                 // Serialize isCompositePart only if the item is not a composite part while its parent is a composite or a composite part
                 if (!m_isCompositePart)
                 {
-                    if (m_item.Parent is Composite3dItem || (m_item.Parent as Item).Model.IsCompositePart)
+                    if (m_item.Parent is Composite3dItem || (m_item.Parent is Item && (m_item.Parent as Item).Model.IsCompositePart))
                     {
                         return "false";
                     }
