@@ -461,8 +461,8 @@ namespace LORREDOR.Displayer.Modifier.ModeledPointOfSale
                 Vector3 localNormal = m_controlOutline.Transform.InverseTransformDirection(m_plane.normal);
                 normals.Add(localNormal);
                 Vector2 uv = new Vector2(
-                    p.x / m_extents.x,
-                    p.y / m_extents.y);
+                    m_uvOffset.x + m_uvScale.x * 0.5f * (p.x / m_extents.x + 1f),
+                    m_uvOffset.y + m_uvScale.y * 0.5f * (p.y / m_extents.y + 1f));
                 uvs.Add(uv);
             }
 
