@@ -105,6 +105,10 @@ public class ContributionCullingManager : MonoBehaviour
 		for (int i = m_firstCullLayerIndex + m_cullLayersCount - 2; i >= m_firstCullLayerIndex; --i)
 			m_cullingDistances[i] = m_cullingDistances[i + 1] / 2f;
 
+		// push our distances to the camera
+		if (m_cullingEnabled)
+			m_camera.layerCullDistances = m_cullingDistances;
+
 		// refresh all our objects
 		for (int i = m_registeredObjects.Count - 1; i >= 0; --i)
 			RefreshCullingOnObject(m_registeredObjects[i]);
