@@ -1156,7 +1156,7 @@ namespace LORREDOR.Displayer.Modifier
 				}
 				else if( m_selectedShape is ControlPoint )
 				{
-					if( m_editedOutline != null )
+					if( (m_editedOutline != null) && (m_editedOutline.Manipulator.Controllers.Count > 3) )
 					{
 						m_commandManager.SetCommand<RemoveManipulatorControllerCommand>(m_editedOutline.Manipulator, m_editedOutline.Manipulator.GetControllerIndex((m_selectedShape as ControlPoint).ManipulatorController));
 						
