@@ -66,6 +66,7 @@ namespace LORREDOR.Displayer.Scene.Document
                     {
                         Logger.LogError("Error while loading Scene XML document :\n" + e);
                         m_documentIsValid = false;
+                        m_document = null;
                     }
                 }
                 return m_document;
