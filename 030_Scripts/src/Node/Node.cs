@@ -141,20 +141,22 @@ public partial class Node : MonoBehaviour, LORREDOR.Displayer.Items.IBoundedObje
 
     public virtual void SetNextVariant(Action onDone)
     {
-        if (VisualRepresentation == null) return;
+        if (VisualRepresentation == null) { onDone?.Invoke(); return; }
         VisualRepresentation.SetNext();
         RefreshVisibility();
         VisualRepresentation.CurrentVariant.Pickables[0].RefreshBounds();
         UpdateBoundsFull();
+        onDone?.Invoke();
     }
 
     public virtual void SetPreviousVariant(Action onDone)
     {
-        if (VisualRepresentation == null) return;
+        if (VisualRepresentation == null) { onDone?.Invoke(); return; }
         VisualRepresentation.SetPrevious();
         RefreshVisibility();
         VisualRepresentation.CurrentVariant.Pickables[0].RefreshBounds();
         UpdateBoundsFull();
+        onDone?.Invoke();
     }
 
     public Transform AssetTransform

@@ -91,7 +91,7 @@ public class AnimatedItem : Item {
 
     override public void SetNextVariant(Action onDone){
 
-        base.SetNextVariant(onDone);
+        base.SetNextVariant(null);
         Debug.Log("Set anim index = "+VisualRepresentation.CurrentVariant.Id);
         _animatedItemModel.AnimIndex = int.Parse(VisualRepresentation.CurrentVariant.Id);
 
@@ -100,7 +100,7 @@ public class AnimatedItem : Item {
 
     override public void SetPreviousVariant(Action onDone){
 
-        base.SetPreviousVariant(onDone);
+        base.SetPreviousVariant(null);
         _animatedItemModel.AnimIndex = int.Parse(VisualRepresentation.CurrentVariant.Id);
 
         StartCoroutine(UpdateBoundsAfterAnimFinish(onDone));

@@ -298,7 +298,7 @@ public class MultiShapeItem : Item
 
     public override void SetNextVariant(Action onDone)
     {
-        base.SetNextVariant(onDone);
+        base.SetNextVariant(null);
 
         TrySkinTransfer(Parent);
 
@@ -312,7 +312,7 @@ public class MultiShapeItem : Item
 
     public override void SetPreviousVariant(Action onDone)
     {
-        base.SetPreviousVariant(onDone);
+        base.SetPreviousVariant(null);
 
         TrySkinTransfer(Parent);
 
