@@ -236,6 +236,7 @@ public class G2dItem : Item
             else
             {
                 Logger.LogWarning("Nothing to generate for 2d guideline : " + m_id.ToString() + "\n");
+                OnLoaded(false);
             }
         }
         else
@@ -317,6 +318,8 @@ public class G2dItem : Item
             else
             {
                 Logger.LogError("Unable to find document node!\n");
+                OnLoaded(false);
+                DestroySelf();
             }
         }
         catch (System.Exception e)
@@ -429,7 +432,7 @@ public class G2dItem : Item
                     BayMappingInfo currentBayMappingInfo = m_bayMappingInfos[bayMappingInfosIndex];
                     
 
-                    if (nodePosition.x <= currentBayMappingInfo.bayPosition.x)
+                    if (nodePosition.x <= currentBayMappingInfo.bayPosition.x && currentBayMappingInfo.index < indexToInsert)
                     {
                         indexToInsert = currentBayMappingInfo.index;
                     }
@@ -698,6 +701,7 @@ public class G2dItem : Item
                     for (int shelfMappingInfosIndex = 0; shelfMappingInfosIndex < sortedMappingInfos.Count; shelfMappingInfosIndex++)
                     {
                         ShelfMappingInfo shelfInfo = sortedMappingInfos[shelfMappingInfosIndex];
+                        if (shelfInfo.mappingIndex[1] != indexY) continue;
                         float x = shelfInfo.shelfPosition.x;
                         if (x < min) min = x;
                         if (x > max) max = x;
@@ -1649,7 +1653,10 @@ public class G2dItem : Item
             {
                 foreach (XmlNode subNode in subNodesList)
                 {
-                    CreateItemChildItems(subNode, newDummyItem.Transform, localItemSize, checkStock, stockAreaDepth);
+                    if (newDummyItem != null)
+                    {
+                        CreateItemChildItems(subNode, newDummyItem.Transform, localItemSize, checkStock, stockAreaDepth);
+                    }
                 }
             }
         }
