@@ -207,7 +207,19 @@ public class JDownloader : MonoBehaviour
             else
             {
                 Debug.LogError("bundle www error on url=" + iUrl + " --> " + www.error);
+                bundleCache.Remove(loadedBundle);
             }
+        }
+        else
+        {
+            while (loadedBundle.bundle == null && bundleCache.Contains(loadedBundle))
+            {
+                yield return new WaitForEndOfFrame();
+            }
+            if (loadedBundle.bundle != null)
+                iHandler(loadedBundle.bundle);
+            else
+                StartCoroutine(PerformBundleDownload(iUrl, iHandler, iProgressHandler));
         }
     }
 
