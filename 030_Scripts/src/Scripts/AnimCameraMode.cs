@@ -203,7 +203,7 @@ namespace Guideline3d
 
 			if (slowDownA < m_slowDownAngularDelta)
 			{
-				speedV = Mathf.Lerp(m_minCameraAngularSpeed, m_maxCameraAngularSpeed, slowDownA / slowDownH);
+				speedV = Mathf.Lerp(m_minCameraAngularSpeed, m_maxCameraAngularSpeed, slowDownA / m_slowDownAngularDelta);
 			}
 						
 			float speed = Mathf.Min(speedH, speedV);
