@@ -31,6 +31,12 @@ public class PanCameraMode : CameraMode
             m_pickedPointToCameraPlaneDist = Vector3.Dot(m_pickedPointWorldPos - m_transform.position, m_transform.forward);
             m_onPickCameraWorldPos = m_transform.position;
         }
+        else
+        {
+            m_onPickCameraWorldPos = m_transform.position;
+            m_pickedPointWorldPos = m_transform.position;
+            m_pickedPointToCameraPlaneDist = 0.0f;
+        }
     }
 
     protected override void Update()
