@@ -97,7 +97,7 @@ namespace LORREDOR.Command
 				{
 					if (child == null)
 						continue;
-					if (!child.IsDeleted)
+					if (!child.IsDeleted && !m_nodesParentsBeforeReplacing.ContainsKey(child.Reference))
 					{
 						if (item.Model.LibEntry != null && child.Model.LibEntry != null
 						    && child.Model.LibEntry.CatalogItem.Id == item.Model.LibEntry.CatalogItem.Id)
