@@ -101,6 +101,11 @@ public class TopEdgeSnapCollider : SnapCollider
             }
         }
 
+        if (shortestSeg == null)
+        {
+            return false;
+        }
+
         // Snap position
         effector.SetAnchor(shortestProjPoint);
 
