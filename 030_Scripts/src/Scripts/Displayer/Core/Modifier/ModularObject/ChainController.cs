@@ -104,7 +104,7 @@ public class ControllerChain : IControllerListener {
 
 	public bool IsControllerLocked(Controller controller) {
 		int index = GetControllerIndex(controller);
-		return index < 0 ? false : m_lockedDistances[index];
+		return index < 0 || index >= m_lockedDistances.Count ? false : m_lockedDistances[index];
 	}
 
 	public void SetControllerLock(Controller controller, bool isLocked) {
@@ -112,7 +112,7 @@ public class ControllerChain : IControllerListener {
 			return;
 		}
 		int index = GetControllerIndex(controller);
-		if (index >= 0) {
+		if (index >= 0 && index < m_lockedDistances.Count) {
 			m_lockedDistances[index] = isLocked;
 			if (isLocked) {
 				(m_measurementManipulators[index].Renderer as ModularItemMeasurementManipulator).Label.Color = Color.gray;
