@@ -131,7 +131,7 @@ public class HUDArrowLineRenderer : MonoBehaviour
         Color[] colors = new Color[10];
         int[] triangles = new int[12];
         int v = 0, t = 0;
-        vertices[v] = lineStart - halfLine; vertices[v + 1] = lineStart + halfLine; vertices[v + 2] = lineEnd + halfLine; vertices[v + 3] = lineEnd - halfLine;
+        vertices[v] = lineStart + halfLine; vertices[v + 1] = lineStart - halfLine; vertices[v + 2] = lineEnd - halfLine; vertices[v + 3] = lineEnd + halfLine;
         for (int i = 0; i < 4; i++) { colors[v + i] = m_lineColor; }
         triangles[t++] = v; triangles[t++] = v + 1; triangles[t++] = v + 2;
         triangles[t++] = v; triangles[t++] = v + 2; triangles[t++] = v + 3;
