@@ -212,7 +212,7 @@ public class HUDArrowRenderer : HUDRenderer
                 vertices[v] = start;
                 vertices[v + 1] = lineStart - halfArrowWidth;
                 vertices[v + 2] = lineStart + halfArrowWidth;
-                triangles[t++] = v; triangles[t++] = v + 1; triangles[t++] = v + 2;
+                triangles[t++] = v; triangles[t++] = v + 2; triangles[t++] = v + 1;
                 v += 3;
             }
             if (headAtEnd)
@@ -220,7 +220,7 @@ public class HUDArrowRenderer : HUDRenderer
                 vertices[v] = end;
                 vertices[v + 1] = lineEnd + halfArrowWidth;
                 vertices[v + 2] = lineEnd - halfArrowWidth;
-                triangles[t++] = v; triangles[t++] = v + 1; triangles[t++] = v + 2;
+                triangles[t++] = v; triangles[t++] = v + 2; triangles[t++] = v + 1;
                 v += 3;
             }
         }
