@@ -908,7 +908,7 @@ namespace LORREDOR.Displayer.Modifier.ModeledPointOfSale
                         previousEdgeIndex = m_controlEdges.Count - 1;
                     }
 
-                    m_controlEdges[previousEdgeIndex].End = currentEdge.End;
+                    if (m_isClosed || pointIndex > 0) m_controlEdges[previousEdgeIndex].End = currentEdge.End;
 
                     m_controlEdges[pointIndex].Destroy();
                     m_controlEdges.RemoveAt(pointIndex);
@@ -1272,6 +1272,7 @@ namespace LORREDOR.Displayer.Modifier.ModeledPointOfSale
             if (!m_isClosed || m_controlPoints == null || m_controlPoints.Count < 3)
             {
                 m_mesh.Clear();
+                m_lineSurfaceMesh.Clear();
                 m_mesh.RecalculateBounds();
 
                 // reflect newly calculated AABB to allow culling process
@@ -1292,7 +1293,7 @@ namespace LORREDOR.Displayer.Modifier.ModeledPointOfSale
             }
             List<int> lineTriangles = null;
             if (!m_shapeSelfIntersects) lineTriangles = m_triangulator.Triangulate(vertices);
-            if (lineTriangles == null || lineTriangles.Count == 0) hasLinesSurface = false;
+            if (lineTriangles == null || lineTriangles.Count == 0) { hasLinesSurface = false; m_lineSurfaceMesh.Clear(); }
 
             // Generate meshes & lines buffers
             List<Vector3> verticesData = new List<Vector3>();
