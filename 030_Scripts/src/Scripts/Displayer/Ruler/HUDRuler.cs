@@ -27,7 +27,7 @@ public class RulerParentData
     {
         get
         {
-            return m_startParentNodeRef.Node;
+            return (m_startParentNodeRef == null) ? null : m_startParentNodeRef.Node;
         }
     }
 
@@ -35,15 +35,15 @@ public class RulerParentData
     {
         get
         {
-            return m_endParentNodeRef.Node;
+            return (m_endParentNodeRef == null) ? null : m_endParentNodeRef.Node;
         }
     }
 
     public RulerParentData(HUDRuler ruler)
     {
         m_rulerRef = ruler.Reference;
-        m_startParentNodeRef = ruler.StartParentNode.Reference;
-        m_endParentNodeRef = ruler.EndParentNode.Reference;
+        m_startParentNodeRef = (ruler.StartParentNode == null) ? null : ruler.StartParentNode.Reference;
+        m_endParentNodeRef = (ruler.EndParentNode == null) ? null : ruler.EndParentNode.Reference;
     }
 
     public RulerParentData(RulerParentData data)
@@ -295,7 +295,7 @@ public class HUDRuler : MonoBehaviour
         for (int i = 0; i < rulers.Count; i++)
         {
             HUDRuler ruler = rulers[i];
-            if (ruler.m_startPoint.parentNodeRef.Node == node || ruler.m_endPoint.parentNodeRef.Node == node)
+            if (ruler.StartParentNode == node || ruler.EndParentNode == node)
             {
                 if (result == null)
                 {
@@ -851,7 +851,7 @@ public class HUDRuler : MonoBehaviour
                     hasSelection = true;
                 }
             }
-            else
+            else if (m_lastSelectedNormalIndex >= 0)
             {
                 n = m_measurementDrawingsPossibleNormals[m_lastSelectedNormalIndex];
                 hasSelection = true;
