@@ -578,8 +578,10 @@ public class AssetManager : MonoBehaviour
         {
             RemoveReferenceOnHDTexture(textureId);
         }
-
-        RemoveReferenceOnLDTexture(textureId);
+        else
+        {
+            RemoveReferenceOnLDTexture(textureId);
+        }
     }
 
     public void RemoveReferenceOnLDTexture(string textureId)
@@ -726,7 +728,7 @@ public class AssetManager : MonoBehaviour
             Logger.LogError("Error downloading texture : " + url + "\n");
         }
 
-        if(ScreenshoterManager.GetInstance() != null && (texture.name.Length == 0 && texture.width == 8 && texture.height == 8) || texture == null)
+        if(texture == null || ScreenshoterManager.GetInstance() != null && (texture.name.Length == 0 && texture.width == 8 && texture.height == 8))
         {
             Logger.LogError("Error downloading texture : " + url + " replacing by default texture\n");
             texture = m_defaultTexture;
@@ -800,7 +802,7 @@ public class AssetManager : MonoBehaviour
             Logger.LogError("Error downloading texture : " + url + "\n");
         }
 
-        if(ScreenshoterManager.GetInstance() != null && (texture.name.Length == 0 && texture.width == 8 && texture.height == 8) || texture == null)
+        if(texture == null || ScreenshoterManager.GetInstance() != null && (texture.name.Length == 0 && texture.width == 8 && texture.height == 8))
         {
             Logger.LogError("Error downloading texture : " + url + " replacing by default texture\n");
             texture = m_defaultTexture;
@@ -1406,12 +1408,24 @@ public class AssetManager : MonoBehaviour
 
     public List<Vector2> GetContour(Texture2D texture)
     {
+        Texture2D readableCopy = null;
         if (!texture.isReadable)
         {
-            texture = _graphicUtils.BlitToTexture2D(texture, TextureFormat.ARGB32, false, -1, -1, RenderTextureFormat.Default);
+            readableCopy = _graphicUtils.BlitToTexture2D(texture, TextureFormat.ARGB32, false, -1, -1, RenderTextureFormat.Default);
+            texture = readableCopy;
         }
 
         var contourExtractor = _contourFactory.Create();
-        return contourExtractor.GetContour(texture, 0.01f);
+        try
+        {
+            return contourExtractor.GetContour(texture, 0.01f);
+        }
+        finally
+        {
+            if (readableCopy != null)
+            {
+                Destroy(readableCopy);
+            }
+        }
     }
 }
