@@ -9,6 +9,9 @@ namespace LORREDOR.Screenshoter.Job
         private ColladaSettings m_colladaSettings;
         private List<Node>      m_nodesToExport;
         private ExportCOLLADA   _exporter;
+        private Transform       m_tempRoot;
+        private List<Transform> m_originalParents;
+        private List<Vector3>   m_originalPositions;
 
         public Export3DScreenshoterJob(IJobSettings settings, Action<bool, string> onDoneCallback)
         {
@@ -69,6 +72,9 @@ namespace LORREDOR.Screenshoter.Job
 
                 // select nodes to export
                 sceneRoot = new GameObject("TempRoot").transform;
+                m_tempRoot = sceneRoot;
+                m_originalParents = new List<Transform>();
+                m_originalPositions = new List<Vector3>();
                 sceneRoot.position = Vector3.zero;
                 sceneRoot.rotation = Quaternion.identity;
 
@@ -76,6 +82,8 @@ namespace LORREDOR.Screenshoter.Job
                 {
                     Node node = m_nodesToExport[i];
                     Vector3 initial = node.Transform.position;
+                    m_originalParents.Add(node.Transform.parent);
+                    m_originalPositions.Add(initial);
                     node.Transform.parent = sceneRoot;
                     node.Transform.position = initial - offset;
                 }
@@ -104,6 +112,7 @@ namespace LORREDOR.Screenshoter.Job
             if (!exportSuccess)
             {
                 Logger.LogError("Export 3D error: could not export hierarchy");
+                RestoreNodes();
             }
             return exportSuccess;
         }
@@ -130,6 +139,7 @@ namespace LORREDOR.Screenshoter.Job
             if(_exporter != null) {
                 exportSuccess = _exporter.DoExport();
             }
+            RestoreNodes();
 
             string error = exportSuccess ? null : "Collada export failed in DoExport()";
             OnScreenshotDone(exportSuccess, error);
@@ -138,6 +148,22 @@ namespace LORREDOR.Screenshoter.Job
         protected override void ShootHD()
         {
             Shoot();
+        }
+
+        private void RestoreNodes()
+        {
+            if (m_tempRoot == null)
+            {
+                return;
+            }
+            for (int i = 0; i < m_originalParents.Count; i++)
+            {
+                Transform t = m_nodesToExport[i].Transform;
+                t.parent = m_originalParents[i];
+                t.position = m_originalPositions[i];
+            }
+            GameObject.Destroy(m_tempRoot.gameObject);
+            m_tempRoot = null;
         }
     }
 }
