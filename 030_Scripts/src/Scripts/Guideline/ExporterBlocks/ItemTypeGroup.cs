@@ -22,7 +22,7 @@ public class ItemTypeGroup : MonoBehaviour
         DestroyToggles();
         List<string> types = CheckItemTypeInScene();
         m_onToggleUpdate(types.ToArray());
-        if (!types.Any()) _generateGO.SetActive(false);
+        _generateGO.SetActive(types.Any());
         InstantiateToggles(types);
     }
 
