@@ -101,7 +101,7 @@ public class NotificationManagerDownload : NotificationManager
 
             case ExportType.BLUEPRINT:
                 panelTitle = "Save PDF/PNG";
-                extensions = new string[1] { Path.GetExtension(fileName).Substring(1) };
+                extensions = new string[1] { Path.GetExtension(fileName).TrimStart('.') };
                 break;
 
             case ExportType.SNAPSHOT:
