@@ -75,7 +75,7 @@ public class MERFinder
             m_solidblockRects = new List<Rect>(1);
         }
 
-        Rect rectForFloorPlanDown = new Rect(0, m_floorplanRect.yMax, m_floorplanRect.width, 0);
+        Rect rectForFloorPlanDown = new Rect(m_floorplanRect.xMin, m_floorplanRect.yMax, m_floorplanRect.width, 0);
         m_blockHorSidesToProcess.Add(new BlockHorSideToProcess(floorplanRect.yMax, m_solidblockRects.Count, BoundaryType.Top));
         m_solidblockRects.Add(rectForFloorPlanDown);
 
@@ -153,18 +153,8 @@ public class MERFinder
 
                 if (m_tempTreeL.TryGetNode(Mathf.Floor(blockRect.xMin), out node))
                 {
-                    if (node.LeftChild != null)
-                    {
-                        window.l = node.LeftChild.Value;
-                    }
-                    else if (node.Parent != null)
-                    {
-                        window.l = node.Parent.Value;
-                    }
-                    else
-                    {
-                        window.l = m_floorplanRect.xMin;
-                    }
+                    AVLTreeNode<float, float> pred = GetPredecessor(node);
+                    window.l = pred != null ? pred.Value : m_floorplanRect.xMin;
 
                     m_tempTreeL.Remove(Mathf.Floor(blockRect.xMin));
                 }
@@ -177,18 +167,8 @@ public class MERFinder
 
                 if (m_tempTreeR.TryGetNode(Mathf.Floor(blockRect.xMax), out node))
                 {
-                    if (node.RightChild != null)
-                    {
-                        window.r = node.RightChild.Value;
-                    }
-                    else if (node.Parent != null)
-                    {
-                        window.r = node.Parent.Value;
-                    }
-                    else
-                    {
-                        window.r = m_floorplanRect.xMax;
-                    }
+                    AVLTreeNode<float, float> succ = GetSuccessor(node);
+                    window.r = succ != null ? succ.Value : m_floorplanRect.xMax;
 
                     m_tempTreeR.Remove(Mathf.Floor(blockRect.xMax));
                 }
@@ -205,6 +185,32 @@ public class MERFinder
 
         return merRect.width * merRect.height > 0;
 
+    }
+
+    private static AVLTreeNode<float, float> GetPredecessor(AVLTreeNode<float, float> node)
+    {
+        if (node.LeftChild != null)
+        {
+            AVLTreeNode<float, float> n = node.LeftChild;
+            while (n.RightChild != null) n = n.RightChild;
+            return n;
+        }
+        AVLTreeNode<float, float> c = node;
+        while (c.Parent != null && c.Parent.LeftChild == c) c = c.Parent;
+        return c.Parent;
+    }
+
+    private static AVLTreeNode<float, float> GetSuccessor(AVLTreeNode<float, float> node)
+    {
+        if (node.RightChild != null)
+        {
+            AVLTreeNode<float, float> n = node.RightChild;
+            while (n.LeftChild != null) n = n.LeftChild;
+            return n;
+        }
+        AVLTreeNode<float, float> c = node;
+        while (c.Parent != null && c.Parent.RightChild == c) c = c.Parent;
+        return c.Parent;
     }
 }
 
