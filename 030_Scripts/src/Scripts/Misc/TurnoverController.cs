@@ -1137,17 +1137,21 @@ namespace LORREDOR.Displayer.Turnover {
 						JToken valuesToken = segmentationToken.ToObject<JProperty>().Value;
 						if( valuesToken != null && valuesToken.Type == JTokenType.Array ) {
 							int index = -1;
+							bool segmentationCleared = false;
 							foreach( JToken valueToken in valuesToken ) {
 								index++;
 								if( valueToken != null && valueToken.Type == JTokenType.String ) {
 									string value = valueToken.Value<string>();
 									SerializableDictionary<int, string> segmentationIndexValue = null;
 									if( m_filter.segmentation.TryGetValue( segmentationName, out segmentationIndexValue ) ) {
-										segmentationIndexValue.Clear();
+										if( !segmentationCleared ) {
+											segmentationIndexValue.Clear();
+										}
 										segmentationIndexValue.Add( index, value );
 									} else {
 										m_filter.segmentation.Add( segmentationName, new SerializableDictionary<int, string>() { { index, value } } );
 									}
+									segmentationCleared = true;
 
 									string localizedSegName = Localizer.GetInstance().Localize( "guideline.3d.win.turnover.segmentation." + segmentationName );
 									if( summary.ContainsKey( localizedSegName ) ) {
