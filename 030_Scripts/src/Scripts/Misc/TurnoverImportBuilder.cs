@@ -174,9 +174,12 @@ public class TurnoverImportBuilder : MonoBehaviour
             UndisplayAllGO();
 
             CleanScrollbars();
+            storeCount = 0;
+            storeCountLabel.text = storeCount.ToString();
 
             numberOfUnsetSegmentationValue = 0;
             segmentationValueRequests.Clear();
+            isRequestingSegmentationValue = false;
 
             ItemController.Reset();
             ResetTurnoverDatas();
@@ -649,7 +652,7 @@ public class TurnoverImportBuilder : MonoBehaviour
         dayMonthPerYear.Clear();
         List<string> years = new List<string>();
 
-        unixTimestampDictionary = new Dictionary<CustomDate, double>();
+        if (yearDD == fromYearDD || unixTimestampDictionary == null) { unixTimestampDictionary = new Dictionary<CustomDate, double>(); }
         for (int i = 0; i < tempTimestamps.Count; i++)
         {
             double timestamp = tempTimestamps[i];
@@ -998,7 +1001,10 @@ public class TurnoverImportBuilder : MonoBehaviour
 
                 SegmentationValue request = segmentationValueRequests.Peek();
 
-                ServicesManager.GetInstance().GetSegmentationValuesTurnoverImport(currentDataFilterXmlDocument, request.name, request.onReceived);
+                ServicesManager.GetInstance().GetSegmentationValuesTurnoverImport(currentDataFilterXmlDocument, request.name, dic =>
+                {
+                    if (segmentationValueRequests.Count > 0 && segmentationValueRequests.Peek() == request) { request.onReceived(dic); }
+                });
             }
         }
 
