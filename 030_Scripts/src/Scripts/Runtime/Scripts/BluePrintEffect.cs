@@ -594,7 +594,7 @@ public class BluePrintEffect : MonoBehaviour
     private string GetFolderColor(string categoryId)
     {
         IFolderItem folderItem = null;
-        if (categoryId != null && m_itemCategories.TryGetValue(categoryId, out folderItem))
+        if (categoryId != null && m_itemCategories != null && m_itemCategories.TryGetValue(categoryId, out folderItem))
         {
             if (string.IsNullOrEmpty(folderItem.Color) || int.Parse(folderItem.Color) == 0)
             {
