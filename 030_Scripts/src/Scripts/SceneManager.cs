@@ -1332,7 +1332,7 @@ public partial class SceneManager : MonoBehaviour
                 {
                     int newValue = AllocateNewNodeId();
                     iter.Current.SetValue(newValue.ToString());
-                    translatedNodes.Add(previousValueAsInt, newValue);
+                    translatedNodes[previousValueAsInt] = newValue;
                 }
                 else
                 {
@@ -2174,6 +2174,7 @@ public partial class SceneManager : MonoBehaviour
             catch (Exception e)
             {
                 Logger.LogError("Failed to save source of composite scene " + _sessionInfo.Value.ElementId + ". Source xml:\n" + documentXmlToSave + "\n" + e);
+                OnCompositeSaved(false);
             }
         }
         else
