@@ -15,7 +15,7 @@ namespace LORREDOR.Screenshoter.Job
 
         public Export3DScreenshoterJob(IJobSettings settings, Action<bool, string> onDoneCallback)
         {
-            Initialize(settings, onDoneCallback);
+            if (!Initialize(settings, onDoneCallback)) return;
 
             if (settings != null)
             {

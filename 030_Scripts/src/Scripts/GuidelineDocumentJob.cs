@@ -71,7 +71,7 @@ namespace LORREDOR.Screenshoter.Job
                 }
             }
 
-            Initialize(settings, onDoneCallback);
+            if (!Initialize(settings, onDoneCallback)) return;
             SetupRender();
         }
 

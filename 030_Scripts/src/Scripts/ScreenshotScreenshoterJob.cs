@@ -52,7 +52,7 @@ namespace LORREDOR.Screenshoter.Job
             }
             _jobUISettings.ShowGrid = false;
 
-            Initialize(screenshotSettings, onDoneCallback);
+            if (!Initialize(screenshotSettings, onDoneCallback)) return;
 
             // Make a copy because ICamSettings cannot be converted to CamSettings implicitly (while Settings to ISettings is implicit)
             _camSettings = m_iCamSettings.ConvertAll(

@@ -19,7 +19,7 @@ namespace LORREDOR.Screenshoter.Job
 
         public ThumbnailsScreenshoterJob(IJobSettings settings, System.Action<bool, string> onDoneCallback)
         {
-            Initialize(settings, onDoneCallback);
+            if (!Initialize(settings, onDoneCallback)) return;
 
             // Make a copy because ICamSettings cannot be converted to ShootProperties implicitly (while Settings to ISettings is implicit)
             m_shootProperties = m_iCamSettings.ConvertAll(

@@ -12,7 +12,7 @@ namespace LORREDOR.Screenshoter.Job
 
         public VideoScreenshoterJob(IJobSettings settings, Action<bool, string> onDoneCallback)
         {
-            Initialize(settings, onDoneCallback);
+            if (!Initialize(settings, onDoneCallback)) return;
             SetupRender();
         }
 

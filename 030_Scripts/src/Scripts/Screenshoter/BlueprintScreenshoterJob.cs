@@ -20,7 +20,7 @@ public class BlueprintScreenshoterJob : ScreenshoterJob
     public BlueprintScreenshoterJob(IJobSettings settings, JobUISettings jobUISettings,
         Action<bool, string> onDoneCallback)
     {
-        Initialize(settings, onDoneCallback);
+        if (!Initialize(settings, onDoneCallback)) return;
 
         // settings parsing
         if (settings != null)

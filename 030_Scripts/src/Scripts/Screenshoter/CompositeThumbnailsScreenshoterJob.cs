@@ -13,7 +13,7 @@ public class CompositeThumbnailsScreenshoterJob : ScreenshoterJob
 
     public CompositeThumbnailsScreenshoterJob(IJobSettings settings, Action<bool, string> onDoneCallback)
     {
-        Initialize(settings, onDoneCallback);
+        if (!Initialize(settings, onDoneCallback)) return;
         m_shoots = m_iCamSettings.ConvertAll(o => (ThumbnailSettings.ShootProperties)o);
 
         SetupRender();

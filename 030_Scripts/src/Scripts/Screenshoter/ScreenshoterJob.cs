@@ -42,7 +42,7 @@ public abstract class ScreenshoterJob
         m_cameraController.ResetSceneOrthoSize();
     }
 
-    protected void Initialize(IJobSettings settings, Action<bool, string> onDoneCallback)
+    protected bool Initialize(IJobSettings settings, Action<bool, string> onDoneCallback)
     {
         var itemModel = settings.CurrentItem;
 
@@ -57,10 +57,12 @@ public abstract class ScreenshoterJob
         if (!AreCamSettingsValid())
         {
             OnScreenshotDone(false, "Camera settings parameter is empty\n");
+            return false;
         }
         else if (!HasValidFilenamePath())
         {
             OnScreenshotDone(false, "An empty/null filename have been found\n");
+            return false;
         }
 
         InitImagesPaths();
@@ -76,6 +78,7 @@ public abstract class ScreenshoterJob
         }
 
         m_currentRenderIndex = 0;
+        return true;
     }
 
     protected void SetupRender()
