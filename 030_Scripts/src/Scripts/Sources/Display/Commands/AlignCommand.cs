@@ -38,11 +38,8 @@ namespace LORREDOR.Displayer.Commands
 
             AlignGizmo alignGizmo = AlignGizmo.GetInstance();
             alignGizmo.Align(nodesToAlign, m_alignMode, m_alignSide);
-            if (m_alignedNodes == null)
-            {
-                m_alignedNodes = alignGizmo.GetProcessedNodeRefs();
-                m_alignedNodesPreviousPositions = alignGizmo.GetProcessedNodesPreviousPositions();
-            }
+            m_alignedNodes = alignGizmo.GetProcessedNodeRefs();
+            m_alignedNodesPreviousPositions = alignGizmo.GetProcessedNodesPreviousPositions();
             alignGizmo.ClearData();
 
             foreach (NodeReference nodeRef in m_alignedNodes)
