@@ -290,6 +290,7 @@ namespace LORREDOR.Displayer.Commands
             G2dItemModel g2dModel = referenceG2dItem.Model as G2dItemModel;
 
             Logger.Log($"Break bays of g2d item : {referenceG2dItem.m_id}\n", referenceG2dItem);
+            int bayIndex = 0;
             foreach (XmlNode child in childrenNode.ChildNodes)
             {
                 if (child.Name.ToLower().Equals("bay"))
@@ -304,7 +305,7 @@ namespace LORREDOR.Displayer.Commands
                     {
                         ExternalId = g2dModel.ExternalId,
                         Index = g2dModel.Index,
-                        BayIndex = m_createdG2dCount - 1
+                        BayIndex = bayIndex++
                     };
                     bayItem.Init(-1, bayItemModel);
                     bayItem.Parent = referenceG2dItem.Parent;
