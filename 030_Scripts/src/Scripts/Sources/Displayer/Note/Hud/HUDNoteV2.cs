@@ -218,7 +218,7 @@ public class HUDNoteV2 : MonoBehaviour
 
     protected virtual void OnModelChanged(NoteModel noteModel)
     {
-        if (m_controller.Model.ParentNode != m_currentParentNodeRef.Node)
+        if (m_controller.Model.ParentNode != (m_currentParentNodeRef != null ? m_currentParentNodeRef.Node : null))
         {
             OnParentNodeChanged();
         }
