@@ -31,6 +31,7 @@ public class NodeReference
     }
     
     private Node m_node; //Non-serializable member, only a live reference to the node.
+    [UnityEngine.SerializeField]
     private int m_nodeId; //Serializable member, preserves the node id between sessions.
     
     public override string ToString()

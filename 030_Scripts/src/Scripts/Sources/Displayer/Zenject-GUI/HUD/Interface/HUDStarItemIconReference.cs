@@ -30,6 +30,7 @@ public class HUDStarItemIconReference
     }
 
     private HUDStarItemIcon m_starIcon; //Non-serializable member, only a live reference to the icon.
+    [UnityEngine.SerializeField]
     private int m_starIconId; //Serializable member, preserves the icon id between sessions.
 
     public override string ToString()
