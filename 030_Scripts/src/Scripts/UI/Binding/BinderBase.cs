@@ -51,9 +51,10 @@ namespace LORREDOR.UI
             FieldInfo[] fields = _ctx.target.GetType().GetFields();
             foreach (var f in fields)
             {
-                Type t = f.GetValue(_ctx.target).GetType();
                 if ( f.Name == fieldName  )
                 {
+                    object v = f.GetValue(_ctx.target);
+                    Type t = v != null ? v.GetType() : null;
                     if( type == null || t == type)
                         return f;
                 }
