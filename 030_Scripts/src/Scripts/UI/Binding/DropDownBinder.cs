@@ -28,7 +28,8 @@ namespace LORREDOR.UI
             FieldInfo found = null;
             foreach (FieldInfo f in fields)
             {
-                Type t = f.GetValue(_ctx.target).GetType();
+                object v = f.GetValue(_ctx.target);
+                Type t = v == null ? null : v.GetType();
                 if (f.Name == choiceList && t == typeof(PropertyController))
                 {
                     found = f;
