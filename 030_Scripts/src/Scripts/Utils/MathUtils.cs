@@ -1226,7 +1226,7 @@ namespace LORREDOR.Utils
                         }
 
                         // distance to the closest point when at least sphere touches the triangle
-                        float tangentSphereTriangleDist = (originToTriangleSignedDistance > 0f ? sphereRadius : sphereRadius);
+                        float tangentSphereTriangleDist = (originToTriangleSignedDistance > 0f ? sphereRadius : -sphereRadius);
 
                         // When we move to t ray distance, only do so until triangle plane is touched at point
                         float tToHitSpherePlane = (tangentSphereTriangleDist - originToTriangleSignedDistance) / dot2;
@@ -2262,7 +2262,7 @@ namespace LORREDOR.Utils
             else
             {
                 float lengthInMeters = 0f;
-                int metersIndex = lengthString.IndexOf('m');
+                int metersIndex = lengthString.IndexOf("mm", System.StringComparison.Ordinal) == lengthString.IndexOf('m') ? -1 : lengthString.IndexOf('m');
                 if (metersIndex > 0)
                 {
                     string meter = lengthString.Substring(0, metersIndex).Trim().Replace(" ", string.Empty);
