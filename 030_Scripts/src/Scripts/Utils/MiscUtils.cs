@@ -271,7 +271,7 @@ namespace LORREDOR.Utils
 
 			projectionMatrix[2, 0] = 0.0f;
 			projectionMatrix[2, 1] = 0.0f;
-			projectionMatrix[2, 2] = (-far + near) / (far - near);
+			projectionMatrix[2, 2] = -(far + near) / (far - near);
 			projectionMatrix[2, 3] = (-2.0f * far * near) / (far - near);
 
 			projectionMatrix[3, 0] = 0.0f;
@@ -341,7 +341,7 @@ namespace LORREDOR.Utils
 			Bounds tmp = new Bounds();
 			for (int i = 0; i < iObj.childCount; ++i)
 			{
-				if (GetHierarchicalBoundsRecursively(iObj.GetChild(i), iRoot, out tmp, true))
+				if (GetHierarchicalBoundsRecursively(iObj.GetChild(i), iRoot, out tmp, ignoreHiddenMeshRenderers))
 				{
 					if (isBounded)
 					{
@@ -603,7 +603,7 @@ namespace LORREDOR.Utils
 		{
 			string[] args = iString.Split(',');
 
-			Color newColor = Color.black;
+			Color newColor = new Color(0.0f, 0.0f, 0.0f, 255.0f);
 			newColor.r = float.Parse(args[0], NumberStyles.Number | NumberStyles.AllowExponent, System.Globalization.CultureInfo.InvariantCulture);
 
 			if (args.Length >= 2)
