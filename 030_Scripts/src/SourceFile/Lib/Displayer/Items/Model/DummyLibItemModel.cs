@@ -71,6 +71,7 @@ namespace LORREDOR.Displayer.Items.Model
             AnimIndex = model.AnimIndex;
             m_isCompositeRoot = model.m_isCompositeRoot;
             m_isCompositeBreakable = model.m_isCompositeBreakable;
+            m_isPOSWithOpening = model.m_isPOSWithOpening;
             m_modifiers = model.Modifiers;
         }
 
