@@ -175,6 +175,7 @@ public class GuidelineUIManager : UIModeManager
         {
             // back to default input configuration : 
             m_inputController.SetActiveInputMode("default");
+            m_manipulationManager.EnableSnapColliderPicking = false;
         }
 
         if (m_inputEventListener.GetInputEvent("importGuideline"))
