@@ -308,11 +308,11 @@ namespace LORREDOR.Displayer.Modifier.ModularObject
 
         private void InitOrthoAxisExtent(AABB nodeBounds)
         {
-            if (nodeBounds.Contains(m_transform.position))
+            if (nodeBounds.Contains(m_modifier.Model.Item.Transform.InverseTransformPoint(m_transform.position)))
             {
                 m_isInNodeBounds = true;
                 Vector3 fromControllerToParent = m_transform.parent.position - m_transform.position;
-                m_orthoExtent = Vector3.Dot(fromControllerToParent, m_orthoAxis);
+                m_orthoExtent = Vector3.Dot(fromControllerToParent, OrthoAxis);
             }
             else
             {
