@@ -877,17 +877,17 @@ public partial class Variant : IVariant
 
         Vector3 scale = Vector3.one;
 
-        if (actualSize.x > 0.0001f)
+        if (actualSize.x > 0.0001f && sizeToReach.x > Mathf.Epsilon)
         {
             scale = new Vector3(sizeToReach.x / actualSize.x, scale.y, scale.z);
         }
 
-        if (actualSize.y > 0.0001f)
+        if (actualSize.y > 0.0001f && sizeToReach.y > Mathf.Epsilon)
         {
             scale = new Vector3(scale.x, sizeToReach.y / actualSize.y, scale.z);
         }
 
-        if (actualSize.z > 0.0001f)
+        if (actualSize.z > 0.0001f && sizeToReach.z > Mathf.Epsilon)
         {
             scale = new Vector3(scale.x, scale.y, sizeToReach.z / actualSize.z);
         }
