@@ -440,7 +440,7 @@ public class CustomCharacterController : MonoBehaviour {
         }
         else {
             correctionDelta = correctionDelta + (-hitDistance - 0.5f * m_skinDepth) * hitNormal;
-            deltaPos = deltaPos + correctionDelta;
+            deltaPos = deltaPos + (-hitDistance - 0.5f * m_skinDepth) * hitNormal;
         }
     }
 
