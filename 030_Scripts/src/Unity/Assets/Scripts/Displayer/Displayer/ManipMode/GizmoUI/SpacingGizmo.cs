@@ -241,8 +241,10 @@ namespace LORREDOR.Displayer.UI
                     Vector3 node2extentVector = globalExtentStart - node2.Transform.position;
 
                     float dotNode1 = node1extentVector.x * -spacingGlobalExtentAxis.x +
+                        node1extentVector.y * -spacingGlobalExtentAxis.y +
                         node1extentVector.z * -spacingGlobalExtentAxis.z;
                     float dotNode2 = node2extentVector.x * -spacingGlobalExtentAxis.x +
+                        node2extentVector.y * -spacingGlobalExtentAxis.y +
                         node2extentVector.z * -spacingGlobalExtentAxis.z;
 
                     if (dotNode1 < dotNode2)
