@@ -126,7 +126,7 @@ public class RotateGizmo : ManipGizmo
             var start = base.transform.position;
 
             _label.StartPosition = start;
-            _label.EndPosition = base.transform.TransformPoint(middle);
+            _label.EndPosition = base.transform.position + middle;
             _label.Text = EntireAngle().ToString("F1") + "°";
     }
 
