@@ -61,11 +61,11 @@ public class VisualRepresentation : IVisualRepresentation
         {
             foreach (var variant in laid)
             {
-                if (variant is IAnimatedVariant)
+                if (variant is IAnimatedVariant && laid[0] is IAnimatedVariant)
                 {
                     ContainsOnlyAnimatedVariants = true;
                 }
-                else if (ContainsOnlyAnimatedVariants)
+                else if (ContainsOnlyAnimatedVariants || variant is IAnimatedVariant)
                 {
                     throw new System.Exception("Can't create a visual representation from both Variant and AnimatedVariant");
                 }
@@ -244,7 +244,7 @@ public class VisualRepresentation : IVisualRepresentation
     public void SetPrevious()
     {
         int currentVariantIndex = GetCurrentVariantIndex();
-        var previousVariant = currentVariantIndex == 0 ? GetAll(CurrentShape).Last() : GetAll(CurrentShape)[currentVariantIndex - 1];
+        var previousVariant = currentVariantIndex <= 0 ? GetAll(CurrentShape).Last() : GetAll(CurrentShape)[currentVariantIndex - 1];
 
         Set(CurrentShape, previousVariant);
     }
