@@ -118,6 +118,11 @@ public class CanvasCameraController : MonoBehaviour {
         UIMainController.OnSetScreenSize -= OnScreenSizeChanged;
     }
 
+    private void OnDestroy()
+    {
+        Destroy();
+    }
+
     /// <summary>
     /// Called when screen size changes, to adjust canvas rendering pixel per pixel.
     /// </summary>
