@@ -469,6 +469,7 @@ public class CustomMeshCollider : CustomCollider
             Triangle3InterInfo[] allHitsInfo = null;
             int[] triangles = collider.Indices;
             Vector3[] vertices = collider.Vertices;
+            if (triangles == null) return false;
             GetRay3MeshIntersection(ray, collider.m_transform, triangles, vertices, 0, triangles.Length, collider.m_cullBackFaces, out allHitsInfo);
             if (allHitsInfo != null && allHitsInfo.Length > 0)
             {
@@ -522,6 +523,7 @@ public class CustomMeshCollider : CustomCollider
             Triangle3InterInfo[] allHitsInfo = null;
             int[] triangles = collider.Indices;
             Vector3[] vertices = collider.Vertices;
+            if (triangles == null) return false;
             GetMovingSphereMeshIntersection(radius, ray, collider.m_transform, triangles, vertices, 0, triangles.Length, true, out allHitsInfo);
             if (allHitsInfo != null && allHitsInfo.Length > 0)
             {
