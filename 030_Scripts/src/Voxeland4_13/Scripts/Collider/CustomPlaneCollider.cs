@@ -108,8 +108,9 @@ public class CustomPlaneCollider : CustomCollider {
         Vector3 rayInter;
         if (GetRay3Plane3Intersection(ray, plane, out rayInter))
         {
-            if (Mathf.Abs(Vector3.Dot(rayInter - position, right)) <= 0.5f * scale.x * m_size.x &&
-                Mathf.Abs(Vector3.Dot(rayInter - position, forward)) <= 0.5f * scale.y * m_size.y)
+            if (Mathf.Abs(Vector3.Dot(rayInter - position, right)) <= 0.5f * Vector3.Scale(scale, m_right).magnitude * m_size.x &&
+                Mathf.Abs(Vector3.Dot(rayInter - position, forward)) <= 0.5f * Vector3.Scale(scale, m_forward).magnitude * m_size.y &&
+                (rayInter - ray.origin).magnitude <= distance)
             {
                 hitInfo.point = rayInter;
                 hitInfo.normal = normal;
