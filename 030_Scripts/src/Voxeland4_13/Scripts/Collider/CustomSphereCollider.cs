@@ -22,8 +22,8 @@ public class CustomSphereCollider : CustomCollider
         {
             AABB aabb = new AABB();
             Vector3 center = m_transform.position;
-            aabb.Encapsulate(center);
-            aabb.Encapsulate(center + m_radius * m_transform.right);
+            aabb.Encapsulate(center - m_radius * Vector3.one);
+            aabb.Encapsulate(center + m_radius * Vector3.one);
             return aabb;
         }
     }
@@ -48,7 +48,7 @@ public class CustomSphereCollider : CustomCollider
 
         // Does the sphere cross the ray
         Vector3 intersection;
-        if (MathUtils.GetRay3SphereIntersection(ray, center, m_radius, out intersection))
+        if (MathUtils.GetRay3SphereIntersection(ray, center, m_radius, out intersection) && (intersection - ray.origin).magnitude <= distance)
         {
             hitInfo.point = intersection;
             hitInfo.normal = (intersection - center).normalized;
