@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: the UI layout components (settings only; layout is not computed).
+// Stand-in for the Unity engine: the UI layout components (settings only; layout is not computed) and LayoutUtility's
+// preferred sizes, read from the layout elements on a rect as Unity does.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -59,6 +60,34 @@ namespace UnityEngine.UI
         public enum FitMode { Unconstrained, MinSize, PreferredSize }
         public FitMode horizontalFit { get; set; }
         public FitMode verticalFit { get; set; }
+    }
+
+    public static class LayoutUtility
+    {
+        public static float GetPreferredWidth(RectTransform rect) =>
+            Mathf.Max(GetLayoutProperty(rect, e => e.minWidth, 0), GetLayoutProperty(rect, e => e.preferredWidth, 0));
+
+        public static float GetPreferredHeight(RectTransform rect) =>
+            Mathf.Max(GetLayoutProperty(rect, e => e.minHeight, 0), GetLayoutProperty(rect, e => e.preferredHeight, 0));
+
+        // The value of the enabled elements with the highest priority (the largest among equals); negative values are unset.
+        public static float GetLayoutProperty(RectTransform rect, System.Func<ILayoutElement, float> property, float defaultValue)
+        {
+            if (rect == null) return 0;
+            float value = defaultValue;
+            int maxPriority = int.MinValue;
+            foreach (var element in rect.GetComponents<ILayoutElement>())
+            {
+                if (element is Behaviour behaviour && !behaviour.isActiveAndEnabled) continue;
+                int priority = element.layoutPriority;
+                if (priority < maxPriority) continue;
+                float prop = property(element);
+                if (prop < 0) continue;
+                if (priority > maxPriority) { value = prop; maxPriority = priority; }
+                else if (prop > value) value = prop;
+            }
+            return value;
+        }
     }
 
     public class LayoutRebuilder

@@ -15,15 +15,15 @@ namespace LORREDOR.UI
 
         public void CalculateLayoutInputHorizontal()
         {
-            _width = (target.gameObject.GetComponent<ContentSizeFitter>() as ILayoutElement).preferredWidth+20;
-            _height = (target.gameObject.GetComponent<ContentSizeFitter>() as ILayoutElement).preferredHeight + 20;
+            _width = LayoutUtility.GetPreferredWidth(target)+20;
+            _height = LayoutUtility.GetPreferredHeight(target) + 20;
             Debug.Log("compute " + _width);
         }
 
         public void CalculateLayoutInputVertical()
         {
-            _width = (target.gameObject.GetComponent<ContentSizeFitter>() as ILayoutElement).preferredWidth + 20;
-            _height = (target.gameObject.GetComponent<ContentSizeFitter>() as ILayoutElement).preferredHeight + 20;        
+            _width = LayoutUtility.GetPreferredWidth(target) + 20;
+            _height = LayoutUtility.GetPreferredHeight(target) + 20;        
         }
 
         public float minWidth
@@ -38,7 +38,7 @@ namespace LORREDOR.UI
 
         public float flexibleWidth
         {
-            get { return _width; }
+            get { return 0; }
         }
 
         public float minHeight
@@ -61,7 +61,7 @@ namespace LORREDOR.UI
         {
             get
             {
-                return _height;
+                return 0;
             }
         }
 
