@@ -24,7 +24,14 @@ namespace LORREDOR.Displayer.Scene.FurnitureLocator
             {
                 if (renderers[i].enabled)
                 {
-                    bounds.Encapsulate(renderers[i].bounds);
+                    if (result)
+                    {
+                        bounds.Encapsulate(renderers[i].bounds);
+                    }
+                    else
+                    {
+                        bounds = renderers[i].bounds;
+                    }
                     result = true;
                 }
             }
