@@ -331,7 +331,10 @@ namespace LORREDOR.UI
 
             panelX = Mathf.Clamp(panel.sizeDelta.x, PanelWidth, NOTE_MAX_WIDTH_SIZE);
 
-            sideResizer.minSize = PanelWidth;
+            if (sideResizer != null)
+            {
+                sideResizer.minSize = PanelWidth;
+            }
 
             content.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, Mathf.Max(nextItemY + BOTTOM_SPACE, MIN_HEIGHT));
             panel.sizeDelta = new Vector2(panelX, Mathf.Max(Mathf.Min(nextItemY, NOTE_MAX_HEIGHT_SIZE), MIN_HEIGHT) + TOPBAR_AND_MARGINS);
