@@ -719,6 +719,12 @@ public class ScreenshoterManager : Display3DManager
 	/// <param name="exitCode">everything OK or not</param>
 	private void UpdateExitCode(bool exitCode)
 	{
+		if (string.IsNullOrEmpty(m_exitCodeReportPath))
+		{
+			Logger.LogError("Exit code report path is undefined, exit code not written");
+			return;
+		}
+
 		using (StreamWriter w = new StreamWriter(m_exitCodeReportPath, true, Encoding.Default, 32))
 		{
 			w.WriteLine(exitCode);
