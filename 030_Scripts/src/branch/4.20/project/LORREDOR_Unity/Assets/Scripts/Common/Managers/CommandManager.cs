@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Globalization;
 using UnityEngine;
 using LORREDOR.Input;
 using LORREDOR.Manipulation;
@@ -470,17 +471,17 @@ public class CommandManager : MonoBehaviour
 		if(argType == typeof(Vector3))
 		{
 			Vector3 v = (Vector3)arg;
-			return "Vector3( " + v.x + ", " + v.y + ", " + v.z + " )";
+			return "Vector3( " + v.x.ToString(CultureInfo.InvariantCulture) + ", " + v.y.ToString(CultureInfo.InvariantCulture) + ", " + v.z.ToString(CultureInfo.InvariantCulture) + " )";
 		}
 		else if(argType == typeof(Color))
 		{
 			Color c = (Color)arg;
-			return "Color( " + c.r + ", " + c.g + ", " + c.b + " )";
+			return "Color( " + c.r.ToString(CultureInfo.InvariantCulture) + ", " + c.g.ToString(CultureInfo.InvariantCulture) + ", " + c.b.ToString(CultureInfo.InvariantCulture) + " )";
 		}
 		else if(argType == typeof(Quaternion))
 		{
 			Quaternion q = (Quaternion)arg;
-			return "Quaternion( " + q.x + ", " + q.y + ", " + q.z + ", " + q.w + " )";
+			return "Quaternion( " + q.x.ToString(CultureInfo.InvariantCulture) + ", " + q.y.ToString(CultureInfo.InvariantCulture) + ", " + q.z.ToString(CultureInfo.InvariantCulture) + ", " + q.w.ToString(CultureInfo.InvariantCulture) + " )";
 		}
 		else if(argType == typeof(Pickable))
 		{
@@ -529,7 +530,7 @@ public class CommandManager : MonoBehaviour
 		}
 		else
 		{
-			return arg.ToString();
+			return Convert.ToString(arg, CultureInfo.InvariantCulture);
 		}
 	}
 
@@ -566,13 +567,13 @@ public class CommandManager : MonoBehaviour
 					{
 						Vector3 v = Vector3.zero;
 						object value1, value2, value3;
-						ParseArgument(remainingCommandLine, typeof(float), out value1, out remainingCommandLine);
+						if(!ParseArgument(remainingCommandLine, typeof(float), out value1, out remainingCommandLine) || value1 == null) { value = null; return false; }
 						v.x = (float)value1;
 	
-						ParseArgument(remainingCommandLine, typeof(float), out value2, out remainingCommandLine);
+						if(!ParseArgument(remainingCommandLine, typeof(float), out value2, out remainingCommandLine) || value2 == null) { value = null; return false; }
 						v.y = (float)value2;
 	
-						ParseArgument(remainingCommandLine, typeof(float), out value3, out remainingCommandLine);
+						if(!ParseArgument(remainingCommandLine, typeof(float), out value3, out remainingCommandLine) || value3 == null) { value = null; return false; }
 						v.z = (float)value3;
 
 						value = v;
@@ -581,13 +582,13 @@ public class CommandManager : MonoBehaviour
 					{
 						Color c = Color.white;
 						object redOut, greenOut, blueOut;
-						ParseArgument(remainingCommandLine, typeof(float), out redOut, out remainingCommandLine);
+						if(!ParseArgument(remainingCommandLine, typeof(float), out redOut, out remainingCommandLine) || redOut == null) { value = null; return false; }
 						c.r = (float)redOut;
 						
-						ParseArgument(remainingCommandLine, typeof(float), out greenOut, out remainingCommandLine);
+						if(!ParseArgument(remainingCommandLine, typeof(float), out greenOut, out remainingCommandLine) || greenOut == null) { value = null; return false; }
 						c.g = (float)greenOut;
 						
-						ParseArgument(remainingCommandLine, typeof(float), out blueOut, out remainingCommandLine);
+						if(!ParseArgument(remainingCommandLine, typeof(float), out blueOut, out remainingCommandLine) || blueOut == null) { value = null; return false; }
 						c.b = (float)blueOut;
 
 						c.a = 1.0f;
@@ -598,16 +599,16 @@ public class CommandManager : MonoBehaviour
 					{
 						Quaternion q = Quaternion.identity;
 						object v1, v2, v3, v4;
-						ParseArgument(remainingCommandLine, typeof(float), out v1, out remainingCommandLine);
+						if(!ParseArgument(remainingCommandLine, typeof(float), out v1, out remainingCommandLine) || v1 == null) { value = null; return false; }
 						q.x = (float)v1;
 	
-						ParseArgument(remainingCommandLine, typeof(float), out v2, out remainingCommandLine);
+						if(!ParseArgument(remainingCommandLine, typeof(float), out v2, out remainingCommandLine) || v2 == null) { value = null; return false; }
 						q.y = (float)v2;
 	
-						ParseArgument(remainingCommandLine, typeof(float), out v3, out remainingCommandLine);
+						if(!ParseArgument(remainingCommandLine, typeof(float), out v3, out remainingCommandLine) || v3 == null) { value = null; return false; }
 						q.z = (float)v3;
 
-						ParseArgument(remainingCommandLine, typeof(float), out v4, out remainingCommandLine);
+						if(!ParseArgument(remainingCommandLine, typeof(float), out v4, out remainingCommandLine) || v4 == null) { value = null; return false; }
 						q.w = (float)v4;
 
 						value = q;
@@ -679,11 +680,11 @@ public class CommandManager : MonoBehaviour
 				}
 				else if(valueType == typeof(float))
 				{
-					value = float.Parse(simpleValueTypeStr);
+					value = float.Parse(simpleValueTypeStr, CultureInfo.InvariantCulture);
 				}
 				else if(valueType == typeof(double))
 				{
-					value = double.Parse(simpleValueTypeStr);
+					value = double.Parse(simpleValueTypeStr, CultureInfo.InvariantCulture);
 				}
 				else if(valueType == typeof(int))
 				{
