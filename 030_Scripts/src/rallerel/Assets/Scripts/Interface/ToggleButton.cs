@@ -18,6 +18,10 @@ public class ToggleButton : MonoBehaviour {
         });
     }
 
+    void OnDestroy() {
+        UIMainController.Instance.OnToggleChanged -= OnToggleChanged;
+    }
+
     private void OnToggleChanged(ToggleName x, bool on)
     {
         if (x == toggle) 
