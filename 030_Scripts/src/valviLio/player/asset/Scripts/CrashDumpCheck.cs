@@ -74,7 +74,7 @@ public class CrashDumpCheck : UnityEngine.MonoBehaviour
 
             foreach (string lCrashReportDir in lDirsInPath)
             {
-                if (!lCrashReportDir.EndsWith("_Data") && !lCrashReportDir.EndsWith("MonoBleedingEdge"))
+                if (!lCrashReportDir.EndsWith("_Data") && !lCrashReportDir.EndsWith("MonoBleedingEdge") && !System.IO.Path.GetFileName(lCrashReportDir).Equals("logs", StringComparison.OrdinalIgnoreCase))
                 {
                     if (System.IO.Directory.GetCreationTime(lCrashReportDir).Date < m_featureLaunchDate.Date)
                     {
@@ -113,7 +113,7 @@ public class CrashDumpCheck : UnityEngine.MonoBehaviour
                     if (success)
                     {
                         DeleteSentReports();
-                        reportSent = true;
+                        DisplayCrashNotification();
                     }
                 });
             }
@@ -181,7 +181,7 @@ public class CrashDumpCheck : UnityEngine.MonoBehaviour
                 if (success)
                 {
                     DeleteSentReports();
-                    reportSent = true;
+                    DisplayCrashNotification();
                 }
             });
         }
@@ -228,6 +228,11 @@ public class CrashDumpCheck : UnityEngine.MonoBehaviour
         {
             NotificationFactory.NotificationController.DisplayNotification(new NotificationDataBasic(CommonEnums.NotificationLevel.Warning, "guideline.3d.notification.appCrashed", 5), NotificationSkin.Basic);
         }
+    }
+
+    private void DisplayCrashNotification()
+    {
+        NotificationFactory.NotificationController.DisplayNotification(new NotificationDataBasic(CommonEnums.NotificationLevel.Warning, "guideline.3d.notification.appCrashed", 5), NotificationSkin.Basic);
     }
 
     private void DeleteSentReports()
