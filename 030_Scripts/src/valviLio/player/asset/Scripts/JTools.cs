@@ -254,7 +254,7 @@ public class JTools
     public static Color ParseColor(string iString)
     {
         string[] lValues = iString.Split(',');
-        Color lColor = Color.black;
+        Color lColor = new Color(0f, 0f, 0f, 255f);
         lColor.r = float.Parse(lValues[0], NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.InvariantCulture);
         if (lValues.Length >= 2)
         {
