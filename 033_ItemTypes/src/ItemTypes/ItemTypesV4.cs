@@ -24,7 +24,7 @@ public sealed class ItemTypesV4 : ItemTypes {
         All = new List<IItemType> {
             Product, Tester, Cosmetic, CosmeticTester, Bottle,
             Factice, Tobacco, Watch, Accessory, PointOfSaleRepresentation,
-            Visual, Furniture, Object3D, CompositeObject3D,
+            Visual, Furniture, Fixture, Object3D, CompositeObject3D,
             Shoes, Cloth, TextileAccessory, StoreComponent
         };
     }
