@@ -223,6 +223,7 @@ public class HttpRequestController : IHttpRequestController
             }
 
             var code = ((HttpWebResponse)webException.Response).StatusCode;
+            webException.Response.Close();
 
             if (_permanentErrorCodes.Contains((int)code))
             {
