@@ -112,7 +112,7 @@ public class NetworkManager : MonoBehaviour, INetwork
             if (cookieParts.Length != 2)
                 continue;
 
-            cookies.Add(new Cookie(cookieParts[0], cookieParts[1], "/") { Domain = uri.Host });
+            cookies.Add(new Cookie(cookieParts[0].Trim(), cookieParts[1], "/") { Domain = uri.Host });
         }
 
         _cookies.Update(cookies);
