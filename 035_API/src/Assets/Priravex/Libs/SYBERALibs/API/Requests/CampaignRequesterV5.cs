@@ -21,6 +21,7 @@ public class CampaignRequesterV5 : ICampaignRequester
 
 	private void OnCampaignAvailable(IHttpResponse response)
 	{
+		ICampaign campaign = this._campaign;
 		if (response.StatusDone)
 		{
 			try
@@ -36,15 +37,15 @@ public class CampaignRequesterV5 : ICampaignRequester
 					"\nSerialized content: ",
 					response.Text
 				}), null);
-				this._campaign = null;
+				campaign = null;
 			}
 		}
 		else
 		{
 			Logger.LogError("Error requesting : " + response.RequestURI + "\n", null);
-			this._campaign = null;
+			campaign = null;
 		}
-		this._onCampaignReceived?.Invoke(this._campaign);
+		this._onCampaignReceived?.Invoke(campaign);
 	}
 
 	private readonly INetwork _network;
