@@ -284,9 +284,9 @@ public class GuidelineBackup : MonoBehaviour, IGuidelineBackup{
         if (!_autoBackup)
             return;
 
-        if (Time.realtimeSinceStartup - _backupTimerStart > BACKUP_FREQUENCY && Save())
+        if (Time.realtimeSinceStartup - _backupTimerStart > BACKUP_FREQUENCY && !Save())
         {
-            _autoBackup = false;
+            _backupTimerStart = Time.realtimeSinceStartup;
         }
     }
 
