@@ -26,6 +26,7 @@ public class LocalesRequester : ILocalesRequester
 
     private void OnLocalesRequestAnswered(IHttpResponse response)
     {
+        ILocales result = _locales;
         if (response.StatusDone)
         {
             try
@@ -35,15 +36,15 @@ public class LocalesRequester : ILocalesRequester
             catch (Exception e)
             {
                 Logger.LogError($"Locales deserialization failed: {e.Message}\nSerialized content: {response.Text}");
-                _locales = null;
+                result = null;
             }
         }
         else
         {
             Logger.LogError($"Error requesting : {response.RequestURI}\n");
-            _locales = null;
+            result = null;
         }
 
-        _onLocalesAvailable(_locales);
+        _onLocalesAvailable(result);
     }
 }
