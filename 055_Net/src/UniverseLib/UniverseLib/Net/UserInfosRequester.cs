@@ -24,6 +24,7 @@ public class UserInfosRequester : IUserInfosRequester
 
     void OnUserInfosRequestAnswered(IHttpResponse response)
     {
+        IUserInfos userInfos = _userInfos;
         if (response.StatusDone)
         {
             try
@@ -33,20 +34,20 @@ public class UserInfosRequester : IUserInfosRequester
             catch (Exception e)
             {
                 Logger.LogError($"User infos deserialization failed: {e.Message}\nSerialized content: {response.Text}");
-                _userInfos = null;
+                userInfos = null;
             }
         }
         else
         {
             Logger.LogError($"Error requesting : {response.RequestURI}\n");
-            _userInfos = null;
+            userInfos = null;
         }
 
-        if (_userInfos != null)
+        if (userInfos != null)
         {
             Logger.Log("User Infos successfully retrieved!");
         }
 
-        _onUserInfosAvailable(_userInfos);
+        _onUserInfosAvailable(userInfos);
     }
 }
