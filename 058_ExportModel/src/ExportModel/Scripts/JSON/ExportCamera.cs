@@ -1,3 +1,4 @@
+using System.Globalization;
 using Newtonsoft.Json;
 using UnityEngine;
 
@@ -19,11 +20,11 @@ public class ExportCamera : IExportCamera{
     }
     [JsonProperty(PropertyName = "hFov")]
     string HFovString {
-        get { return HFov.ToString(); }
+        get { return HFov.ToString(CultureInfo.InvariantCulture); }
     }
     [JsonProperty(PropertyName = "nearClipPlane")]
     private string NearClipPlaneString {
-        get { return NearClipPlane.ToString(); }
+        get { return NearClipPlane.ToString(CultureInfo.InvariantCulture); }
     }
 
     public ExportCamera(float hFov, float nearClip, Vector3 translate, Vector3 rotate) {
