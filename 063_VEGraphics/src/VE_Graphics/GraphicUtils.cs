@@ -111,7 +111,7 @@ public class GraphicUtils : IGraphicUtils
 		RenderTextureReadWrite rw = blitToLinear ? RenderTextureReadWrite.Linear : RenderTextureReadWrite.sRGB;
 		
 		// Blit the pixels on texture to the RenderTexture
-		var tmpRT = RenderTexture.GetTemporary(src.width, src.height, 0, renderFormat, rw);
+		var tmpRT = RenderTexture.GetTemporary(targetW == -1 ? src.width : targetW, targetH == -1 ? src.height : targetH, 0, renderFormat, rw);
 		var current = RenderTexture.active;
 		RenderTexture.active = tmpRT;
 		Graphics.Blit(src, tmpRT);
@@ -168,9 +168,12 @@ public class GraphicUtils : IGraphicUtils
 	{
 		RenderTexture result = ApplyFilter(tex, Shader.Find("TextureUtils/BinaryAlpha"));
 		Texture2D texture2d = new Texture2D(result.width, result.height, TextureFormat.ARGB32, false);
+		var previous = RenderTexture.active;
 		RenderTexture.active = result;
 		texture2d.ReadPixels(new Rect(0, 0, result.width, result.height), 0, 0);
 		texture2d.Apply();
+		RenderTexture.active = previous;
+		Object.DestroyImmediate(result);
 		return texture2d;
 	}
 	
@@ -179,9 +182,12 @@ public class GraphicUtils : IGraphicUtils
 		RenderTexture result = ApplyFilter(tex, Shader.Find("TextureUtils/Dilate"), count);
 		Texture2D texture2d = new Texture2D(result.width, result.height, TextureFormat.ARGB32, false);
 		// Need to force the active render texture else pixels are not applied.
+		var previous = RenderTexture.active;
 		RenderTexture.active = result;
 		texture2d.ReadPixels(new Rect(0, 0, result.width, result.height), 0, 0);
 		texture2d.Apply();
+		RenderTexture.active = previous;
+		Object.DestroyImmediate(result);
 		return texture2d;
 	}
 	
@@ -237,7 +243,7 @@ public class GraphicUtils : IGraphicUtils
 		int newHeight = max_Y - min_Y + 1;
 
 		
-		if (newWidth < tex.width || newHeight < tex.height)
+		if (newWidth > 0 && newHeight > 0 && (newWidth < tex.width || newHeight < tex.height))
 		{
 			Color[] newTexPixels = new Color[newWidth * newHeight];
 			
