@@ -25,6 +25,8 @@ public class MultiTargetToggle : Toggle
         _targetGraphicsActiveState = new Dictionary<Graphic, bool>();
         foreach (var g in _targetGraphics)
         {
+            if (g == null)
+                continue;
             _targetGraphicsActiveState.Add(g, g.gameObject.activeSelf);
         }
     }
@@ -86,8 +88,8 @@ public class MultiTargetToggle : Toggle
             {
                 continue;
             }
-            targetColor *= graphic.color;
-            graphic.CrossFadeColor(targetColor, instant ? 0f : colors.fadeDuration, true, true);
+            Color graphicTargetColor = targetColor * graphic.color;
+            graphic.CrossFadeColor(graphicTargetColor, instant ? 0f : colors.fadeDuration, true, true);
         }
     }
 
@@ -99,6 +101,8 @@ public class MultiTargetToggle : Toggle
         bool activeChanged = false;
         foreach (var graphic in _targetGraphics)
         {
+            if (graphic == null)
+                continue;
             bool hadActiveState;
             if (_targetGraphicsActiveState.TryGetValue(graphic, out hadActiveState))
             {
