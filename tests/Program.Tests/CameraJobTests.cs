@@ -49,6 +49,17 @@ public class CameraJobTests : SceneTest
     }
 
     [Fact]
+    public void M14_AMiddleDragOverEmptySpaceLeavesTheCameraInPlace()
+    {
+        var camera = LoadFramed();
+        var corner = new Vector3(5, Screen.height - 5, 0);   // above the shelf: nothing to pick
+        Host.MoveMouse(corner);
+        var start = camera.position;
+        Host.DragMouse(2, corner, corner + new Vector3(50, -20, 0));
+        Near(start, camera.position);
+    }
+
+    [Fact]
     public void M14_TheAnimModeTravelsTheWayPointsInTurn()
     {
         var camera = LoadFramed();

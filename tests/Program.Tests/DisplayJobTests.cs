@@ -47,6 +47,7 @@ public class DisplayJobTests : SceneTest
         Assert.Contains("CreateItem", help);
         Assert.Contains("Usage : Select( node : Node )", help);
         Assert.Contains("[ERROR] Unknown command : \"Foo\"", help);
+        Assert.Contains("Usage : AddNoteV2( parentNode : Node, position : Vector3 )", Console("AddNoteV2( 2, Vector3(0,x,0) )\n"));
         Console("Select(2)\n");
         Assert.Equal(new[] { N(2) }, ManipulationsManager.GetInstance().SelectedNodes);
     }
@@ -336,6 +337,23 @@ public class DisplayJobTests : SceneTest
         Assert.Contains(SceneManager.GetInstance().GetAllNodes().OfType<Item>(), i => i.Model.GetExternalId() == "1001" && (i.transform.position - new Vector3(3, 0, 0)).magnitude < 1e-3f);   // later commands still run
     }
 
+    [Fact]
+    public void D26_AnImportWhoseItemFailsToLoadStillEnds()
+    {
+        Load(Fixture.V5Session());
+        byte[] bundle;
+        lock (Fixture.Api.Store.Sync) { bundle = Fixture.Api.Store.Assets["506"]; Fixture.Api.Store.Assets.Remove("506"); }   // 1009's model
+        try
+        {
+            Console("ImportItems(1009-2-1009, FlatSurface)\n");
+            Assert.False(CommandManager.GetInstance().IsWaitingForSynchronizedCommandEnd);
+        }
+        finally
+        {
+            lock (Fixture.Api.Store.Sync) Fixture.Api.Store.Assets["506"] = bundle;
+        }
+    }
+
     // Catalog item 1008's model is "all in one": two laid meshes and one hanging mesh (shape_f, shape_h) → three variants.
     [Fact]
     public void D18_D37_AMultiShapeItemStepsThroughItsVariantsAndUndoStepsBack()
@@ -349,6 +367,8 @@ public class DisplayJobTests : SceneTest
         Assert.NotSame(first, scarf.VisualRepresentation.CurrentVariant);
         Console("Undo()\n");
         Assert.Same(first, scarf.VisualRepresentation.CurrentVariant);
+        Console("SetNextVariant(2)\n");   // a bottle: one variant, the command still ends
+        Assert.False(CommandManager.GetInstance().IsWaitingForSynchronizedCommandEnd);
     }
 
     // Catalog item 1009's model has a tag_blister child and one mesh named *_bl: a billboard.

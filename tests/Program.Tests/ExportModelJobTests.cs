@@ -94,6 +94,34 @@ public class ExportModelJobTests : SceneTest
         Assert.Equal(("France", "Lyon Part-Dieu"), (filter.Element("segmentation").Element("market").Value, filter.Element("segmentation").Element("pos_name").Value));
     }
 
+    // X03: the dialog lists the document's markets (3939: 11 and 12) in the all-markets order; the chosen name exports its own id.
+    [Fact]
+    public void X03_ExcelExportCarriesTheChosenMarketsId()
+    {
+        var store = Fixture.Api.Store;
+        System.Text.Json.Nodes.JsonObject guideline; System.Text.Json.Nodes.JsonNode markets; System.Collections.Generic.List<System.Text.Json.Nodes.JsonObject> order;
+        lock (store.Sync)
+        {
+            guideline = store.Guidelines.Single(g => LorredorApi.Store.Str(g, "id") == "3939");
+            (markets, order) = (guideline["markets"].DeepClone(), store.Markets.ToList());
+            guideline["markets"] = new System.Text.Json.Nodes.JsonArray(new System.Text.Json.Nodes.JsonObject { ["id"] = "11", ["url"] = "" }, new System.Text.Json.Nodes.JsonObject { ["id"] = "12", ["url"] = "" });
+            store.Markets.Reverse();   // the API lists 12 "United States" first
+        }
+        try
+        {
+            var (_, config, _) = Export(ActionName.ExportXLS, () =>
+            {
+                var dialog = Dialog<ExcelExportModelBuilder>();
+                Assert.True(RunUntil(() => dialog.marketFieldDD.options.Count == 3, 10));
+                Assert.Equal("United States", dialog.marketFieldDD.options[1].text);
+                dialog.marketFieldDD.value = 1;
+                dialog.generate.onClick.Invoke();
+            });
+            Assert.Equal("12", config.Element("marketId").Value);
+        }
+        finally { lock (store.Sync) { guideline["markets"] = markets; store.Markets.Clear(); store.Markets.AddRange(order); } }
+    }
+
     // X05: the PPT action exports at once (no dialog) with the scene's global states: the rulers hidden from the toolbar.
     [Fact]
     public void X05_PptExportCarriesTheScenesStates()

@@ -64,6 +64,7 @@ public class GeometryJobTests : SceneTest
     {
         Assert.Equal(new Color32(0xF2, 0xE6, 0xD0, 0xFF), GraphicUtils.ConvertTo32Bits(GraphicUtils.ParseColorStringToColor("#F2E6D0").Value));
         Assert.Null(GraphicUtils.ParseColorStringToColor("not a colour"));
+        Assert.Equal(new Color(1f, 0.5f, 0.25f, 1f), PropertyControl.ParseColor(new Color(1f, 0.5f, 0.25f, 1f).ToString()));   // the inspector's "RGBA(…)" text
         var converted = Installed<ScreenshoterInstaller>().Resolve<IGraphicUtils>().BlitToTexture2D(Image(8, 4, 0, 8), TextureFormat.RGB24);
         Assert.Equal((8, 4, TextureFormat.RGB24), (converted.width, converted.height, converted.format));
     }

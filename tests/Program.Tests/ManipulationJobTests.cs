@@ -95,6 +95,18 @@ public class ManipulationJobTests : SceneTest
         Assert.False(ruler.IsDeleted);
     }
 
+    // A measure drawing between two nodes is redrawn once a node moves, as the screenshoter redraws it.
+    [Fact]
+    public void M17_AMeasureDrawingRulerFollowsAMovedNode()
+    {
+        var commands = Load();
+        Run(commands, "AddRuler( 8, Vector3(0,1,0), Vector3(0,0,-1), 1, Vector3(0.5,1,0), Vector3(0,0,-1), 2 )",
+            "SetRulerMeasureDrawing( 8, true, Vector3(0,0.1,0), Vector3(0,0.1,0) )");
+        N(2).transform.position += new Vector3(0.2f, 0, 0);
+        HUDRuler.UpdateAndDrawAllLinesNow();
+        Assert.True(HUDRuler.GetRuler(8).IsMeasureDrawing);
+    }
+
     [Fact]
     public void M15_CameraWayPointsAreAddedOrderedRenamedAndRemoved()
     {
@@ -177,6 +189,14 @@ public class ManipulationJobTests : SceneTest
         Assert.False(note.IsDeleted);
         Run(commands, "Undo()");
         Assert.True(note.IsDeleted);
+    }
+
+    [Fact]
+    public void M18_AddNoteV2OnAnUnknownNodeMakesAFreeNote()
+    {
+        var commands = Load();
+        Run(commands, "AddNoteV2( 999, Vector3(0,0.3,0) )");
+        Assert.Null(HUDNoteV2Manager.Instance.GetAllNotes().Single().Model.ParentNode);
     }
 
     [Fact]

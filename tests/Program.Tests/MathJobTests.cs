@@ -117,6 +117,7 @@ public class MathJobTests
         Assert.Equal("2'", FormatLengthImperial(0.6095f, true));
         Assert.Equal("39,4\"", FormatLengthImperial(1f, false, ImperialLengthFormat.Inches).Replace('.', ','));
         Assert.Equal(1.25f, ParseLengthToMeters("1m 250", UnitSystem.Metric), 4);
+        Assert.Equal(2.5f, ParseLengthToMeters("2 500 mm", UnitSystem.Metric), 4);
         Assert.Equal(3 * 0.3048f + 3 * 0.0254f, ParseLengthToMeters("3'3\"", UnitSystem.Imperial), 4);
         Assert.True(float.IsNaN(ParseLengthToMeters("", UnitSystem.Metric)));
 

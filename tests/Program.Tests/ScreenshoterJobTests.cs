@@ -135,4 +135,19 @@ public class ScreenshoterJobTests
                                       "\"shoots\": [ { \"orientation\": \"Perspective\", \"fileName\": \"p9999.png\" } ] } ] }");
         Assert.Equal("False", exitCode);
     }
+
+    // B08: a run without -outputPath logs the usage and ends, though it has no exitCode.txt to write.
+    [Fact]
+    public void B08_ARunWithoutAnOutputPathEnds()
+    {
+        var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+        foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "Player.dll"), "screenshoter", "-job", Path.GetTempFileName() })
+            start.ArgumentList.Add(arg);
+        using var process = Process.Start(start);
+        process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
+        bool ended = process.WaitForExit(60_000);
+        if (!ended) process.Kill(true);
+        Assert.True(ended);
+    }
 }

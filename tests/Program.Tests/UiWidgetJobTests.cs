@@ -56,6 +56,7 @@ public class UiWidgetJobTests : SceneTest
     {
         var panel = AddNote();
         var note = (NoteWindow)HUDNoteV2Manager.Instance.GetAllNotes().Single();
+        Assert.True(RunUntil(() => note.ReadyForShooting, 10));   // sized, though its prefab has no side resizer
         Assert.Same(note.Controller, panel.NoteController);
         var palette = panel.t_noteColor.transform.parent;   // NoteConfig's four note colours
         Assert.Equal(4, palette.childCount);
