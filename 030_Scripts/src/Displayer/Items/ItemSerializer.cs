@@ -40,7 +40,7 @@ namespace LORREDOR.Displayer.Items
                 return 0;
             }
 
-            int itemCount = 0;
+            int itemErrorCount = 0;
 
             writer.WriteStartElement(item.GetItemType());
 
@@ -133,13 +133,13 @@ namespace LORREDOR.Displayer.Items
                 writer.WriteStartElement("children");
                 for (int i = 0; i < children.Count; i++)
                 {
-                    itemCount += SerializeItem(children[i], writer);
+                    itemErrorCount += SerializeItem(children[i], writer);
                 }
                 writer.WriteEndElement();
             }
             writer.WriteEndElement();
 
-            return itemCount;
+            return itemErrorCount;
         }
     }
 }

@@ -62,7 +62,7 @@ public class DataSerializer
     /// <param name="parent">Parent node in scene objects hierarchy.</param>
     /// <param name="shelfParent">Current parent shelf.</param>
     /// <param name="furnitureNodesIds">Internal ids of nodes that belong to the same furniture as current item.</param>
-    /// <returns>Number of added items.</returns>
+    /// <returns>Number of items that could not be added.</returns>
     private int AddToHierarchy(ISerializableItem serializableItem, IDataObject parent, Shelf shelfParent = null,
         List<string> furnitureNodesIds = null)
     {
@@ -72,7 +72,7 @@ public class DataSerializer
             return 1;
         }
         
-        var numAddedItems = 0;
+        var numItemErrors = 0;
         IDataObject currentObject;
         var type = serializableItem.GetItemType();
         var itemInternalId = serializableItem.GetInternalId();
@@ -139,7 +139,7 @@ public class DataSerializer
                 RegisterInternalId(shelf.InternalId);
                 currentObject.Children.Add(shelfObject);
                 foreach (var node in shelf.Nodes)
-                    numAddedItems += AddToHierarchy((node as Item)?.Model, shelfObject, shelf);
+                    numItemErrors += AddToHierarchy((node as Item)?.Model, shelfObject, shelf);
             }
 
             var furnitureNodesList = furniture.Nodes.Select((Node n) => n.m_id.ToString()).ToList();
@@ -148,7 +148,7 @@ public class DataSerializer
                 if(node.Parent != furniture.RootNode)
                     continue;
                 
-                numAddedItems += AddToHierarchy((node as Item)?.Model, currentObject, furnitureNodesIds : furnitureNodesList);
+                numItemErrors += AddToHierarchy((node as Item)?.Model, currentObject, furnitureNodesIds : furnitureNodesList);
             }
         }
         //Handle furniture offload
@@ -159,7 +159,7 @@ public class DataSerializer
             shelfParent.SortNodesList(allChildren);
             
             foreach (var node in allChildren)
-                numAddedItems += AddToHierarchy((node as Item)?.Model, currentObject, shelfParent);
+                numItemErrors += AddToHierarchy((node as Item)?.Model, currentObject, shelfParent);
         }
         else
         {
@@ -169,11 +169,11 @@ public class DataSerializer
                 if (furnitureNodesIds != null && !furnitureNodesIds.Contains(child.GetInternalId()))
                     continue;
                 
-                numAddedItems += AddToHierarchy(child, currentObject, shelfParent, furnitureNodesIds);
+                numItemErrors += AddToHierarchy(child, currentObject, shelfParent, furnitureNodesIds);
             }
         }
 
-        return numAddedItems;
+        return numItemErrors;
     }
 
     private void RegisterInternalId(string internalId)
