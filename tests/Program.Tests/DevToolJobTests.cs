@@ -5,7 +5,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 11: editor tools and development helpers (E02-E07), run in the Unity stand-in's scene as their hosts run them.
+// Editor tools and development helpers (E02-E07), run in the Unity stand-in's scene as their hosts run them.
 public class DevToolJobTests : SessionSceneTest
 {
     readonly string _dir = Path.Combine(Path.GetTempPath(), "devtools-" + Guid.NewGuid().ToString("N"));

@@ -4,7 +4,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// The Displayer scene core (issue 6): the start loads guideline 3939 (a wall shelf 1003 holding products 2 and 3, both
+// The Displayer scene core: the start loads guideline 3939 (a wall shelf 1003 holding products 2 and 3, both
 // catalog item 1001), then typed commands edit it, as the Player's console does.
 [Collection("api")]
 public class DisplayJobTests : SceneTest

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 5: exports (create, then ping until done), composite exports and the what's-new posts.
+// Exports (create, then ping until done), composite exports and the what's-new posts.
 public class ExportJobTests : SessionSceneTest
 {
     public ExportJobTests(ApiFixture fixture) : base(fixture) { }

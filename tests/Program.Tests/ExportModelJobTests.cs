@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 9: the V4 exports (X02 PDF, X03 Excel, X05 PPT, X06 blueprint) as the user runs them on the loaded guideline 3939
+// The V4 exports (X02 PDF, X03 Excel, X05 PPT, X06 blueprint) as the user runs them on the loaded guideline 3939
 // (a wall shelf 1003 holding products 2 and 3): the toolbar action, its dialog's Generate (the builders fill the model
 // from the scene), the export handler to the API stand-in, then the download notification's button fetching the file
 // and saving it where the save panel answers.

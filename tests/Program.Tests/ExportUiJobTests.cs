@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 9, in the Display scene: the PNG export dialog (X04) and the local PNG snapshot (X16).
+// In the Display scene: the PNG export dialog (X04) and the local PNG snapshot (X16).
 [Collection("api")]
 public class ExportUiJobTests : SceneTest
 {

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using Zenject;
 
-// Issue 9: the geometry and graphics utilities the screenshoter scene binds (ScreenshoterInstaller) or its jobs call.
+// The geometry and graphics utilities the screenshoter scene binds (ScreenshoterInstaller) or its jobs call.
 public class GeometryJobTests : SceneTest
 {
     public GeometryJobTests(ApiFixture fixture) : base(fixture) { }

@@ -4,7 +4,7 @@ using LORREDOR.Displayer.Commands;
 using UnityEngine;
 using Xunit;
 
-// Manipulation and measuring (issue 7, jobs M01–M25): typed commands on the loaded guideline 3939 (a wall shelf, node 1,
+// Manipulation and measuring (jobs M01–M25): typed commands on the loaded guideline 3939 (a wall shelf, node 1,
 // with two products, nodes 2 and 3), picking through the custom colliders, camera views, rulers and notes.
 [Collection("api")]
 public class ManipulationJobTests : SceneTest

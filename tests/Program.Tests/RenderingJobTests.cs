@@ -6,7 +6,7 @@ using UnityEngine.Rendering.PostProcessing;
 using LORREDOR.Displayer.Layers;
 using Xunit;
 
-// Issue 9: graphics utilities and rendering services in the Display scene as the Player builds it (guideline 3939: wall
+// Graphics utilities and rendering services in the Display scene as the Player builds it (guideline 3939: wall
 // unit node 1, serums nodes 2 and 3).
 [Collection("api")]
 public class RenderingJobTests : SceneTest

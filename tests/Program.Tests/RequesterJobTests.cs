@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using Zenject;
 
-// Issue 5: the requesters and senders, resolved from the Display scene's container after the session's delayed
+// The requesters and senders, resolved from the Display scene's container after the session's delayed
 // bindings are installed as Display3DManager / GuidelineManager.SetClientSessionInfo install them.
 public abstract class SessionSceneTest : SceneTest
 {

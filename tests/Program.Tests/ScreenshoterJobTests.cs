@@ -6,7 +6,7 @@ using System.Xml.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 9: the screenshoter batch (B08) and its jobs, run as the program runs them: `Player screenshoter -job <json>
+// The screenshoter batch (B08) and its jobs, run as the program runs them: `Player screenshoter -job <json>
 // -outputPath <dir>/` in its own process, against the API stand-in; the outputs and exitCode.txt are checked.
 [Collection("api")]
 public class ScreenshoterJobTests
