@@ -162,13 +162,13 @@ internal class Garment3DRenderer
 
         // calculate coordinates for top and bottom panel texture mapping
         CVec2d insertion_point = new CVec2d(frontOutline.m_insertion_point.x, frontOutline.m_insertion_point.y);
-        VERTEX xt = default(VERTEX), yt = default(VERTEX);
+        VERTEX tlc = default(VERTEX), brc = default(VERTEX);
 
         CVec2d scale = new CVec2d(1.0, 1.0);
         
-        if (frontOutline.Extents(ref xt, ref yt) > 0)
+        if (frontOutline.Extents(ref tlc, ref brc) > 0)
         {
-            scale = new CVec2d(width / (yt.x - xt.x), height / (yt.y - xt.y));
+            scale = new CVec2d(width / (brc.x - tlc.x), height / (brc.y - tlc.y));
         }
 
         C2DPointsList poly = (bNoEdgeRounding) ? polyFrontOuter : polyFrontInner;
@@ -207,24 +207,24 @@ internal class Garment3DRenderer
 
         Point3D normal = new Point3D(0, 0, bAboveFloor ? 1 : -1);
 
-        C2DPolyList Garment3D = new C2DPolyList();
+        C2DPolyList convexPolys = new C2DPolyList();
 
         C2DPointsList points = new C2DPointsList();
         points.AddRange(poly);
 
-        Garment3D.AddTail(points);
+        convexPolys.AddTail(points);
 
-        if (!Garment3D.Decompose())
+        if (!convexPolys.Decompose())
         {
-            Garment3D.RemoveAll();
+            convexPolys.RemoveAll();
             return;
         }
 
-        POSITION pos = Garment3D.GetHeadPosition();
+        POSITION pos = convexPolys.GetHeadPosition();
 
         while (!pos.IsNULL())
         {
-            C2DPointsList tmpPoly = Garment3D.GetNext(ref pos, false);
+            C2DPointsList tmpPoly = convexPolys.GetNext(ref pos, false);
 
             glBegin(PrimitiveTypes.GL_POLYGON);
 
@@ -326,12 +326,12 @@ internal class Garment3DRenderer
         normals.RemoveAll();
         texcoords.RemoveAll();
 
-        Point3D n13x1 = new Point3D(outerPt.m_x - innerPt.m_x, outerPt.m_y - innerPt.m_y, 0.0);
+        Point3D innerToOuter = new Point3D(outerPt.m_x - innerPt.m_x, outerPt.m_y - innerPt.m_y, 0.0);
 
-        double modNP1 = n13x1.Mod();
+        double innerToOuterLength = innerToOuter.Mod();
 
-        Point3D n1X1 = n13x1.Norm();
-        Point3D n131 = new Point3D(0, 0, 1);
+        Point3D innerToOuterDir = innerToOuter.Norm();
+        Point3D upAxis = new Point3D(0, 0, 1);
 
         double maxB = halfThickness;
         double maxB2 = maxB * maxB;
@@ -345,15 +345,15 @@ internal class Garment3DRenderer
 
             if ((1.0 - b2 / maxB2) > 0.0)
             {
-                a = modNP1 * System.Math.Sqrt(1.0 - b2 / maxB2);
+                a = innerToOuterLength * System.Math.Sqrt(1.0 - b2 / maxB2);
             }
             else
             {
                 a = 0.0;
             }
 
-            Point3D xyz = new Point3D(innerPt.m_x, innerPt.m_y, 0.0) + n1X1 * a + n131 * b;
-            Point3D norm = n1X1 * maxB2 * a + n131 * modNP1 * modNP1 * b;
+            Point3D xyz = new Point3D(innerPt.m_x, innerPt.m_y, 0.0) + innerToOuterDir * a + upAxis * b;
+            Point3D norm = innerToOuterDir * maxB2 * a + upAxis * innerToOuterLength * innerToOuterLength * b;
 
             CVec2d tc = Conversion.FloorToBitmap(new CVec2d(xyz.x, xyz.y), scale, insertion_point);
 

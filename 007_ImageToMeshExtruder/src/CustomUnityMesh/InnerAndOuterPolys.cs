@@ -36,11 +36,11 @@ internal class InnerAndOuterPolys
         }
 
         CList<CLine2d> bisectors = new CList<CLine2d>();
-        CList<double> bisectorLengths = new CList<double>();
+        CList<double> sineHalfAngles = new CList<double>();
 
-        outerPoly.GetBisectorsA(bisectors, bisectorLengths, thickness / 2.0);
-        double tStart = outerPoly.GetStartThickness(bisectors, bisectorLengths, thickness / 2);
+        outerPoly.GetBisectorsA(bisectors, sineHalfAngles, thickness / 2.0);
+        double tStart = outerPoly.GetStartThickness(bisectors, sineHalfAngles, thickness / 2);
 
-        return outerPoly.GetInnerPerimeter(thickness / 2, tStart, ref innerPoly, ref bisectors, ref bisectorLengths);
+        return outerPoly.GetInnerPerimeter(thickness / 2, tStart, ref innerPoly, ref bisectors, ref sineHalfAngles);
     }
 }

@@ -306,13 +306,13 @@ internal class C2DPointsList : CList<CVec2d>
             orient = angle > 0 ? 1 : -1;
             if (Math.Abs(angle) > 0.0001)
             {
-                CVec2d unit = pt2 - pt1;
-                CVec2d perp = unit.Unit();
+                CVec2d toPrev = pt2 - pt1;
+                CVec2d toPrevUnit = toPrev.Unit();
 
-                var pt1_ = pt0 - pt1;
-                var pt1_unit = pt1_.Unit();
+                var toNext = pt0 - pt1;
+                var toNextUnit = toNext.Unit();
 
-                var sum = perp + pt1_unit;
+                var sum = toPrevUnit + toNextUnit;
                 pt = sum.Unit() * orient;
             }
             else

@@ -14,17 +14,15 @@ internal class C2DPolyList : CList<C2DPointsList>
             POSITION reflexPos = default(POSITION);
             if (!poly.IsConvex(ref reflexPos))
             {
-                var defret = new C2DPointsList();
-                var defret2 = new C2DPointsList();
-                if (!poly.Split(reflexPos, defret, defret2))
+                var polyA = new C2DPointsList();
+                var polyB = new C2DPointsList();
+                if (!poly.Split(reflexPos, polyA, polyB))
                 {
-                    defret = null;
-                    defret2 = null;
+                    polyA = null;
+                    polyB = null;
                     GetNext(ref pos, false);
                     continue;
                 }
-                var polyA = defret;
-                var polyB = defret2;
                 if (polyA.Area() < 0)
                     polyA.Reverse();
                 if (polyB.Area() < 0)
