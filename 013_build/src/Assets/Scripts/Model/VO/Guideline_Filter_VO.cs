@@ -38,9 +38,7 @@ public class Guideline_Filter_VO : VO_Document_Filter, IGuidelineFilter, IElemen
 	{
 		get
 		{
-			var idsAsIList = type?.Values.ToList();
-
-			return idsAsIList?.AsReadOnly();
+			return type?.Values.ToList().AsReadOnly();
 		}
 		set
 		{
@@ -76,9 +74,7 @@ public class Guideline_Filter_VO : VO_Document_Filter, IGuidelineFilter, IElemen
 	{
 		get
 		{
-			var idsAsIList = guidelineType?.Values.ToList();
-
-			return idsAsIList?.AsReadOnly();
+			return guidelineType?.Values.ToList().AsReadOnly();
 		}
 		set
 		{

@@ -31,8 +31,8 @@ public class VO_Model3D : VO_Content, IModel3D
 			var result = false;
 			if (!string.IsNullOrEmpty(Name))
 			{
-				var lowerCaseImageUrl = Name.ToLower();
-				if (lowerCaseImageUrl.Equals("poster") || lowerCaseImageUrl.Equals("plan"))
+				var lowerCaseName = Name.ToLower();
+				if (lowerCaseName.Equals("poster") || lowerCaseName.Equals("plan"))
 				{
 					result = true;
 				}

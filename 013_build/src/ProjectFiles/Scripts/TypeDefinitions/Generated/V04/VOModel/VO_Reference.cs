@@ -153,10 +153,10 @@ public class VO_Reference : VO_Content, ICatalogItem
                 return null;
             }
 
-            Color? tempColor = GraphicUtils.ParseColorStringToColor(color.value);
-            if (tempColor != null)
+            Color? parsedColor = GraphicUtils.ParseColorStringToColor(color.value);
+            if (parsedColor != null)
             {
-                Color finalColor = tempColor.Value;
+                Color finalColor = parsedColor.Value;
                 finalColor.a = 1f;
                 return finalColor;
             }

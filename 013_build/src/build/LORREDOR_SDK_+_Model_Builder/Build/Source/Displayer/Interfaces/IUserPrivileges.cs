@@ -2,7 +2,7 @@ public interface IUserPrivileges
 {
     #region Json and xml serialization
 
-    void Populate(string serializedSouce);
+    void Populate(string serializedSource);
 
     #endregion
 

@@ -89,7 +89,7 @@ public class Guideline : Element, IGuideline
       }
 
       var result = new List<string>();
-      result.AddRange(_catalog.Brands.Select(folder => folder?.Id).ToList());
+      result.AddRange(_catalog.Brands.Select(brand => brand?.Id).ToList());
       return result;
     }
   }

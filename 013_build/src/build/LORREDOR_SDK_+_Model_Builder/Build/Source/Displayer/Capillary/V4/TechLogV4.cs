@@ -47,10 +47,10 @@ public class TechLogV4 : ITechLog
         if (log == null)
             throw new ArgumentNullException("log");
 
-        var appDate = "(" + AppVersion.Instance + ")";
+        var appVersion = "(" + AppVersion.Instance + ")";
 
         Level = log.Level;
-        Message = appDate + log.Message;
+        Message = appVersion + log.Message;
         StackTrace = log.StackTrace;
         Type = "VO_Log";
     }

@@ -32,7 +32,7 @@ public class UserPrivilegesV4 : IUserPrivileges
     // To fit iOS's "no type inference" constraint, 
     // we can't rely on runtime serialization plugin,
     // we have to use interface-specific serializer
-    public void Populate(string serializedSouce)
+    public void Populate(string serializedSource)
     {
         throw new NotSupportedException();
     }
@@ -60,11 +60,11 @@ public class UserPrivilegesV4 : IUserPrivileges
         }
 
         // Check APG privileges
-        ACL_Rule apgItem;
-        var hasApgItem = resourcesMap.TryGetValue("guideline", out apgItem);
-        if (hasApgItem)
+        ACL_Rule apgRule;
+        var hasApgRule = resourcesMap.TryGetValue("guideline", out apgRule);
+        if (hasApgRule)
         {
-            OthersGuidelinesWriteEnabled = apgItem.privileges.ContainsValue("writeNotOwn");
+            OthersGuidelinesWriteEnabled = apgRule.privileges.ContainsValue("writeNotOwn");
         }
         else
         {
@@ -72,11 +72,11 @@ public class UserPrivilegesV4 : IUserPrivileges
         }
 
         // Check 3D composite privileges
-        ACL_Rule itemItem;
-        var hasItemItem = resourcesMap.TryGetValue("item", out itemItem);
-        if (hasItemItem)
+        ACL_Rule itemRule;
+        var hasItemRule = resourcesMap.TryGetValue("item", out itemRule);
+        if (hasItemRule)
         {
-            ItemCompositeCreationEnabled = itemItem.privileges.ContainsValue("createCompositeObject");
+            ItemCompositeCreationEnabled = itemRule.privileges.ContainsValue("createCompositeObject");
         }
         else
         {

@@ -354,13 +354,13 @@ public class SerializableDictionary<TKey, TValue> : Dictionary<TKey, TValue>, IX
             // the VOs are built into this same assembly (no separate "TypeDefinitions" assembly)
             var asm  = typeof ( SerializableTypeInfo ).Assembly;
             var types = asm.GetTypes ();
-            foreach ( var Type in types )
+            foreach ( var type in types )
             {
                 // Don't add compiler generated class
                 // (and only the VOs: top-level global or LORREDOR.Displayer.VO types; other namespaces may reuse their names)
-                if ( Attribute.GetCustomAttribute ( Type, typeof ( System.Runtime.CompilerServices.CompilerGeneratedAttribute ) ) == null && ( Type.Namespace == null || Type.Namespace.StartsWith ( "LORREDOR.Displayer.VO" ) ) && !Type.IsNested )
+                if ( Attribute.GetCustomAttribute ( type, typeof ( System.Runtime.CompilerServices.CompilerGeneratedAttribute ) ) == null && ( type.Namespace == null || type.Namespace.StartsWith ( "LORREDOR.Displayer.VO" ) ) && !type.IsNested )
                 {
-                    m_serializableTypesByName.Add ( Type.Name, new SerializableTypeInfo ( Type ) );
+                    m_serializableTypesByName.Add ( type.Name, new SerializableTypeInfo ( type ) );
                 }
             }
         }
