@@ -127,26 +127,26 @@ public partial class ItemListRequesterV4 : ElementListRequester<ICatalogItem, IC
                     // This is to get "VO_Element_Array" for deserializing and converting part of xml into "VO_Element[] elementArray"
 
                     using (IO::StringWriter strWriter = new IO::StringWriter())
-                    using (XmlTextWriter xtreader = new XmlTextWriter(strWriter))
+                    using (XmlTextWriter xmlWriter = new XmlTextWriter(strWriter))
                     {
-                        xtreader.WriteStartElement("VO_Element_Array");
-                        xtreader.WriteStartElement("array");
-                        xtreader.WriteRaw(innerXml);
-                        xtreader.WriteEndElement();
-                        xtreader.WriteEndElement();
-                        xtreader.Flush();
+                        xmlWriter.WriteStartElement("VO_Element_Array");
+                        xmlWriter.WriteStartElement("array");
+                        xmlWriter.WriteRaw(innerXml);
+                        xmlWriter.WriteEndElement();
+                        xmlWriter.WriteEndElement();
+                        xmlWriter.Flush();
 
                         IO::StringReader strReader = new IO::StringReader(strWriter.ToString());
                         XmlSerializer serializer = new XmlSerializer(typeof(VO_Element_Array));
 
                         try
                         {
-                            VO_Element_Array cpi = (VO_Element_Array)serializer.Deserialize(strReader);
+                            VO_Element_Array deserializedArray = (VO_Element_Array)serializer.Deserialize(strReader);
 
-                            if (cpi?.array != null && cpi.array.Count > 0)
+                            if (deserializedArray?.array != null && deserializedArray.array.Count > 0)
                             {
-                                elementArray = new VO_Element[cpi.array.Count];
-                                cpi.array.Values.CopyTo(elementArray, 0);
+                                elementArray = new VO_Element[deserializedArray.array.Count];
+                                deserializedArray.array.Values.CopyTo(elementArray, 0);
                                 foreach (var item in elementArray)
                                 {
                                     if (unavailableItemIds.Contains(item.id))

@@ -1,5 +1,5 @@
 public interface IActivityLogger
 {
 	void Initialize(string userId);
-	void Log(string action, bool logErrorIfKeyNotFound = true);
+	void Log(string key, bool logErrorIfKeyNotFound = true);
 }

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using Zenject;
-using NetworkTextEncoding = System.Text.Encoding;
+using System.Text;
 
 public class SceneSourceSaverV5 : SceneSourceSaver
 {
-    private static readonly NetworkTextEncoding _encoding = NetworkTextEncoding.UTF8;
+    private static readonly Encoding _encoding = Encoding.UTF8;
 
     private readonly MultipartFormFactory _multipartFormFactory;
     private IMultipartForm _multipartForm;

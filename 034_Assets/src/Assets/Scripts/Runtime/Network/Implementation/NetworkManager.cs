@@ -218,8 +218,8 @@ public class NetworkManager : MonoBehaviour, INetwork
 
         var finalHeaders = BuildRequestHeaders(additionalHeaders); // Can be null
 
-        var httpGetController = _requestControllerFactory.Create(0,uri, payload, methodType, finalHeaders, _cookies.Get);
-        var r = httpGetController.SendRequest(SetAllRequestsBlocked);
+        var requestController = _requestControllerFactory.Create(0,uri, payload, methodType, finalHeaders, _cookies.Get);
+        var r = requestController.SendRequest(SetAllRequestsBlocked);
         _cookies.Update(r.Cookies);
         return r;
     }

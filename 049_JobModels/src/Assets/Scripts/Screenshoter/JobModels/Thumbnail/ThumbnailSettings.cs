@@ -13,7 +13,7 @@ public class ThumbnailSettings : IJobSettings
 
 	public IItemModel CurrentItem => Model3ds != null
 		? Model3ds.SafeGet(CurrentItemIndex)
-		: (IItemModel) Items.SafeGet(CurrentItemIndex);
+		: Items.SafeGet(CurrentItemIndex);
 
 	public int ItemsCount => Model3ds?.Count ?? Items.Count;
 
