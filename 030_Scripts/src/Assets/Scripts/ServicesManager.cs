@@ -919,7 +919,7 @@ public partial class ServicesManager : MonoBehaviour
                 {
                     XmlDocument turnoverColorXmlDocument = new XmlDocument { XmlResolver = null };
 
-                    // #4872 save as - duplication of images when renaming - filter gradient/map/entry/@key
+                    // save as - duplication of images when renaming - filter gradient/map/entry/@key
                     // fix:  We need to change the xml's ampersands by encoding version : "&amp;"
                     turnoverColorXmlDocument.LoadXml(response.Text.Replace("&", "&amp;"));
 

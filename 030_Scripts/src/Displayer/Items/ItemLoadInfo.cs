@@ -22,8 +22,7 @@ namespace LORREDOR.Displayer.Items
 
         public ItemLoadInfo(List<Node> loadedNodes)
         {
-            var item = loadedNodes?.Count > 0 ? (Item)loadedNodes[0] : null;
-            loadedItem = item;
+            loadedItem = loadedNodes?.Count > 0 ? (Item)loadedNodes[0] : null;
             this.loadedNodes = loadedNodes;
         }
     }

@@ -9,7 +9,7 @@ namespace LORREDOR.Utils {
         public static void DrawFrustum(Camera camera, Color color, bool enableDebug) {
             float nearClipPlane = camera.nearClipPlane;
             float farClipPlane = camera.farClipPlane;
-            float top = nearClipPlane * Mathf.Tan(Mathf.Deg2Rad / 2.0f * (float)camera.fieldOfView);
+            float top = nearClipPlane * Mathf.Tan(Mathf.Deg2Rad / 2.0f * camera.fieldOfView);
             float bottom = -top;
             // aspect = width/height
             float right = camera.aspect * top;

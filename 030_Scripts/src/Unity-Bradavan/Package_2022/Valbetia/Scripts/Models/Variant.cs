@@ -435,7 +435,7 @@ public partial class Variant : IVariant
         else
         {
             // Workaround to manage transparent items sorting.
-            // MCWF-2005: We can't use renderQueue from FBX.
+            // We can't use renderQueue from FBX.
             if (transformName.Contains("_rp"))
             {
                 int index = transformName.LastIndexOf("_rp");
@@ -491,7 +491,7 @@ public partial class Variant : IVariant
                     CustomMeshCollider meshCollider = gameObject.AddComponent<CustomMeshCollider>();
                     if (_itemType == _itemTypes.Cloth.Name && meshFilter != null && _shape == ShapeType.Laid)
                     {
-                        // LO-1007 Setting mesh one box on cloth _mains because the ratio
+                        // Setting mesh one box on cloth _mains because the ratio
                         // between mesh box part and UV fabric part does not fit
                         Bounds boundingBox = meshFilter.sharedMesh.bounds;
                         Mesh boxMesh = CreateBoxMesh(boundingBox.size, boundingBox.center);
@@ -620,7 +620,7 @@ public partial class Variant : IVariant
         else
         {
             // Workaround to manage transparent items sorting.
-            // MCWF-2005: We can't use renderQueue from FBX.
+            // We can't use renderQueue from FBX.
             if (transformName.Contains("_rp"))
             {
                 int index = transformName.LastIndexOf("_rp");
@@ -813,7 +813,7 @@ public partial class Variant : IVariant
 
     /// <summary>
     /// Duplicates the materials of the Variant.
-    /// MCWF-1231 - We tweak the variant directly because we don't use variant pool,
+    /// We tweak the variant directly because we don't use variant pool,
     /// and we don't have surface descriptor scripts in variants loaded from asset bundle.
     /// </summary>
     private void DuplicateMaterials()

@@ -294,7 +294,7 @@ namespace LORREDOR.UI
            string path   = folder +  name.Replace(" ", "_") + "_*.png";
            uint idx      = 0;
            while (System.IO.File.Exists(path.Replace("*", idx.ToString()))) idx++;
-           path = path.Replace("*", ((uint)idx).ToString());
+           path = path.Replace("*", idx.ToString());
            
            return path;
        }

@@ -119,8 +119,7 @@ public class RotateGizmo : ManipGizmo
         LORREDOR.Utils.DrawUtils.DrawLine(A - currentRadius * rightDirection, A + currentRadius * rightDirection, Color.red, true);
         LORREDOR.Utils.DrawUtils.DrawLine(A - currentRadius * forwardDirection, A + currentRadius * forwardDirection, Color.blue, true);
 
-            var center = base.transform.position + rightDirection * currentRadius;
-            var middle = center;
+            var middle = base.transform.position + rightDirection * currentRadius;
             middle = Quaternion.AngleAxis(EntireAngle() * 0.5f, upDirection) * (middle - base.transform.position);
             middle = middle + 0.015f * Vector3.up;
             var start = base.transform.position;
