@@ -269,11 +269,11 @@ namespace Guideline3d
 			float totalFOV = m_currentWayPoint.fov - m_cameraController.HorizontalFov;		
 			float dt = m_useCustomFrameRate ? m_customTimeStep : Time.smoothDeltaTime;
 			
-			float darentier = Mathf.Sign(totalFOV) * m_cameraFovInterpolationSpeed * dt;
+			float fovStep = Mathf.Sign(totalFOV) * m_cameraFovInterpolationSpeed * dt;
 			
-			if (Mathf.Abs(totalFOV) > Mathf.Abs(darentier))
+			if (Mathf.Abs(totalFOV) > Mathf.Abs(fovStep))
 			{
-				m_cameraController.HorizontalFov = m_cameraController.HorizontalFov + darentier;
+				m_cameraController.HorizontalFov = m_cameraController.HorizontalFov + fovStep;
 				float t = Mathf.Abs((m_cameraController.HorizontalFov - m_lastWayPoint.fov) / (m_currentWayPoint.fov - m_lastWayPoint.fov));
 				m_transform.position = Vector3.Lerp(m_lastWayPoint.position, m_currentWayPoint.position, t);
 				m_transform.rotation = Quaternion.Slerp(m_lastWayPoint.rotation, m_currentWayPoint.rotation, t);
@@ -290,11 +290,11 @@ namespace Guideline3d
 		{
 			float totalNear = m_currentWayPoint.nearClipPlane - m_cameraController.Camera.nearClipPlane;
 			float dt = m_useCustomFrameRate ? m_customTimeStep : Time.smoothDeltaTime;
-			float darentier = Mathf.Sign(totalNear) * m_cameraNearInterpolationSpeed * dt;
+			float nearStep = Mathf.Sign(totalNear) * m_cameraNearInterpolationSpeed * dt;
 			
-			if (Mathf.Abs(totalNear) > Mathf.Abs(darentier))
+			if (Mathf.Abs(totalNear) > Mathf.Abs(nearStep))
 			{
-				m_cameraController.Camera.nearClipPlane = m_cameraController.Camera.nearClipPlane + darentier;
+				m_cameraController.Camera.nearClipPlane = m_cameraController.Camera.nearClipPlane + nearStep;
 				float t = Mathf.Abs((m_cameraController.Camera.nearClipPlane - m_lastWayPoint.nearClipPlane) / (m_currentWayPoint.nearClipPlane - m_lastWayPoint.nearClipPlane));
 				m_transform.position = Vector3.Lerp(m_lastWayPoint.position, m_currentWayPoint.position, t);
 				m_transform.rotation = Quaternion.Slerp(m_lastWayPoint.rotation, m_currentWayPoint.rotation, t);

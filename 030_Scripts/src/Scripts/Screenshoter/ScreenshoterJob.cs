@@ -191,7 +191,7 @@ public abstract class ScreenshoterJob
 
     void UpdateWithDefaultTimeout()
     {
-        ScreenshoterManager.GetInstance().ForceQuitCountdown?.Update((int)(5 * 60), "Default timeout");
+        ScreenshoterManager.GetInstance().ForceQuitCountdown?.Update(ScreenshoterManager.JOB_TIMEOUT_DEFAULT_VALUE, "Default timeout");
     }
 
     void InitImagesPaths()

@@ -40,7 +40,7 @@ namespace LORREDOR.UI
 			set
 			{
 				_pixelSize = value;
-				label.fontSize = _pixelSize * 2;
+				label.fontSize = _pixelSize * UPSCALING;
 			}
 		}
 
@@ -97,7 +97,7 @@ namespace LORREDOR.UI
 
 		private void Awake()
 		{
-			label.fontSize = _pixelSize * 2;
+			label.fontSize = _pixelSize * UPSCALING;
 			label.color = _color;
 			gr.enabled = mb.enableEdit || mb.enableDelete;
 

@@ -401,18 +401,18 @@ namespace LORREDOR.Utils
 
             Vector3 rightExtents = extents.x * transform.right;
             Vector3 upperExtents = extents.y * transform.up;
-            Vector3 fownwardExtents = extents.z * transform.forward;
+            Vector3 forwardExtents = extents.z * transform.forward;
 
             var corners = new Vector3[8]
             {
-                camera.WorldToScreenPoint(center + rightExtents + upperExtents + fownwardExtents),
-                camera.WorldToScreenPoint(center + rightExtents + upperExtents - fownwardExtents),
-                camera.WorldToScreenPoint(center + rightExtents - upperExtents + fownwardExtents),
-                camera.WorldToScreenPoint(center + rightExtents - upperExtents - fownwardExtents),
-                camera.WorldToScreenPoint(center - rightExtents + upperExtents + fownwardExtents),
-                camera.WorldToScreenPoint(center - rightExtents + upperExtents - fownwardExtents),
-                camera.WorldToScreenPoint(center - rightExtents - upperExtents + fownwardExtents),
-                camera.WorldToScreenPoint(center - rightExtents - upperExtents - fownwardExtents),
+                camera.WorldToScreenPoint(center + rightExtents + upperExtents + forwardExtents),
+                camera.WorldToScreenPoint(center + rightExtents + upperExtents - forwardExtents),
+                camera.WorldToScreenPoint(center + rightExtents - upperExtents + forwardExtents),
+                camera.WorldToScreenPoint(center + rightExtents - upperExtents - forwardExtents),
+                camera.WorldToScreenPoint(center - rightExtents + upperExtents + forwardExtents),
+                camera.WorldToScreenPoint(center - rightExtents + upperExtents - forwardExtents),
+                camera.WorldToScreenPoint(center - rightExtents - upperExtents + forwardExtents),
+                camera.WorldToScreenPoint(center - rightExtents - upperExtents - forwardExtents),
             };
 
             for (int i = 0; i < 8; i++)
@@ -935,9 +935,9 @@ namespace LORREDOR.Utils
                 return true;
             }
 
-            Segment3 sigment = new Segment3(GetAABBCorner(aabb, minTest ^ 7),
+            Segment3 segment = new Segment3(GetAABBCorner(aabb, minTest ^ 7),
                 GetAABBCorner(aabb, maxTest));
-            float sqrDist = GetSegment3Line3SqrDistance(sigment, line);
+            float sqrDist = GetSegment3Line3SqrDistance(segment, line);
 
             return sqrDist <= sqrSphereRadius;
         }

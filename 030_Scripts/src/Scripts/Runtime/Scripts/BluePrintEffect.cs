@@ -1947,19 +1947,19 @@ public class BluePrintEffect : MonoBehaviour
             ItemImageInfo imageInfo = m_productItemImageInfos[i];
             if (imageInfo.pixelRects.Count > 0)
             {
-                float maxCount = 0;
+                float maxPixelCount = 0;
                 float maxWidth = 0;
                 for (int j = 0; j < imageInfo.pixelRects.Count; j++)
                 {
                     Rect itemRect = imageInfo.pixelRects[j];
-                    int itemCount = imageInfo.pixelCounts[j];
+                    int pixelCount = imageInfo.pixelCounts[j];
                     if (itemRect.width > maxWidth)
                     {
                         maxWidth = itemRect.width;
                     }
-                    if (itemCount > maxCount)
+                    if (pixelCount > maxPixelCount)
                     {
-                        maxCount = itemCount;
+                        maxPixelCount = pixelCount;
                     }
                 }
 
@@ -1968,10 +1968,10 @@ public class BluePrintEffect : MonoBehaviour
                 for (int j = 0; j < imageInfo.pixelRects.Count; j++)
                 {
                     Rect itemRect = imageInfo.pixelRects[j];
-                    int itemCount = imageInfo.pixelCounts[j];
-                    float wet = (itemRect.width / maxWidth);
-                    float area = (itemCount / maxCount);
-                    float weight = wet + area;
+                    int pixelCount = imageInfo.pixelCounts[j];
+                    float widthRatio = (itemRect.width / maxWidth);
+                    float area = (pixelCount / maxPixelCount);
+                    float weight = widthRatio + area;
                     if (weight > maxWeight)
                     {
                         imageInfo.bestPixelRectIndex = j;

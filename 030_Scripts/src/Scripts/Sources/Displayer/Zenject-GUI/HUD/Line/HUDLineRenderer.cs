@@ -41,7 +41,7 @@ public class HUDLineRenderer : HUDRenderer
     }
 
     /// <summary>
-    /// Creates a <c>HUDLineRederer</c> GameObject.
+    /// Creates a <c>HUDLineRenderer</c> GameObject.
     /// </summary>
     public static HUDLineRenderer Create(string name, Transform parent, Vector3 localPosition, Color color, float pixelWidth)
     {
