@@ -25,8 +25,16 @@ public class ScreenshoterJobTests
             ? $"\"apiUrl\": \"{_fixture.Api.Url}/api\", \"apiVersion\": \"v5\", \"instanceName\": \"local\", \"userEmail\": \"anna.v5@company.example\""
             : $"\"clientBaseURL\": \"{_fixture.Api.Url}\", \"userEmail\": \"bruno.v4@company.example\"";
         File.WriteAllText(Path.Combine(dir, "job.json"), "{ " + session + ", " + job + " }");
+        Screenshoter("-job", Path.Combine(dir, "job.json"), "-outputPath", dir + "/");
+        var exitFile = Path.Combine(dir, "exitCode.txt");
+        return (dir, File.Exists(exitFile) ? File.ReadAllText(exitFile).Trim() : null);
+    }
+
+    // Runs `Player screenshoter <args>` against the stand-in API; answers whether it ended within 2 minutes (else it is killed).
+    bool Screenshoter(params string[] args)
+    {
         var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
-        foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "Player.dll"), "screenshoter", "-job", Path.Combine(dir, "job.json"), "-outputPath", dir + "/" })
+        foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "Player.dll"), "screenshoter" }.Concat(args))
             start.ArgumentList.Add(arg);
         start.Environment["LORREDOR_DOWNLOADS_URL"] = _fixture.Api.Url + "/update";
         start.Environment["LORREDOR_ANALYTICS_URL"] = _fixture.Api.Url + "/analytics";
@@ -35,9 +43,9 @@ public class ScreenshoterJobTests
         process.ErrorDataReceived += (_, _) => { };
         process.BeginOutputReadLine();
         process.BeginErrorReadLine();
-        if (!process.WaitForExit(120_000)) process.Kill(true);
-        var exitFile = Path.Combine(dir, "exitCode.txt");
-        return (dir, File.Exists(exitFile) ? File.ReadAllText(exitFile).Trim() : null);
+        bool ended = process.WaitForExit(120_000);
+        if (!ended) process.Kill(true);
+        return ended;
     }
 
     static Texture2D Png(string path)
@@ -140,14 +148,6 @@ public class ScreenshoterJobTests
     [Fact]
     public void B08_ARunWithoutAnOutputPathEnds()
     {
-        var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
-        foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "Player.dll"), "screenshoter", "-job", Path.GetTempFileName() })
-            start.ArgumentList.Add(arg);
-        using var process = Process.Start(start);
-        process.BeginOutputReadLine();
-        process.BeginErrorReadLine();
-        bool ended = process.WaitForExit(60_000);
-        if (!ended) process.Kill(true);
-        Assert.True(ended);
+        Assert.True(Screenshoter("-job", Path.GetTempFileName()));
     }
 }
