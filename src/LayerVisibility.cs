@@ -47,12 +47,12 @@ public class LayerVisibility : MonoBehaviour
     public static void SetLayerRecursively(Transform t, int layer, System.Action<Transform, int> func = null)
     {
         t.gameObject.layer = layer;
+        if (func != null)
+        {
+            func(t, layer);
+        }
         for (int ch = 0; ch < t.childCount; ++ch)
         {
-            if (func != null)
-            {
-                func(t, layer);
-            }
             SetLayerRecursively(t.GetChild(ch), layer, func);
         }
     }
